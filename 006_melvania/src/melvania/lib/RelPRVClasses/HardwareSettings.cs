@@ -1,0 +1,149 @@
+namespace melvania.lib.RelPRVClasses {
+    using System.Xml.Serialization;
+
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.1432")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="hwc")]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="hwc", IsNullable=false)]
+    public class HardwareSettings {
+        
+        private CBUS_ParameterType[] cBUS_SettingsField;
+        
+        private CommonParametersType[] commonParametersField;
+        
+        private ConvDeviceType[] convDeviceField;
+        
+        private HFDeviceType[] hFDeviceField;
+        
+        private LFDeviceType[] lFDeviceField;
+        
+        private ConvDeviceBR18Type[] convDeviceBR18Field;
+        
+        private HeterodyneDeviceBR18Type[] heterodyneDeviceBR18Field;
+        
+        private BitGenDeviceBR18Type[] bitGenDeviceBR18Field;
+        
+        private int fOCAL_DISTANCEField;
+
+        private bool fOCAL_DISTANCEFieldSpecified;
+        
+        private UsageType usageField;
+        
+        [System.Xml.Serialization.XmlArrayItemAttribute("CBUSParameter", IsNullable=false)]
+        public CBUS_ParameterType[] CBUS_Settings {
+            get {
+                return this.cBUS_SettingsField;
+            }
+            set {
+                this.cBUS_SettingsField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute("CommonParameters")]
+        public CommonParametersType[] CommonParameters {
+            get {
+                return this.commonParametersField;
+            }
+            set {
+                this.commonParametersField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute("ConvDevice")]
+        public ConvDeviceType[] ConvDevice {
+            get {
+                return this.convDeviceField;
+            }
+            set {
+                this.convDeviceField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute("HFDevice")]
+        public HFDeviceType[] HFDevice {
+            get {
+                return this.hFDeviceField;
+            }
+            set {
+                this.hFDeviceField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute("LFDevice")]
+        public LFDeviceType[] LFDevice {
+            get {
+                return this.lFDeviceField;
+            }
+            set {
+                this.lFDeviceField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute("ConvDeviceBR18")]
+        public ConvDeviceBR18Type[] ConvDeviceBR18 {
+            get {
+                return this.convDeviceBR18Field;
+            }
+            set {
+                this.convDeviceBR18Field = value;
+            }
+        }
+
+        [System.Xml.Serialization.XmlElementAttribute("HeterodyneDeviceBR18")]
+        public HeterodyneDeviceBR18Type[] HeterodyneDeviceBR18
+        {
+            get
+            {
+                return this.heterodyneDeviceBR18Field;
+            }
+            set
+            {
+                this.heterodyneDeviceBR18Field = value;
+            }
+        }
+
+        [System.Xml.Serialization.XmlElementAttribute("BitGenDeviceBR18")]
+        public BitGenDeviceBR18Type[] BitGenDeviceBR18
+        {
+            get
+            {
+                return this.bitGenDeviceBR18Field;
+            }
+            set
+            {
+                this.bitGenDeviceBR18Field = value;
+            }
+        }
+
+        public int FOCAL_DISTANCE {
+            get {
+                return this.fOCAL_DISTANCEField;
+            }
+            set {
+                this.fOCAL_DISTANCEField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool FOCAL_DISTANCESpecified {
+            get {
+                return this.fOCAL_DISTANCEFieldSpecified;
+            }
+            set {
+                this.fOCAL_DISTANCEFieldSpecified = value;
+            }
+        }
+        
+        public UsageType Usage {
+            get {
+                return this.usageField;
+            }
+            set {
+                this.usageField = value;
+            }
+        }
+    }
+}
