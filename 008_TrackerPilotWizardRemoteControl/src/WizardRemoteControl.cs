@@ -107,6 +107,7 @@ namespace TrackerPilot.WizardRemoteControl
 
 		public static void RunWizardAsync(string pathToTrackerPilot, string password, string ipAddress, ECheckWizardType checkWizard)
         {
+			_ProcessExitCodeReceived = false;
 			// Captured on the calling thread so the finished event is raised back on that thread's
 			// context (e.g. the UI thread).
 			_Context = AsyncOperationManager.SynchronizationContext;
@@ -116,6 +117,7 @@ namespace TrackerPilot.WizardRemoteControl
 
         public static void RunWizardAsync(string pathToTrackerPilot, string password, string ipAddress, ECompensationWizardType compensationWizard)
         {
+            _ProcessExitCodeReceived = false;
             _Context = AsyncOperationManager.SynchronizationContext;
             _WizardType = MapToInternalCompensationWizardType(compensationWizard).ToString();
             InternalStartWizardAsync(pathToTrackerPilot, password, ipAddress);
@@ -348,7 +350,7 @@ namespace TrackerPilot.WizardRemoteControl
                 //V1.3 Unterstuetzung
                 processStartInfo = new ProcessStartInfo()
                                        {
-                                           FileName = "\"" + pathToTrackerPilot + "\"",
+                                           FileName = pathToTrackerPilot,
                                            Arguments = "/wizard=" + _WizardType + " /ip=" + ipAddress,
                                            CreateNoWindow = false,
                                            UseShellExecute = false,
@@ -358,7 +360,7 @@ namespace TrackerPilot.WizardRemoteControl
             {
                 processStartInfo = new ProcessStartInfo()
                 {
-                    FileName = "\"" + pathToTrackerPilot + "\"",
+                    FileName = pathToTrackerPilot,
                     Arguments = "/wizard=" + _WizardType + " /ip=" + ipAddress + " /password=" + password,
                     CreateNoWindow = false,
                     UseShellExecute = false,
