@@ -20,6 +20,7 @@ namespace Examples
             {
                 case "trackerpilot":
                     return TrackerPilotExample.Run(rest);
+                case "pelvetra": return PelveTraExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;
