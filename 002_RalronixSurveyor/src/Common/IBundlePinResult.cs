@@ -1,0 +1,11 @@
+using System;
+
+namespace Ralronix.Surveyor.Common
+{
+    /// <summary>
+    /// The result of pinning a bundle coordinate
+    /// </summary>
+    public interface IBundlePinResult
+    {
+    }
+}
