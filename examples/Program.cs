@@ -20,7 +20,10 @@ namespace Examples
             {
                 case "trackerpilot":
                     return TrackerPilotExample.Run(rest);
-                case "pelvetra": return PelveTraExample.Run(rest);
+                case "pelvetra":
+                    return PelveTraExample.Run(rest);
+                case "surveyor":
+                    return Surveyor.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;
