@@ -1375,6 +1375,10 @@ namespace TalraTra
                 this._targetsInterface.SetTarget(target);
             }
             _lastConnectionState = e.ConnectionState;
+            if (OnBrimetoConnectionChangedCallBack != null)
+            {
+                OnBrimetoConnectionChangedCallBack((Int32)e.ConnectionState);
+            }
         }
 
         /// <summary>
