@@ -18,6 +18,7 @@ namespace Examples
             string[] rest = args.Skip(1).ToArray();
             switch (args[0].ToLowerInvariant())
             {
+                case "talratra": return TalraTraExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;
