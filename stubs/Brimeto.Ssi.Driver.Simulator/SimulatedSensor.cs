@@ -383,15 +383,13 @@ namespace Brimeto.Ssi.Driver.Simulator
                 if (_trackingTimer != null)
                     _trackingTimer.Dispose();
                 _trackingTimer = null;
+                SetTrackingState(TrackingState.Stopped);
             }
-            SetTrackingState(TrackingState.Stopped);
         }
 
         /// <summary>One tracking observation: the prism moves on to its next position and the telescope follows while it stays locked.</summary>
         private void Track(object unused)
         {
-            TrackingObservationsEventArgs args;
-            bool locked;
             lock (_lock)
             {
                 if (_trackingTimer == null)
@@ -399,25 +397,22 @@ namespace Brimeto.Ssi.Driver.Simulator
                 _step = (_step + 1) % _path.Count;
                 SphericalAngles toTarget = Direction(_path[_step]);
                 PrismTarget prism = _target as PrismTarget;
-                locked = prism != null && prism.WorkingMode == WorkingMode.Tracking && Separation(Pointing(), toTarget) <= LockWidth;
+                bool locked = prism != null && prism.WorkingMode == WorkingMode.Tracking && Separation(Pointing(), toTarget) <= LockWidth;
                 if (locked)
                     Aim(toTarget);
                 if (prism != null)
                     prism.State = locked ? TargetState.Found : TargetState.NotFound;
-                args = new TrackingObservationsEventArgs(new Observation(Reading(Pointing()), locked ? Distance(_path[_step]) : (double?)null), locked);
+                SetTrackingState(locked ? TrackingState.Locked : TrackingState.Lost);
+                NewTrackingObservations?.Invoke(this, new TrackingObservationsEventArgs(new Observation(Reading(Pointing()), locked ? Distance(_path[_step]) : (double?)null), locked));
             }
-            SetTrackingState(locked ? TrackingState.Locked : TrackingState.Lost);
-            NewTrackingObservations?.Invoke(this, args);
         }
 
+        /// <summary>Called under the lock, so the state events keep their order with the observations.</summary>
         private void SetTrackingState(TrackingState state)
         {
-            lock (_lock)
-            {
-                if (_trackingState == state)
-                    return;
-                _trackingState = state;
-            }
+            if (_trackingState == state)
+                return;
+            _trackingState = state;
             TrackingStateChanged?.Invoke(this, new TrackingStateChangedEventArgs(state));
         }
 

@@ -29,7 +29,7 @@ namespace Brimeto.Ssi.Components.Controls.Connection
                 ok, cancel });
         }
 
-        public string ConnectionType { get { return _type.Text; } set { _type.Text = value; } }
+        public string ConnectionType { get { return _type.Text; } }
         public string ConnectionParameters { get { return _parameters.Text; } set { _parameters.Text = value; } }
     }
 }

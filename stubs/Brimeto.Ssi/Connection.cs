@@ -17,11 +17,9 @@ namespace Brimeto.Ssi.Connection
     {
         public ConnectionSettings(string connectionType, string connectionParameters)
         {
-            ConnectionType = connectionType;
             ConnectionParameters = connectionParameters;
         }
 
-        public string ConnectionType { get; }
         public string ConnectionParameters { get; }
     }
 
@@ -29,11 +27,9 @@ namespace Brimeto.Ssi.Connection
     {
         public ConnectionStateChangedEventArgs(ISensor sensor, ConnectionState connectionState)
         {
-            Sensor = sensor;
             ConnectionState = connectionState;
         }
 
-        public ISensor Sensor { get; }
         public ConnectionState ConnectionState { get; }
     }
 }

@@ -8,12 +8,10 @@ using System.Reflection;
 namespace Brimeto.Ssi.DriverManagement
 {
     /// <summary>
-    /// Who the application is; the driver manager keeps it.
+    /// Who the application is.
     /// </summary>
     public interface IIsvDetails
     {
-        string IsvName { get; }
-        string ApplicationId { get; }
     }
 
     public interface IDriverManager
@@ -33,13 +31,11 @@ namespace Brimeto.Ssi.DriverManagement
 
     public class DriverManager : IDriverManager
     {
-        private readonly IIsvDetails _isvDetails;
         private readonly List<Assembly> _assemblies = new List<Assembly>();
         private readonly List<DriverInformation> _drivers = new List<DriverInformation>();
 
         public DriverManager(IIsvDetails isvDetails)
         {
-            _isvDetails = isvDetails;
         }
 
         public IDriverInformation[] RegisterDriverAssembly(Assembly assembly)

@@ -32,7 +32,6 @@ namespace Brimeto.Ssi
 
     public class LicenseException : Exception
     {
-        public LicenseException(string message) : base(message) { }
     }
 
     /// <summary>
