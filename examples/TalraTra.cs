@@ -51,10 +51,11 @@ namespace Examples
                 Console.WriteLine("1 drivers: " + string.Join(", ", ts.PopulateDriverList()));
             if (want(2))
             {
-                Console.WriteLine("2 Connect(\"\"): " + WithDialogs(scene, () => ts.Connect("")));
-                Console.WriteLine("2 Connect, dialog cancelled: " + WithDialogs(null, () => ts.Connect(driver)));
+                Console.WriteLine("2 Connect(\"\"): " + WithDialogs(scene, () => ts.Connect(""), ShowMessageBox));
+                Console.WriteLine("2 Connect, dialog cancelled: " + WithDialogs(null, () => ts.Connect(driver), ShowMessageBox));
+                WaitFor("connect completed");
             }
-            Console.WriteLine("2 Connect: " + WithDialogs(scene, () => ts.Connect(driver)));
+            Console.WriteLine("2 Connect: " + WithDialogs(scene, () => ts.Connect(driver), ShowMessageBox));
             string connected = WaitFor("connect completed");
             if (connected == null || !connected.StartsWith("connect completed: state 2"))
                 return 1;
@@ -117,7 +118,7 @@ namespace Examples
         /// filled under a plain name and then renamed: with MONO_IOMAP=all, Mono maps the backslashes of a file it
         /// writes, but not of a folder it renames or lists.
         /// </summary>
-        static string InstallDriver()
+        public static string InstallDriver()
         {
             const string staging = "talratra-drivers";
             if (Directory.Exists(DriverFolder))
@@ -131,9 +132,9 @@ namespace Examples
 
         /// <summary>
         /// Runs a call that opens dialogs and answers them as a user would: the connection dialog gets the scene file
-        /// and OK (Cancel when scene is null); a message box is read out and closed.
+        /// and OK (Cancel when scene is null); a message box's caption goes to messageBox and the box is closed.
         /// </summary>
-        static T WithDialogs<T>(string scene, Func<T> call)
+        public static T WithDialogs<T>(string scene, Func<T> call, Action<string> messageBox)
         {
             using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
             {
@@ -149,17 +150,19 @@ namespace Examples
                         }
                         else
                         {
-                            Events.Add("message box: " + form.Text);
+                            messageBox(form.Text);
                             form.Close();
                         }
                     }
                 };
                 timer.Start();
-                T result = call();
-                while (Events.Count > 0)
-                    Console.WriteLine("   " + Events.Take());
-                return result;
+                return call();
             }
+        }
+
+        static void ShowMessageBox(string caption)
+        {
+            Console.WriteLine("   message box: " + caption);
         }
 
         /// <summary>Prints the events as they come until one of the kind; null when none came within five seconds.</summary>

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Windows.Forms;
-using Brimeto.Ssi.Components.Controls.Connection;
+using Examples;
 using TalraTra;
 using Xunit;
 
@@ -17,26 +16,12 @@ namespace Embedded.Tests
     /// </summary>
     public class TalraTraTests : IDisposable
     {
-        const string DriverFolder = @"C:\Program Files (x86)\Brimeto\Brimeto Precision SDK\2.5\Sensor Software Interface\Drivers\";
-
         readonly GARSALIABrimetoInterfacer ts = new GARSALIABrimetoInterfacer();
         readonly BlockingCollection<string> events = new BlockingCollection<string>();
         readonly List<string> messageBoxes = new List<string>();
         readonly string scene = Path.GetTempFileName();
-        readonly string driver = Directory.GetFiles(DriverFolder, "Brimeto.Ssi.Driver.Simulator.dll").Single();
-
-        static TalraTraTests()
-        {
-            // PopulateDriverList scans a fixed Windows folder: under Mono a folder of that literal name in the working
-            // folder. It is filled under a plain name, then renamed (MONO_IOMAP=all maps the backslashes of a written file).
-            const string staging = "talratra-drivers";
-            if (Directory.Exists(DriverFolder))
-                Directory.Move(DriverFolder, staging);
-            else
-                Directory.CreateDirectory(staging);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Brimeto.Ssi.Driver.Simulator.dll"), Path.Combine(staging, "Brimeto.Ssi.Driver.Simulator.dll"), true);
-            Directory.Move(staging, DriverFolder);
-        }
+        // The driver goes where PopulateDriverList looks, below the working folder.
+        static readonly string driver = TalraTraExample.InstallDriver();
 
         public TalraTraTests()
         {
@@ -57,31 +42,9 @@ namespace Embedded.Tests
             File.Delete(scene);
         }
 
-        /// <summary>Calls, answering the dialogs it opens: the connection dialog gets the scene and OK (Cancel for null), message boxes are closed.</summary>
         T WithDialogs<T>(string sceneFile, Func<T> call)
         {
-            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        ConnectionSettingsDialog dialog = form as ConnectionSettingsDialog;
-                        if (dialog != null)
-                        {
-                            dialog.ConnectionParameters = sceneFile;
-                            dialog.DialogResult = sceneFile != null ? DialogResult.OK : DialogResult.Cancel;
-                        }
-                        else
-                        {
-                            messageBoxes.Add(form.Text);
-                            form.Close();
-                        }
-                    }
-                };
-                timer.Start();
-                return call();
-            }
+            return TalraTraExample.WithDialogs(sceneFile, call, messageBoxes.Add);
         }
 
         /// <summary>The next event of a kind, skipping others.</summary>
