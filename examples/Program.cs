@@ -24,6 +24,8 @@ namespace Examples
                     return PelveTraExample.Run(rest);
                 case "surveyor":
                     return Surveyor.Run(rest);
+                case "talratra":
+                    return TalraTraExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;
