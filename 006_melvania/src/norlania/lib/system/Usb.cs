@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using SP_DEVICE_INTERFACE_DETAIL_DATA = melvania.sc.HWCore.SetupApi.SP_DEVICE_INTERFACE_DETAIL_DATA;
 
 
 namespace norlania.lib.system

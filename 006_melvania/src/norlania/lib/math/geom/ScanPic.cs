@@ -13,14 +13,9 @@ using melvania.core;
 namespace norlania.lib.math.geom {
 	using VectorArray = List<VD>;
 
-	using Point   = Vector2;
-	using PointF  = Vector2;
-  using PointS = Vector2S;
-	using Vector3 = zendenix.geometry.Vector3;
 	public delegate void EVProcPreviewEnd(Object ob, EVProcPreviewEndArgs args);
 	/// <summary>
-	/// Point and PointF both alias Vector2 in this file, so overloads differing only by those names
-	/// would collide.
+	/// Renders the values from aMin to aMax as colours from cMin to cMax.
 	/// </summary>
 	public interface IImageConverter {
 		System.Drawing.Bitmap Get(Int32 aMin, Int32 aMax, System.Drawing.Color cMin, System.Drawing.Color cMax);
