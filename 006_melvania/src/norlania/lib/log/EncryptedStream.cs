@@ -79,6 +79,8 @@ namespace norlania.lib.log
 		public override void Close()
 		{
 			Flush();
+			if (m_fw != null)
+				m_fw.Close();
 			base.Close();
 		}
 
