@@ -7,8 +7,6 @@ using System.Timers;
 
 namespace Obratec.License
 {
-	public delegate void LicensesChangedEventHandler(object sender, EventArgs e);
-	
 	/// <summary>
 	/// Polls the connected keys and queues license additions and removals for whoever reads
 	/// Changes.

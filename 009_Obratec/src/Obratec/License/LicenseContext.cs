@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Activation;
 using System.Runtime.Remoting.Contexts;
@@ -78,28 +79,6 @@ namespace Obratec.License
         #endregion 
 	}
 
-	public interface ILicenseHandler
-	{
-		event LicensesChangedEventHandler Changed;
-		string Name
-		{
-			get;
-		}
-		System.Collections.ArrayList Available 
-		{
-			get;
-			set; 
-		}
-		System.Collections.ArrayList Changes
-		{
-			get;
-		}
-		string[] SourceAddresses
-		{
-			get;
-		}
-	}
-
 	public class LicenseManager : Obratec.Resources.ResourceManager
 	{
         #region Private Fields
@@ -110,6 +89,27 @@ namespace Obratec.License
 		private ArrayList LeasedResources;
 		private Hashtable Keys;
 		private Hashtable LicenseName;
+        #endregion 
+        #region "Constructor"
+		/// <summary>
+		/// Takes the licence resources from the handlers; licenseNames maps a licence id (short)
+		/// to the name its resources carry, the short type name of the licensed class.
+		/// </summary>
+		public LicenseManager(Hashtable licenseNames, params ILicenseHandler[] handlers) : base(typeof(LicenseResource))
+		{
+			vtkLog = new Log(MethodInfo.GetCurrentMethod().DeclaringType.ToString());
+			Handlers = new ArrayList();
+			LeasedResources = new ArrayList();
+			Keys = new Hashtable();
+			LicenseName = licenseNames;
+			foreach(ILicenseHandler handler in handlers)
+			{
+				Handlers.Add(handler);
+				handler.Changed += new LicensesChangedEventHandler(OnLicensesChanged);
+				// Changes queued by the handler's first scan, before this subscription.
+				OnLicensesChanged(handler, EventArgs.Empty);
+			}
+		}
         #endregion 
         #region "Methods"
 		/// <summary>

@@ -212,9 +212,9 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.DynamicGridItem
                                         //Check the number of parameters for it to be the correct one.  
                                         // (Overloaded functions not supported.  No need really...)
                                         ParameterInfo[] piArray = methodInfoInner.GetParameters();
-                                        // A method with no parameters only matches when the
-                                        // attribute was given no parameters at all.
-                                        if ((piArray == null || piArray.Length == 0) && parameters == null ||
+                                        // A method with no parameters matches when the attribute
+                                        // was given no parameters (null or an empty array).
+                                        if ((piArray == null || piArray.Length == 0) && (parameters == null || parameters.Length == 0) ||
                                             (piArray != null && piArray.Length > 0 && parameters != null &&
                                             piArray.Length == parameters.Length))
                                         {

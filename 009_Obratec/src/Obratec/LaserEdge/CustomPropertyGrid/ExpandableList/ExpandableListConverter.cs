@@ -187,7 +187,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.ExpandableList
                                             //Check the number of parameters for it to be the correct one.  
                                             // (Overloaded functions not supported.  No need really...) 
                                             ParameterInfo[] piArray = methodInfoInner.GetParameters();
-                                            if ((piArray == null || piArray.Length == 0) && parameters == null ||
+                                            if ((piArray == null || piArray.Length == 0) && (parameters == null || parameters.Length == 0) ||
                                                 (piArray != null && piArray.Length > 0 && parameters != null &&
                                                 piArray.Length == parameters.Length))
                                             {

@@ -14,8 +14,8 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.GridItemAttributes
         public ReadOnlyFunctionTestAttribute(string functionName, params object[] parameters)
         {
             this.functionToCall = functionName;
-            // With no extra arguments this holds an empty array rather than null, so only a
-            // parameterless method with that array would match.
+            // With no extra arguments this holds an empty array rather than null; the converters
+            // match it to a parameterless method.
             this.functionParameters = parameters;
         }
 
