@@ -100,7 +100,6 @@ namespace Obratec.License
 			vtkLog = new Log(MethodInfo.GetCurrentMethod().DeclaringType.ToString());
 			Handlers = new ArrayList();
 			LeasedResources = new ArrayList();
-			Keys = new Hashtable();
 			LicenseName = licenseNames;
 			foreach(ILicenseHandler handler in handlers)
 			{
