@@ -217,7 +217,7 @@ namespace Examples
         public double Speed;
         public ScanMode Mode;
         public ArrayList Tags = new ArrayList();
-        public Point Origin = new Point();
+        public ScanPoint Origin = new ScanPoint();
         private Hashtable elements = new Hashtable();
 
         public ScanJob()
@@ -254,13 +254,13 @@ namespace Examples
     /// <summary>
     /// A point kept as a nested element of its owner.
     /// </summary>
-    public class Point : IPersistentElements, IXmlSerializable
+    public class ScanPoint : IPersistentElements, IXmlSerializable
     {
         public double X;
         public double Y;
         private Hashtable elements = new Hashtable();
 
-        public Point()
+        public ScanPoint()
         {
             elements.Add("X", new PersistentElement(this, "X", "X"));
             elements.Add("Y", new PersistentElement(this, "Y", "Y"));
@@ -285,12 +285,12 @@ namespace Examples
         public void ReadXml(XmlReader reader)
         {
             object self = this;
-            new XmlRepository().CommonReadXml(reader, "Point", ref self, null);
+            new XmlRepository().CommonReadXml(reader, "ScanPoint", ref self, null);
         }
 
         public void WriteXml(XmlWriter writer)
         {
-            new XmlRepository().CommonWriteXml(writer, "Point", this);
+            new XmlRepository().CommonWriteXml(writer, "ScanPoint", this);
         }
 
         public override string ToString()
