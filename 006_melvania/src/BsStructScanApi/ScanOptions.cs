@@ -17,6 +17,11 @@ namespace BsStructScanApi
     /// </summary>
     CALIBR_ALL = 7,
     PAN_RETURN2ORIG = 8,
-    CREATE_2D_IMAGE = 16
+    CREATE_2D_IMAGE = 16,
+    /// <summary>
+    /// The scan is processed for the region it covered, the processing window following it
+    /// (the test host's SyncDown).
+    /// </summary>
+    SynchDown = 32
   }
 }
