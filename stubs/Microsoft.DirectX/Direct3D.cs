@@ -38,7 +38,7 @@ namespace Microsoft.DirectX.Direct3D
 
         internal void Record(string call)
         {
-            Drawn.Add(call + " in " + Material.Diffuse.Name);
+            Drawn.Add(call + " in " + (Material.Diffuse.IsEmpty ? "an empty material" : Material.Diffuse.Name));
         }
     }
 
@@ -128,14 +128,20 @@ namespace Microsoft.DirectX.Direct3D
 
     public static class Geometry
     {
-        /// <summary>The centre is the mean of the positions, the radius the distance to the farthest one.</summary>
+        /// <summary>The centre is the middle of the box around the positions, the radius the distance to the farthest one.</summary>
         public static float ComputeBoundingSphere(Array points, VertexFormats vertexFormat, out Vector3 center)
         {
             center = new Vector3();
+            if (points.Length == 0)
+                return 0;
+            Vector3 low = Position(points.GetValue(0)), high = low;
             foreach (object point in points)
-                center += Position(point);
-            if (points.Length > 0)
-                center.Multiply(1.0f / points.Length);
+            {
+                Vector3 p = Position(point);
+                low = new Vector3(Math.Min(low.X, p.X), Math.Min(low.Y, p.Y), Math.Min(low.Z, p.Z));
+                high = new Vector3(Math.Max(high.X, p.X), Math.Max(high.Y, p.Y), Math.Max(high.Z, p.Z));
+            }
+            center = (low + high) * 0.5f;
             float radius = 0;
             foreach (object point in points)
                 radius = Math.Max(radius, (Position(point) - center).Length());
