@@ -51,7 +51,7 @@ namespace Examples
             return 0;
         }
 
-        static void Job(string name, Action job)
+        internal static void Job(string name, Action job)
         {
             Console.WriteLine("job " + name + ":");
             try

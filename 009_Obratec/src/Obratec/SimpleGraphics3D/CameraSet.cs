@@ -251,6 +251,19 @@ namespace Obratec.SimpleGraphics3D
 				RaiseChangedEvent("Cameras", EventArgs.Empty);
 			}
 		}
+		/// <summary>
+		/// Perspective or orthogonal presets; changing it rebuilds every preset like RightHand.
+		/// </summary>
+		public bool Perspective
+		{
+			get { return _perspectiveCamera; }
+			set
+			{
+				_perspectiveCamera = value;
+				SetupSystem();
+				RaiseChangedEvent("Cameras", EventArgs.Empty);
+			}
+		}
         /// <summary>
         /// TargetPoint is the target point for all camera data
         /// along with its Axes and orientation

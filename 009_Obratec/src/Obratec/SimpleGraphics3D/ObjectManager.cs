@@ -217,6 +217,7 @@ namespace Obratec.SimpleGraphics3D
 			if( _viewObjects.Count == 0)
 				return false;
 
+			bool merged = false;
 			foreach( ViewableObject vObj in _viewObjects )
 			{
 				// Each object's sphere comes from GetBoundingSphere, which can be in model space
@@ -227,8 +228,8 @@ namespace Obratec.SimpleGraphics3D
 					float tempRadius = vObj.GetBoundingSphere(_device, out tempCenter, false );
 					Vector3 centerDelta = center - tempCenter;
 
-					// The new sphere already contains the current one, so it replaces it.
-					if( (centerDelta.Length() + radius) <= tempRadius )
+					// The first sphere, or one that already contains the current one, replaces it.
+					if( !merged || (centerDelta.Length() + radius) <= tempRadius )
 					{
 						center = tempCenter;
 						radius = tempRadius;
@@ -236,9 +237,7 @@ namespace Obratec.SimpleGraphics3D
 					else if( (centerDelta.Length() + tempRadius) > radius )
 					{
 						// Example: current (0,0,0) r1 and new (4,0,0) r1 give newRadius 3 and
-						// radPer 0.75, so the centre moves to (3,0,0). The first merge's zero
-						// radius plus this example's own three must coincide: centre (0,0,0), r 0
-						// and new (4,0,0) r1 give radius 2.5 at (1.5,0,0).
+						// radPer 0.5, so the centre moves to (2,0,0).
 						float  newRadius = (centerDelta.Length() + radius + tempRadius)/2;
 						float  radPer = ( centerDelta.Length()+tempRadius-radius)/(2*centerDelta.Length());
 						centerDelta.X = centerDelta.X * radPer;
@@ -247,6 +246,7 @@ namespace Obratec.SimpleGraphics3D
 						center -= centerDelta;
 						radius = newRadius;                            
 					}
+					merged = true;
 				}
 			}
 			return true;

@@ -5,6 +5,7 @@ using Obratec.Coordinates;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using Obratec.DataBinding;
+using Matrix = Microsoft.DirectX.Matrix;
 
 namespace Obratec.SimpleGraphics3D
 {
