@@ -1,12 +1,13 @@
-// Stand-in for Direct3D's flexible vertex format flags: which parts a vertex holds.
+// Stand-in for Managed DirectX's Direct3D vertex format flags: the values 006's mesh vertex layout and 009's meshes name.
+using System;
+
 namespace Microsoft.DirectX.Direct3D
 {
-    [System.Flags]
-    public enum VertexFormats
-    {
-        None = 0,
-        Position = 0x2,
-        Normal = 0x10,
-        Diffuse = 0x40
-    }
+	[Flags]
+	public enum VertexFormats
+	{
+		Position = 0x002,
+		Normal = 0x010,
+		Diffuse = 0x040
+	}
 }
