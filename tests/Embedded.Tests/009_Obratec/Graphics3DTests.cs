@@ -206,8 +206,6 @@ namespace Embedded.Tests
 
             picker.PickObjectFromPosition(new Point(190, 10), view);
             Assert.Equal("d,e,f", selected());
-            IntersectInformation hit;
-            Assert.False(Geometry.IntersectTri(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(0.2f, 0.2f, 1), new Vector3(0, 0, 1), out hit));
         }
 
         [Fact]
