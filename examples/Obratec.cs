@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Examples
 {
@@ -9,6 +10,7 @@ namespace Examples
     {
         public static int Run(string[] args)
         {
+            string[] rest = args.Skip(1).ToArray();
             switch (args.Length > 0 ? args[0].ToLowerInvariant() : "")
             {
                 case "licence":
@@ -17,8 +19,10 @@ namespace Examples
                     return ObratecLibraryExample.Repository(args[1]);
                 case "propertygrid":
                     return ObratecLibraryExample.PropertyGrid();
+                case "graphics3d":
+                    return ObratecGraphics3DExample.Run(rest);
                 default:
-                    Console.Error.WriteLine("usage: Examples obratec licence | repository <file> | propertygrid");
+                    Console.Error.WriteLine("usage: Examples obratec licence | repository <file> | propertygrid | graphics3d <scene-file>");
                     return 2;
             }
         }

@@ -1,0 +1,13 @@
+// Stand-in for Managed DirectX's Direct3D vertex format flags: the values 006's mesh vertex layout and 009's meshes name.
+using System;
+
+namespace Microsoft.DirectX.Direct3D
+{
+	[Flags]
+	public enum VertexFormats
+	{
+		Position = 0x002,
+		Normal = 0x010,
+		Diffuse = 0x040
+	}
+}
