@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Drawing;
 using System.Drawing.Imaging;
+using norlania.lib.math;
 
 namespace pts2pld
 {

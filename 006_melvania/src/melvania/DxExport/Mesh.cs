@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Drawing;
+using Microsoft.DirectX.Direct3D;
 
 using norlania.lib.math.geom;
 using melvania.GB.Ray;

@@ -24,7 +24,7 @@ namespace melvania.DxExport {
 		static string m_spld=".pld";
 		static string m_sptx=".ptx";
 		static string m_sbtx=".btx";
-		static string m_sbtxv2=".btxV2";
+		static string m_sbtxv2=".btxv2";
 		static string m_spif=".piff";
 		static string m_sxyzrgb=".xya";
 		static string m_sgpd=".gpd";
@@ -305,7 +305,7 @@ namespace melvania.DxExport {
 			// PTB to PTB needs no conversion, so the file is copied over any existing output.
 			if(inF==PtsExportFormat.PTB && oF==PtsExportFormat.PTB) { File.Copy(sPTB,sExp,true); return true; }
 			IVertexEnumerator ive=null;
-			ive=Ver3AEnum.CreateInstance(sPTB,oF,null,1);
+			ive=Ver3AEnum.CreateInstance(sPTB,inF,null,1);
 			if(ive==null) { pg.Log.WriteLine("Input file reader not implemented: "+sPTB); return false; }
 			return Export(ive,sExp,_maxA,null,scale);
 		}

@@ -64,6 +64,51 @@ namespace melvania.DxExport
             }
         }
 
+        /// <summary>
+        /// Reads up to nn valid points into buf, going on from where the last call stopped; returns
+        /// how many it read, fewer than nn at the end of the grid. A point's intensity is the mean of
+        /// its m_color image bytes scaled to 0..20000 (10000 without image data), in the upper 16
+        /// bits of A.
+        /// </summary>
+        public unsafe int ReadBuf(FPointA[] buf, int nn)
+        {
+            int total = m_ncoil * m_npt;
+            int n = 0;
+            while (n < nn && m_curpt < total)
+            {
+                if (m_ptr == m_lbuf)
+                {
+                    m_lbuf = Math.Min(total - m_curpt, m_bufpts);
+                    m_br.Seek(m_offData + (long)m_curpt * 12, SeekOrigin.Begin);
+                    m_br.Read(m_buf, 0, m_lbuf * 12);
+                    if (m_color > 0)
+                    {
+                        m_br.Seek(m_offColor + (long)m_curpt * m_color, SeekOrigin.Begin);
+                        m_br.Read(m_colbuf, 0, m_lbuf * m_color);
+                    }
+                    m_ptr = 0;
+                }
+                fixed (byte* pb = m_buf)
+                {
+                    float* pf = (float*)pb + 3 * m_ptr;
+                    if (pf[2] != m_IllValue)
+                    {
+                        int a = 10000;
+                        if (m_color > 0)
+                        {
+                            int s = 0;
+                            for (int k = 0; k < m_color; k++) s += m_colbuf[m_ptr * m_color + k];
+                            a = s * 20000 / (255 * m_color);
+                        }
+                        buf[n++] = new FPointA(pf[0] * m_scale, pf[1] * m_scale, pf[2] * m_scale, a << 16);
+                    }
+                }
+                m_ptr++;
+                m_curpt++;
+            }
+            return n;
+        }
+
         public void Close()
         {
             m_br.Close();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using norlania.lib.math;
 using norlania.lib.math.geom;
 using melvania.lib.Gen;
 using Brimeto.BWPointFile;
@@ -219,8 +220,10 @@ namespace melvania.DxExport {
 
 		public void CloseSect() {
 			// Only the six-byte count field is rewritten. The StreamWriter was flushed before the
-			// header, so the base stream position matches the recorded offset.
+			// header, so the base stream position matches the recorded offset; it is flushed again
+			// so that no buffered line lands after the rewrite.
 			if(m_nc != m_ncoil) {				
+				m_sw.Flush();
 				string ss = (m_nc + "      ").Substring(0, 6);
 				byte [] b = new byte[6];
 				for(int i=0; i<6;i++)

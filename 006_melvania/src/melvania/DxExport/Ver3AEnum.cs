@@ -328,6 +328,7 @@ namespace melvania.DxExport
                     return;
 
                 case ".btx":
+                case ".btxv2":
                     InitFromBTX(fn);
                     return;
                 case ".piff":
