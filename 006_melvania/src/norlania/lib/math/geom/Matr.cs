@@ -14,9 +14,10 @@ namespace norlania.lib.math.geom
 		/// <summary>The identity.</summary>
 		public Matr() { for (int i = 0; i < 4; i++) m[i, i] = 1; }
 
-		/// <summary>From a 4x4 array (a 3x4 or 3x3 one leaves the rest as in the identity).</summary>
+		/// <summary>From a 4x4 array (a 3x4 or 3x3 one leaves the rest as in the identity; null gives the identity, as PtbExporter.Export hands it).</summary>
 		public Matr(double[,] a) : this()
 		{
+			if (a == null) return;
 			for (int i = 0; i < a.GetLength(0); i++)
 				for (int j = 0; j < a.GetLength(1); j++)
 					m[i, j] = a[i, j];
