@@ -75,12 +75,13 @@ namespace norlania.lib.math
 		}
 
 		/// <summary>
-		/// Amplitude (in 1/65536 units) of a packed value as PointsFragI writes it
-		/// (FPack15bit(a) + 0x400): 2^(p/1024 + 15), linear between powers of two.
+		/// The inverse of FPack15bitX: 2^(p/1024), linear between powers of two. PTB version 4 holds
+		/// FPack15bitX of the intensity in its upper 16 bits, which pts2pld.PointsFrag turns into the
+		/// code PointsFragI writes (+ 0x400).
 		/// </summary>
 		public static double FUnpack15bit(int p)
 		{
-			return (1024 + (p & 0x3FF)) * Math.Pow(2, (p >> 10) + 5);
+			return (1024 + (p & 0x3FF)) * Math.Pow(2, (p >> 10) - 10);
 		}
 	}
 

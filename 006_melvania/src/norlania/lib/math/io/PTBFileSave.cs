@@ -53,7 +53,7 @@ namespace norlania.lib.math.io
 				Write24(MyMath.Round(x / m_unit));
 				Write24(MyMath.Round(y / m_unit));
 				Write24(MyMath.Round(z / m_unit));
-				Write24(m_ver == 3 ? a : a < 65536 ? 0 : MyMath.FPack15bitX(a / 65536.0) + 0x400);
+				Write24(m_ver == 3 ? a : a < 1 ? 0 : MyMath.FPack15bitX(a));
 			}
 			m_count++;
 		}
