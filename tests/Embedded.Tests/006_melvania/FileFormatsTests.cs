@@ -21,17 +21,26 @@ namespace Embedded.Tests
             return path;
         }
 
-        // The points a reader of the code's own gives for a file, as x y z.
+        // The points a reader of the code's own gives for a file, as x y z; Attr holds their attributes (intensity, or colour 0xRRGGBB).
         static float[][] Read(string file)
+        {
+            int[] attr;
+            return Read(file, out attr);
+        }
+
+        static float[][] Read(string file, out int[] attr)
         {
             IVertexEnumerator ive = Ver3AEnum.CreateInstance(file, PtbExporter.FormatFromFileName(file), null, 1);
             var pts = new System.Collections.Generic.List<float[]>();
+            var a = new System.Collections.Generic.List<int>();
             ive.Reset();
             while (ive.MoveNext())
             {
-                FPoint p = ive.Current is FPointA ? ((FPointA)ive.Current).Point : (FPoint)ive.Current;
+                FPointA p = ive.Current is FPointA ? (FPointA)ive.Current : new FPointA { Point = (FPoint)ive.Current };
                 pts.Add(new[] { p.X, p.Y, p.Z });
+                a.Add(p.HasRGB ? p.RGB : p.A >> 16);
             }
+            attr = a.ToArray();
             return pts.ToArray();
         }
 
@@ -81,6 +90,15 @@ namespace Embedded.Tests
             Assert.Equal(expected, Read(WriteText(".mns", "1", "1\t2\t3\t40")).Single());
             Assert.Equal(expected, Read(WriteText(".vx", "# a", "# b", "1 2 3 0.5 0.5 0.5")).Single());
             Assert.Equal(expected, Read(WriteText(".dxf", "0", "POINT", "8", "1", "10", "1", "20", "2", "30", "3", "0", "EOF")).Single());
+        }
+
+        [Fact]
+        public void ColoursSurviveAColourPtb()
+        {
+            string ptb = Temp(".ptb"), xya = Temp(".xya");
+            Assert.True(PtbExporter.Export(WriteText(".xya", "100 200 300 10 20 30", "400 500 600 200 100 0"), ptb));
+            Assert.True(PtbExporter.Export(ptb, xya));
+            Assert.Equal(new[] { "100.000000 200.000000 300.000000 10 20 30", "400.000000 500.000000 600.000000 200 100 0" }, File.ReadAllLines(xya));
         }
 
         [Fact]
@@ -155,9 +173,12 @@ namespace Embedded.Tests
             string ptb = Temp(".ptb"), pld = Temp(".pld");
             Assert.True(PtbExporter.Export(WriteText(".pts", lines), ptb));
             new pts2pld.PointsFrag(ptb, 12, 0).ConvertAndSave(pld, 2, 1e6);
-            var back = Read(pld).Select(p => string.Join(" ", p)).OrderBy(s => s);
+            int[] intensity;
+            var back = Read(pld, out intensity).Select(p => string.Join(" ", p)).OrderBy(s => s);
             var sent = lines.Skip(1).Select(l => l.Substring(0, l.Length - 2)).OrderBy(s => s);
             Assert.Equal(sent, back);
+            // Intensity 0 of the pts file is 10240; 12 amplitude bits keep it within 1%.
+            Assert.All(intensity, a => Assert.InRange(a, 10140, 10340));
         }
     }
 }

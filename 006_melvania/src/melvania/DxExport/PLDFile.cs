@@ -8,7 +8,8 @@ namespace melvania.DxExport
 	/// <summary>
 	/// Reads a PLD file as pts2pld.PLDFileSave writes it: every level of every area, in output
 	/// units times the file's unit. With 15 amplitude bits the points carry 5-bit R, G, B;
-	/// otherwise the amplitude code is the 15-bit packed intensity plus 0x400.
+	/// otherwise the amplitude code is MyMath.FPack15bitX of the intensity (in the upper 16 bits) plus
+	/// 0x400, as pts2pld.PointsFragI packs it.
 	/// </summary>
 	public class PLDFile : FPointAFEnumerator, IVertexEnumerator
 	{

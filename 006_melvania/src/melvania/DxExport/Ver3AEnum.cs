@@ -714,6 +714,9 @@ namespace melvania.DxExport
                             case 2:
                                 ei = (int)(norlania.lib.math.MyMath.FUnpack15bit(ei) / 2);
                                 break;
+                            case 3: // RGB 24bit: marked as a colour, as the BTX reader marks it
+                                ei |= Int32.MinValue;
+                                break;
                             case 4: // RGB 15bit
                                 ei = (int)norlania.lib.math.MyMath.FUnpack15bit(ei);
                                 break;
