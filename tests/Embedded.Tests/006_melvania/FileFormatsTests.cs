@@ -109,6 +109,7 @@ namespace Embedded.Tests
             Assert.Equal(PtsExportFormat.BTXV2, PtbExporter.FormatFromFileName("scan.btxV2"));
             Assert.Equal(PtsExportFormat.UNKNOWN, PtbExporter.FormatFromFileName("scan.foo"));
             Assert.False(PtbExporter.Export(WriteText(".pts", "1", "1 2 3 0"), Temp(".foo")));
+            Assert.False(PtbExporter.Export(Temp(".pts"), Temp(".xyz")));
         }
 
         [Fact]
