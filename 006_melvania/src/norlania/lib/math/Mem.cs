@@ -18,6 +18,8 @@ namespace norlania.lib.math
 
 		/// <summary>Value of cell (x, y) as a double; only the numeric arrays have one.</summary>
 		public virtual double GetDouble(int x, int y) { throw new NotSupportedException(GetType().Name + " holds no numbers"); }
+		/// <summary>Value of cell (x, y) as an int (MEDTParams reads layers so).</summary>
+		public int GetInt(int x, int y) { return (int)GetDouble(x, y); }
 	}
 
 	public class MemI : Mem
