@@ -391,7 +391,7 @@ namespace melvania.lib.Layers {
 			System.IO.Stream		st = Gen.GRes.Inst( typeof( LayerItemTst)).ResourceStream( "PrefDflt.xml");
 			xd.Load( st);
 			melvania.lib.RSParm.VParams	vp = new melvania.lib.RSParm.VParams();
-			vp.FromXml( xd.DocumentElement);
+			vp.FromXml( xd.DocumentElement, true);
 
 			using( Form f = new Form()) {
                 ucLayers ul = new ucLayers();

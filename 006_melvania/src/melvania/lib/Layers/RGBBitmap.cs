@@ -6,27 +6,27 @@ namespace melvania.lib.Layers {
 /// <summary>
 /// Wraps a Bitmap for IRGB. Images returned to callers are new Bitmaps owned by the caller.
 /// </summary>
-public class RGBBitmap: Interfaces.IRGB {
+public class RGBBitmap: IRGB {
   Bitmap m_bmp;
-  int Interfaces.IRGB.NX {
+  int IRGB.NX {
     get { return m_bmp.Width; }}
-  int Interfaces.IRGB.NY {
+  int IRGB.NY {
     get { return m_bmp.Height; }}
 
   public RGBBitmap (Bitmap bmp) {
     m_bmp = bmp;
     }
-  Bitmap  Interfaces.IRGB.GetImage() {
+  Bitmap  IRGB.GetImage() {
     return new Bitmap (m_bmp);
     }
-  Color Interfaces.IRGB.GetColor (int x, int y) {
+  Color IRGB.GetColor (int x, int y) {
     return m_bmp.GetPixel (x, y);
     }
   /// <summary>
   /// rec_dst is in zoomed (destination) pixels. Its source area is rec_dst divided by zoom; for
   /// example, X=100 with zoom 2.5 gives source X=40.
   /// </summary>
-  Bitmap Interfaces.IRGB.GetImage (Rectangle rec_dst, double zoom) {
+  Bitmap IRGB.GetImage (Rectangle rec_dst, double zoom) {
     try {
       Bitmap res;
       int iz = (int) Math.Floor (zoom);  //times

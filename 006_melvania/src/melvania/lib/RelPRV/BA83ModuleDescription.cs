@@ -1,7 +1,6 @@
 using System;
 
 using melvania.lib.Gen;
-using melvania.lib.Gen.LogWin;
 
 using melvania.lib.Interfaces;
 using melvania.lib.RelPRVClasses;

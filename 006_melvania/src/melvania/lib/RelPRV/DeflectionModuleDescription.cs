@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Collections;
 
 using melvania.lib.Gen;
-using melvania.lib.Gen.LogWin;
 using melvania.lib.RelPRVClasses;
 using melvania.lib.Interfaces;
 

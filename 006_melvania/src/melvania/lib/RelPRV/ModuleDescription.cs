@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 
 using melvania.lib.Gen;
-using melvania.lib.Gen.LogWin;
 using melvania.lib.RelPRVClasses;
 using melvania.lib.Interfaces;
 

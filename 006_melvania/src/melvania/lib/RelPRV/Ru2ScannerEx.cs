@@ -1,5 +1,4 @@
 using melvania.lib.Gen;
-using melvania.lib.Gen.LogWin;
 using melvania.lib.Interfaces;
 using melvania.lib.RelPRVClasses;
 using Surphaser;

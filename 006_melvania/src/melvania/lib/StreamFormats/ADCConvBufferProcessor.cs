@@ -110,7 +110,7 @@ namespace melvania.lib.StreamFormats
     /// process and dispose
     protected void AddRecord(BYRecord _rec)
     {
-      short src = _rec.SourceID;
+      short src = (short)_rec.SourceID;
       ConvLayer cl = m_Layers[_rec.TimeMark] as ConvLayer;
       bool complete = false;
       if (cl == null)

@@ -277,6 +277,7 @@ namespace melvania.lib.StreamFormats
                 {
                     if (MaxCount == 0 || AggregateRecordsProcessor.TimeLess(rec.TimeMark, TimeFirst))
                         TimeFirst = rec.TimeMark;
+                    MaxCount = Math.Max(MaxCount, q.Count);
                     if (q.Count >= cAlignmentDepth)
                         ProcessLayer();
                 }

@@ -137,6 +137,17 @@ namespace melvania.lib.StreamFormats
         ErrorSequenceBreaks = 9,
         ErrorZeroTimeMarker = 10,
         MaxCounters = 11,
+        // The names RecordV2Extractor counts under.
+        Records = TotalRecords,
+        WordsInRecords = TotalRecordsSize,
+        WordsExamined = TotalDataProcessed,
+        BBCount = InterRecordFillers,
+        RunthroughFromStart = PreSequenceFillers,
+        UnitializedRecord = ErrorPayLoadSign,
+        BadHeader = ErrorHeaderLength,
+        GapInRecordNumbers = ErrorSequenceBreaks,
+        ZeroTimeMarks = ErrorZeroTimeMarker,
+        __Number = MaxCounters,
     }
 
     public enum RecordV2Type

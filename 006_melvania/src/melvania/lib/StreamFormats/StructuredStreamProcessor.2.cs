@@ -3,21 +3,6 @@ using System;
 namespace melvania.lib.StreamFormats
 {
   /// <summary>
-  /// Basic Stream format implementation
-  /// </summary>
-  [Serializable]
-  public class StreamFormatDescriptorV1 : StreamFormatDescriptor
-  {
-    /// <summary>
-    /// Constructor
-    /// </summary>
-    /// <param name="_type">Stream type</param>
-    public StreamFormatDescriptorV1(StreamType _type)
-      : base(_type)
-    { }
-  }
-
-  /// <summary>
   /// Basic Processed Data Stream format implementation
   /// </summary>
   [Serializable]
