@@ -21,7 +21,7 @@ namespace HardwareTests
             : base("RECORDANALISYS", _chain)
         {
             m_StreamProcessor = _ex;
-            m_OutPin = m_OutPins["OUT"] as BaseOutputPin;
+            m_OutPin = OutPins["OUT"] as BaseOutputPin;
         }
 
         /// <summary>

@@ -923,7 +923,10 @@ namespace melvania.sc
             /// <summary>
             /// Спектрально-чистый синтезатор Si4133
             /// </summary>
-            Si4133 = 0
+            Si4133 = 0,
+            // Si4133 is the Silicon Labs part; its frequency plan is low/high/high.
+            BaSiLabs = Si4133,
+            FSYN_LO_HI_HI = Si4133
         } ;
         public enum FreqDriverType : int
         {
@@ -1686,7 +1689,12 @@ namespace melvania.sc
             R_CalibMFC5_S_1 = R_CalibMFC5_1 + 0x002,
             R_CalibMFC5_S_2 = R_CalibMFC5_2 + 0x002,
             //Несущёствующая запись с лишним определением формата. Нужна только чтения из файлов.
-            R_FormatDescriptor= 0x7D0
+            R_FormatDescriptor= 0x7D0,
+
+            //3-D recording; types from FileOut32BY71Enc16C on are compressed
+            ST_3D = 0x834,
+            FileOut32BY71Enc16C = 0x898,
+            ST_3DC = FileOut32BY71Enc16C + R_Work
         } ;
 
         /// <summary>

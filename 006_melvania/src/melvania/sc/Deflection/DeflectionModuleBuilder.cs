@@ -3,7 +3,6 @@ using melvania.lib.HWEnv;
 using melvania.lib.Interfaces;
 using melvania.sc.HWCore;
 using melvania.sc.InitModules;
-using melvania.sc.ModCmd;
 using melvania.sc.ScanLib;
 
 namespace melvania.sc.Deflection

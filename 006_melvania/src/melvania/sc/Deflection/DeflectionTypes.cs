@@ -122,6 +122,7 @@ namespace melvania.sc.Deflection
     /// </summary>
     public enum TmlParam
     {
+        NONE = 0,
         KPP = 606,
         SFTKPP = 607,
         KIP = 608,

@@ -1,5 +1,4 @@
 using melvania.sc.HWCore;
-using melvania.sc.Track;
 
 namespace melvania.sc.Deflection
 {

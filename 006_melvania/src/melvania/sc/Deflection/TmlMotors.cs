@@ -6,11 +6,9 @@ using melvania.sc.HWCore;
 using melvania.sc.InitModules;
 using melvania.lib.Interfaces;
 using melvania.lib.RelPRV;
-using melvania.sc.Export;
 
 using System.Xml.Serialization;
 using System.Collections;
-using melvania.sc.MultipleUsers;
 
 using melvania.lib;
 using melvania.lib.Gen;

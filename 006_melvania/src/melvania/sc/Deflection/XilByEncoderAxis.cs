@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using melvania.sc.HWCore;
-using melvania.sc.SEDSIM;
 using melvania.lib;
 using melvania.lib.HWEnv;
 

@@ -1,8 +1,6 @@
 using System;
 
 using melvania.sc.ScanLib;
-using melvania.sc.ScanLib.MCBspCommsInterface;
-using melvania.sc.EMBIO;
 using melvania.lib.HWEnv;
 
 

@@ -1,6 +1,5 @@
 using System;
 using melvania.lib.HWEnv;
-using melvania.sc.SCCore;
 
 namespace melvania.sc.HWCore
 {

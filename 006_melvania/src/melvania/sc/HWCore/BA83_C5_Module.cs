@@ -1,4 +1,3 @@
-using melvania.sc.HWConts;
 using System.Windows.Forms;
 using melvania.lib.HWEnv;
 using melvania.lib.HWEnv.HWTrace;

@@ -1,7 +1,6 @@
 #undef SIMULATE_BCM
 
 using melvania.lib.gui;
-using melvania.sc.HWConts;
 using System.ServiceModel;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -21,8 +20,8 @@ namespace melvania.sc.HWCore
     public class BA87_CX_CommonRegisters : BA_CX_CommonRegisters
     {
         public const int maxAdcChan = 4;
-        public DCM_PHASE dcm_adc;
-        public DCM_PHASE dcm_bseq;
+        public DCMCSR dcm_adc;
+        public DCMCSR dcm_bseq;
         public SERCSR[] sercsr;
         public PTRNCHK[] ptrnchk;
         public DNAREG dnareg;
@@ -31,8 +30,8 @@ namespace melvania.sc.HWCore
         public BA87_CX_CommonRegisters(LVDSModule _parent, string _name) : base(_parent, _name)
         {
             // Clock Management
-            dcm_adc = new DCM_PHASE(this, "DCM_ADC", 1);
-            dcm_bseq = new DCM_PHASE(this, "DCM_BSEQ", 12);
+            dcm_adc = new DCMCSR(this, "DCM_ADC", 1);
+            dcm_bseq = new DCMCSR(this, "DCM_BSEQ", 12);
 
             // ADC registers
             sercsr = new SERCSR[2];

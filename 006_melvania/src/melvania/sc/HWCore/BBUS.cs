@@ -1,7 +1,5 @@
 using System;
 
-using melvania.sc.EMBIO;
-using melvania.sc.ScanLib.MCBspCommsInterface;
 
 using melvania.lib.Core.StringUtilities;
 using melvania.lib.HWEnv;

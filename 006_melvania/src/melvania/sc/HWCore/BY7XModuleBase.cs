@@ -6,7 +6,6 @@ namespace melvania.sc.HWCore {
 	using melvania.lib;
 	using melvania.lib.Interfaces;
 	using melvania.lib.StreamFormats;
-	using melvania.sc.SCCore;
 
 	public abstract class BY7XModuleBase: BYModule {
 		const int AngMapLength = 8  * 1024;

@@ -4,7 +4,6 @@ namespace melvania.sc.HWCore {
 	using melvania.lib.HWEnv;
 	using melvania.lib;
 	using melvania.lib.StreamFormats;
-	using melvania.sc.SCCore;
 
 
 	/// <summary>

@@ -1,6 +1,5 @@
 using System.Threading;
 using melvania.lib.HWEnv;
-using melvania.sc.EMBIO;
 
 namespace melvania.sc.HWCore
 {

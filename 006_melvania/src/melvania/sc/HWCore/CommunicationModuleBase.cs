@@ -54,7 +54,6 @@ using System;
   }
 
 
-  public delegate void OnIsoStart(bool start); 
 
   // Majority of the module communications will be unified, with a minimal unique
   // functions for special cases

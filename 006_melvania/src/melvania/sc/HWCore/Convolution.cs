@@ -1,6 +1,5 @@
 using System;
 using melvania.sc.ScanLib;
-using melvania.sc.ScanLib.MCBspCommsInterface;
 using melvania.lib.HWEnv;
 
 namespace melvania.sc.HWCore

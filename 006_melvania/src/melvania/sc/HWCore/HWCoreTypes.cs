@@ -123,6 +123,7 @@ namespace melvania.sc.HWCore
         WPRM30 = 68,
         WPRM31 = 69,
         CMEAS = 70,
+        RSTB = 71,
         CPUID = 72,
         SNSD = 73,
         DBGD = 74,

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using melvania.sc.usb.spi;
 using melvania.lib.HWEnv;
-using melvania.sc.SCCore;
 
 namespace melvania.sc.HWCore
 {
@@ -309,7 +307,7 @@ namespace melvania.sc.HWCore
             {
                 CSRField f = (CSRField)e.Value;
                 AccessMode rw = f.Access;
-                if (rw != AccessMode.RO && rw != AccessMode.__)
+                if (rw != AccessMode.RO && rw != AccessMode.NONE)
                 {
                     bool h = f.HasSValue;
                     if (AllPresent)

@@ -1,6 +1,4 @@
 using melvania.sc.ScanLib;
-using melvania.sc.ScanLib.MCBspCommsInterface;
-using melvania.sc.EMBIO;
 using melvania.lib.HWEnv;
 
 

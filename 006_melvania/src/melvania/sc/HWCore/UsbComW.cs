@@ -2,9 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using melvania.lib.HWEnv;
-using melvania.sc.SCCore;
-using melvania.sc.usb;
-using melvania.sc.usb.com;
 
 namespace melvania.sc.HWCore
 {
@@ -20,6 +17,7 @@ namespace melvania.sc.HWCore
         /// Static and counted on every control transfer but never read in this class.
         /// </summary>
         private static int resetCounter;
+        private const int ERROR_IO_PENDING = (int)FileUtilsUSB.Win32_IOErrors.ERROR_IO_PENDING;
 
         public UsbComW()
         {

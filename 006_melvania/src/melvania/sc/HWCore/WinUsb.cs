@@ -8,6 +8,8 @@ using System;
   //------------------------------------------------------------------------
   class WinUsb
   {
+    public const int ERROR_INVALID_HANDLE = (int)FileUtilsUSB.Win32_IOErrors.ERROR_INVALID_HANDLE;
+    public const uint PIPE_TRANSFER_TIMEOUT = 0x03;
     //--------Defining Natvie WinUSB Functions -------------------
     [DllImport("winusb.dll", SetLastError = true)]
     public static extern int WinUsb_FlushPipe(IntPtr InterfaceHandle, byte PipeID);

@@ -59,7 +59,7 @@ namespace melvania.sc.HWCore
 		/// System activates stations according to this function with the aim to 
 		/// resolve address initialization.
 		/// </summary>
-		public void Activate(int arg1, int arg2)
+		public void Activate(int arg1 = 0, int arg2 = 0)
 		{
 			// CBUS_ID is cast to the CBUS_ID enum only to print its name.
 			HWEnv.WriteLine("==== Activating {0}/{1} ====", FullName,((CBUS_ID)CBUS_ID).ToString());
@@ -68,7 +68,7 @@ namespace melvania.sc.HWCore
 			SendCmd("", CBUS_CMD.ACT1, arg1, arg2);
 		}
 
-		public void Deactivate(int arg1, int arg2)
+		public void Deactivate(int arg1 = 0, int arg2 = 0)
 		{
 			SendCmd("", CBUS_CMD.ACT0, arg1, arg2);
 		}
@@ -102,7 +102,7 @@ namespace melvania.sc.HWCore
 			return true;
 		}
 
-		public int SendCmd(string name, CBUS_CMD op, int arg0, int arg1)
+		public int SendCmd(string name, CBUS_CMD op, int arg0, int arg1 = 0)
 		{
 			if(name == "" || name == null)
 				name = Name;

@@ -1,7 +1,5 @@
 using System.Collections;
-using melvania.sc.Modules;
 using melvania.sc.ScanLib;
-using melvania.sc.Utils;
 using melvania.lib.Debugger;
 using melvania.lib.Interfaces;
 

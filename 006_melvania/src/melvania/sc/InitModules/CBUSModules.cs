@@ -5,7 +5,6 @@ using System.IO;
 using melvania.lib.Interfaces;
 using melvania.lib.Configuration;
 using melvania.sc.ScanLib;
-using melvania.sc.XMLIO;
 using melvania.sc.HWCore;
 
 namespace melvania.sc.InitModules

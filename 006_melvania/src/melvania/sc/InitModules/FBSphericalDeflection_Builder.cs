@@ -1,8 +1,6 @@
 using melvania.lib.RelPRV;
 using melvania.sc.Deflection;
-using melvania.sc.Scanners;
 using melvania.sc.ScanLib;
-using melvania.sc.Support;
 
 namespace melvania.sc.InitModules {
 

@@ -442,7 +442,7 @@ namespace melvania.sc.MelraVex
 
             if (_cbusVals != null)
             {
-                Hashtable cbmap = Scan.CBUSMap;
+                CBUSMapper cbmap = Scan.CBUSMap;
                 foreach (DictionaryEntry _de in _cbusVals)
                 {
                     // Keys carry a 10-character prefix before the CBUS parameter name. A key
@@ -531,7 +531,7 @@ namespace melvania.sc.MelraVex
 
             if (_cbusVals != null)
             {
-                Hashtable cbmap = Scan.CBUSMap;
+                CBUSMapper cbmap = Scan.CBUSMap;
                 foreach (DictionaryEntry _de in _cbusVals)
                 {
                     string cbpname = ((string)_de.Key).Substring(10);

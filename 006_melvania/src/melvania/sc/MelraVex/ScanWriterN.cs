@@ -4,7 +4,6 @@ namespace melvania.sc.MelraVex
     using melvania.sc.ScanStreaming;
     using melvania.lib.Gen;
     using norlania.lib.math;
-    using melvania.sc.stm.cpp.Command;
     using melvania.lib;
     using melvania.lib.RelPRV;
     using System.IO;

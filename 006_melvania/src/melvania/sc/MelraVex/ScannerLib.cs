@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections;
 
 using melvania.sc.HWCore;
-using melvania.sc.FBlocks;
 using melvania.sc.ScanLib;
 using melvania.lib.Interfaces;
 using melvania.sc.InitModules;

@@ -9,7 +9,6 @@ using melvania.sc.ScanLib;
 using melvania.sc.InitModules;
 using melvania.lib.RelPRV;
 using melvania.lib.HWEnv;
-using melvania.sc.FBlocks;
 
 namespace melvania.sc.MelraVex
 {

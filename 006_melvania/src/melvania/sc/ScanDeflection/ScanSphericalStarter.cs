@@ -5,7 +5,6 @@ using melvania.sc.ScanLib;
 using norlania.lib.extensions;
 using norlania.lib.threading;
 using melvania.sc.ScanStreaming;
-using melvania.sc.ScanLib.CriticalPlaces;
 using melvania.sc.Deflection;
 using norlania.lib.math;
 using melvania.sc.MelraVex;
@@ -154,7 +153,7 @@ namespace melvania.sc.ScanDeflection
                     Gen.Env.WriteLine("OnAfterShutterOpen returned false");
             }
 
-            OperationModeManager.CMEAS();
+            MelraVex.OperationModeManager.CMEAS();
             return melvania.lib.HWEnv.TimeStamp.Zero;
         }
 
@@ -606,7 +605,7 @@ namespace melvania.sc.ScanDeflection
             // Margin in degrees is the margin time multiplied by the pan speed, capped at 0.5
             // degree.
             double mrg = Math.Min(m_scanData.Extra.DPanMargin * degs_sec, 0.5);
-            norlania.ni.Areas areas = m_scanData.Areas;
+            norlania.lib.math.SphericalAreas areas = m_scanData.Areas;
             m_PanAngles = areas.GetPanSegments(mrg, m_scanData.Extra.DPanMinGap * degs_sec).ToArray();
         }
         public bool CheckAreaAngles_Degs()

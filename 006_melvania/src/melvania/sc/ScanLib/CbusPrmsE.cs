@@ -8,7 +8,7 @@ namespace melvania.sc.ScanLib
 {
 	public class CbusPrmE16 : CBUSHParameter
 	{
-		public CbusPrmE16(CBUSParams _id, CBUSFunctionalBlock _fb, int number):base(_id,_fb)
+		public CbusPrmE16(CBUSParams _id, CBUSFunctionalBlock _fb, int number = 0):base(_id,_fb)
 		{
 			ParameterOffset = number;
 		}
@@ -42,7 +42,7 @@ namespace melvania.sc.ScanLib
 	
 	public class CbusPrmE12 : CbusPrmDAC
 	{
-		public CbusPrmE12(CBUSParams _id, CBUSFunctionalBlock _fb, int number):
+		public CbusPrmE12(CBUSParams _id, CBUSFunctionalBlock _fb, int number = 0):
 		base(_id,_fb,0)
 		{
 			ParameterOffset = number;

@@ -9,7 +9,6 @@ using melvania.sc.HWCore;
 using melvania.lib.RelPRV;
 using norlania.lib.math.util;
 using norlania.lib.math.calc;
-using melvania.sc.Logic;
 
 namespace melvania.sc.ScanLib
 {
@@ -470,7 +469,7 @@ namespace melvania.sc.ScanLib
 		public	double	vref;
 		public	double	ki;
 
-		public CygnalADC(string id, CBUSStation cb, int chan, double kw, double vref, double ki)
+		public CygnalADC(string id, CBUSStation cb, int chan, double kw, double vref = 0, double ki = 0)
 		{
 			this.id		= id;			
 			this.cb		= cb;
@@ -565,7 +564,7 @@ namespace melvania.sc.ScanLib
 		/// "Unknown" labels is used.
 		/// </summary>
 		public CygnalADC10(string id, CBUSStation cb, Hashtable pars,
-			int chan, double kw, double vref, double ki):base(id, cb, chan, kw, vref, ki)
+			int chan, double kw, double vref = 0, double ki = 0):base(id, cb, chan, kw, vref, ki)
 		{
 			if(pars != null && pars[chan] != null)
 			{
@@ -578,7 +577,7 @@ namespace melvania.sc.ScanLib
 		}
 		
 		public CygnalADC10(CBUSStation cb, Hashtable pars,
-			int chan, double kw, double vref, double ki):base(cb.Name, cb, chan, kw, vref, ki)
+			int chan, double kw, double vref = 0, double ki = 0):base(cb.Name, cb, chan, kw, vref, ki)
 		{
 			if(pars != null && pars[chan] != null)
 			{

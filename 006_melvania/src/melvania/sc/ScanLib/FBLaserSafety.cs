@@ -1,7 +1,6 @@
 using melvania.lib.Gen;
 using melvania.lib.HWEnv;
 using melvania.sc.HWCore;
-using melvania.sc.ModCmd;
 
 namespace melvania.sc.ScanLib
 {

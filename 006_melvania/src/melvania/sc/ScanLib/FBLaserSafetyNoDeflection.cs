@@ -6,8 +6,6 @@ using Trace = melvania.lib.HWEnv.HWDebugging.Trace;
 
 namespace melvania.sc.ScanLib
 {
-    public delegate bool TurnMirrorDown();
-    public delegate void SetPowerParams();
 
     /// <summary>
     /// Checks the interlock flags and laser emission at each stage of start-up, shutter moves and

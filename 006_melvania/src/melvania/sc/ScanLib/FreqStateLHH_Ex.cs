@@ -1,7 +1,6 @@
 using System;
 using melvania.sc.ScanStreaming;
 using melvania.sc.HWCore;
-using melvania.sc.RelPRV;
 using melvania.lib.HWEnv;
 using melvania.lib.Interfaces;
 using melvania.lib.RelPRV;

@@ -4,7 +4,6 @@ using System.Collections;
 using melvania.lib.HWEnv;
 using melvania.lib.Gen;
 using melvania.sc.HWCore;
-using melvania.sc.Logic;
 
 namespace melvania.sc.ScanLib
 {

@@ -1,5 +1,4 @@
 using melvania.lib.HWEnv;
-using melvania.sc.Logic;
 
 namespace melvania.sc.ScanLib
 {

@@ -289,7 +289,7 @@ namespace melvania.sc.ScanLib
 					if(BadRes(es))
 					continue;
 
-					es = DS_WBYTE(DallasCMD.ReadROM);
+					es = DS_WBYTE((int)DallasCMD.ReadROM);
 
 					if(BadRes(es))
 					continue;

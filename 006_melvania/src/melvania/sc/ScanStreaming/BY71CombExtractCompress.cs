@@ -2,12 +2,9 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Linq;
-using melvania.Mathcad;
 using melvania.lib.SC;
 using melvania.lib;
 using melvania.lib.StreamFormats;
-using melvania.PHI;
-using melvania.NFC;
 
 
 namespace melvania.sc.ScanStreaming
@@ -52,7 +49,7 @@ namespace melvania.sc.ScanStreaming
     PacketSample m_buffer = null;
     CheckPanAngleCallback m_PanAngleCallback = null;
 
-    FramePaddingType m_PaddingType = FramePaddingType.NoPadding;
+    FramePaddingType m_PaddingType = FramePaddingType.None;
     int m_FrameSize = 0;
     int m_NPaddingQuads = 0;
     int m_PaddingPtr = 0;

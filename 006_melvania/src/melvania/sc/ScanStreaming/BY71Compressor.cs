@@ -4,7 +4,6 @@ using melvania.sc.ScanLib;
 using melvania.lib.Streaming;
 using melvania.lib.StreamFormats;
 using melvania.lib.Gen;
-using melvania.sc.ScanLib.Helpers;
 
 namespace melvania.sc.ScanStreaming
 {
@@ -488,6 +487,20 @@ namespace melvania.sc.ScanStreaming
                 compressor.CloseSection();
             }
         }
+        #endregion
+
+        #region IBY71Processor Members
+
+        public void InitFormat(System.Collections.Generic.List<melvania.lib.StreamFormats.C5RecordV2Descriptor> mtype)
+        {
+            throw new NotSupportedException();
+        }
+
+        public unsafe void ProcessBuffer(uint* buf, int count)
+        {
+            throw new NotSupportedException();
+        }
+
         #endregion
     }
 }

@@ -1,13 +1,10 @@
 using System;
-using melvania.br;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections;
 using melvania.lib;
 using melvania.lib.Streaming;
 using System.Text;
 using melvania.lib.StreamFormats;
-using melvania.sc.ScanRecord;
-using melvania.sc.DataAnalysis;
 using log=melvania.sc.SLog;
 using System.ServiceModel;
 using System.Numerics;

@@ -85,7 +85,7 @@ namespace melvania.sc.ScanStreaming
             // compressed.
             m_isCompressed = ((int)_rType >= (int)RecType.FileOut32BY71Enc16C);
 
-            m_OutPin = m_OutPins["OUT"] as BaseOutputPin;
+            m_OutPin = OutPins["OUT"] as BaseOutputPin;
         }
 
         /// <summary>

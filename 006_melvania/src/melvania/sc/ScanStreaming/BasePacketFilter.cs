@@ -1,6 +1,5 @@
 using melvania.lib;
 using melvania.lib.StreamFormats;
-using melvania.sc.Scanners;
 using melvania.lib.Streaming;
 
 namespace melvania.sc.ScanStreaming

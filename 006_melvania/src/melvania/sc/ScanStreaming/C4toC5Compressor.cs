@@ -1,5 +1,4 @@
 using System;
-using BY71dll;
 
 namespace melvania.sc.ScanStreaming
 {

@@ -1,7 +1,5 @@
 using System;
 
-using melvania.PHI;
-using melvania.sc.Threading;
 using melvania.lib.StreamFormats;
 using melvania.lib.SC;
 

@@ -498,7 +498,6 @@ namespace melvania.sc.ScanStreaming
 		}
 
 	}
-	public delegate void AngleCrossedCallback();
 	[DeclareInPin("IN", typeof(PacketInputPin), 5)]
 	[DeclareBaseOutPin("OUT")]
 	public class AngleFilter : BasePacketFilter
@@ -760,7 +759,7 @@ namespace melvania.sc.ScanStreaming
 			{
 				m_Received += pc;
 				uint wr = 0;
-				FileUtils.WriteFile(m_File.SafeFileHandle.DangerousGetHandle(), _pkt.GetIntPtrBuf(), pc, ref wr, IntPtr.Zero);
+				FileUtilsUSB.WriteFile(m_File.SafeFileHandle.DangerousGetHandle(), _pkt.GetIntPtrBuf(), pc, ref wr, IntPtr.Zero);
 				m_Written += wr;
 			}
 			return true;
@@ -852,7 +851,7 @@ namespace melvania.sc.ScanStreaming
 			{
 				m_Received += pc;
 				uint wr = 0;
-				FileUtils.WriteFile(m_File.SafeFileHandle.DangerousGetHandle(), _pkt.GetIntPtrBuf(), pc, ref wr, IntPtr.Zero);
+				FileUtilsUSB.WriteFile(m_File.SafeFileHandle.DangerousGetHandle(), _pkt.GetIntPtrBuf(), pc, ref wr, IntPtr.Zero);
 				m_Written += wr;
 			}
 			m_OutPins[0].Deliver(_pkt);

@@ -1,4 +1,3 @@
-using AsyncRW;
 using melvania.lib.Streaming;
 using melvania.lib.Transports;
 using System.Xml.Serialization;

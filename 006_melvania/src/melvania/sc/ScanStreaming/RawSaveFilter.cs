@@ -130,7 +130,7 @@ namespace melvania.sc.ScanStreaming
 			{
 				uint LenFile=0;
 				// Writes straight through the OS file handle, bypassing the FileStream's buffer.
-				FileUtils.WriteFile(m_File.SafeFileHandle.DangerousGetHandle(), smp.GetIntPtrBuf(), (uint)len, ref LenFile, IntPtr.Zero);
+				FileUtilsUSB.WriteFile(m_File.SafeFileHandle.DangerousGetHandle(), smp.GetIntPtrBuf(), (uint)len, ref LenFile, IntPtr.Zero);
 			}
 			return true;
 		}

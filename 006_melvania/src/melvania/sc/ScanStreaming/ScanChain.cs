@@ -173,7 +173,7 @@ namespace melvania.sc.ScanStreaming
         public TestHexDumpFilter(FilterChain _chain)
             : base("TestHexDumpFilter", _chain)
         {
-            m_OutPin = m_OutPins["OUT"] as BaseOutputPin;
+            m_OutPin = OutPins["OUT"] as BaseOutputPin;
         }
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace melvania.sc.ScanStreaming
         public FormattedFileReadFilter(FilterChain _chain, FileStream _file, long _pos)
             : base("FileReader", _chain)
         {
-            m_OutPin = m_OutPins["OUT"] as BaseOutputPin;
+            m_OutPin = OutPins["OUT"] as BaseOutputPin;
             m_OutPin.PacketSize = 1024 * 1024;
             m_FileStream = _file;
             m_Start = new ManualResetEvent(false);
