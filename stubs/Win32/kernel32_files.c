@@ -138,3 +138,18 @@ int GlobalMemoryStatusEx(MEMORYSTATUSEX *m)
     m->dwMemoryLoad = m->TotalPhys ? (uint32_t)(100 - m->AvailPhys * 100 / m->TotalPhys) : 0;
     return 1;
 }
+
+/* Working set of this process: the resident size, and the address-space limit as maximum. */
+int GetCurrentProcess(void) { return -1; }
+
+int GetProcessWorkingSetSize(int process, uint32_t *min, uint32_t *max)
+{
+    long pages = 0, resident = 0;
+    FILE *f = fopen("/proc/self/statm", "r");
+    if (!f) return 0;
+    if (fscanf(f, "%ld %ld", &pages, &resident) != 2) { fclose(f); return 0; }
+    fclose(f);
+    *min = (uint32_t)(resident * sysconf(_SC_PAGESIZE));
+    *max = (uint32_t)(pages * sysconf(_SC_PAGESIZE));
+    return 1;
+}

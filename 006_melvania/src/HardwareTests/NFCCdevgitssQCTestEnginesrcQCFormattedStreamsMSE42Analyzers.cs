@@ -2,7 +2,6 @@ using System.IO;
 
 using melvania.lib.Streaming;
 using melvania.lib.StreamFormats;
-using melvania.lib.Logging;
 using melvania.lib.HWEnv;
 
 namespace HardwareTests

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using melvania.sc.ScanLib;
-using bs.light;
 using melvania.lib;
 using melvania.lib.Gen;
 

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using melvania.lib.Gen;
 using melvania.lib.HWEnv;
-using melvania.lib.Gopher;
 using melvania.lib.RelPRV;
 
 using melvania.sc.ScanLib;

@@ -10,10 +10,6 @@ using melvania.lib.HWEnv;
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
 using melvania.sc.MelraVex;
-using ScanTask = melvania.sc.ScanLib.ScanTask;
-using Name = melvania.sc.FBNameConstants.Name;
-using State = melvania.sc.ScanLib.State;
-using SurphEnvironment = melvania.sc.HWCore.HWEnvironment;
 
 namespace melvania.sc.Deflection
 {

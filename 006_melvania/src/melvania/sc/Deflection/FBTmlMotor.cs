@@ -36,7 +36,7 @@ namespace melvania.sc.Deflection
             // The drive object is created per motor and starts in the global emulation mode. The
             // EmulationMode property can change that later.
             m_tml = new TmlSupport();
-            m_tml.EmulationMode = HWEnv.HWDebugging.EmulationMode;
+            m_tml.EmulationMode = HWDebugging.EmulationMode;
         }
         public override bool EmulationMode
         {

@@ -4,8 +4,6 @@ using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
 using melvania.sc.MelraVex;
 
-using Name = melvania.sc.FBNameConstants.Name;
-using SurphEnvironment = melvania.sc.HWCore.HWEnvironment;
 
 namespace melvania.sc.Deflection
 {

@@ -103,7 +103,7 @@ namespace melvania.sc.Deflection
 		{
 			// A null identification or any non-spherical system falls back to the generic
 			// ScannerInfo.
-			if (si!=null && (si.DeflectionSystem == DEFLECTION_SYSTEM.SPHERICAL))
+			if (si!=null && (si.DeflectionSystem == DEFLECTIONSYSTEM.SPHERICAL))
 			{
 				return new SphericalScannerInfo(Modules);
 			}

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using melvania.lib.HWEnv;
-using melvania.lib.HWEnv.HWTrace;
 namespace melvania.sc.HWCore
 {
     public class BA83_C5_Module : BA83_CX_Module

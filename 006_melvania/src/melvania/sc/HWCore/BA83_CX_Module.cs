@@ -1,5 +1,4 @@
 using melvania.lib.HWEnv;
-using melvania.lib.HWEnv.HWTrace;
 
 namespace melvania.sc.HWCore
 {

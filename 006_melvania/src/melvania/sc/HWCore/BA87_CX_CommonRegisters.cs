@@ -1,6 +1,5 @@
 #undef SIMULATE_BCM
 
-using melvania.lib.gui;
 using System.ServiceModel;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -8,7 +7,6 @@ using System.Management;
 
 // Debugging
 using melvania.lib.HWEnv;
-using melvania.lib.HWEnv.HWTrace;
 
 
 namespace melvania.sc.HWCore

@@ -1,7 +1,6 @@
 using System;
 
 
-using melvania.lib.Core.StringUtilities;
 using melvania.lib.HWEnv;
 
 

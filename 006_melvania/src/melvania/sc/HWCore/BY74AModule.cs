@@ -1,6 +1,5 @@
 using System;
 
-using melvania.lib.Core.StringUtilities;
 using melvania.lib.HWEnv;
 
 

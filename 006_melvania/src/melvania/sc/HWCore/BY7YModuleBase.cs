@@ -1,6 +1,5 @@
 using System;
 using melvania.lib.HWEnv;
-using melvania.lib.HWEnv.HWTrace;
 
 namespace melvania.sc.HWCore
 {
@@ -19,7 +18,7 @@ namespace melvania.sc.HWCore
             {
                 retVal = DownloadADCMicrocodeBA87(XilCode, ba87);
                 if (retVal) break;
-                HWEnv.HWEnv.WriteErrorLine("DownloadADCMicrocode1 failed attempt{0}", i);
+                HWEnv.WriteErrorLine("DownloadADCMicrocode1 failed attempt{0}", i);
             }
             return retVal;
         }
@@ -45,7 +44,7 @@ namespace melvania.sc.HWCore
                     Registers.ADCCMD.LoadEnable.ForcedValue = 1;
                     // The last two bytes of the image hold its version and are not sent as
                     // microcode.
-                    HWEnv.HWEnv.WriteLine(string.Format(" ADC BA87 XILINX microcode {0:D3}.{1:D3} download begins\r", XilCode[XilCode.Length - 1], XilCode[XilCode.Length - 2]));
+                    HWEnv.WriteLine(string.Format(" ADC BA87 XILINX microcode {0:D3}.{1:D3} download begins\r", XilCode[XilCode.Length - 1], XilCode[XilCode.Length - 2]));
                     // Sends Length - 2 bytes, excluding the two version bytes.
                     retVal = retVal && Registers.ADCDAT.SendPacketSwap(XilCode, (uint)(XilCode.Length - 2)); // last two bytes are not for microcode
                 }
@@ -57,7 +56,7 @@ namespace melvania.sc.HWCore
                     Registers.ADCCMD.CCLK_Divider.SValue = CN;
                     Registers.ADCCMD.LoadEnable.ForcedValue = 1;
 
-                    HWEnv.HWEnv.WriteLine(string.Format(" ADC BA87 XILINX microcode {0:D3}.{1:D3} download begins via ep6\r", XilCode[XilCode.Length - 1], XilCode[XilCode.Length - 2]));
+                    HWEnv.WriteLine(string.Format(" ADC BA87 XILINX microcode {0:D3}.{1:D3} download begins via ep6\r", XilCode[XilCode.Length - 1], XilCode[XilCode.Length - 2]));
 
                     const int max_usblen = 2000;
                     int USBLEN = max_usblen; //2000;
@@ -90,10 +89,10 @@ namespace melvania.sc.HWCore
                            ansbuf[1] != ConBuf[3] ||
                            (ansbuf[2] & 0x3f) != (j & 0x3f))
                         {
-                            HWEnv.HWEnv.WriteLine("BA87 stream error at {0:X} written {1} of {2} resplen = {3}", i, WriteCount, USBLEN + 6, iTransferred);
+                            HWEnv.WriteLine("BA87 stream error at {0:X} written {1} of {2} resplen = {3}", i, WriteCount, USBLEN + 6, iTransferred);
                             if (iTransferred == 4)
                             {
-                                HWEnv.HWEnv.WriteLine(": {0:X} {1:X} {2:X} {3:X}", ansbuf[0], ansbuf[1], ansbuf[2], ansbuf[3]);
+                                HWEnv.WriteLine(": {0:X} {1:X} {2:X} {3:X}", ansbuf[0], ansbuf[1], ansbuf[2], ansbuf[3]);
                             }
 
                             // Any bad reply aborts this attempt, and the caller retries.
@@ -115,16 +114,16 @@ namespace melvania.sc.HWCore
                 uint VERh = mod._RegistersCommon.VERnum.VERh.HValue;
                 uint VERl = mod._RegistersCommon.VERnum.VERl.HValue;
                 if (retVal)
-                    HWEnv.HWEnv.WriteLine(" ADC BA87 XILINX microcode downloaded successfully, VERh:{0} VERl:{1}", VERh, VERl);
+                    HWEnv.WriteLine(" ADC BA87 XILINX microcode downloaded successfully, VERh:{0} VERl:{1}", VERh, VERl);
                 else
-                    HWEnv.HWEnv.WriteLine(" ADC XILINX microcode download FAILED");
+                    HWEnv.WriteLine(" ADC XILINX microcode download FAILED");
             }
             catch (Exception ex)
             {
                 // Bus exceptions are rethrown to the caller; any other exception fails this
                 // attempt, so the caller can retry.
                 if (ex is McBspException) throw;
-                HWEnv.HWEnv.TraceError(ex);
+                HWEnv.TraceError(ex);
                 retVal = false;
             }
 

@@ -1,6 +1,5 @@
 using melvania.lib.Interfaces;
 using melvania.lib.HWEnv;
-using melvania.lib.HWEnv.HWTrace;
 
 namespace melvania.sc.HWCore
 {

@@ -2,7 +2,6 @@ using System;
 using melvania.lib.Interfaces;
 using melvania.lib.HWEnv;
 using System.Threading;
-using melvania.lib.HWEnv.HWTrace;
 
 
 namespace melvania.sc.HWCore

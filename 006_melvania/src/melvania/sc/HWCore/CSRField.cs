@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using melvania.lib.HWEnv;
-using melvania.lib.HWEnv.HWTrace;
 
 namespace melvania.sc.HWCore
 {
@@ -193,7 +192,7 @@ namespace melvania.sc.HWCore
             {
                 if (m_TraceSet)
                 {
-                    HWEnv.HWEnv.WriteLine("TraceSet {0} in {1} Old {2} New {3}", Name, FullName, _SValue, value);
+                    HWEnv.WriteLine("TraceSet {0} in {1} Old {2} New {3}", Name, FullName, _SValue, value);
                 }
                 CheckWriteAccess("SValue.set");
                 VerifyValue((uint)value);
@@ -257,7 +256,7 @@ namespace melvania.sc.HWCore
                 }
 
                 uint oldSValue = _SValue;
-                if (HWDebugging.Trace.trace) HWEnv.HWEnv.WriteLine(string.Format(" ForcedValue in {0}, old value {1} set={3}, new value {2}", FullName, oldSValue, value, _HasSValue));
+                if (HWDebugging.Trace.trace) HWEnv.WriteLine(string.Format(" ForcedValue in {0}, old value {1} set={3}, new value {2}", FullName, oldSValue, value, _HasSValue));
                 // Order matters: cache the value, then Reset and Sync the register so the write
                 // reaches hardware.
                 SValue = (uint)value;

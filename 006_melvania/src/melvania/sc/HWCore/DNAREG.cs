@@ -1,6 +1,5 @@
 using System;
 using melvania.lib.HWEnv;
-using melvania.lib.HWEnv.HWTrace;
 using System.Threading;
 
 namespace melvania.sc.HWCore

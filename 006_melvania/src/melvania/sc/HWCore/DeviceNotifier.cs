@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 
 using melvania.sc.ScanLib;
 using melvania.lib.HWEnv;
-using melvania.lib.ConfigEnv;
 
 namespace melvania.sc.HWCore
 {

@@ -1,6 +1,5 @@
 using melvania.sc.ScanLib;
 using melvania.lib.HWEnv;
-using melvania.lib.Core.IO;
 
 
 namespace melvania.sc.HWCore

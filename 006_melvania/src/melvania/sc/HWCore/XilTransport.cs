@@ -3,7 +3,7 @@ namespace melvania.sc.HWCore
 using System;
   using melvania.lib.HWEnv;
 
-  public class XilTransport : melvania.lib.HWEnv.IRegisterTransport, melvania.lib.HWEnv.ITransport
+  public class XilTransport : IRegisterTransport, ITransport
   {
     
     /// <summary>

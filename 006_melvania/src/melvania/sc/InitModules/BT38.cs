@@ -1,4 +1,3 @@
-using bs.log;
 using melvania.lib.Interfaces;
 using melvania.sc.ScanLib;
 

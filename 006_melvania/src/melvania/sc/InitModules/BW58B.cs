@@ -1,6 +1,5 @@
 using System.Collections;
 using melvania.sc.ScanLib;
-using melvania.lib.Debugger;
 using melvania.lib.Interfaces;
 
 namespace melvania.sc.InitModules

@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 
 using melvania.lib.Interfaces;
-using melvania.lib.Configuration;
 using melvania.sc.ScanLib;
 using melvania.sc.HWCore;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using melvania.lib.Interfaces;
-using melvania.lib.Utils;
 using melvania.sc.ScanLib;
 
 namespace melvania.sc.InitModules {

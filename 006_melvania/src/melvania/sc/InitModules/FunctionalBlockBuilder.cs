@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using bs.log;
 using melvania.lib;
 using melvania.sc.ScanLib;
 using melvania.lib.Interfaces;

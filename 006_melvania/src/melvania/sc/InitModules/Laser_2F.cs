@@ -1,5 +1,4 @@
 using melvania.lib.Interfaces;
-using melvania.lib.Utils;
 using melvania.sc.ScanLib;
 
 namespace melvania.sc.InitModules

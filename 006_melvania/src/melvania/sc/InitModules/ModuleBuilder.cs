@@ -1,6 +1,5 @@
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
-using melvania.lib.ErrHandling;
 using melvania.lib.HWEnv;
 using melvania.lib.Interfaces;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using bs.log;
 using melvania.lib.Interfaces;
 using melvania.sc.ScanLib;
 

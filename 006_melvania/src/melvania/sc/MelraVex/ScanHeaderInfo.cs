@@ -2,7 +2,6 @@ using norlania.lib.math;
 using norlania.lib.math.geom;
 using System.Collections;
 using melvania.sc.HWCore;
-using melvania.lib.LLHW;
 using melvania.lib.Gen;
 using melvania.lib.HWEnv;
 using System.Management;

@@ -239,7 +239,7 @@ namespace melvania.sc.MelraVex
                     // the rest.
                     _CBUSDEF.SoftSet(cbv);
 
-                    IParm cbDef = cfg.GetCbusParams(0, cbkey.ToString());
+                    Hashtable cbDef = cfg.GetCbusParams(0, cbkey.ToString());
                 }
                 catch (Exception ex)
                 {

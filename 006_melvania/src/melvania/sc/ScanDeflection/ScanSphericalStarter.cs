@@ -2,8 +2,6 @@ using System;
 
 using System.Threading;
 using melvania.sc.ScanLib;
-using norlania.lib.extensions;
-using norlania.lib.threading;
 using melvania.sc.ScanStreaming;
 using melvania.sc.Deflection;
 using norlania.lib.math;

@@ -1,7 +1,6 @@
 using melvania.lib.Streaming;
 using melvania.sc.ScanStreaming;
 using melvania.lib.StreamFormats;
-using melvania.lib.GateComm;
 using melvania.sc.HWCore;
 
 namespace melvania.sc.ScanLib

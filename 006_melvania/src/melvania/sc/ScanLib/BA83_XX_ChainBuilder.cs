@@ -2,7 +2,6 @@ using System;
 using melvania.lib.Streaming;
 using melvania.sc.ScanStreaming;
 using melvania.lib.StreamFormats;
-using melvania.lib.GateComm;
 using melvania.sc.HWCore;
 
 namespace melvania.sc.ScanLib

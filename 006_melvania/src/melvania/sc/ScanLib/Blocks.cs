@@ -1,7 +1,6 @@
 using System;
 using melvania.lib.Interfaces;
 using melvania.sc.HWCore;
-using melvania.lib.Log;
 using System.Threading;
 using melvania.lib;
 using melvania.lib.Gen;

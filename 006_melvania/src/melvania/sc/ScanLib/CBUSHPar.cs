@@ -1,7 +1,6 @@
 using System;
 using melvania.lib;
 using melvania.lib.HWEnv;
-using melvania.lib.Log;
 using melvania.lib.Gen;
 using melvania.lib.Interfaces;
 

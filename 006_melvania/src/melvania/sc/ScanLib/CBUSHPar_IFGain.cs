@@ -6,8 +6,6 @@ using melvania.lib.Interfaces;
 using melvania.lib.HWEnv;
 
 using melvania.lib.Gen;
-using melvania.lib.Config;
-using melvania.lib.Log;
 
 
 namespace melvania.sc.ScanLib

@@ -3,7 +3,6 @@ using System;
 
 using melvania.lib;
 using melvania.lib.Interfaces;
-using melvania.lib.Log;
 
 
 namespace melvania.sc.ScanLib

@@ -4,8 +4,6 @@ using melvania.lib.HWEnv;
 using melvania.sc.HWCore;
 
 using melvania.lib.Gen;
-using melvania.lib.Config;
-using melvania.lib.Log;
 
 
 namespace melvania.sc.ScanLib

@@ -2,7 +2,6 @@ using norlania.lib.math.geom;
 using melvania.lib.Interfaces;
 using melvania.lib.HWEnv;
 using melvania.sc.HWCore;
-using norlania.lib.math.calc;
 
 namespace melvania.sc.ScanLib
 {

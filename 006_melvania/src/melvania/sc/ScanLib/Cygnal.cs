@@ -7,8 +7,6 @@ using norlania.lib.math.geom;
 using melvania.lib.Interfaces;
 using melvania.sc.HWCore;
 using melvania.lib.RelPRV;
-using norlania.lib.math.util;
-using norlania.lib.math.calc;
 
 namespace melvania.sc.ScanLib
 {

@@ -3,14 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using melvania.sc.ScanStreaming;
 using melvania.lib.StreamFormats;
-using melvania.lib.Iterators;
 using melvania.lib.Gen;
 using melvania.sc.HWCore;
 using melvania.lib;
 using melvania.lib.Interfaces;
 using melvania.lib.HWEnv;
-using melvania.lib.Emulation;
-using melvania.lib.GateComm;
 
 namespace melvania.sc.ScanLib
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using melvania.lib.Log;
 using melvania.sc.HWCore;
 using melvania.lib.HWEnv;
 using melvania.lib.Gen;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Linq;
-using melvania.lib.SC;
 using melvania.lib;
 using melvania.lib.StreamFormats;
 

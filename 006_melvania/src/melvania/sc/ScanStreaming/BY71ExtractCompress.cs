@@ -5,7 +5,6 @@ using melvania.lib;
 using melvania.lib.Streaming;
 using System.Text;
 using melvania.lib.StreamFormats;
-using log=melvania.sc.SLog;
 using System.ServiceModel;
 using System.Numerics;
 using System.Linq;

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using melvania.lib;
 using melvania.lib.Streaming;
 using melvania.lib.StreamFormats;
-using log = melvania.sc.SLog;
 using System.Linq;
 using System.Numerics;
 

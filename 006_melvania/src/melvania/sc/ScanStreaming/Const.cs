@@ -1,7 +1,6 @@
 using System;
 
 using melvania.lib.StreamFormats;
-using melvania.lib.SC;
 
 namespace melvania.sc.ScanStreaming
 {

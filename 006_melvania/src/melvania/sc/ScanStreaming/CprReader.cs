@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 
 using melvania.lib.Streaming;
-using melvania.lib.FileSystem;
 using melvania.lib.StreamFormats;
 using System.Threading;
 

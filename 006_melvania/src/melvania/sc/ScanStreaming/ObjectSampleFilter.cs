@@ -1,5 +1,4 @@
 using melvania.lib.Streaming;
-using melvania.lib.Transports;
 using System.Xml.Serialization;
 
 namespace melvania.sc.ScanStreaming

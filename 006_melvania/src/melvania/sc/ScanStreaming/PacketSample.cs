@@ -68,4 +68,20 @@ namespace melvania.sc.ScanStreaming
             m_buf = IntPtr.Zero;
         }
     }
+
+    /// <summary>
+    /// Input pin whose pool holds packet samples of the pin's packet size.
+    /// </summary>
+    public class PacketInputPin : BasePacketInputPin
+    {
+        public PacketInputPin(IFilter host, String name, int pool)
+            : base(host, name, pool)
+        {
+        }
+
+        public override IMemoryAllocator CreateAllocator()
+        {
+            return new BaseMemoryAllocator(m_PoolSize, typeof(PacketSample), this);
+        }
+    }
 }

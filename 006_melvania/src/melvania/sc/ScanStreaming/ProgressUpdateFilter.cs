@@ -1,6 +1,5 @@
 using System;
 using melvania.lib.Streaming;
-using melvania.lib.TimeMkr;
 using melvania.lib.HWEnv;
 
 namespace melvania.sc.ScanStreaming

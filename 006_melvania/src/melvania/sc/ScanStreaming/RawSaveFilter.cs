@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using melvania.lib.Streaming;
-using melvania.lib.SteamEnv;
 using melvania.sc.HWCore;
 
 namespace melvania.sc.ScanStreaming

@@ -4,9 +4,7 @@ using melvania.lib.StreamFormats;
 using System.IO;
 using System.Runtime.InteropServices;
 using melvania.lib.HWEnv;
-using melvania.lib.UDT;
 using System.Threading;
-using melvania.lib.Com.Soap;
 
 namespace melvania.sc.ScanStreaming
 {

@@ -2,7 +2,6 @@ using System;
 using melvania.lib.Streaming;
 using System.Collections;
 using melvania.lib.HWEnv;
-using melvania.lib.ScanClient;
 
 namespace melvania.sc.ScanStreaming
 {

@@ -1,6 +1,5 @@
 using System;
 using melvania.sc.HWCore;
-using melvania.lib.LLHW;
 using norlania.lib.math.geom;
 using melvania.sc.ScanStreaming;
 using melvania.sc.ScanLib;
