@@ -2,9 +2,10 @@
    one simulated board. The board is plugged in while the environment variable MELVANIA_BOARD
    names its board file (CBUS stations and the scene it looks at, see the README).
    Control requests: 32 data-flow write, 33 EMB cell, 34 XIL register, 36 SPI register,
-   37 state. Registers and EMB cells hold what was written; a command written to the CBUS
-   transmit cell is answered in the receive cell by the station at its address; endpoint 0x82
-   delivers the stream made by stream.c while the board streams. */
+   37 state. Registers and EMB cells hold what was written (the XTEST register answers the
+   complement); a command written to the CBUS transmit cell is answered in the receive cell by
+   the station at its address (id, version, parameters, EEPROM, signals, ADC channels as the
+   board file sets them); endpoint 0x82 delivers the stream made by stream.c. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -18,7 +19,7 @@
 #define EMB_SSERNUM 72
 #define EMB_ISOGO 6
 
-struct station { int addr, id, ver; uint16_t prm[64]; uint8_t ee[256]; int present; };
+struct station { int addr, id, ver; uint16_t prm[64]; uint8_t ee[256]; uint8_t sigs[8]; uint16_t adc[32]; int chan, present; };
 
 struct board Board;
 static struct station stations[256];
@@ -40,6 +41,10 @@ static void load_board(const char *path)
         if (sscanf(line, "%31s", key) != 1 || key[0] == '#') continue;
         if (!strcmp(key, "station") && sscanf(line, "%*s %i %i %i", &a, &id, &ver) >= 2 && a >= 0 && a < 256) {
             stations[a].present = 1; stations[a].addr = a; stations[a].id = id; stations[a].ver = ver;
+        } else if (!strcmp(key, "signals") && sscanf(line, "%*s %i %i %i", &a, &id, &ver) == 3 && a >= 0 && a < 256) {
+            stations[a].sigs[id & 7] = (uint8_t)ver;
+        } else if (!strcmp(key, "adc") && sscanf(line, "%*s %i %i %i", &a, &id, &ver) == 3 && a >= 0 && a < 256) {
+            stations[a].adc[id & 31] = (uint16_t)ver;
         } else if (!strcmp(key, "serial")) {
             sscanf(line, "%*s %u", &Board.emb[EMB_SSERNUM]);
         } else {
@@ -81,8 +86,14 @@ static uint32_t cbus(uint32_t code)
         s->prm[n] = a0 | (a1 << 8);                             /* WPRMn */
     }
     else if (op == 49) data = (s->prm[a0 & 63] >> (a1 ? 8 : 0)) & 0xff;   /* RPRM */
+    else if (op == 18) s->sigs[a0 & 7] = (s->sigs[a0 & 7] & 0xfe) | (a1 & 1); /* WSIGS: the alarm latch */
+    else if (op == 19) data = s->sigs[a0 & 7];                  /* RSIGS */
+    else if (op == 36) s->chan = a0 & 31;                       /* ADCN: select channel */
+    else if (op == 21) data = (s->adc[s->chan] >> (a0 ? 8 : 0)) & 0xff;   /* RDAT */
+    else if (op == 51) data = (s->adc[a1 & 31] >> (a0 ? 8 : 0)) & 0xff;   /* ADCD */
+    else if (op == 2 || op == 3 || op == 37 || op == 38 || op == 70) data = 0; /* ACT0/1, ADCS, ADCR, CMEAS */
     else if (op == 52) data = 25;                               /* TMPD: 25 degrees */
-    else data = s->prm[op & 63] & 0xff;
+    else data = 0;
     return (uint32_t)(data & 0xff);
 }
 
@@ -108,9 +119,9 @@ int board_control(int type, int req, int value, int index, uint8_t *buf, int len
             if (index == EMB_ISOGO) stream_go(Board.emb[index]);
         }
         return len;
-    case 34:                                   /* XIL register, 16 bits */
+    case 34:                                   /* XIL register, 16 bits; XTEST (0) answers the complement */
         index &= 0xff;
-        if (in) put_le(buf, len < 2 ? len : 2, Board.xil[index]);
+        if (in) put_le(buf, len < 2 ? len : 2, index == 0 ? (uint16_t)~Board.xil[0] : Board.xil[index]);
         else Board.xil[index] = (uint16_t)get_le(buf, len < 2 ? len : 2);
         return len;
     case 36:                                   /* SPI register: index | 0x100 writes value */
