@@ -11,6 +11,7 @@
 #include <string.h>
 #include <stdint.h>
 #include <errno.h>
+#include <sys/stat.h>
 #include "board.h"
 
 #define EMB_CBUSXMT 50
@@ -25,6 +26,8 @@ struct board Board;
 static struct station stations[256];
 static int loaded;
 static const char *loaded_from;
+static struct timespec loaded_mtime;
+static off_t loaded_size;
 
 static void load_board(const char *path)
 {
@@ -54,13 +57,19 @@ static void load_board(const char *path)
     fclose(f);
 }
 
-/* The board file named by MELVANIA_BOARD, loaded once per name; NULL when unplugged. */
+/* The board file named by MELVANIA_BOARD, loaded again when it names another file or the file
+   changed; 0 when unplugged. */
 int board_present(void)
 {
     const char *p = getenv("MELVANIA_BOARD");
+    struct stat st;
     if (!p || !*p) return 0;
-    if (!loaded || strcmp(p, loaded_from)) {
+    if (stat(p, &st) != 0) memset(&st, 0, sizeof(st));
+    if (!loaded || strcmp(p, loaded_from) || st.st_size != loaded_size
+        || st.st_mtim.tv_sec != loaded_mtime.tv_sec || st.st_mtim.tv_nsec != loaded_mtime.tv_nsec) {
         load_board(p);
+        loaded_mtime = st.st_mtim;
+        loaded_size = st.st_size;
         free((void *)loaded_from);
         loaded_from = strdup(p);
         loaded = 1;
