@@ -8,7 +8,6 @@
 #include <fcntl.h>
 #include <unistd.h>
 #include <time.h>
-#include <sys/sysinfo.h>
 #include "board.h"
 
 extern const char *board_path;
@@ -120,36 +119,4 @@ void *HeapReAlloc(int heap, int flags, void *block, int size)
     if ((flags & 8) && (size_t)size > old) memset((char *)(p + 1) + old, 0, size - old);
     *p = (size_t)size;
     return p + 1;
-}
-
-typedef struct { uint32_t dwLength, dwMemoryLoad; uint64_t TotalPhys, AvailPhys, TotalPageFile, AvailPageFile, TotalVirtual, AvailVirtual, AvailExtendedVirtual; } MEMORYSTATUSEX;
-
-int GlobalMemoryStatusEx(MEMORYSTATUSEX *m)
-{
-    struct sysinfo si;
-    if (sysinfo(&si) != 0) return 0;
-    m->TotalPhys = (uint64_t)si.totalram * si.mem_unit;
-    m->AvailPhys = (uint64_t)si.freeram * si.mem_unit;
-    m->TotalPageFile = m->TotalPhys + (uint64_t)si.totalswap * si.mem_unit;
-    m->AvailPageFile = m->AvailPhys + (uint64_t)si.freeswap * si.mem_unit;
-    m->TotalVirtual = (uint64_t)1 << 47;
-    m->AvailVirtual = m->TotalVirtual;
-    m->AvailExtendedVirtual = 0;
-    m->dwMemoryLoad = m->TotalPhys ? (uint32_t)(100 - m->AvailPhys * 100 / m->TotalPhys) : 0;
-    return 1;
-}
-
-/* Working set of this process: the resident size, and the address-space limit as maximum. */
-int GetCurrentProcess(void) { return -1; }
-
-int GetProcessWorkingSetSize(int process, uint32_t *min, uint32_t *max)
-{
-    long pages = 0, resident = 0;
-    FILE *f = fopen("/proc/self/statm", "r");
-    if (!f) return 0;
-    if (fscanf(f, "%ld %ld", &pages, &resident) != 2) { fclose(f); return 0; }
-    fclose(f);
-    *min = (uint32_t)(resident * sysconf(_SC_PAGESIZE));
-    *max = (uint32_t)(pages * sysconf(_SC_PAGESIZE));
-    return 1;
 }

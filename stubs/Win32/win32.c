@@ -19,6 +19,8 @@
    (and the driver's) are the GUIDs below, by their first 32 bits. */
 static const char *scanner_ids[] = { "04b4:1004", "22bd:1001", 0 };
 static const uint32_t scanner_guids[] = { 0x95b80895u, 0x3d9e57abu, 0x2efece59u, 0 };
+int board_present(void);
+extern const char *board_path;
 
 #define MAXSETS 16
 #define MAXDEV 8
@@ -58,6 +60,8 @@ static intptr_t class_devs(uint32_t guid1)
 				snprintf(s->path[s->n++], 256, "/sys/bus/usb/devices/%.200s", e->d_name);
 	}
 	if (d) closedir(d);
+	if (guid1 == scanner_guids[0] && board_present() && s->n < MAXDEV)   /* the simulated board (board.c) */
+		snprintf(s->path[s->n++], 256, "%s", board_path);
 	return h + 1;
 }
 

@@ -1,5 +1,5 @@
-/* Stand-in for winusb.dll and setupapi.dll device enumeration: the calls the scanner transport
-   makes, answered by the simulated board of board.c. */
+/* Stand-in for winusb.dll: the calls the scanner transport makes, answered by the simulated board
+   of board.c (win32.c lists the board among the devices while it is plugged in). */
 #include <string.h>
 #include <errno.h>
 #include <stdint.h>
@@ -7,16 +7,13 @@
 
 #define BOARD_FILE ((void *)(intptr_t)0x7ffe0001)   /* device handle from CreateFile */
 #define BOARD_USB  ((void *)(intptr_t)0x7ffe0002)   /* WinUSB interface handle */
-#define DEVINFO    ((void *)(intptr_t)0x7ffe0003)
 #define ERROR_INVALID_HANDLE 6
-#define ERROR_NO_MORE_ITEMS 259
 #define ERROR_SEM_TIMEOUT 121
 
 const char *board_path = "\\\\?\\usb#vid_04b4&pid_1004#sim#{95b80895-a54c-4157-9ddc-28da9b53add6}";
 
 #pragma pack(push, 1)
 typedef struct { uint8_t RequestType, Request; uint16_t Value, Index, Length; } WINUSB_SETUP_PACKET;
-typedef struct { int cbSize; uint16_t DevicePath[262]; } DETAIL_W;
 #pragma pack(pop)
 typedef struct { uintptr_t Internal, InternalHigh; uint32_t Offset, OffsetHigh; void *hEvent; } OVERLAPPED;
 
@@ -26,24 +23,6 @@ void *board_file(void) { return BOARD_FILE; }
 static int usable(void *h)
 {
     if (h != BOARD_USB || !board_present()) { errno = ERROR_INVALID_HANDLE; return 0; }
-    return 1;
-}
-
-void *SetupDiGetClassDevs(const uint8_t *guid, void *enumerator, void *parent, uint32_t flags) { return DEVINFO; }
-int SetupDiDestroyDeviceInfoList(void *set) { return 1; }
-
-int SetupDiEnumDeviceInterfaces(void *set, void *devinfo, const uint8_t *guid, uint32_t index, void *data)
-{
-    if (index != 0 || !board_present()) { errno = ERROR_NO_MORE_ITEMS; return 0; }
-    return 1;
-}
-
-int SetupDiGetDeviceInterfaceDetail(void *set, void *data, DETAIL_W *detail, int size, void *required, void *devinfo)
-{
-    int i;
-    if (!board_present()) { errno = ERROR_NO_MORE_ITEMS; return 0; }
-    for (i = 0; board_path[i] && i < 261; i++) detail->DevicePath[i] = (uint16_t)board_path[i];
-    detail->DevicePath[i] = 0;
     return 1;
 }
 
