@@ -22,6 +22,8 @@ namespace Examples
             string job = args.Length > 0 ? args[0].ToLowerInvariant() : "";
             if (job == "usb")
                 return Usb();
+            if (MelvaniaScannerExample.Jobs.Contains(job))
+                return MelvaniaScannerExample.Run(job, args.Skip(1).ToArray());
             if (args.Length != 2 || !new[] { "verify", "licence", "log" }.Contains(job))
             {
                 Console.Error.WriteLine("usage: Examples melvania verify|licence|log <file>  or  Examples melvania usb");

@@ -1,0 +1,233 @@
+using System;
+using System.Collections;
+using System.IO;
+using melvania.lib.HWEnv;
+using melvania.lib.RelPRV;
+using melvania.sc.Deflection;
+using melvania.sc.HWCore;
+using melvania.sc.ScanLib;
+using melvania.sc.MelraVex;
+using melvania.sc.MelraVex.SLSupport;
+using melvania.sc.ScanDeflection;
+using norlania.lib.math;
+using norlania.lib.math.geom;
+
+namespace Examples
+{
+    /// <summary>
+    /// The scanner control jobs of 006_melvania: <c>Examples melvania &lt;job&gt; &lt;param-file&gt; [board-file] …</c>.
+    /// The scanner board is the stand-in of stubs/Win32; it is plugged in by naming its board file
+    /// in MELVANIA_BOARD, as the device watch would report its arrival.
+    /// </summary>
+    public static class MelvaniaScannerExample
+    {
+        public static readonly string[] Jobs = { "modules", "wakeup", "scan", "laser", "power", "registers", "record", "motors" };
+
+        public static int Run(string job, string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.Error.WriteLine("usage: Examples melvania {0} <param-file> [board-file]", job);
+                return 2;
+            }
+            switch (job)
+            {
+                case "modules": return Modules(args[0]);
+                case "motors": return Motors(args[0]);
+                case "wakeup": return WakeUp(args[0], args.Length > 1 ? args[1] : null);
+                case "laser":
+                case "power":
+                case "registers":
+                    if (args.Length != 2) break;
+                    return OnBoard(job, args[0], args[1]);
+                case "scan":
+                    if (args.Length != 3) break;
+                    return Scan(args[0], args[1], args[2]);
+                case "record":
+                    if (args.Length != 3) break;
+                    return Record(args[0], args[1], args[2]);
+            }
+            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" ? " <out-file>" : "");
+            return 2;
+        }
+
+        /// <summary>
+        /// The scanner library on the parameter file, its modules built in the code's emulation
+        /// mode with no board plugged in (a board left from before is unplugged), as InitParameters does it.
+        /// </summary>
+        public static ScannerLibDeflection Open(string paramFile)
+        {
+            return Open(paramFile, Console.Out);
+        }
+
+        /// <summary>
+        /// The same, the library's, the hardware's and the log window's messages going to log.
+        /// </summary>
+        public static ScannerLibDeflection Open(string paramFile, TextWriter log)
+        {
+            Environment.SetEnvironmentVariable("MELVANIA_BOARD", null);
+            USBDevice.Instance.OnDisconnect("board");
+            HWDebugging.EmulationMode = true;
+            HWEnv.SetStream(log);
+            melvania.lib.Gen.LogWin.Default.Log = log;
+            ScannerLibDeflection lib = new ScannerLibDeflection(log, new RelPrvContentS(paramFile));
+            if (!lib.InitParameters())
+                throw new ApplicationException("module init failed");
+            return lib;
+        }
+
+        /// <summary>
+        /// The board arrives: what DeviceNotifier reports through USBDevice.OnConnect.
+        /// </summary>
+        public static bool Plug(string boardFile)
+        {
+            Environment.SetEnvironmentVariable("MELVANIA_BOARD", Path.GetFullPath(boardFile));
+            return USBDevice.Instance.OnConnect(USBDevice.Instance.USB.ClassGUID, "board");
+        }
+
+        // Job 1
+        static int Modules(string paramFile)
+        {
+            ScannerLibDeflection lib = Open(paramFile);
+            ModuleManager mm = lib.GetModules();
+            Console.WriteLine("1. modules:");
+            foreach (ModuleBase m in mm.modules)
+                Console.WriteLine("   module {0}", m);
+            foreach (CBUSStation st in mm.CBUS_Stations.Values)
+                Console.WriteLine("   CBUS station {0} address 0x{1:X2} id {2}", st.StationName, st.StationAddress, st.CBUS_ID);
+            foreach (FunctionalBlock fb in mm.Fblocks.AllBlocks)
+                Console.WriteLine("   block {0} ({1})", fb.Id, fb.Role);
+            return 0;
+        }
+
+        // Job 2
+        static int WakeUp(string paramFile, string boardFile)
+        {
+            ScannerLibDeflection lib = Open(paramFile);
+            Console.WriteLine("2. board plugged in: {0}", boardFile != null && Plug(boardFile));
+            Console.WriteLine("2. scanner ready: {0}", ScannerLibDeflection.ScannerReady);
+            HWDebugging.EmulationMode = false;
+            bool ok = lib.DeviceInit();
+            Console.WriteLine("2. device init: {0}, state {1}", ok, lib.DeviceState);
+            return 0;
+        }
+
+        // Job 4: a spherical scan of a 2-degree pan sector, its stream from the board's scene.
+        static int Scan(string paramFile, string boardFile, string outFile)
+        {
+            ScannerLibDeflection lib = Open(paramFile);
+            Plug(boardFile);
+            lib.DeviceInit();
+            lib.SetScanFileName(outFile);
+            ScanSphericalStarter starter = (ScanSphericalStarter)lib.CreateScanStarter(new ScanHeaderInfo("example", 10, 10, 0, 2));
+            SphericalScanData data = new SphericalScanData();
+            data.Areas = new SphericalAreas(0, 2);
+            data.HDens = 10;
+            data.VDens = 10;
+            starter.ScanData = data;
+            starter.ScanInfo = (ISphericalInfoProvider)lib.m_scannerinfo;
+            starter.ScanProgress = done => Console.WriteLine("4. progress {0}", done);
+            starter.ScanSectionCompleted += e => Console.WriteLine("4. section completed");
+            bool ok = starter.Run(CalibrSect.NONE);
+            Console.WriteLine("4. scan: {0}, file {1} bytes", ok, new FileInfo(outFile).Length);
+            return ok ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Jobs 7, 8 and 12 on the woken board, out of emulation.
+        /// </summary>
+        static int OnBoard(string job, string paramFile, string boardFile)
+        {
+            ScannerLibDeflection lib = Open(paramFile);
+            Plug(boardFile);
+            HWDebugging.EmulationMode = false;
+            ModuleManager mm = lib.GetModules();
+            if (job == "laser")
+                return Laser(mm);
+            if (job == "power")
+                return Power(mm);
+            return Registers(mm);
+        }
+
+        // Job 7: laser and the laser-safety interlock
+        static int Laser(ModuleManager mm)
+        {
+            FBLaserSafetyNoDeflection safety = mm.GetLaserSafety();
+            ILaser laser = mm.GetLaser();
+            safety.SafetyOverride();
+            Console.WriteLine("7. safety override: {0}", FBLaserSafetyNoDeflection.FormatSafetyFlags(safety.GetFlags()));
+            safety.SafetyEnable();
+            safety.SafetyCheck();
+            Console.WriteLine("7. safety enabled: {0}", FBLaserSafetyNoDeflection.FormatSafetyFlags(safety.GetFlags()));
+            Console.WriteLine("7. laser on: {0}, is on {1}", laser.On(), laser.IsOn);
+            Console.WriteLine("7. emission: {0}", safety.GetLaserEmission());
+            bool open = safety.OnAfterShutterOpen();
+            Console.WriteLine("7. interlock with the shutter open: {0}", open ? "consistent" : "mismatch");
+            Console.WriteLine("7. laser off: {0}, is off {1}", laser.Off(), laser.IsOff);
+            return open ? 0 : 1;
+        }
+
+        // Job 8: power supply and overheat limits
+        static int Power(ModuleManager mm)
+        {
+            string power = Cygnal.ChkPower();
+            Console.WriteLine("8. power: {0}", power ?? "within limits");
+            Cygnal.DumpAll();
+            double[] temperatures = { Cygnal.GetVal("PWR", Cygnal.PWR_CHN_ExtVoltage) + 40, 35, 30 };
+            OverheatInfo overheat = new OverheatInfo();
+            Console.WriteLine("8. overheat at {0:F1} C (critical {1:F1} C): {2}", temperatures[0], OverheatInfo.CriticalTemperature, overheat.Check(temperatures));
+            mm.m_TSManager.DumpAll(Console.Out);
+            return power == null ? 0 : 1;
+        }
+
+        // Job 12: registers and bus
+        static int Registers(ModuleManager mm)
+        {
+            BY7XModuleBase board = (BY7XModuleBase)mm.GetCommunicationModule().m_digital;
+            HWSupport.tracesOn();
+            Console.WriteLine("12. XTEST pattern test: {0}", board.Registers.XTEST.Test(0x5AA5));
+            board.Registers.CBUSCTR.PRESC.SValue = 2;
+            board.Registers.CBUSCTR.DELAY.SValue = 1;
+            board.Registers.CBUSCTR.Sync();
+            board.Registers.CBUSCTR.ReportRegister();
+            Console.WriteLine("12. CBUSCTR.PRESC read back: {0}", board.Registers.CBUSCTR.PRESC.HValue);
+            foreach (CBUSStation st in mm.CBUS_Stations.Values)
+                Console.WriteLine("12. CBUS station {0}: id 0x{1:X2}, version {2}", st.StationName, st.GetID(), st.GetVER());
+            ScanStarterBase.PrintLVDSStat(board);
+            HWSupport.tracesOff();
+            return 0;
+        }
+
+        // Job 10: 3-D recording, a raw dump of the board's stream
+        static int Record(string paramFile, string boardFile, string outFile)
+        {
+            ScannerLibDeflection lib = Open(paramFile);
+            Plug(boardFile);
+            HWDebugging.EmulationMode = false;
+            lib.DeviceInit();
+            S3DRecorder rec = new S3DRecorder(outFile, null, 4 << 20, done => Console.WriteLine("10. progress {0}", done), RecordMode.Dump);
+            rec.Start();
+            rec.Stop();
+            rec.Close();
+            Console.WriteLine("10. recorded {0} bytes", new FileInfo(outFile).Length);
+            return 0;
+        }
+
+        // Job 6: motors and deflection, in the code's own emulation mode (the drives are not simulated)
+        static int Motors(string paramFile)
+        {
+            ModuleManager mm = Open(paramFile).GetModules();
+            FBSphericalDeflection deflection = (FBSphericalDeflection)mm.Fblocks[FBRole.DeflectionSystem];
+            SphericalScannerInfo info = new SphericalScannerInfo(mm);
+            deflection.PowerUp(info);
+            Console.WriteLine("6. pan move to 30: {0}, pan at {1:F3}", deflection.MovePanTo(30), deflection.PanAxis.GetControllerPosition());
+            Console.WriteLine("6. mirror zero mark at {0:F3}", deflection.MirrorAxis.LocateZeroMark());
+            deflection.MoveToStartPosition(info);
+            deflection.PanAxis.SetZeroPosition();
+            deflection.PanAxis.Stop();
+            deflection.PowerDown(info);
+            Console.WriteLine("6. pan parking at {0:F3} (specified {1}), stopped, powered down", deflection.PanAxis.ParkingPosition, deflection.PanAxis.ParkingPositionSpecified);
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,157 @@
+using System;
+using System.IO;
+using System.Linq;
+using Examples;
+using melvania.lib.HWEnv;
+using melvania.sc.Deflection;
+using melvania.sc.HWCore;
+using melvania.sc.MelraVex;
+using melvania.sc.MelraVex.SLSupport;
+using melvania.sc.ScanLib;
+using Xunit;
+
+namespace Embedded.Tests
+{
+    /// <summary>
+    /// 006 scanner control on the parameter file of the example and the simulated board of stubs/Win32.
+    /// The library keeps its modules and the board in statics, so these tests run one after another.
+    /// </summary>
+    public class ScannerControlTests : IDisposable
+    {
+        static readonly string dir = FindExamples();
+        static readonly string paramFile = Path.Combine(dir, "scanner-control.zendenix");
+        readonly string board = Path.GetTempFileName();
+        readonly StringWriter log = new StringWriter();
+
+        public ScannerControlTests()
+        {
+            File.Copy(Path.Combine(dir, "board.txt"), board, true);
+        }
+
+        public void Dispose()
+        {
+            File.Delete(board);
+        }
+
+        static string FindExamples()
+        {
+            string d = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(d, "examples", "melvania")))
+                d = Path.GetDirectoryName(d.TrimEnd(Path.DirectorySeparatorChar));
+            return Path.Combine(d, "examples", "melvania");
+        }
+
+        void BoardLine(string line)
+        {
+            File.AppendAllText(board, line + "\n");
+        }
+
+        ModuleManager OnBoard(out ScannerLibDeflection lib)
+        {
+            lib = MelvaniaScannerExample.Open(paramFile, log);
+            Assert.True(MelvaniaScannerExample.Plug(board));
+            HWDebugging.EmulationMode = false;
+            return lib.GetModules();
+        }
+
+        [Fact]
+        public void ModuleInit_BuildsTheBoardsModulesStationsAndBlocks()
+        {
+            ModuleManager mm = MelvaniaScannerExample.Open(paramFile, log).GetModules();
+            Assert.IsType<BY73CModule>(mm.GetCommunicationModule().m_digital);
+            Assert.IsType<BA83_C4_Module>(mm.GetCommunicationModule().m_digital.LVDS);
+            Assert.Equal(new[] { "LSFTY", "PWR", "S3DQ" }, mm.CBUS_Stations.Keys.Cast<string>().OrderBy(k => k));
+            Assert.Equal(0xF9, ((CBUSStation)mm.CBUS_Stations["LSFTY"]).StationAddress);
+            foreach (FBRole role in new[] { FBRole.Laser, FBRole.LaserSafety, FBRole.Power, FBRole.PanAxis, FBRole.MirrorAxis, FBRole.DeflectionSystem, FBRole.ADC, FBRole.MainGenerator })
+                Assert.NotNull(mm.Fblocks[role]);
+            Assert.Contains("Failed to load firmware code resource", log.ToString());
+        }
+
+        [Fact]
+        public void WakeUp_FindsTheStationsOfThePluggedBoard_AndNothingWithoutIt()
+        {
+            ScannerLibDeflection lib = MelvaniaScannerExample.Open(paramFile, log);
+            Assert.False(lib.DeviceInit());
+            Assert.True(MelvaniaScannerExample.Plug(board));
+            HWDebugging.EmulationMode = false;
+            Assert.True(lib.DeviceInit());
+            Assert.Equal(ScannerState.Ready, lib.DeviceState);
+            Assert.Equal("4711", lib.ScannerId);
+            Assert.Contains("CBUS Station@249 LSFTY found", log.ToString());
+        }
+
+        [Fact]
+        public void LaserSafetyInterlock_FollowsTheBoardsFlags_AndTheAlarmLatch()
+        {
+            ScannerLibDeflection lib;
+            ModuleManager mm = OnBoard(out lib);
+            FBLaserSafetyNoDeflection safety = mm.GetLaserSafety();
+            safety.SafetyEnable();
+            Assert.True(safety.OnAfterShutterOpen());
+            Assert.False(safety.OnAfterShutterClose());          // the detector still sees light
+
+            BoardLine("signals 0xF9 2 0x1F");                      // alarm latched
+            MelvaniaScannerExample.Plug(board);
+            Assert.Equal(0x1F, safety.GetFlags());
+            Assert.False(safety.OnAfterShutterOpen());
+            safety.ClearF_LALARM();
+            Assert.True(safety.OnAfterShutterOpen());
+
+            BoardLine("signals 0xF9 2 0x1A");                      // laser not enabled
+            MelvaniaScannerExample.Plug(board);
+            Assert.False(safety.OnAfterShutterOpen());
+            Assert.Contains("BX62 Mismatch: F_LENB", log.ToString());
+        }
+
+        [Fact]
+        public void Overheat_IsTheCriticalTemperatureOnTheFirstThreeSensors_AndPowerLimitsAreChecked()
+        {
+            OverheatInfo overheat = new OverheatInfo();
+            Assert.False(overheat.Check(new[] { 69.9, 20, 20 }));
+            Assert.True(overheat.Check(new[] { 20, 20, OverheatInfo.CriticalTemperature }));
+            Assert.False(overheat.Check(new[] { 20, 20, 20, 95.0 }));
+
+            ScannerLibDeflection lib;
+            OnBoard(out lib);
+            Assert.Null(Cygnal.ChkPower());
+            BoardLine("adc 0xF7 13 11");                           // external supply below 12 V
+            MelvaniaScannerExample.Plug(board);
+            Assert.NotNull(Cygnal.ChkPower());
+        }
+
+        [Fact]
+        public void Registers_AndBus_ReachTheBoard()
+        {
+            ScannerLibDeflection lib;
+            ModuleManager mm = OnBoard(out lib);
+            BY7XModuleBase by = (BY7XModuleBase)mm.GetCommunicationModule().m_digital;
+            Assert.True(by.Registers.XTEST.Test(0x1234));
+            by.Registers.CBUSCTR.PRESC.SValue = 3;
+            by.Registers.CBUSCTR.Sync();
+            Assert.Equal(3u, by.Registers.CBUSCTR.PRESC.HValue);
+            CBUSStation laser = (CBUSStation)mm.CBUS_Stations["S3DQ"];
+            Assert.Equal(0x0D, laser.GetID());
+            Assert.True(laser.ProbeID(0x0D));
+            laser.StationAddress = 0x10;                            // no station answers there
+            Assert.False(laser.ProbeID(0x0D));
+        }
+
+        [Fact]
+        public void Recording_TheBoardsStream_StopsAtTheMissingAdcImage()
+        {
+            ScannerLibDeflection lib;
+            OnBoard(out lib);
+            string dump = Path.GetTempFileName();
+            try
+            {
+                new S3DRecorder(dump, null, 1 << 20, null, RecordMode.Dump).Start();
+                Assert.Contains("DownloadMicrocode Failure in Module_BA83_C40 for Dump", log.ToString());
+                Assert.True(new FileInfo(dump).Length < 1 << 20);
+            }
+            finally
+            {
+                File.Delete(dump);
+            }
+        }
+    }
+}
