@@ -21,7 +21,7 @@ namespace Examples
     /// </summary>
     public static class MelvaniaScannerExample
     {
-        public static readonly string[] Jobs = { "modules", "wakeup", "scan", "laser", "power", "registers", "record", "motors" };
+        public static readonly string[] Jobs = { "modules", "wakeup", "scan", "laser", "power", "registers", "record", "motors", "stream" };
 
         public static int Run(string job, string[] args)
         {
@@ -46,8 +46,11 @@ namespace Examples
                 case "record":
                     if (args.Length != 3) break;
                     return Record(args[0], args[1], args[2]);
+                case "stream":
+                    if (args.Length != 3) break;
+                    return Stream(args[0], args[1], args[2]);
             }
-            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" ? " <out-file>" : "");
+            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" || job == "stream" ? " <out-file>" : "");
             return 2;
         }
 
@@ -228,6 +231,49 @@ namespace Examples
             deflection.PowerDown(info);
             Console.WriteLine("6. pan parking at {0:F3} (specified {1}), stopped, powered down", deflection.PanAxis.ParkingPosition, deflection.PanAxis.ParkingPositionSpecified);
             return 0;
+        }
+
+        /// <summary>
+        /// Job 9, the stream's USB source: OverlappedIsochUSB keeps eight reads queued on the
+        /// board's endpoint 0x82; the first megabyte is written to outFile with FileUtilsUSB.WriteFile.
+        /// Returns the combined record headers seen (bit 31 set, length in bits 24-30).
+        /// </summary>
+        public static unsafe int ReadStream(ModuleManager mm, string outFile)
+        {
+            const int factor = 8, size = 128 * 1024;
+            IntPtr[] bufs = new IntPtr[factor];
+            for (int i = 0; i < factor; i++)
+                bufs[i] = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
+            int delivered = 0, headers = 0;
+            System.Threading.ManualResetEvent cancel = new System.Threading.ManualResetEvent(false);
+            using (FileStream f = new FileStream(outFile, FileMode.Create))
+            {
+                IntPtr h = f.SafeFileHandle.DangerousGetHandle();
+                new OverlappedIsochUSB(mm.GetCommunicationModule().m_digital).DoReadStreamOverlapped(bufs, size, i =>
+                {
+                    uint done = 0;
+                    FileUtilsUSB.WriteFile(h, bufs[i], size, ref done, IntPtr.Zero);
+                    int* w = (int*)bufs[i];
+                    for (int k = 0; k < size / 4; k += ((w[k] >> 24) & 0x7f) > 0 && w[k] < 0 ? (w[k] >> 24) & 0x7f : 1)
+                        if (w[k] < 0) headers++;
+                    if (++delivered * size >= 1 << 20)
+                        cancel.Set();
+                    return bufs[i];
+                }, () => { }, cancel);
+            }
+            foreach (IntPtr b in bufs)
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(b);
+            return headers;
+        }
+
+        static int Stream(string paramFile, string boardFile, string outFile)
+        {
+            ScannerLibDeflection lib = Open(paramFile);
+            Plug(boardFile);
+            HWDebugging.EmulationMode = false;
+            int headers = ReadStream(lib.GetModules(), outFile);
+            Console.WriteLine("9. stream: {0} bytes saved, {1} records", new FileInfo(outFile).Length, headers);
+            return headers > 0 ? 0 : 1;
         }
     }
 }

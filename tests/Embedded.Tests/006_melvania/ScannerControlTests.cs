@@ -153,5 +153,26 @@ namespace Embedded.Tests
                 File.Delete(dump);
             }
         }
+
+        [Fact]
+        public void Stream_OnTheBoardsEndpoint_DeliversWholeRecords()
+        {
+            ScannerLibDeflection lib;
+            ModuleManager mm = OnBoard(out lib);
+            string dump = Path.GetTempFileName();
+            try
+            {
+                Assert.Equal((1 << 20) / 32, MelvaniaScannerExample.ReadStream(mm, dump));
+                byte[] head = new byte[64];
+                using (FileStream f = File.OpenRead(dump))
+                    f.Read(head, 0, 64);
+                Assert.Equal(0x88010000u, BitConverter.ToUInt32(head, 0));         // 8 words from source 1, order 0
+                Assert.Equal(0x88010001u, BitConverter.ToUInt32(head, 32));        // the next record, order 1
+            }
+            finally
+            {
+                File.Delete(dump);
+            }
+        }
     }
 }
