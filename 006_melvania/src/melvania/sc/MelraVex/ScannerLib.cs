@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections;
 
 using melvania.sc.HWCore;
-using melvania.sc.FBlocks;
 using melvania.sc.ScanLib;
 using melvania.lib.Interfaces;
 using melvania.sc.InitModules;
@@ -240,7 +239,7 @@ namespace melvania.sc.MelraVex
                     // the rest.
                     _CBUSDEF.SoftSet(cbv);
 
-                    IParm cbDef = cfg.GetCbusParams(0, cbkey.ToString());
+                    Hashtable cbDef = cfg.GetCbusParams(0, cbkey.ToString());
                 }
                 catch (Exception ex)
                 {

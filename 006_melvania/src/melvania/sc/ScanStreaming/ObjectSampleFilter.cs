@@ -1,6 +1,4 @@
-using AsyncRW;
 using melvania.lib.Streaming;
-using melvania.lib.Transports;
 using System.Xml.Serialization;
 
 namespace melvania.sc.ScanStreaming
