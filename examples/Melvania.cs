@@ -13,18 +13,21 @@ namespace Examples
 {
     /// <summary>
     /// <c>Examples melvania &lt;job&gt; [file]</c>, the foundation jobs of 006_melvania:
-    /// <c>verify &lt;file.zendenix&gt;</c>, <c>licence &lt;file&gt;</c>, <c>log &lt;file&gt;</c> and <c>usb</c>.
+    /// <c>verify &lt;file.zendenix&gt;</c>, <c>licence &lt;file&gt;</c>, <c>log &lt;file&gt;</c> and <c>usb</c>;
+    /// the file-format jobs <c>export|btx2ptx|mesh|pld &lt;input&gt; &lt;output&gt;</c> are in MelvaniaFileFormats.cs.
     /// </summary>
-    public static class MelvaniaExample
+    public static partial class MelvaniaExample
     {
         public static int Run(string[] args)
         {
             string job = args.Length > 0 ? args[0].ToLowerInvariant() : "";
             if (job == "usb")
                 return Usb();
+            if (new[] { "export", "btx2ptx", "mesh", "pld" }.Contains(job))
+                return RunFileFormats(job, args);
             if (args.Length != 2 || !new[] { "verify", "licence", "log" }.Contains(job))
             {
-                Console.Error.WriteLine("usage: Examples melvania verify|licence|log <file>  or  Examples melvania usb");
+                Console.Error.WriteLine("usage: Examples melvania verify|licence|log <file>  or  Examples melvania usb  or  Examples melvania export|btx2ptx|mesh|pld <input> <output>");
                 return 2;
             }
             switch (job)
