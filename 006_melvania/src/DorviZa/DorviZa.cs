@@ -1,4 +1,5 @@
 using System.Drawing;
+using norlania.lib.math.geom;
 using System.Runtime.InteropServices;
 
 namespace DorviZa

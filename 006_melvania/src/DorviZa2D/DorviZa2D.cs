@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using DorviZa;
 
 namespace DorviZa2D
 {

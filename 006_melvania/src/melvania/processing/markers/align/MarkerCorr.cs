@@ -8,6 +8,11 @@ namespace melvania.processing.markers.align{
 		public const int STATUS_BADNORMAL=2;
 		public const int STATUS_FARDIST=3;
 		public const int STATUS_ACCEPTED=4;
+		// Alignment states: a far marker is only given a new position (ACCEPTED), an accepted one
+		// waits (NEW) until it lies close enough to be used in the fit (USED).
+		public const int ACCEPTED=STATUS_FARDIST;
+		public const int NEW=STATUS_ACCEPTED;
+		public const int USED=5;
 
 		public MarkerAA MBase, MGiven, MFound;	// MGiven corr to MFound
 		public double dist;

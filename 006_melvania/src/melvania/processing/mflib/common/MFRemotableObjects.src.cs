@@ -232,6 +232,15 @@ namespace melvania.processing.mflib.common
         /// </summary>
         public int	Dist;
         /// <summary>
+        /// Flag bits, in the order of MFMakePictureParams.BitMasks: accepted (bData), not exported
+        /// (ExportMask), a jump along the line (bCrackLeft), a branch between lines (bCrackDown),
+        /// user mask, margin (bExpress), amplitude and distance limits, a wide crack, a small area,
+        /// the incidence angle, the resolver's trace disagreement (bContr) and bContrAmp.
+        /// </summary>
+        public const int FL_ACEPTED = 2, FL_SMALLREJ = 4, FL_JUMP = 8, FL_BRANCH = 16, FL_USERREJ = 32,
+            FL_MARGIN = 64, FL_AMP0 = 128, FL_AMP1 = 256, FL_DIST0 = 512, FL_DIST1 = 1024, FL_WCRACK = 2048,
+            FL_TESTED = 4096, FL_CIRRUS = 8192, FL_CUSTOMREJ = 16384, FL_REAMPREJ = 32768;
+        /// <summary>
         /// Очистка
         /// </summary>
         public void Clear() 

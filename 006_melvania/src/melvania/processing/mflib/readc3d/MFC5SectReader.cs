@@ -6,7 +6,7 @@ using norlania.lib.math.geom;
 
 namespace melvania.processing.mflib.readc3d
 {
-	public class MFC5SectReader: melvania.processing.mflib.readcommon.IC3DSectReader
+	public class MFC5SectReader: IC3DSectReader
 	{
 		MFC3DFile m_src;
 		int m_sectlen;

@@ -330,7 +330,7 @@ namespace melvania.processing.mflib.readc3d
             MFC3DFile file = new MFC3DFile(m_fname);
 
             file.SetProcessor(this);
-            MFProcHead.Loop(file);
+            MFProcHead.Loop(new MFProcHead[] { file });
             file.EndProcess();
         }
 

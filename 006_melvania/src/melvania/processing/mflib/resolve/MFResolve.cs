@@ -372,7 +372,7 @@ namespace melvania.processing.mflib.resolve
 				double T = m_mfr.GetSyntPhase(m_phx, 0.5);
 				m_T0[c] = T;
 
-                if (m_Algorithm != MF_RU_Algorithm.Trival)
+                if (m_Algorithm != MF_RU_Algorithm.Direct)
                 {
                     bool DoCloseLoop = false;
                     double WM0 = double.MaxValue;
@@ -484,7 +484,7 @@ namespace melvania.processing.mflib.resolve
         /// </summary>
         void ImproveLine(int c, int nw)
         {
-            if (m_Algorithm == MF_RU_Algorithm.Trival)
+            if (m_Algorithm == MF_RU_Algorithm.Direct)
                 return;
 
             int h = 0; // have wm0

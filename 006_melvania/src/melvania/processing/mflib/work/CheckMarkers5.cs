@@ -212,7 +212,7 @@ namespace melvania.processing.mflib.work {
                             br[4] = y;
                             br[5] = 1;
                             br[6] = z;
-                            mat.AddLine(br);
+                            mat.AddLine(br, 1.0);
                           }
                   }
                 }
@@ -457,7 +457,7 @@ namespace melvania.processing.mflib.work {
       line[2] = 2 * pt.Y;
       line[3] = 2 * pt.Z;
       line[4] = pt.X * pt.X + pt.Y * pt.Y + pt.Z * pt.Z;
-      M.AddLine(line);
+      M.AddLine(line, 1.0);
       pts.Add(pt);
       }
 
@@ -511,7 +511,7 @@ namespace melvania.processing.mflib.work {
       line[2] = (CT.Z - pt.Z) / R;
       line[3] = RT + (pt.X * (CT.X - pt.X) + pt.Y * (CT.Y - pt.Y) + pt.Z * (CT.Z - pt.Z)) / R;
 
-      M.AddLine(line);
+      M.AddLine(line, 1.0);
       pts.Add(pt);
       }
 

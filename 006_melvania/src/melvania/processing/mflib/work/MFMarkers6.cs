@@ -4,6 +4,7 @@
 
 namespace melvania.processing.mflib.work
 {
+    using melvania.CorrLib;
     using melvania.lib.Collections;
     using melvania.lib.Gen;
     using melvania.lib.Interfaces;
