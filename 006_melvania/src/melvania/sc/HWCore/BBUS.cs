@@ -1,9 +1,6 @@
 using System;
 
-using melvania.sc.EMBIO;
-using melvania.sc.ScanLib.MCBspCommsInterface;
 
-using melvania.lib.Core.StringUtilities;
 using melvania.lib.HWEnv;
 
 

@@ -1,8 +1,5 @@
-using melvania.sc.ScanLib.MCBspCommsInterface;
 using melvania.sc.ScanLib;
-using melvania.sc.EMBIO;
 using melvania.lib.HWEnv;
-using melvania.lib.Core.IO;
 
 
 namespace melvania.sc.HWCore

@@ -3,9 +3,7 @@ using System.Collections;
 using System.IO;
 
 using melvania.lib.Interfaces;
-using melvania.lib.Configuration;
 using melvania.sc.ScanLib;
-using melvania.sc.XMLIO;
 using melvania.sc.HWCore;
 
 namespace melvania.sc.InitModules

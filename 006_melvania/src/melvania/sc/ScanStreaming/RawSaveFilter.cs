@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using melvania.lib.Streaming;
-using melvania.lib.SteamEnv;
 using melvania.sc.HWCore;
 
 namespace melvania.sc.ScanStreaming
@@ -130,7 +129,7 @@ namespace melvania.sc.ScanStreaming
 			{
 				uint LenFile=0;
 				// Writes straight through the OS file handle, bypassing the FileStream's buffer.
-				FileUtils.WriteFile(m_File.SafeFileHandle.DangerousGetHandle(), smp.GetIntPtrBuf(), (uint)len, ref LenFile, IntPtr.Zero);
+				FileUtilsUSB.WriteFile(m_File.SafeFileHandle.DangerousGetHandle(), smp.GetIntPtrBuf(), (uint)len, ref LenFile, IntPtr.Zero);
 			}
 			return true;
 		}
