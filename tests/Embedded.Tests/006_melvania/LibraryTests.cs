@@ -55,7 +55,11 @@ namespace Embedded.Tests
             Assert.Equal(0.75, c2.GetGainValue(0, "F1"));
             Assert.Equal(1.0, c2.GetGainValue(1, "F0"));
             Assert.Equal(20, c2.GetCbusValue(1, "LGAIN"));
-            Assert.False(prv.CheckControlSum());
+            Assert.True(prv.CheckControlSum());
+            string changed = Path.GetTempFileName();
+            File.WriteAllText(changed, File.ReadAllText(Input("params.zendenix")).Replace("Value=\"12\"", "Value=\"13\""));
+            Assert.False(new RelPrvContentS(changed).CheckControlSum());
+            File.Delete(changed);
         }
 
         [Fact]
