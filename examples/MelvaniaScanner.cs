@@ -176,9 +176,9 @@ namespace Examples
             string power = Cygnal.ChkPower();
             Console.WriteLine("8. power: {0}", power ?? "within limits");
             Cygnal.DumpAll();
-            double[] temperatures = { Cygnal.GetVal("PWR", Cygnal.PWR_CHN_ExtVoltage) + 40, 35, 30 };
+            double[] temperatures = mm.m_TSManager.GetThermo();
             OverheatInfo overheat = new OverheatInfo();
-            Console.WriteLine("8. overheat at {0:F1} C (critical {1:F1} C): {2}", temperatures[0], OverheatInfo.CriticalTemperature, overheat.Check(temperatures));
+            Console.WriteLine("8. overheat at {0} C (critical {1:F1} C): {2}", string.Join(", ", temperatures), OverheatInfo.CriticalTemperature, overheat.Check(temperatures));
             mm.m_TSManager.DumpAll(Console.Out);
             return power == null ? 0 : 1;
         }
