@@ -9,7 +9,7 @@ namespace TestSDK
     /// State enumeration. n.b. these are flags 
     /// </summary>
     [Flags]
-    internal enum State
+    public enum State
     {
         /// <summary>
         /// Zero means no flag set, so test it by equality, not with HasFlag.

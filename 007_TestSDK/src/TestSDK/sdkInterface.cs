@@ -18,6 +18,11 @@ namespace TestSDK
     public class sdkInterface
     {
         public IScanner m_scan;
+        /// <summary>
+        /// Flags that can be combined, because a device can be Connected, Zendenix-loaded and
+        /// Scanning at once. Flags are cleared with XOR only after checking that they are set,
+        /// because XOR on a clear bit would set it.
+        /// </summary>
         public State m_state;
         public TestForm scanForm;
         public string zendenixPath;
@@ -54,32 +59,14 @@ namespace TestSDK
 
         #endregion
 
-        /// <summary>
-        /// Bit flags that can be combined, because a device can be Connected, Zendenix-loaded and
-        /// Scanning at once. Flags are cleared with XOR only after checking that they are set,
-        /// because XOR on a clear bit would set it.
-        /// </summary>
-        [Flags]
-        public enum State
-        {
-            Unknown = 0,
-            Connected = 0x1,
-            Id = 0x2,
-            Zendenix = 0x4,
-            HardwareInitialized = 0x8,
-            Scanning = 0x10,
-            Processing = 0x20,
-            Processed = 0x40,
-            ThreadActive = 0x100,
-        }
-
         public sdkInterface()
         {
             // ProcessC3D is used through static members, so these handlers are attached to static
-            // events. Every new sdkInterface adds another pair and none are removed, so the
+            // events. Every new sdkInterface adds another set and none are removed, so the
             // handlers run once per instance ever created.
             ProcessC3D.OnStart += new EVProcStart(ProcessC3D_OnStart);
             ProcessC3D.OnEnd += new EVProcEnd(ProcessC3D_OnEnd);
+            ProcessC3D.OnProgress += new EVProcProgress(m_scan_OnProcProgress);
         }
 
         public void DisconnectScanner()
