@@ -1,6 +1,4 @@
-using melvania.sc.HWConts;
 using melvania.lib.HWEnv;
-using melvania.lib.HWEnv.HWTrace;
 
 namespace melvania.sc.HWCore
 {

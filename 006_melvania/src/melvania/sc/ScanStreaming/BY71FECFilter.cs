@@ -2,13 +2,9 @@ using System;
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
-using melvania.br;
 using melvania.lib;
 using melvania.lib.Streaming;
 using melvania.lib.StreamFormats;
-using melvania.sc.ScanRecord;
-using melvania.sc.DataAnalysis;
-using log = melvania.sc.SLog;
 using System.Linq;
 using System.Numerics;
 

@@ -1,9 +1,6 @@
 using System;
 
-using melvania.PHI;
-using melvania.sc.Threading;
 using melvania.lib.StreamFormats;
-using melvania.lib.SC;
 
 namespace melvania.sc.ScanStreaming
 {
