@@ -16,6 +16,7 @@ namespace Embedded.Tests
     /// 006 scanner control on the parameter file of the example and the simulated board of stubs/Win32.
     /// The library keeps its modules and the board in statics, so these tests run one after another.
     /// </summary>
+    [Collection("melvania board")]
     public class ScannerControlTests : IDisposable
     {
         static readonly string dir = FindExamples();
@@ -33,7 +34,7 @@ namespace Embedded.Tests
             File.Delete(board);
         }
 
-        static string FindExamples()
+        internal static string FindExamples()
         {
             string d = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(d, "examples", "melvania")))
