@@ -28,6 +28,8 @@ namespace Examples
                     return TalraTraExample.Run(rest);
                 case "melvania":
                     return MelvaniaExample.Run(rest);
+                case "testsdk":
+                    return TestSdkExample.Run(rest);
                 case "obratec":
                     return ObratecExample.Run(rest);
                 default:

@@ -11,6 +11,7 @@ using melvania.sc.ScanLib;
 using melvania.sc.MelraVex;
 using melvania.sc.Deflection;
 using melvania.sc.ScanDeflection;
+using melvania.sc.ScanStreaming;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 
@@ -166,7 +167,13 @@ namespace BsScanApi
 			{
 				m_lib = new ScannerLibDeflection(m_log, m_prv, this);
 				m_lib.ScannerStateChanged += new ScannerStateListener(Lib_ScannerStateChanged);
-				ok = m_lib.InitParameters() && m_lib.DeviceInit() && m_lib.Init();
+				if (m_lib.InitParameters())
+				{
+					// DeviceInit tells whether the board is there; in the code's emulation mode
+					// the modules are woken without it, so Init gives the result.
+					m_lib.DeviceInit();
+					ok = m_lib.Init();
+				}
 				if (ok)
 					Deflection().DetailedLog = m_detailedLog;
 			}

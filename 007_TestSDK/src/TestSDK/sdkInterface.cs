@@ -368,8 +368,8 @@ namespace TestSDK
 
             int[] ang;
             SyncDown(out ang);
-            pointsFilePath = Path.GetDirectoryName(m_lastC3D) + "\\" + Path.GetFileNameWithoutExtension(m_lastC3D) +
-                             ".ptx";
+            pointsFilePath = Path.Combine(Path.GetDirectoryName(m_lastC3D), Path.GetFileNameWithoutExtension(m_lastC3D) +
+                             ".ptx");
             ProcessC3D.Process(zendenixPath, m_lastC3D, pointsFilePath, "", "in", false, true, false, true, ang, null);
         }
 

@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Threading;
+using Examples;
+using melvania.lib.HWEnv;
+using melvania.sc.HWCore;
+using TestSDK;
+using Xunit;
+
+namespace Embedded.Tests
+{
+    /// <summary>
+    /// 007_TestSDK: the jobs through sdkInterface as a host drives it, with the scanner board's
+    /// stand-in (stubs/Win32) or the code's emulation mode as the device. The scanner library, the
+    /// board and ProcessC3D's events are static, hence the shared collection.
+    /// </summary>
+    [Collection("melvania board")]
+    public class TestSdkTests : IDisposable
+    {
+        static readonly string Examples = ScannerControlTests.FindExamples();
+        static readonly string ParamFile = Path.Combine(Examples, "scanner-control.zendenix");
+        readonly string m_dir = Path.Combine(Path.GetTempPath(), "testsdk-" + Guid.NewGuid().ToString("N"));
+        readonly sdkInterface m_sdk = new sdkInterface();
+        readonly AutoResetEvent m_done = new AutoResetEvent(false);
+        bool m_ok;
+
+        public TestSdkTests()
+        {
+            Directory.CreateDirectory(m_dir);
+            Environment.SetEnvironmentVariable("MELVANIA_BOARD", null);
+            USBDevice.Instance.OnDisconnect("board");
+            m_sdk.InitDoneCallback += s => { m_ok = s; m_done.Set(); };
+            m_sdk.ProcessDoneCallback += s => { m_ok = s; m_done.Set(); };
+        }
+
+        public void Dispose()
+        {
+            HWDebugging.EmulationMode = false;
+            m_sdk.DisconnectScanner();
+            Directory.Delete(m_dir, true);
+        }
+
+        bool Wait()
+        {
+            Assert.True(m_done.WaitOne(60000));
+            return m_ok;
+        }
+
+        string LogFile { get { return Path.Combine(m_dir, "scan.log"); } }
+
+        [Fact]
+        public void Init_ConnectsReadsTheIdAndConfigurations_AndStopsAtTheBoardsMissingFirmware()
+        {
+            Assert.True(MelvaniaScannerExample.Plug(Path.Combine(Examples, "board.txt")));
+            Assert.True(m_sdk.StartScanner(ParamFile, LogFile));
+            Assert.False(Wait());
+            Assert.Equal(State.Connected | State.Id | State.Zendenix, m_sdk.m_state);
+            Assert.Equal(4711, m_sdk.m_scan.ScannerID());
+            Assert.Equal("C1", m_sdk.defaultConfig);
+            m_sdk.DisconnectScanner();
+            Assert.Equal(State.Id | State.Zendenix, m_sdk.m_state);
+            Assert.Contains("ReloadMicrocode failed", File.ReadAllText(LogFile));
+        }
+
+        [Fact]
+        public void Init_InTheCodesEmulationMode_InitialisesTheHardware()
+        {
+            HWDebugging.EmulationMode = true;
+            Assert.True(m_sdk.StartScanner(ParamFile, LogFile));
+            Assert.True(Wait());
+            Assert.Equal(State.Id | State.Zendenix | State.HardwareInitialized, m_sdk.m_state);
+            Assert.True(m_sdk.m_scan.IsIDLE());
+        }
+
+        [Fact]
+        public void AScanIsRefusedBeforeHardwareInit()
+        {
+            Assert.False(m_sdk.StartScanner(null, LogFile));
+            Assert.Equal(State.Id, m_sdk.m_state);
+            Assert.Throws<InvalidOperationException>(() => m_sdk.ScanRegion(10, 30, 40, 170));
+        }
+
+        [Fact]
+        public void ProcessingIsRefusedWithNoScan()
+        {
+            m_sdk.StartImageProcess();
+            Assert.False(Wait());
+            string points = null;
+            Assert.False(m_sdk.GetPathToLastPointsFile(ref points));
+        }
+
+        [Fact]
+        public void Process_RunsProcessC3DOnTheLastScan_WithThePointsFileBesideIt()
+        {
+            m_sdk.m_lastC3D = Path.Combine(m_dir, "Scan_1_1_2026_001.c3d");
+            File.WriteAllText(m_sdk.m_lastC3D, "not a scan");
+            m_sdk.StartImageProcess();
+            Assert.False(Wait());
+            Assert.False(m_sdk.m_state.HasFlag(State.Processing));
+            string points = null;
+            Assert.True(m_sdk.GetPathToLastPointsFile(ref points));
+            Assert.Equal(Path.Combine(m_dir, "Scan_1_1_2026_001.ptx"), points);
+        }
+
+        [Fact]
+        public void DeleteScanFiles_RemovesTheScanAndItsPoints()
+        {
+            Assert.False(m_sdk.DeleteScanFiles());
+            m_sdk.m_lastC3D = Path.Combine(m_dir, "Scan_1_1_2026_001.c3d");
+            File.WriteAllText(m_sdk.m_lastC3D, "scan");
+            m_sdk.StartImageProcess();
+            Wait();
+            string points = null;
+            m_sdk.GetPathToLastPointsFile(ref points);
+            File.WriteAllText(points, "points");
+            Assert.True(m_sdk.DeleteScanFiles());
+            Assert.Empty(Directory.GetFiles(m_dir));
+        }
+    }
+}
