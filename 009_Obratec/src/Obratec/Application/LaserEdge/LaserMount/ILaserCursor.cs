@@ -24,7 +24,7 @@ namespace Obratec.Application.LaserEdge.LaserMount
         /// Hidden from the property grid, and serialized to XML as a Coord2D element.
         /// </summary>
         [System.ComponentModel.Browsable(false)]
-        [System.Xml.Serialization.XmlElement(typeof(Coord2D)), System.Xml.Serialization.XmlInclude(typeof(Coord2D))]
+        [System.Xml.Serialization.XmlElement(typeof(Coord2D))]
         Coord2D Location
         {
             get;

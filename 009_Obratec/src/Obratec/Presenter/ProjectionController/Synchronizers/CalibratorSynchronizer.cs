@@ -32,12 +32,12 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 
 		public CalibratorSynchronizer(Calibrator modelCalibrator, NormalCalibrator controlCalibrator) : base(modelCalibrator, controlCalibrator)
 		{
-			BindProperties("MinimumTargetCount", "MinimumTargetCount", SyncDirection.Both);
-			BindProperties("Timeout", "TimeOut", SyncDirection.Both);
-			BindProperties("ForceCalibrate", "ForceCalibrate", SyncDirection.Both);
+			BindProperties("MinimumTargetCount", "MinimumTargetCount", SyncDirection.TwoWay);
+			BindProperties("Timeout", "TimeOut", SyncDirection.TwoWay);
+			BindProperties("ForceCalibrate", "ForceCalibrate", SyncDirection.TwoWay);
 			// Tolerances flow only eastward and are divided by the unit scale factor on the way.
-			ScalingBindingSync errorSync = BindProperties("ErrorTolerance", "ErrorTolerance", SyncDirection.Eastward, typeof(ScalingBindingSync)) as ScalingBindingSync;
-			ScalingBindingSync refinementSync = BindProperties("RefinementTolerance", "RefinementTolerance", SyncDirection.Eastward, typeof(ScalingBindingSync)) as ScalingBindingSync;
+			ScalingBindingSync errorSync = BindProperties("ErrorTolerance", "ErrorTolerance", SyncDirection.ModelToView, typeof(ScalingBindingSync)) as ScalingBindingSync;
+			ScalingBindingSync refinementSync = BindProperties("RefinementTolerance", "RefinementTolerance", SyncDirection.ModelToView, typeof(ScalingBindingSync)) as ScalingBindingSync;
 			_calibrateShim = EventHandlerShim.Create(new EventHandler(ModelCalibrator_Calibrate));
 			ModelCalibrator.Calibrating += _calibrateShim;
 

@@ -36,17 +36,17 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 			_droppedShim = EventHandlerShim.Create(new EventHandler(ControlCursor_Dropped));
 			// A drop on the control cursor is forwarded to the model cursor.
 			ControlCursor.Dropped += _droppedShim;
-			BindProperties("Name", "Name", SyncDirection.Both);
-			BindProperties("Location", "Location", SyncDirection.Both);
-			BindProperties("Displaying", "Displaying", SyncDirection.Both);
+			BindProperties("Name", "Name", SyncDirection.TwoWay);
+			BindProperties("Location", "Location", SyncDirection.TwoWay);
+			BindProperties("Displaying", "Displaying", SyncDirection.TwoWay);
 
 			// Timing and scaled-size bindings exist only for this pairing of cursor types.
 			if (ModelCursor is AutomaticLaserCursor && ControlCursor is ParallelProjectorCursor2D)
 			{
-				BindProperties("TimeOut", "TimeOut", SyncDirection.Both);
-				BindProperties("PulseDelay", "PulseDelay", SyncDirection.Both);
-				BindingSync size = BindProperties("CursorSize", "CursorSize", SyncDirection.Eastward, typeof(ScalingBindingSync));
-				BindingSync pdis = BindProperties("ProjectingDistance", "ProjectingDistance", SyncDirection.Eastward, typeof(ScalingBindingSync));
+				BindProperties("TimeOut", "TimeOut", SyncDirection.TwoWay);
+				BindProperties("PulseDelay", "PulseDelay", SyncDirection.TwoWay);
+				BindingSync size = BindProperties("CursorSize", "CursorSize", SyncDirection.ModelToView, typeof(ScalingBindingSync));
+				BindingSync pdis = BindProperties("ProjectingDistance", "ProjectingDistance", SyncDirection.ModelToView, typeof(ScalingBindingSync));
 
 				BindingProperty mUnits = ModelCursor.GetProperty("Units");
 				mUnits.Events.AddPropertyChanged("Units");

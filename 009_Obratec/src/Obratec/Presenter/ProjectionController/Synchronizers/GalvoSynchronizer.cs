@@ -27,24 +27,24 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
         {
 			// SerialNumber is bound without an initial copy here; the laser synchronizer copies it
 			// before creating this sync.
-			BindProperties("SerialNumber", "SerialNumber", SyncDirection.Westward);
+			BindProperties("SerialNumber", "SerialNumber", SyncDirection.ViewToModel);
 
 			// Each value is copied first so the model starts equal to the view before the westward
 			// binding takes over.
 			modelGalvo.LinearityTable = viewGalvo.LinearityTable;
-			BindProperties("LinearityTable", "LinearityTable", SyncDirection.Westward);
+			BindProperties("LinearityTable", "LinearityTable", SyncDirection.ViewToModel);
             
 			modelGalvo.ResponseTable = viewGalvo.ResponseTable;
-			BindProperties("ResponseTable", "ResponseTable", SyncDirection.Westward);
+			BindProperties("ResponseTable", "ResponseTable", SyncDirection.ViewToModel);
 			
 			modelGalvo.CenterPosition = viewGalvo.CenterPosition;
-			BindProperties("CenterPosition", "CenterPosition", SyncDirection.Westward);
+			BindProperties("CenterPosition", "CenterPosition", SyncDirection.ViewToModel);
 			
 			modelGalvo.MinimumPosition = viewGalvo.MinimumPosition;
-			BindProperties("MinimumPosition", "MinimumPosition", SyncDirection.Westward);
+			BindProperties("MinimumPosition", "MinimumPosition", SyncDirection.ViewToModel);
 			
 			modelGalvo.MaximumPosition = viewGalvo.MaximumPosition;
-			BindProperties("MaximumPosition", "MaximumPosition", SyncDirection.Westward);
+			BindProperties("MaximumPosition", "MaximumPosition", SyncDirection.ViewToModel);
         }
 
 		/// <summary>

@@ -41,17 +41,17 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 			vtkLog = new Log(MethodBase.GetCurrentMethod().DeclaringType.ToString());
 			
 			modelLaser.Parameters = controlLaser.Parameters;
-			BindProperties("Parameters", "Parameters", SyncDirection.Westward);
+			BindProperties("Parameters", "Parameters", SyncDirection.ViewToModel);
 			
 			modelLaser.DynamicTimingData = controlLaser.DynTiming;
-			BindProperties("DynamicTimingData", "DynTiming", SyncDirection.Westward);
+			BindProperties("DynamicTimingData", "DynTiming", SyncDirection.ViewToModel);
 			
 			try
 			{
 				// The nested property may be absent on some lasers, so a failure is logged and the
 				// binding skipped instead of stopping construction.
 				modelLaser.UseDynamicTiming = (bool)controlLaser["DisplayListBuilder.AdaptiveBuilder.UseDynamicTiming"];
-				BindProperties("UseDynamicTiming", "DisplayListBuilder.AdaptiveBuilder.UseDynamicTiming", SyncDirection.Both);
+				BindProperties("UseDynamicTiming", "DisplayListBuilder.AdaptiveBuilder.UseDynamicTiming", SyncDirection.TwoWay);
 			}
 			catch (Exception e)
 			{
@@ -59,7 +59,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 			}
 
 			modelLaser.ManufactureDate = controlLaser.ManufactureDate;
-			BindProperties("ManufactureDate", "ManufactureDate", SyncDirection.Westward);
+			BindProperties("ManufactureDate", "ManufactureDate", SyncDirection.ViewToModel);
 			
 			_galvoSyncs = new ArrayList(2);
 			// Serial numbers are copied before the galvo syncs exist, since those syncs bind

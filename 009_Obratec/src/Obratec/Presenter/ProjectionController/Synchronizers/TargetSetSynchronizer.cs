@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using Obratec.Application;
 using Obratec.Application.LaserEdge.ToolPerspective;
 using Obratec.Application.LaserEdge;
-using Obratec.ApplicationComponent.ProjectionController.Synchronizers;
+using Obratec.Presenter.ProjectionController.Synchronizers;
 
 using Obratec.Coordinates;
 using Obratec.CoreLaser.Lasers;
@@ -276,7 +276,27 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
                         ppTarget.Locator = locator;
                     }
             
-					_targetSyncs.Add( new SimpleTargetSynch(modelTarget, laserTarget, targetSetDisplayList));
+					_targetSyncs.Add( new LaserTargetSynchronizer(modelTarget, laserTarget, targetSetDisplayList));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Removes the target's synchronizer and its laser target; null is ignored.
+		/// </summary>
+		protected virtual void DisconnectTarget(LaserTarget target)
+		{
+			lock(TargetSyncs.SyncRoot)
+			{
+				foreach(LaserTargetSynchronizer sync in TargetSyncs)
+				{
+					if(sync.ModelLaserTarget == target)
+					{
+						TargetSyncs.Remove(sync);
+						ViewLaserTargetSet.Remove(sync.ViewLaserTarget);
+						sync.Dispose();
+						break;
+					}
 				}
 			}
 		}
@@ -316,6 +336,9 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 						// A newly added model item is connected alone; a reset clears and rebuilds
 						// everything.
 						ConnectTarget(this.ModelLaserTargetSet[listEvents.NewIndex]);
+						break;
+					case Obratec.DataBinding.BindingListChangedType.ItemDeleted:
+						DisconnectTarget(GetDeletedModelTarget());
 						break;
 					case Obratec.DataBinding.BindingListChangedType.Reset:
 						ClearTargetSet();

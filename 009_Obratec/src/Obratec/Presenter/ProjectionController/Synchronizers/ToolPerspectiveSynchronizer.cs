@@ -40,6 +40,37 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 		private LaserSynchronizer _laserSync;
 		private CalibratorSynchronizer _calibratorSync;
 		private Obratec.CoreLaser.Targets.LaserTargetSet _certificationTargets;
+
+		/// <summary>
+		/// Binds the perspective's laser, calibrator, targets and clippers to the 3D laser, whose
+		/// targets are created for the perspective's targets and certify its model.
+		/// </summary>
+		public ToolPerspectiveSynchronizer(ToolPerspective toolPerspective, ILaser3D laser3D)
+			: base(toolPerspective, laser3D)
+		{
+			vtkLog = new Log(typeof(ToolPerspectiveSynchronizer).ToString());
+			_laserSync = new LaserSynchronizer(toolPerspective.LaserMount.ActiveLaser, laser3D.Laser2D);
+			_calibratorSync = new CalibratorSynchronizer(toolPerspective.Calibrator, laser3D.Calibrator);
+
+			ArrayList clTargets = new ArrayList();
+			foreach (LaserTarget target in toolPerspective.Targets)
+			{
+				clTargets.Add(laser3D.Laser2D.CreateLaserTarget(target.ToolTarget));
+			}
+			_certificationTargets = laser3D.Targets;
+			_targetSetSyncs = new ArrayList();
+			_targetSetSyncs.Add(new TargetSetSynchronizer(toolPerspective.Targets,
+				(ILaserTarget[])clTargets.ToArray(typeof(ILaserTarget)), _certificationTargets,
+				TargetTypes.NONE, laser3D.Laser2D));
+
+			_calibrateShim = EventHandlerShim.Create(new EventHandler(ToolPerspective_AutoCalibrate));
+			_evaluateShim = EventHandlerShim.Create(new EventHandler(ToolPerspective_EvaluatingCertificationTargets));
+			toolPerspective.AutoCalibrating += _calibrateShim;
+			toolPerspective.EvaluatingCertificationTargets += _evaluateShim;
+
+			SynchronizeClippers();
+		}
+
 		#region Perspective Properties
 
 		public ToolPerspective ToolPerspective

@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics;
 using System.Collections;
 using System.Threading;
-using ManagedHasp;
 
 using Obratec.Application;
 using Obratec.Application.LaserEdge;

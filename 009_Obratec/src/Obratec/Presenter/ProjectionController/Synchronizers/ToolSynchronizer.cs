@@ -28,7 +28,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
             : base(tool, displayContext)
         {
             // Bind DriftCheckInterval with one-way mode
-            BindProperties("DriftCheckInterval", "DriftChecker.Interval", SyncDirection.TargetToSource);
+            BindProperties("DriftCheckInterval", "DriftChecker.Interval", SyncDirection.ModelToView);
 
             // Runs once at construction so lasers already in the view match the tool's coordinate
             // system; lasers added later are handled in View_ListChanged.
@@ -37,7 +37,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
             // Bind AllowedTargetDrift with one-way mode, using the custom unit conversion sync.
             ScalingBindingSync driftSync = BindProperties("AllowedTargetDrift",
                 "DriftChecker.AllowedTargetDrift",
-                SyncDirection.TargetToSource,
+                SyncDirection.ModelToView,
                 typeof(ScalingBindingSync)) as ScalingBindingSync;
 
             // Synchronize Tool.Units with the units of the conversion sync.

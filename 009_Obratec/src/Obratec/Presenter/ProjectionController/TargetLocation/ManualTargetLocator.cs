@@ -9,6 +9,7 @@ using Obratec.Application.LaserEdge.ToolPerspective;
 using Obratec.CoreLaser.Projection.Projection2D;
 using Obratec.DataBinding;
 using Obratec.CoreLaser.Targets;
+using BindingSource = Obratec.DataBinding.BindingSource;
 
 namespace Obratec.Presenter.ProjectionController.TargetLocation
 {
@@ -145,9 +146,9 @@ namespace Obratec.Presenter.ProjectionController.TargetLocation
         /// <param name="arguments">Prompt arguments.</param>
         protected void PromptForResponse(TargetPromptEventArgs arguments)
         {
-            // Identify shows the target text and Position shows the icon; the two flags can be
+            // Name shows the target text and Position shows the icon; the two flags can be
             // combined.
-            _target.Icon.ShowText = (this.ProjectTargetOptions & ProjectTargetOptions.Identify) == ProjectTargetOptions.Identify;
+            _target.Icon.ShowText = (this.ProjectTargetOptions & ProjectTargetOptions.Name) == ProjectTargetOptions.Name;
             _target.Icon.ShowIconWithText = (this.ProjectTargetOptions & ProjectTargetOptions.Position) == ProjectTargetOptions.Position;
             // The location is shown only when locating succeeded and at least one projection
             // option is set.

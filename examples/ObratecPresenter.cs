@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using CoreLaser.StandIn;
+using Obratec.Application.LaserEdge;
+using Obratec.Application.LaserEdge.LaserMount;
+using Obratec.Application.LaserEdge.ProjectedData;
+using Obratec.Application.LaserEdge.ToolPerspective;
+using Obratec.Application.LaserEdge.ToolStation;
+using Obratec.Coordinates;
+using Obratec.CoreLaser.Projection;
+using Obratec.CoreLaser.Projection.Projection3D;
+using Obratec.CoreLaser.Targets;
+using Obratec.Presenter.ProjectionController.PropertySyncs;
+using Obratec.Presenter.ProjectionController.Synchronizers;
+using Obratec.Presenter.ProjectionController.TargetLocation;
+using Tool = Obratec.Application.LaserEdge.Tool.Tool;
+using ToolTarget = Obratec.Application.LaserEdge.Tool.ToolTarget;
+
+namespace Examples
+{
+    /// <summary>
+    /// A tool station read from a station file, with the stand-in projectors its perspectives name.
+    /// </summary>
+    public class PresenterStation
+    {
+        public readonly StandInLaserManager Lasers = new StandInLaserManager();
+        public readonly ProjectedData Data = new ProjectedData();
+        public ToolStation Station;
+        /// <summary>What the projectors see: target name, galvo position, laser error (feet).</summary>
+        public readonly List<Tuple<string, Coord2D, Coord3D>> Seen = new List<Tuple<string, Coord2D, Coord3D>>();
+
+        public static PresenterStation Load(string[] lines)
+        {
+            PresenterStation s = new PresenterStation();
+            Tool tool = new Tool();
+            s.Station = new ToolStation(tool);
+            ToolPerspective perspective = null;
+            foreach (string raw in lines)
+            {
+                string line = raw.Split('#')[0].Trim();
+                if (line.Length == 0)
+                    continue;
+                string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                Func<int, double> num = i => double.Parse(w[i], CultureInfo.InvariantCulture);
+                switch (w[0])
+                {
+                    case "station": s.Station.Name = line.Substring(8).Trim(); break;
+                    case "tool": tool.Name = line.Substring(5).Trim(); break;
+                    case "units":
+                        tool.Units = (Units)Enum.Parse(typeof(Units), w[1]);
+                        s.Data.Units = tool.Units;
+                        break;
+                    case "coordinates": tool.CoordinateSystem = (Obratec.Application.LaserEdge.Tool.CoordinateSystem)Enum.Parse(typeof(Obratec.Application.LaserEdge.Tool.CoordinateSystem), w[1]); break;
+                    case "drift-check":
+                        tool.DriftCheckInterval = (int)num(1);
+                        tool.AllowedTargetDrift = num(2);
+                        break;
+                    case "laser":
+                        s.Lasers.Add(w[1]);
+                        perspective = new ToolPerspective(new LaserMount(new Laser(w[1])));
+                        perspective.Calibrator.Units = tool.Units;
+                        s.Station.Add(perspective);
+                        break;
+                    case "calibrator":
+                        Calibrator c = perspective.Calibrator;
+                        c.MinimumTargetCount = (int)num(1);
+                        c.Timeout = (int)num(2);
+                        c.ErrorTolerance = num(3);
+                        c.RefinementTolerance = num(4);
+                        c.RefinementLevel = (int)num(5);
+                        break;
+                    case "target":
+                        perspective.Targets.Add(NewTarget(w[1], tool.Units, num(2), num(3), num(4), (int)num(5), w.Length > 6 && w[6] == "fine"));
+                        break;
+                    case "seen":
+                        s.Seen.Add(Tuple.Create(w[1], new Coord2D(num(2), num(3)), new Coord3D(num(4), num(5), num(6))));
+                        break;
+                    case "object":
+                        INormalPoint3D[] points = new INormalPoint3D[(w.Length - 2) / 3];
+                        for (int i = 0; i < points.Length; i++)
+                            points[i] = new Point3D(new Coord3D(num(2 + 3 * i), num(3 + 3 * i), num(4 + 3 * i)), new Coord3D(0, 0, 1));
+                        s.Data.Add(new Object3D(w[1], new IPolygon3D[] { new Polygon3D(points) }));
+                        break;
+                    default: throw new FormatException("unknown station line: " + line);
+                }
+            }
+            return s;
+        }
+
+        public static LaserTarget NewTarget(string name, Units units, double searchSize, double distance, double bracket, int grid, bool fine)
+        {
+            LaserTarget target = new LaserTarget(new ToolTarget(name) { Units = units }, TargetTypes.NONE);
+            target.LocationOptions.SearchSize = searchSize;
+            target.LocationOptions.Distance = distance;
+            target.LocationOptions.FineScanBracketSize = bracket;
+            target.LocationOptions.ScanGridSize = grid;
+            target.LocationOptions.FineSearch = fine;
+            return target;
+        }
+
+        /// <summary>
+        /// Builds the display context: every perspective connected to its projector. Then tells the projectors where they see the targets.
+        /// </summary>
+        public ToolStationSynchronizer Connect(DisplayContext context)
+        {
+            ToolStationSynchronizer sync = new ToolStationSynchronizer(Station, context);
+            foreach (var seen in Seen)
+                foreach (string sn in Lasers.Resources.Local)
+                    Lasers[sn].Projector.GetTarget(seen.Item1)?.Place(seen.Item2, seen.Item3);
+            return sync;
+        }
+    }
+
+    /// <summary>
+    /// <c>Examples obratec presenter station-file</c>: the application model and the stand-in projectors kept in step (job 1), and a
+    /// target located by hand with the projected cursor and menu (job 2).
+    /// </summary>
+    public static class ObratecPresenterExample
+    {
+        public static int Run(string[] args)
+        {
+            if (args.Length != 1)
+            {
+                Console.Error.WriteLine("usage: Examples obratec presenter station-file");
+                return 2;
+            }
+            PresenterStation s = PresenterStation.Load(File.ReadAllLines(args[0]));
+            DisplayContext context = new DisplayContext();
+            ToolStationSynchronizer sync = s.Connect(context);
+            ToolPerspective perspective = s.Station[0];
+            StandInLaser laser = s.Lasers[perspective.LaserMount.ActiveLaser.SerialNumber];
+            Synchronize(s, context, perspective, laser);
+            LocateByHand(perspective, laser, "T1", 40, "Yes");
+            LocateByHand(perspective, laser, "T3", 0, "No");
+            sync.Dispose();
+            Console.WriteLine("1 disposed: display context holds {0} laser(s), projector targets {1}", context.Count, Names(laser.Targets));
+            return 0;
+        }
+
+        static string F(double value)
+        {
+            return value.ToString("0.#####", CultureInfo.InvariantCulture);
+        }
+
+        static string Names(Obratec.CoreLaser.Targets.LaserTargetSet targets)
+        {
+            return string.Join(",", targets.Cast<ILaserTarget>().Select(t => t.Name));
+        }
+
+        static void Synchronize(PresenterStation s, DisplayContext context, ToolPerspective perspective, StandInLaser laser)
+        {
+            Tool tool = s.Station.Tool;
+            Laser model = perspective.LaserMount.ActiveLaser;
+            StandInLaser2D projector = laser.Projector;
+            Console.WriteLine("1 connected: {0} laser(s) in the display context; drift check every {1} ms, allowed drift {2} {3} = {4} ft",
+                context.Count, context.DriftChecker.Interval, F(tool.AllowedTargetDrift), tool.Units, F(context.DriftChecker.AllowedTargetDrift));
+            Console.WriteLine("1 from the projector: galvo {0} centre {1} range {2}..{3}, {4} laser parameters, made {5:yyyy-MM-dd}, left-handed model {6}",
+                model.GalvoX.SerialNumber, F(model.GalvoX.CenterPosition), F(model.GalvoX.MinimumPosition), F(model.GalvoX.MaximumPosition),
+                model.Parameters.Count, model.ManufactureDate, laser.Model.LeftHanded);
+            Console.WriteLine("1 calibrator on the projector: error tolerance {0} ft, refinement tolerance {1} ft, minimum targets {2}, time-out {3} ms",
+                F(laser.Calibrator.ErrorTolerance), F(laser.Calibrator.RefinementTolerance), laser.Calibrator.MinimumTargetCount, laser.Calibrator.TimeOut);
+            foreach (ParallelProjectorTarget t in laser.Targets)
+                Console.WriteLine("1 projector target {0}: search {1} ft at {2} ft, bracket {3}, grid {4}, slow scan {5}",
+                    t.Name, F(t.Locator.Search.SearchSize), F(t.Locator.Search.ProjectingDistance), F(t.Locator.Scan.FineScanBracketSize), t.Locator.Scan.GridSize, t.Locator.Search.SlowScan);
+
+            tool.Units = Units.Millimeters;
+            Console.WriteLine("1 tool units Millimeters: allowed drift {0} mm = {1} ft on the projector", F(tool.AllowedTargetDrift), F(context.DriftChecker.AllowedTargetDrift));
+            perspective.Calibrator.Units = Units.Millimeters;
+            perspective.Calibrator.ErrorTolerance = 3;
+            perspective.Calibrator.RefinementLevel = 2;
+            Console.WriteLine("1 calibrator 3 mm, refinement level 2: projector error tolerance {0} ft, refinement tolerance {1} ft, locked parameters {2}",
+                F(laser.Calibrator.ErrorTolerance), F(laser.Calibrator.RefinementTolerance),
+                string.Join(",", Enumerable.Range(0, laser.Model.LaserParameters.Count).Where(i => laser.Model.LaserParameters[i].Locked)));
+            perspective.Calibrator.Calibrate();
+            perspective.AutoCalibrate();
+            Console.WriteLine("1 calibrate, auto-calibrate: the projector calibrated {0} time(s), auto-calibrated {1}", ((StandInCalibrator)laser.Calibrator).Calibrations, laser.AutoCalibrations);
+
+            model.ShowCenter = true;
+            model.ShowArea = true;
+            Obratec.CoreLaser.Projection.Projection2D.DisplayList2D laserList = (Obratec.CoreLaser.Projection.Projection2D.DisplayList2D)projector.DisplayLists[0];
+            Console.WriteLine("1 show centre and area: the projector draws {0} object(s)", laserList.Count);
+            projector.GalvoX.CenterPosition = 32000;
+            Console.WriteLine("1 projector galvo X centre 32000: model {0}", F(model.GalvoX.CenterPosition));
+            model.UseDynamicTiming = false;
+            Console.WriteLine("1 model dynamic timing off: projector {0}", projector.DisplayListBuilder.AdaptiveBuilder.UseDynamicTiming);
+
+            LaserTarget t1 = perspective.Targets["T1"];
+            ILaserTarget v1 = laser.Targets["T1"];
+            t1.Locate();
+            Console.WriteLine("1 locate T1: model {0} at {1}, laser error {2} {3}", t1.State, t1.GalvoLocation, t1.PositionError.LaserError, t1.ToolTarget.Units);
+            t1.ToolTarget.Units = Units.Millimeters;
+            Console.WriteLine("1 T1 units Millimeters: laser error {0} mm", t1.PositionError.LaserError);
+            t1.LocationOptions.SearchSize = 300;
+            Console.WriteLine("1 T1 search size 300 mm: projector {0} ft", F(((ParallelProjectorTarget)v1).Locator.Search.SearchSize));
+            v1.State = TargetState.NotLocated;
+            Console.WriteLine("1 projector T1 not located: model {0}", t1.State);
+
+            perspective.Targets.Add(PresenterStation.NewTarget("T3", Units.Millimeters, 150, 6000, 0.5, 8, false));
+            Console.WriteLine("1 T3 added to the model: projector targets {0}", Names(laser.Targets));
+            perspective.Targets.Remove(perspective.Targets["T2"]);
+            Console.WriteLine("1 T2 removed from the model: projector targets {0}", Names(laser.Targets));
+
+            perspective.Targets.Drifted += (sender, e) => Console.WriteLine("1 model drift of {0}: {1} {2}", e.TargetName, e.PositionShift, perspective.Targets[e.TargetName].ToolTarget.Units);
+            laser.Drift("T1", new Coord3D(0.01, 0, -0.02));
+
+            ProjectionSynchronizer projection = new ProjectionSynchronizer(s.Data, (Obratec.DataBinding.IBindingList)laser.GetDisplayList());
+            DisplayList3D copies = (DisplayList3D)laser.DisplayLists[0];
+            Console.WriteLine("1 projected data in {0}: the projector's copy {1}", s.Data.Units, Points(copies));
+            s.Data.Units = Units.Feet;
+            Console.WriteLine("1 projected data in Feet: the projector's copy {0}", Points(copies));
+            s.Data.Displaying = false;
+            Console.WriteLine("1 projected data hidden: projector list displaying {0}", copies.Displaying);
+
+            TimedBindingSync focus = new TimedBindingSync(copies.GetProperty("HasFocus"), s.Data.GetProperty("HasFocus"));
+            focus.Interval = 100;
+            copies.HasFocus = true;
+            Thread.Sleep(400);
+            Console.WriteLine("1 projector in focus: after the timed sync the model's HasFocus is {0}", s.Data.HasFocus);
+            focus.Dispose();
+            projection.Dispose();
+        }
+
+        static string Points(DisplayList3D list)
+        {
+            return string.Join(" ", list.Cast<IObject3D>().SelectMany(o => o.Cast<IPolygon3D>()).SelectMany(p => p.Cast<INormalPoint3D>()).Select(p => p.Location.ToString()));
+        }
+
+        /// <summary>
+        /// Job 2: the operator drops the projected cursor <paramref name="offset"/> galvo units beside where the projector sees the target, then
+        /// picks <paramref name="answer"/> on the projected menu.
+        /// </summary>
+        public static bool LocateByHand(ToolPerspective perspective, StandInLaser laser, string targetName, double offset, string answer)
+        {
+            Laser model = perspective.LaserMount.ActiveLaser;
+            if (model.ProjectedCursor == null)
+                model.ProjectedCursor = new AutomaticLaserCursor { Name = "Locate", Units = Units.Inches, CursorSize = 3, ProjectingDistance = 240 };
+            LaserTarget target = perspective.Targets[targetName];
+            using ManualTargetLocator locator = new ManualTargetLocator(model, target) { PromptTimeout = 5000 };
+            locator.Complete += (sender, e) => Console.WriteLine("2 {0} complete: {1} at {2}", targetName, target.State, target.GalvoLocation);
+            locator.Start();
+            var cursor = laser.Projector.Cursor;
+            Console.WriteLine("2 {0}: the projector shows cursor \"{1}\" at {2}, size {3} ft", targetName, cursor.Name, cursor.Location, F(cursor.CursorSize));
+            new Thread(() =>
+            {
+                cursor.Location = new Coord2D(31000 + offset, 30500 - offset);
+                cursor.Drop();
+            }).Start();
+            var menu = laser.Projector.Menu;
+            for (int i = 0; i < 100 && !menu.Displaying; i++)
+                Thread.Sleep(20);
+            Console.WriteLine("2 {0}: dropped at ({1}, {2}); the projector shows the menu {3} at {4}", targetName, 31000 + offset, 30500 - offset,
+                string.Join("/", menu.Cast<Obratec.CoreLaser.Projection.Projection2D.Controls.Icon2D>().Select(icon => icon.Name)), menu.Origin);
+            menu.SelectedIconName = answer;
+            bool completed = locator.WaitForComplete(5000);
+            Console.WriteLine("2 {0}: operator picks {1}; completed {2}", targetName, answer, completed);
+            return completed;
+        }
+    }
+}
