@@ -13,6 +13,7 @@ using Obratec.Application.LaserEdge.ToolPerspective;
 using Obratec.Application.LaserEdge.ToolStation;
 using Obratec.Coordinates;
 using Obratec.CoreLaser.Projection;
+using Obratec.CoreLaser.Projection.Clipping;
 using Obratec.CoreLaser.Projection.Projection3D;
 using Obratec.CoreLaser.Targets;
 using Obratec.Presenter.ProjectionController.PropertySyncs;
@@ -50,7 +51,6 @@ namespace Examples
                 switch (w[0])
                 {
                     case "station": s.Station.Name = line.Substring(8).Trim(); break;
-                    case "tool": tool.Name = line.Substring(5).Trim(); break;
                     case "units":
                         tool.Units = (Units)Enum.Parse(typeof(Units), w[1]);
                         s.Data.Units = tool.Units;
@@ -77,14 +77,17 @@ namespace Examples
                     case "target":
                         perspective.Targets.Add(NewTarget(w[1], tool.Units, num(2), num(3), num(4), (int)num(5), w.Length > 6 && w[6] == "fine"));
                         break;
+                    case "spare":
+                        s.Lasers.Add(w[1]);
+                        break;
                     case "seen":
                         s.Seen.Add(Tuple.Create(w[1], new Coord2D(num(2), num(3)), new Coord3D(num(4), num(5), num(6))));
                         break;
                     case "object":
-                        INormalPoint3D[] points = new INormalPoint3D[(w.Length - 2) / 3];
+                        INormalPoint3D[] points = new INormalPoint3D[(w.Length - 1) / 3];
                         for (int i = 0; i < points.Length; i++)
-                            points[i] = new Point3D(new Coord3D(num(2 + 3 * i), num(3 + 3 * i), num(4 + 3 * i)), new Coord3D(0, 0, 1));
-                        s.Data.Add(new Object3D(w[1], new IPolygon3D[] { new Polygon3D(points) }));
+                            points[i] = new Point3D(new Coord3D(num(1 + 3 * i), num(2 + 3 * i), num(3 + 3 * i)), new Coord3D(0, 0, 1));
+                        s.Data.Add(new Object3D(new IPolygon3D[] { new Polygon3D(points) }));
                         break;
                     default: throw new FormatException("unknown station line: " + line);
                 }
@@ -137,6 +140,9 @@ namespace Examples
             Synchronize(s, context, perspective, laser);
             LocateByHand(perspective, laser, "T1", 40, "Yes");
             LocateByHand(perspective, laser, "T3", 0, "No");
+            perspective.LaserMount.ActiveLaser = new Laser("L1002");
+            Console.WriteLine("1 active laser L1002: the display context holds {0}; L1001 can be leased again: {1}",
+                string.Join(",", context.Cast<Obratec.Resources.IResource>().Select(r => r.Name)), s.Lasers.Resources.Available.Contains("L1001"));
             sync.Dispose();
             Console.WriteLine("1 disposed: display context holds {0} laser(s), projector targets {1}", context.Count, Names(laser.Targets));
             return 0;
@@ -179,6 +185,11 @@ namespace Examples
             perspective.Calibrator.Calibrate();
             perspective.AutoCalibrate();
             Console.WriteLine("1 calibrate, auto-calibrate: the projector calibrated {0} time(s), auto-calibrated {1}", ((StandInCalibrator)laser.Calibrator).Calibrations, laser.AutoCalibrations);
+            ManualClipper manual = new ManualClipper();
+            manual.Boundary.Add(new ClippingPlane(new Coord3D(304.8, 0, 0), new Coord3D(1, 0, 0)));
+            perspective.Clippers = new System.Collections.ArrayList { new GalvoLimitClipper { Tolerance = 25.4 }, manual };
+            Console.WriteLine("1 clippers 25.4 mm galvo limit, plane at 304.8 mm: the projector's galvo limit {0} ft, plane at {1} ft",
+                F(((GalvoLimitClipper)laser.Clippers.Cast<IClipper>().First()).Tolerance), ((ClippingPlane)((ManualClipper)laser.Clippers.Cast<IClipper>().Last()).Boundary[0]).Origin);
 
             model.ShowCenter = true;
             model.ShowArea = true;
@@ -245,11 +256,12 @@ namespace Examples
             locator.Start();
             var cursor = laser.Projector.Cursor;
             Console.WriteLine("2 {0}: the projector shows cursor \"{1}\" at {2}, size {3} ft", targetName, cursor.Name, cursor.Location, F(cursor.CursorSize));
-            new Thread(() =>
+            Thread dropping = new Thread(() =>
             {
                 cursor.Location = new Coord2D(31000 + offset, 30500 - offset);
                 cursor.Drop();
-            }).Start();
+            });
+            dropping.Start();
             var menu = laser.Projector.Menu;
             for (int i = 0; i < 100 && !menu.Displaying; i++)
                 Thread.Sleep(20);
@@ -257,6 +269,7 @@ namespace Examples
                 string.Join("/", menu.Cast<Obratec.CoreLaser.Projection.Projection2D.Controls.Icon2D>().Select(icon => icon.Name)), menu.Origin);
             menu.SelectedIconName = answer;
             bool completed = locator.WaitForComplete(5000);
+            dropping.Join(5000);
             Console.WriteLine("2 {0}: operator picks {1}; completed {2}", targetName, answer, completed);
             return completed;
         }

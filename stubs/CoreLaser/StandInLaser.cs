@@ -159,7 +159,7 @@ namespace CoreLaser.StandIn
 			_serialNumber = serialNumber;
 			foreach (string name in new string[] { "Position", "Orientation", "Scale", "Skew", "Distortion" })
 			{
-				_parameters.Add(new LaserParameter(name, 0));
+				_parameters.Add(new LaserParameter(name));
 			}
 			SetUpGalvo(_galvoX, serialNumber + "-X");
 			SetUpGalvo(_galvoY, serialNumber + "-Y");

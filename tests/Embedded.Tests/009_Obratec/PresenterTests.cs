@@ -24,8 +24,8 @@ namespace Embedded.Tests
     {
         static readonly string[] StationLines =
         {
-            "station S", "tool W", "units Inches", "drift-check 5000 0.6", "laser L1", "calibrator 4 30000 1.2 0.6 3",
-            "target T1 6 240 0.5 8 fine", "target T2 6 240 0.5 8", "seen T1 31000 30500 0.01 -0.02 0.005",
+            "station S", "units Inches", "drift-check 5000 0.6", "laser L1", "calibrator 4 30000 1.2 0.6 3",
+            "target T1 6 240 0.5 8 fine", "target T2 6 240 0.5 8", "seen T1 31000 30500 0.01 -0.02 0.005", "spare L2",
         };
 
         readonly PresenterStation s = PresenterStation.Load(StationLines);
@@ -68,6 +68,10 @@ namespace Embedded.Tests
             Assert.Equal(new Coord2D(31000, 30500), perspective.Targets["T1"].GalvoLocation);
             Assert.Equal(new Coord3D(0.12, -0.24, 0.06), perspective.Targets["T1"].PositionError.LaserError);
             Assert.Equal(TargetState.NotFound, perspective.Targets["T1"].State);
+
+            perspective.LaserMount.ActiveLaser = new Obratec.Application.LaserEdge.LaserMount.Laser("L2");
+            Assert.Same(s.Lasers["L2"], context.Cast<object>().Single());
+            Assert.Contains("L1", s.Lasers.Resources.Available);
         }
 
         [Fact]

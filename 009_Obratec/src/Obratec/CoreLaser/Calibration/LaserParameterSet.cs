@@ -10,24 +10,16 @@ namespace Obratec.CoreLaser.Calibration
 	public class LaserParameter
 	{
 		private string _name;
-		private double _value;
 		private bool _locked;
 
-		public LaserParameter(string name, double value)
+		public LaserParameter(string name)
 		{
 			_name = name;
-			_value = value;
 		}
 
 		public string Name
 		{
 			get { return _name; }
-		}
-
-		public double Value
-		{
-			get { return _value; }
-			set { _value = value; }
 		}
 
 		public bool Locked

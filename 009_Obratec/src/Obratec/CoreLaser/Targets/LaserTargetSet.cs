@@ -50,11 +50,6 @@ namespace Obratec.CoreLaser.Targets
 			_positionShift = positionShift;
 		}
 
-		public ILaserTarget Target
-		{
-			get { return _target; }
-		}
-
 		public string TargetName
 		{
 			get { return _target.Name; }

@@ -10,24 +10,10 @@ namespace Obratec.Application.LaserEdge.Tool
 	/// </summary>
 	public class Tool : BindingSource
 	{
-		private string _name = "";
 		private Units _units = Units.Feet;
 		private CoordinateSystem _coordinateSystem = CoordinateSystem.RightHanded;
 		private int _driftCheckInterval;
 		private double _allowedTargetDrift;
-
-		public string Name
-		{
-			get { return _name; }
-			set
-			{
-				if (_name != value)
-				{
-					_name = value;
-					RaiseChangedEvent("Name", EventArgs.Empty);
-				}
-			}
-		}
 
 		public Units Units
 		{

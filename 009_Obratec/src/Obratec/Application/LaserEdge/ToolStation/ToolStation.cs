@@ -43,6 +43,16 @@ namespace Obratec.Application.LaserEdge.ToolStation
 			}
 		}
 
+		/// <summary>
+		/// A change inside a perspective is also raised as a property change, with the
+		/// perspective's index in front: "[0].LaserMount.ActiveLaser".
+		/// </summary>
+		protected override void SubItem_Changed(IBindingSource sender, string path, EventArgs arguments)
+		{
+			base.SubItem_Changed(sender, path, arguments);
+			RaiseChangedEvent(string.Format("[{0}].{1}", IndexOf(sender), path), arguments);
+		}
+
 		public new Obratec.Application.LaserEdge.ToolPerspective.ToolPerspective this[int index]
 		{
 			get { return (Obratec.Application.LaserEdge.ToolPerspective.ToolPerspective)base[index]; }

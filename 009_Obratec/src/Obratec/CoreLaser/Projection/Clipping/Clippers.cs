@@ -97,11 +97,6 @@ namespace Obratec.CoreLaser.Projection.Clipping
 			get { return _serialNumber; }
 		}
 
-		public IClipper this[int index]
-		{
-			get { return (IClipper)InnerList[index]; }
-		}
-
 		public int Add(IClipper clipper)
 		{
 			return InnerList.Add(clipper);

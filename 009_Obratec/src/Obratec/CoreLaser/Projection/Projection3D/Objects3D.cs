@@ -96,18 +96,11 @@ namespace Obratec.CoreLaser.Projection.Projection3D
 	[Serializable]
 	public class Object3D : IObject3D
 	{
-		private string _name;
 		private IPolygon3D[] _polygons;
 
-		public Object3D(string name, IPolygon3D[] polygons)
+		public Object3D(IPolygon3D[] polygons)
 		{
-			_name = name;
 			_polygons = polygons;
-		}
-
-		public string Name
-		{
-			get { return _name; }
 		}
 
 		public IPolygon3D this[int index]
@@ -117,7 +110,7 @@ namespace Obratec.CoreLaser.Projection.Projection3D
 
 		public object Clone(IPolygon3D[] polygons)
 		{
-			return new Object3D(_name, polygons);
+			return new Object3D(polygons);
 		}
 
 		public int Count
