@@ -15,6 +15,8 @@ using Obratec.Coordinates;
 using Obratec.CoreLaser.Projection;
 using Obratec.CoreLaser.Projection.Clipping;
 using Obratec.CoreLaser.Projection.Projection3D;
+using Obratec.CoreLaser.Projection.Projection3D.Controls;
+using Obratec.CoreLaser.Projection.Text;
 using Obratec.CoreLaser.Targets;
 using Obratec.Presenter.ProjectionController.PropertySyncs;
 using Obratec.Presenter.ProjectionController.Synchronizers;
@@ -83,6 +85,9 @@ namespace Examples
                     case "seen":
                         s.Seen.Add(Tuple.Create(w[1], new Coord2D(num(2), num(3)), new Coord3D(num(4), num(5), num(6))));
                         break;
+                    case "text":
+                        s.Data.Add(new TextIcon3D(w[1], new TextBase(new Coord3D(num(2), num(3), num(4)), new Coord3D(num(5), num(6), num(7)), new Coord3D(num(8), num(9), num(10)))));
+                        break;
                     case "object":
                         INormalPoint3D[] points = new INormalPoint3D[(w.Length - 1) / 3];
                         for (int i = 0; i < points.Length; i++)
@@ -134,10 +139,11 @@ namespace Examples
             }
             PresenterStation s = PresenterStation.Load(File.ReadAllLines(args[0]));
             DisplayContext context = new DisplayContext();
+            ToolStationSynchronizer.EventLoaded += (sender, e) => Console.WriteLine("1 station loaded: {0} tool perspective synchronizer(s)", ((ToolStationSynchronizer)sender).ToolPerspectiveSynchronizers.Length);
             ToolStationSynchronizer sync = s.Connect(context);
             ToolPerspective perspective = s.Station[0];
             StandInLaser laser = s.Lasers[perspective.LaserMount.ActiveLaser.SerialNumber];
-            Synchronize(s, context, perspective, laser);
+            Synchronize(s, sync, context, perspective, laser);
             LocateByHand(perspective, laser, "T1", 40, "Yes");
             LocateByHand(perspective, laser, "T3", 0, "No");
             perspective.LaserMount.ActiveLaser = new Laser("L1002");
@@ -158,7 +164,7 @@ namespace Examples
             return string.Join(",", targets.Cast<ILaserTarget>().Select(t => t.Name));
         }
 
-        static void Synchronize(PresenterStation s, DisplayContext context, ToolPerspective perspective, StandInLaser laser)
+        static void Synchronize(PresenterStation s, ToolStationSynchronizer sync, DisplayContext context, ToolPerspective perspective, StandInLaser laser)
         {
             Tool tool = s.Station.Tool;
             Laser model = perspective.LaserMount.ActiveLaser;
@@ -191,10 +197,13 @@ namespace Examples
             Console.WriteLine("1 clippers 25.4 mm galvo limit, plane at 304.8 mm: the projector's galvo limit {0} ft, plane at {1} ft",
                 F(((GalvoLimitClipper)laser.Clippers.Cast<IClipper>().First()).Tolerance), ((ClippingPlane)((ManualClipper)laser.Clippers.Cast<IClipper>().Last()).Boundary[0]).Origin);
 
+            Obratec.CoreLaser.Projection.Projection2D.DisplayList2D laserList = (Obratec.CoreLaser.Projection.Projection2D.DisplayList2D)projector.DisplayLists[0];
+            sync.BeginDisplayUpdate();
             model.ShowCenter = true;
             model.ShowArea = true;
-            Obratec.CoreLaser.Projection.Projection2D.DisplayList2D laserList = (Obratec.CoreLaser.Projection.Projection2D.DisplayList2D)projector.DisplayLists[0];
-            Console.WriteLine("1 show centre and area: the projector draws {0} object(s)", laserList.Count);
+            Console.WriteLine("1 show centre and area in one display update: the projector's list updating {0}, context updating {1}", laserList.Updating, context.Updating);
+            sync.EndDisplayUpdate();
+            Console.WriteLine("1 update ended: the projector draws {0} object(s), updating {1}", laserList.Count, laserList.Updating);
             projector.GalvoX.CenterPosition = 32000;
             Console.WriteLine("1 projector galvo X centre 32000: model {0}", F(model.GalvoX.CenterPosition));
             model.UseDynamicTiming = false;
@@ -238,7 +247,9 @@ namespace Examples
 
         static string Points(DisplayList3D list)
         {
-            return string.Join(" ", list.Cast<IObject3D>().SelectMany(o => o.Cast<IPolygon3D>()).SelectMany(p => p.Cast<INormalPoint3D>()).Select(p => p.Location.ToString()));
+            return string.Join(" ", list.Cast<IObject3D>().Select(o => o is TextIcon3D text
+                ? string.Format("text {0} at {1} along {2} up {3}", text.Name, text.Converter.TextBase.Origin, text.Converter.TextBase.XStroke, text.Converter.TextBase.YStroke)
+                : string.Join(" ", o.Cast<IPolygon3D>().SelectMany(p => p.Cast<INormalPoint3D>()).Select(p => p.Location.ToString()))));
         }
 
         /// <summary>

@@ -33,10 +33,14 @@ namespace Embedded.Tests
         readonly ToolStationSynchronizer sync;
         readonly ToolPerspective perspective;
         readonly StandInLaser laser;
+        readonly List<object> loaded = new List<object>();
 
         public PresenterTests()
         {
+            LoadedHandler onLoaded = (sender, e) => loaded.Add(sender);
+            ToolStationSynchronizer.EventLoaded += onLoaded;
             sync = s.Connect(context);
+            ToolStationSynchronizer.EventLoaded -= onLoaded;
             perspective = s.Station[0];
             laser = s.Lasers["L1"];
         }
@@ -49,6 +53,7 @@ namespace Embedded.Tests
         [Fact]
         public void ModelAndProjectorStayInStepInTheirUnits()
         {
+            Assert.Same(sync, loaded.Single());
             Assert.Same(laser, context[0]);
             Assert.Equal(5000, context.DriftChecker.Interval);
             Assert.Equal(0.05, context.DriftChecker.AllowedTargetDrift, 9);
@@ -124,6 +129,7 @@ namespace Embedded.Tests
             Assert.Equal(36, tool.AllowedTargetDrift, 9);
             scaling.Units = Units.Millimeters;
             Assert.Equal(36 / 304.8, checker.AllowedTargetDrift, 9);
+            GC.KeepAlive(scaling);
         }
 
         [Fact]
