@@ -77,6 +77,9 @@ namespace Embedded.Tests
             perspective.LaserMount.ActiveLaser = new Obratec.Application.LaserEdge.LaserMount.Laser("L2");
             Assert.Same(s.Lasers["L2"], context.Cast<object>().Single());
             Assert.Contains("L1", s.Lasers.Resources.Available);
+            Assert.Throws<TargetLocationException>(() => perspective.Targets["T2"].Locate());
+            Assert.Equal(0, laser.Projector.GetTarget("T2").Locates);
+            Assert.Equal(1, s.Lasers["L2"].Projector.GetTarget("T2").Locates);
         }
 
         [Fact]

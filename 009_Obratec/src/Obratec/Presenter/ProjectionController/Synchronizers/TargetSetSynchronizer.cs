@@ -130,6 +130,10 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 		protected virtual void ClearTargetSet()
 		{
 			ViewLaserTargetSet.Clear();
+			foreach(IDisposable sync in _targetSyncs)
+			{
+				sync.Dispose();
+			}
 			_targetSyncs.Clear();
 		}
 		#endregion
