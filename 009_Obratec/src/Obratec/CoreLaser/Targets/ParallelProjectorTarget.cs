@@ -65,11 +65,6 @@ namespace Obratec.CoreLaser.Targets
 		public byte[] Image
 		{
 			get { return _image; }
-			protected set
-			{
-				_image = value;
-				RaiseChangedEvent("Image", EventArgs.Empty);
-			}
 		}
 
 		public TargetPositionError Error
