@@ -62,12 +62,16 @@ namespace Embedded.Tests
             Assert.Equal("L1-X", perspective.LaserMount.ActiveLaser.GalvoX.SerialNumber);
 
             perspective.Calibrator.ErrorTolerance = 6;
+            perspective.Calibrator.RefinementLevel = 2;
+            s.Station.Tool.CoordinateSystem = CoordinateSystem.RightHanded;
             laser.Projector.GalvoY.CenterPosition = 30000;
             perspective.LaserMount.ActiveLaser.ShowCenter = true;
             perspective.Targets["T1"].Locate();
             laser.Projector.GetTarget("T1").State = TargetState.NotFound;
 
             Assert.Equal(0.5, laser.Calibrator.ErrorTolerance, 9);
+            Assert.Equal(new[] { false, false, true, true, true }, Enumerable.Range(0, 5).Select(i => laser.Model.LaserParameters[i].Locked));
+            Assert.False(laser.Model.LeftHanded);
             Assert.Equal(30000, perspective.LaserMount.ActiveLaser.GalvoY.CenterPosition);
             Assert.Single(laser.Projector.DisplayLists.Cast<System.Collections.IList>().First());
             Assert.Equal(new Coord2D(31000, 30500), perspective.Targets["T1"].GalvoLocation);
@@ -94,25 +98,30 @@ namespace Embedded.Tests
         }
 
         [Fact]
-        public void ATargetThePromptRejectsIsSkipped()
+        public void ATargetThePromptRetriesAndThenRejectsIsSkipped()
         {
             perspective.LaserMount.ActiveLaser.ProjectedCursor = new Obratec.Application.LaserEdge.LaserMount.AutomaticLaserCursor();
             LaserTarget target = perspective.Targets["T2"];
             List<TargetPromptEventArgs> prompts = new List<TargetPromptEventArgs>();
             using (ManualTargetLocator locator = new ManualTargetLocator(perspective.LaserMount.ActiveLaser, target))
             {
-                locator.TargetPrompt += (sender, e) => { prompts.Add(e); e.Response = DialogResult.No; };
+                locator.TargetPrompt += (sender, e) => { prompts.Add(e); e.Response = prompts.Count == 1 ? DialogResult.Retry : DialogResult.No; };
                 locator.Start();
                 laser.Projector.Cursor.Location = new Coord2D(100, 200);
+                laser.Projector.Cursor.Drop();
+                Assert.False(locator.WaitForComplete(0));
+                Assert.True(laser.Projector.Cursor.Displaying);
+                laser.Projector.Cursor.Location = new Coord2D(300, 400);
                 laser.Projector.Cursor.Drop();
                 Assert.True(locator.WaitForComplete(0));
             }
 
-            Assert.Equal("T2", prompts.Single().TargetName);
-            Assert.False(prompts[0].Located);
-            Assert.Equal(new Coord2D(100, 200), target.GalvoLocation);
+            Assert.Equal(new[] { "T2", "T2" }, prompts.Select(p => p.TargetName));
+            Assert.False(prompts[1].Located);
+            Assert.Equal(new Coord2D(300, 400), prompts[1].Position);
+            Assert.Equal(new Coord2D(300, 400), target.GalvoLocation);
             Assert.Equal(TargetState.Skipped, target.State);
-            Assert.Equal(1, laser.Projector.GetTarget("T2").Locates);
+            Assert.Equal(2, laser.Projector.GetTarget("T2").Locates);
         }
 
         [Fact]
