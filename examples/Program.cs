@@ -26,6 +26,8 @@ namespace Examples
                     return Surveyor.Run(rest);
                 case "talratra":
                     return TalraTraExample.Run(rest);
+                case "obratec":
+                    return ObratecExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;

@@ -1,14 +1,11 @@
 using System;
 using System.IO.Ports;
 using System.Collections;
-using Obratec.IO;
 using Obratec.Resources;
 using Obratec.DataBinding;
-using Obratec.Configuration;
 using System.ComponentModel;
 using LedConnections;
 using Obratec.Connections;
-using Obratec.Connections.Network;
 using Obratec.Connections.Multicast;
 
 namespace Led
@@ -102,6 +99,11 @@ namespace Led
         private MulticastConnection myConnection;
 
         public event AsyncExceptionHandler CommunicationException;
+
+		public LedManager() : base(typeof(LedControls.LedDisplay))
+		{
+			myLedConfigs = Hashtable.Synchronized(new Hashtable());
+		}
 
 		/// <summary>
 		/// Adds a shared multicast udp connection to the Led manager. 

@@ -262,7 +262,8 @@ namespace LedConnections
                         // Send the message to the connected TcpServer.
                         myNetworkStream.Write(bytesToSend, 0, message.Count);
                     }
-                    catch (SocketException)
+                    // NetworkStream.Write reports a lost link as IOException or ObjectDisposedException.
+                    catch (Exception exc) when (exc is SocketException || exc is System.IO.IOException || exc is ObjectDisposedException)
                     {
                         RaiseConnectionEvent(new LedConnEventArgs("Disconn"));
                     }

@@ -63,7 +63,27 @@ namespace LedControls {
         #endregion
 
         #region Constructors
-       
+        /// <summary>
+        /// A sign as configured: the "ALPHA" protocol on one line of 20 characters with copies for
+        /// 4 users; the line frame is set up at the end.
+        /// </summary>
+        public LedDisplay(Led.LedDisplayConfig config, string host) : base(config.Name, host)
+        {
+            vtkLog = new Log(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString());
+            _syncMutex = new Mutex(false);
+            _getLineMutex = new Mutex(false);
+            myAvailableLines = new Hashtable();
+            myCommSettings = config.CommSettings;
+            myNetworkSettings = config.NetSettings;
+            myConnectMode = config.ConnectionMode;
+            myAddress = config.Address;
+            myProtocol = "ALPHA";
+            myDisplayMode = LedDisplayMode.Hold;
+            myLinesNumber = 1;
+            myLineLength = 20;
+            myMaxUsers = myMaximumUsers = 4;
+            InitLed();
+        }
 
         //The inicialization of the Led Object is refactored out to this method.
         //Probably this should go on the Sink class because it violates encapsulations of the LED object
@@ -475,35 +495,17 @@ namespace LedControls {
         /// </summary>
         internal int GetFreeCopyIndex()
         {
-            // Round-robin search. started records the starting slot so that a full cycle ends the
-            // loop.
-            int started = myFreePointer;
-            int index = 0;
-
-            myFreePointer++;
-
-            while (!((LedLine)myAvailableLines[myFreePointer]).Available && myFreePointer != started)
+            // Round-robin search over the copies, keyed 1 to Count: it starts after the copy
+            // handed out last, and a full cycle of taken copies means every copy is in use.
+            for (int tries = 0; tries < myAvailableLines.Count; tries++)
             {
-                myFreePointer++;
-                // The pointer wraps to 0 when it reaches myMaxUsers - 1.
-                if (myFreePointer == myMaxUsers - 1)
+                myFreePointer = myFreePointer % myAvailableLines.Count + 1;
+                if (((LedLine)myAvailableLines[myFreePointer]).Available)
                 {
-                    myFreePointer = 0;
+                    return myFreePointer;
                 }
             }
-            // A full cycle ending on a taken slot means every copy is in use.
-            if (myFreePointer == started && !((LedLine)myAvailableLines[myFreePointer]).Available)
-            {
-                throw new ArgumentException("Maximum number of users has being reached");
-            }
-            // The pointer moves past the returned slot, so the next search starts after it.
-            index = myFreePointer;
-            myFreePointer++;
-            if (myFreePointer == myMaxUsers - 1)
-            {
-                myFreePointer = 0;
-            }
-            return index;
+            throw new ArgumentException("Maximum number of users has being reached");
         }
 
 
@@ -533,6 +535,7 @@ namespace LedControls {
             set
             {
                 this.myMaximumUsers = value;
+                this.myMaxUsers = value;
                 RaiseChangedEvent("AllowSharing", EventArgs.Empty);
             }
         }

@@ -9,6 +9,14 @@ namespace LedInternal {
 		private AlphaProtocol myProtocol;
 		#endregion
 
+		#region Constructors
+		/// A blank is a string file of spaces under a free label.
+		public AlphaBlank(ref AlphaProtocol protocol, ref LedConnections.ILedConnection connection, int size) : base(ref connection, size) {
+			myProtocol = protocol;
+			myFileLabel = myProtocol.GetFreeLabel();
+		}
+		#endregion
+
 		#region Properties
 		/// Gets the command used to write a blank to the signs.
 		public override ArrayList SetCode {

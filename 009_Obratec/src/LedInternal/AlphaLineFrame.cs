@@ -262,7 +262,7 @@ namespace LedInternal
                         // The old connection is closed before it is replaced, so the port or
                         // socket is not left open.
                         myConnection.Close();
-                        if (((LedDisplay)ledCommand.Sender).ConnectionMode == enumConn.Serial)
+                        if (((LedDisplay)ledCommand.Sender).ConnectionMode == LedDisplay.ConnectMode.Serial)
                         {
                             // A new connection object is built with every setting copied from the
                             // control. SetConnection then hooks it in.

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using System.Collections;
 using System.Xml.Serialization;
 using System.Threading;

@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Examples;
+using Led;
+using LedConnections;
+using LedControls;
+using Xunit;
+using Sign = LedSign.Sign;
+
+namespace Embedded.Tests
+{
+    public class LedTests
+    {
+        // A manager with the sign "front" at address 1 on the stand-in at 127.0.0.1:port.
+        static LedDisplay Lease(int port, out LedManager manager)
+        {
+            manager = new LedManager();
+            manager.Create("front", 1, "", new LedNetworkConnection("127.0.0.1", port));
+            return manager.Lease("front");
+        }
+
+        // The sign "front" connected to a stand-in sign at address 1 on the port.
+        static LedDisplay Connected(int port, out LedManager manager, out Sign sign)
+        {
+            sign = new Sign(1);
+            sign.Start(port);
+            LedDisplay led = Lease(port, out manager);
+            Assert.True(Connect(led));
+            return led;
+        }
+
+        static void Disconnect(LedDisplay led, LedManager manager, Sign sign)
+        {
+            led.ConnectedToHardware = false;
+            manager.Remove("front");
+            sign.Stop();
+        }
+
+        static bool Connect(LedDisplay led)
+        {
+            bool result = false;
+            var done = new ManualResetEvent(false);
+            led.Connected += (s, e) => { result = (bool)e.Value; done.Set(); };
+            led.ConnectedToHardware = true;
+            Assert.True(done.WaitOne(5000));
+            return result;
+        }
+
+        static void Shows(Sign sign, string expected)
+        {
+            ObratecExample.WaitFor(() => ObratecExample.Shown(sign) == expected);
+            Assert.Equal(expected, ObratecExample.Shown(sign));
+        }
+
+        [Fact]
+        public void RegistryCreatesLeasesSharesAndRemovesSigns()
+        {
+            LedManager manager;
+            LedDisplay led = Lease(5401, out manager);
+            manager.Create("spare");
+            Assert.Equal(new[] { "front", "spare" }, manager.Resources.Local);
+            Assert.Equal(1, led.Address);
+            Assert.Equal(LedDisplay.ConnectMode.Network, led.ConnectionMode);
+            Assert.Equal(1, led.UserCount);
+            Assert.Same(led, manager.Lease("front"));
+            Assert.Equal(2, led.UserCount);
+            manager.Remove("spare");
+            Assert.Equal(new[] { "front" }, manager.Resources.Local);
+            Assert.Null(manager.Lease("spare"));
+            manager.Remove("front");
+        }
+
+        [Fact]
+        public void ConnectingConfiguresTheSignMemory()
+        {
+            LedManager manager;
+            Sign sign;
+            LedDisplay led = Connected(5402, out manager, out sign);
+            Assert.True(led.ConnectedToHardware);
+            Assert.Equal('A', sign.Memory['!'].Key);
+            Disconnect(led, manager, sign);
+        }
+
+        [Fact]
+        public void TextOfSeveralCopiesReachesTheSign()
+        {
+            LedManager manager;
+            Sign sign;
+            LedDisplay led = Connected(5403, out manager, out sign);
+            LedLine first = led.GetLine(1);
+            LedString hello = new LedString("hello");
+            first.Add(hello);
+            Shows(sign, "hello");
+            led.GetLine(1).Add(new LedString(" world"));
+            Shows(sign, "hello world");
+            hello.Text = "HELLO";
+            Shows(sign, "HELLO world");
+            hello.Visible = false;
+            Shows(sign, " world");
+            hello.Visible = true;
+            Shows(sign, "HELLO world");
+            first.Release();
+            Shows(sign, " world");
+            Disconnect(led, manager, sign);
+        }
+
+        [Fact]
+        public void ScanFindsTheSignAndAddressChangesReachIt()
+        {
+            LedManager manager;
+            Sign sign;
+            LedDisplay led = Connected(5404, out manager, out sign);
+            Assert.True(led.Scan());
+            bool found = false;
+            var scanned = new ManualResetEvent(false);
+            led.Scanned += (s, e) => { found = e.Found; scanned.Set(); };
+            led.ScanAsync();
+            Assert.True(scanned.WaitOne(5000));
+            Assert.True(found);
+            led.Address = 7;
+            ObratecExample.WaitFor(() => sign.Address == 7);
+            Assert.Equal(7, sign.Address);
+            led.Refresh();
+            Assert.True(led.Scan());
+            Assert.Equal(7, led.Address);
+            Disconnect(led, manager, sign);
+        }
+
+        [Fact]
+        public void TextIsSentAgainWhenTheSignComesBack()
+        {
+            LedManager manager;
+            Sign sign;
+            LedDisplay led = Connected(5405, out manager, out sign);
+            LedString text = new LedString("before");
+            led.GetLine(1).Add(text);
+            Shows(sign, "before");
+            sign.Stop();
+            text.Text = "after!";
+            Thread.Sleep(1000);
+            Sign back = new Sign(1);
+            back.Start(5405);
+            ObratecExample.WaitFor(() => ObratecExample.Shown(back) == "after!", 15000);
+            Assert.Equal("after!", ObratecExample.Shown(back));
+            Disconnect(led, manager, back);
+        }
+
+        [Fact]
+        public void SerialSignTakesItsSettingsFromXml()
+        {
+            string xml = "<SerialSettings><CommPort>/tmp/no-such-led-port</CommPort><CommBaudRate>19200</CommBaudRate>"
+                + "<CommParity>Even</CommParity><CommDataBits>7</CommDataBits><CommStopBits>Two</CommStopBits></SerialSettings>";
+            SerialSettings settings = SerialSettings.LoadFromXML(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+            LedSerialConnection connection = ObratecExample.SerialConnection(settings);
+            LedManager manager = new LedManager();
+            manager.Create("side", 2, "", connection);
+            LedDisplay led = manager.Lease("side");
+            Assert.Equal(LedDisplay.ConnectMode.Serial, led.ConnectionMode);
+            Assert.Equal(19200, led.CommSettings.CommBaudRate);
+            Assert.Equal(System.IO.Ports.StopBits.Two, led.CommSettings.CommStopBits);
+            // No port of that name: the line stays unconnected and says so.
+            Assert.False(Connect(led));
+            Assert.False(connection.Open());
+            Assert.NotEqual("", connection.Error);
+            manager.Remove("side");
+        }
+
+        [Fact]
+        public void ReleasedCopiesAreHandedOutAgainInTurn()
+        {
+            LedManager manager;
+            LedDisplay led = Lease(5407, out manager);
+            var copies = new List<LedLine>();
+            for (int i = 0; i < 4; i++)
+                copies.Add(led.GetLine(1));
+            Assert.Equal(new[] { 1, 2, 3, 4 }, copies.ConvertAll(l => l.Index));
+            Assert.Throws<ArgumentException>(() => led.GetLine(1));
+            copies[1].Release();
+            Assert.Equal(2, led.GetLine(1).Index);
+            copies[3].Release();
+            copies[0].Release();
+            Assert.Equal(4, led.GetLine(1).Index);
+            Assert.Equal(1, led.GetLine(1).Index);
+            manager.Remove("front");
+        }
+
+        [Fact]
+        public void NestedSettingChangesReachTheSignAsPaths()
+        {
+            LedManager manager;
+            LedDisplay led = Lease(5408, out manager);
+            var paths = new List<string>();
+            led.PropertyChanged += (s, path, e) => paths.Add(path);
+            led.NetSettings.PortNumber = 5409;
+            led["NetSettings.IPAddress"] = "127.0.0.2";
+            Assert.Equal(new[] { "NetSettings.PortNumber", "NetSettings.IPAddress" }, paths);
+            Assert.Equal("127.0.0.2", led.NetSettings.IPAddress);
+            Assert.Equal(5409, led.GetProperty("NetSettings.PortNumber").Value);
+            manager.Remove("front");
+        }
+    }
+}
