@@ -15,6 +15,8 @@ using zendenix.verify;
 
 namespace Embedded.Tests
 {
+    // Usb reads MELVANIA_BOARD, which the board tests set: they never run side by side.
+    [Collection("melvania board")]
     public class MelvaniaFoundationTests
     {
         const string Zendenix =
