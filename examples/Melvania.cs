@@ -25,6 +25,8 @@ namespace Examples
                 return Usb();
             if (new[] { "export", "btx2ptx", "mesh", "pld" }.Contains(job))
                 return RunFileFormats(job, args);
+            if (new[] { "correct", "markers" }.Contains(job) && args.Length >= (job == "markers" ? 4 : 2))
+                return RunProcessing(job, args);
             if (MelvaniaScannerExample.Jobs.Contains(job))
                 return MelvaniaScannerExample.Run(job, args.Skip(1).ToArray());
             if (args.Length != 2 || !new[] { "verify", "licence", "log" }.Contains(job))

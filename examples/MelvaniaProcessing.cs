@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using melvania.CorrLib;
+using melvania.lib.Interfaces;
+using melvania.lib.RelPRV;
+using melvania.processing.markers.align;
+using melvania.processing.markers.io;
+using norlania.lib.math.geom;
+
+namespace Examples
+{
+    /// <summary>
+    /// The processing jobs of 006_melvania: <c>correct &lt;file.zendenix&gt; [config]</c>, …
+    /// </summary>
+    public static partial class MelvaniaExample
+    {
+        public static int RunProcessing(string job, string[] args)
+        {
+            switch (job)
+            {
+                case "correct": return Correct(args[1], args.Length > 2 ? args[2] : null);
+                case "markers": return Markers(args[1], args[2], args[3]);
+            }
+            return 2;
+        }
+
+        /// <summary>
+        /// Range and angle corrections of a parameter file's configuration: its frequencies and
+        /// ambiguity length (MFResolver), each frequency's corrector (CorrLibProvider.GetCorrector)
+        /// on a phase point, and the deflector's point for a ray.
+        /// </summary>
+        public static int Correct(string file, string config)
+        {
+            RelPrvContentS prv = new RelPrvContentS(file);
+            prv.Config = config ?? prv.DefaultConfigName;
+            IPrvConfiguration cfg = prv.GetConfiguration(prv.Config);
+            if (cfg == null)
+            {
+                Console.WriteLine("  no configuration " + prv.Config);
+                return 1;
+            }
+            RayInfoEx ri = new RayInfoEx(cfg);
+            Console.WriteLine("  configuration {0}: {1} pass(es), {2} frequencies", prv.Config, ri.NPasses(), ri.NFreqs());
+            for (int i = 0; i < ri.NFreqs(); i++)
+                Console.WriteLine("  frequency {0}: {1} MHz, wavelength {2}", i, ri.Freq(i), ri.GetWaveLength(i));
+            MFResolver res = ri.GetResolver();
+            int[] phases = new int[ri.NFreqs()];
+            for (int i = 0; i < phases.Length; i++)
+                phases[i] = (int)(uint)((ulong)(12345678L * 4294967296L / ri.GetWaveLength(i)) & 0xFFFFFFFF);
+            Console.WriteLine("  ambiguity length {0:F0}; the phases of a target at 12345678 resolve to {1:F0}",
+                res.LAmb, res.GetSyntPhase(phases, 0.5) * res.LAmb);
+            CorrLibProvider prov = new CorrLibProvider(prv);
+            for (int i = 0; i < ri.NFreqs(); i++)
+            {
+                IRayCorr corr = prov.GetCorrector(i);
+                AmpDistPT ad = corr.Convert(new PhasePT(3000, 4000));
+                AmpDistPT gc = corr.CorrectAD(ad, CorrectionOperation.CGain);
+                Console.WriteLine("  corrector {0}: phase point (3000, 4000) -> amplitude {1:F1}, distance {2:F0}; gain corrected {3:F0}", i, ad.Amp, ad.Dist, gc.Dist);
+            }
+            if (ri.Deflector != null)
+            {
+                VD3 p;
+                ri.Deflector.GetSinglePoint(0, 1 << 28, 10000000, out p);
+                Console.WriteLine("  deflector {0}: ray (0, 1<<28) at 10 m -> ({1:F0}, {2:F0}, {3:F0})", ri.Deflector.GetType().Name, p.X, p.Y, p.Z);
+            }
+            return 0;
+        }
+    
+        /// <summary>
+        /// Registration of a scan's markers to a base: MarkerFilesAlign with the base option fits
+        /// the scan to the base and writes the averaged markers (in the base's frame) to out.
+        /// </summary>
+        public static int Markers(string baseFile, string scanFile, string outFile)
+        {
+            double[] err;
+            new MarkerFilesAlign(new List<string> { baseFile, scanFile }, new List<string> { "/base", "/outmrk:" + outFile }).Process(out err);
+            List<MarkerAA> res = MarkerIO.ReadFile(outFile);
+            if (res == null)
+            {
+                Console.WriteLine("  no markers aligned");
+                return 1;
+            }
+            foreach (MarkerAA m in res)
+                Console.WriteLine("  {0}: ({1:F0}, {2:F0}, {3:F0})", m.Name, m.Point3D.X, m.Point3D.Y, m.Point3D.Z);
+            return 0;
+        }
+    }
+}

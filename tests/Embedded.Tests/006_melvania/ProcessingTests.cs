@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using melvania.CorrLib;
+using melvania.lib.RelPRV;
+using melvania.processing.markers.align;
+using melvania.processing.markers.io;
+using melvania.processing.mflib.common;
+using melvania.processing.mflib.resolve;
+using norlania.lib.math;
+using norlania.lib.math.geom;
+using Xunit;
+
+namespace Embedded.Tests
+{
+    public class ProcessingTests
+    {
+        static string Example(string name)
+        {
+            string d = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(d, "examples", "melvania")))
+                d = Path.GetDirectoryName(d);
+            return Path.Combine(d, "examples", "melvania", name);
+        }
+
+        // Job 6: the configuration's frequencies resolve a target's phases to its distance; a
+        // corrector turns a phase point into its distance; the deflector gives the ray's point.
+        [Fact]
+        public void CorrectionsOfAConfiguration()
+        {
+            RelPrvContentS prv = new RelPrvContentS(Example("processing.zendenix"));
+            prv.Config = prv.DefaultConfigName;
+            RayInfoEx ri = new RayInfoEx(prv.GetConfiguration(prv.Config));
+            Assert.Equal(2, ri.NFreqs());
+
+            MFResolver res = ri.GetResolver();
+            int[] phases = new int[2];
+            for (int i = 0; i < 2; i++)
+                phases[i] = (int)(uint)((ulong)(12345678L * 4294967296L / ri.GetWaveLength(i)) & 0xFFFFFFFF);
+            Assert.InRange(res.GetSyntPhase(phases, 0.5) * res.LAmb, 12345678 - 1000, 12345678 + 1000);
+
+            AmpDistPT ad = new CorrLibProvider(prv).GetCorrector(0).Convert(new PhasePT(0, 1));
+            Assert.Equal(5000, ad.Dist / ri.GetWaveLength(0) * 20000, 0);
+            Assert.Equal(1, ad.Amp, 6);
+
+            VD3 p;
+            ri.Deflector.GetSinglePoint(0, 1 << 28, 10000000, out p);
+            Assert.Equal(10000000, Math.Sqrt(p.Dist2(VD3.Zero)), 0);
+        }
+
+        // Job 4: a scan's markers, turned and moved, are registered to the base's frame.
+        [Fact]
+        public void MarkersRegisterToTheBase()
+        {
+            string outFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mrk");
+            double[] err;
+            new MarkerFilesAlign(new List<string> { Example("markers-a.mrk"), Example("markers-b.mrk") },
+                new List<string> { "/base", "/outmrk:" + outFile }).Process(out err);
+            List<MarkerAA> res = MarkerIO.ReadFile(outFile);
+            List<MarkerAA> bas = MarkerIO.ReadFile(Example("markers-a.mrk"));
+            Assert.Equal(bas.Count, res.Count);
+            foreach (MarkerAA m in res)
+                Assert.True(bas.Find(b => b.Name == m.Name).Point3D.Dist2(m.Point3D) < 1.0, m.Name);
+            File.Delete(outFile);
+        }
+
+        static MarkerCorr Corr(string name, double x, double y, double z, double dx, int status)
+        {
+            MarkerAA b = new MarkerAA(name, x, y, z, MarkerType.Rectangular);
+            return new MarkerCorr { MBase = b, MGiven = new MarkerAA(b), MFound = new MarkerAA(name, x + dx, y, z, MarkerType.Rectangular), status = status };
+        }
+
+        // Marker states: accepted markers are used in the fit, one far from the others is set
+        // back to NEW, and one only ACCEPTED gets a position but stays out of the fit.
+        [Fact]
+        public void MarkerStatesFollowTheirOrder()
+        {
+            MarkersCorrSet mset = new MarkersCorrSet();
+            mset.Markers = new[] {
+                Corr("A", 5e6, 0, 1e6, 1000, MarkerCorr.NEW), Corr("B", 0, 6e6, -5e5, 1000, MarkerCorr.NEW),
+                Corr("C", -4e6, -3e6, 2e6, 1000, MarkerCorr.NEW), Corr("D", 2e6, -5e6, 3e5, 1000, MarkerCorr.NEW),
+                Corr("E", -1e6, 4e6, 1.5e6, 1000, MarkerCorr.NEW), Corr("F", 3e6, 3e6, 0, 900000, MarkerCorr.NEW),
+                Corr("G", -3e6, 2e6, 1e6, 1000, MarkerCorr.ACCEPTED) };
+            mset.NMarkers = mset.Markers.Length;
+            MarkersAlign.Select3Sigma(mset);
+            Assert.True(MarkersAlign.DoSmartAlign(mset, false, false));
+            for (int i = 0; i < 5; i++)
+                Assert.Equal(MarkerCorr.USED, mset.Markers[i].status);
+            Assert.Equal(MarkerCorr.NEW, mset.Markers[5].status);
+            Assert.Equal(MarkerCorr.ACCEPTED, mset.Markers[6].status);
+            Assert.True(mset.Markers[6].MGiven.Point3D.Dist2(mset.Markers[6].MFound.Point3D) < 100.0 * 100.0);
+        }
+
+        // Resolved-point filtering: a point is exported only when accepted, and each reject flag
+        // counts only when its filter is on; a margin point is never exported.
+        [Fact]
+        public void ExportMaskFollowsTheFilters()
+        {
+            MFFiltersParams parm = new MFFiltersParams();
+            parm.bUseAMin = true;
+            parm.bUseDMax = false;
+            Func<int, bool> exported = f => (MFFiltering.AddExportMask(f, parm) & MFResolvedPoint.FL_SMALLREJ) == 0;
+            Assert.True(exported(MFResolvedPoint.FL_ACEPTED | MFResolvedPoint.FL_SMALLREJ));
+            Assert.False(exported(MFResolvedPoint.FL_ACEPTED | MFResolvedPoint.FL_AMP0));
+            Assert.True(exported(MFResolvedPoint.FL_ACEPTED | MFResolvedPoint.FL_DIST1));
+            Assert.False(exported(MFResolvedPoint.FL_AMP1));
+            Assert.False(exported(MFResolvedPoint.FL_ACEPTED | MFResolvedPoint.FL_MARGIN));
+        }
+    }
+}
