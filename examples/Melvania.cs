@@ -25,13 +25,13 @@ namespace Examples
                 return Usb();
             if (new[] { "export", "btx2ptx", "mesh", "pld" }.Contains(job))
                 return RunFileFormats(job, args);
-            if (new[] { "correct", "markers" }.Contains(job) && args.Length >= (job == "markers" ? 4 : 2))
+            if (new[] { "correct", "markers", "header", "process" }.Contains(job) && args.Length >= (job == "markers" ? 4 : job == "process" ? 4 : 2))
                 return RunProcessing(job, args);
             if (MelvaniaScannerExample.Jobs.Contains(job))
                 return MelvaniaScannerExample.Run(job, args.Skip(1).ToArray());
             if (args.Length != 2 || !new[] { "verify", "licence", "log" }.Contains(job))
             {
-                Console.Error.WriteLine("usage: Examples melvania verify|licence|log <file>  or  Examples melvania usb  or  Examples melvania export|btx2ptx|mesh|pld <input> <output>");
+                Console.Error.WriteLine("usage: Examples melvania verify|licence|log <file>  or  Examples melvania usb  or  Examples melvania export|btx2ptx|mesh|pld <input> <output>  or  Examples melvania correct <file.zendenix> [config]|markers <base.mrk> <scan.mrk> <out.mrk>|header <in.c3d>|process <in.c3d> <out> <file.zendenix>");
                 return 2;
             }
             switch (job)

@@ -4,6 +4,7 @@ using System.IO;
 using melvania.CorrLib;
 using melvania.lib.Interfaces;
 using melvania.lib.RelPRV;
+using melvania.processing.mflib.helper;
 using melvania.processing.markers.align;
 using melvania.processing.markers.io;
 using norlania.lib.math.geom;
@@ -11,7 +12,9 @@ using norlania.lib.math.geom;
 namespace Examples
 {
     /// <summary>
-    /// The processing jobs of 006_melvania: <c>correct &lt;file.zendenix&gt; [config]</c>, …
+    /// The processing jobs of 006_melvania: <c>correct &lt;file.zendenix&gt; [config]</c>,
+    /// <c>markers &lt;base.mrk&gt; &lt;scan.mrk&gt; &lt;out.mrk&gt;</c>, <c>header &lt;in.c3d&gt;</c> and
+    /// <c>process &lt;in.c3d&gt; &lt;out&gt; &lt;file.zendenix&gt;</c>.
     /// </summary>
     public static partial class MelvaniaExample
     {
@@ -21,6 +24,8 @@ namespace Examples
             {
                 case "correct": return Correct(args[1], args.Length > 2 ? args[2] : null);
                 case "markers": return Markers(args[1], args[2], args[3]);
+                case "header": return Header(args[1]);
+                case "process": return Process(args[1], args[2], args[3]);
             }
             return 2;
         }
@@ -84,6 +89,36 @@ namespace Examples
             foreach (MarkerAA m in res)
                 Console.WriteLine("  {0}: ({1:F0}, {2:F0}, {3:F0})", m.Name, m.Point3D.X, m.Point3D.Y, m.Point3D.Z);
             return 0;
+        }
+    
+        /// <summary>
+        /// The header of a scan file: MFHelper.ReadScanHeader, its configuration, field of view and
+        /// the size of the parameter file it holds.
+        /// </summary>
+        public static int Header(string scan)
+        {
+            Console.WriteLine(MFHelper.ReadScanHeader(scan).GetInfo());
+            Console.WriteLine("  configuration {0}, field of view {1:F2}, parameter file {2} characters",
+                MFHelper.ConfigFromFile(scan), MFHelper.GetFOV(scan), (MFHelper.GetZendenixFromFile(scan) ?? "").Length);
+            return 0;
+        }
+
+        /// <summary>
+        /// A scan file to points, a mesh (.msh, .stl, .dxfm) or with "picture" a picture, as the SDK
+        /// host runs it: DorviZa.ProcessC3D.Process on its thread, waiting for OnEnd.
+        /// </summary>
+        public static int Process(string scan, string output, string zendenix)
+        {
+            bool done = false;
+            System.Threading.ManualResetEvent end = new System.Threading.ManualResetEvent(false);
+            DorviZa.EVProcEnd onEnd = (o, e) => { done = e.Done; end.Set(); };
+            DorviZa.ProcessC3D.OnEnd += onEnd;
+            DorviZa.ImageOptions img = output.EndsWith(".png") ? new DorviZa.ImageOptions { FileName = output } : null;
+            DorviZa.ProcessC3D.Process(zendenix, scan, img != null ? null : output, "", "mm", false, true, false, false, null, img);
+            end.WaitOne();
+            DorviZa.ProcessC3D.OnEnd -= onEnd;
+            Console.WriteLine("  done: {0}, {1} bytes", done, File.Exists(output) ? new FileInfo(output).Length : 0);
+            return done ? 0 : 1;
         }
     }
 }
