@@ -106,5 +106,31 @@ namespace Embedded.Tests
             Assert.False(exported(MFResolvedPoint.FL_AMP1));
             Assert.False(exported(MFResolvedPoint.FL_ACEPTED | MFResolvedPoint.FL_MARGIN));
         }
+
+        // Scan sections are read through VarCprRead: it gives back what the scanner's VarCprWrite
+        // packed through BitWStream, short codes and escaped values alike, shifted back by the
+        // low bits the writer dropped.
+        [Theory]
+        [InlineData(0)]
+        [InlineData(2)]
+        public unsafe void VarCprReadReadsWhatTheScannerWrites(int lowBits)
+        {
+            int[] vals = { 0, 4, -4, 8, -1200, 400000, -400000, 4 };
+            byte[] buf = new byte[256];
+            int len;
+            fixed (byte* b = buf)
+            {
+                melvania.sc.ScanStreaming.BitWStream bw = new melvania.sc.ScanStreaming.BitWStream();
+                bw.Init(b, buf.Length, 0);
+                melvania.sc.ScanStreaming.VarCprWrite w = new melvania.sc.ScanStreaming.VarCprWrite(20, lowBits, 0);
+                foreach (int v in vals)
+                    w.Write(bw, v >> (2 - lowBits));
+                len = bw.Close();
+            }
+            melvania.lib.Gen.BitStream br = new melvania.lib.Gen.BitStream(buf, 0, len);
+            melvania.lib.Gen.VarCprRead r = new melvania.lib.Gen.VarCprRead(20, lowBits, 0);
+            foreach (int v in vals)
+                Assert.Equal(v >> (2 - lowBits), r.Read(br));
+        }
     }
 }
