@@ -132,5 +132,43 @@ namespace Embedded.Tests
             foreach (int v in vals)
                 Assert.Equal(v >> (2 - lowBits), r.Read(br));
         }
+
+        // A scan's header as the scanner side's ScanWriterN writes it (its comment sections; the
+        // scan chain that adds the point sections stops before it, see the README).
+        static string WriteScanHeader()
+        {
+            string scan = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".c3d");
+            melvania.sc.MelraVex.ScanWriterN w = new melvania.sc.MelraVex.ScanWriterN(scan);
+            w.recfile.AddComment("ScanTime=13.12.2026 14:00:00");
+            w.recfile.AddComment("Configuration=C1");
+            w.recfile.AddComment("ScannerId=SN-0001");
+            w.recfile.AddComment("HDens=20");
+            w.recfile.AddComment("VDens=40");
+            w.recfile.AddComment("LeftAngle=10");
+            w.recfile.AddComment("RightAngle=100");
+            w.SaveAreas(new[] { new double[] { 10, 100, 30, 150 } });
+            w.recfile.AddComment("PrvFile=", File.ReadAllBytes(Example("processing.zendenix")));
+            w.Close();
+            return scan;
+        }
+
+        // Job 2: the header of a scan file and the parameter file it holds.
+        [Fact]
+        public void ScanHeaderQueries()
+        {
+            string scan = WriteScanHeader();
+            C3DHeaderCheck(melvania.processing.mflib.helper.MFHelper.ReadScanHeader(scan));
+            Assert.Equal("C1", melvania.processing.mflib.helper.MFHelper.ConfigFromFile(scan));
+            Assert.Equal(90, melvania.processing.mflib.helper.MFHelper.GetFOV(scan), 3);
+            Assert.Equal(File.ReadAllText(Example("processing.zendenix")), melvania.processing.mflib.helper.MFHelper.GetZendenixFromFile(scan));
+            File.Delete(scan);
+        }
+
+        static void C3DHeaderCheck(melvania.processing.mflib.readc3d.C3DHeader h)
+        {
+            Assert.Equal("SN-0001", h.ScannerId);
+            Assert.Equal(20, h.GetHRes().PPD, 6);
+            Assert.Equal(10, h.GetAStart().Deg, 6);
+        }
     }
 }
