@@ -56,7 +56,7 @@ public static extern void* EncodePointer(void* Ptr);
 [STAThread]
 internal static extern uint _wWinMainCRTStartup();
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int EnableWindow(HWND__* hWnd, int enable);
@@ -72,17 +72,17 @@ internal static void DisableControl(CWnd* control)
     EnableWindow((HWND__*)*(int*)((nint)control + 32), 0);
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DeleteArray(void* block);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void delete(void* block);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int CreateDialogWindow(CDialog* dialog, ushort* templateName, CWnd* parent);
@@ -91,7 +91,7 @@ internal static void WndDoDataExchange(CWnd* wnd, CDataExchange* pDX)
 {
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DDX_Text(CDataExchange* pDX, int controlId, double* value);
@@ -108,17 +108,17 @@ internal static void ObjectSerialize(CObject* obj, CArchive* ar)
 {
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DialogDestructor(CDialog* dialog);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CDialog* DialogConstructor(CDialog* dialog, uint templateId, CWnd* parent);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CRuntimeClass* DialogRuntimeClass();
@@ -128,7 +128,7 @@ internal static CRuntimeClass* DiscoveryScanBaseClass()
     return DialogRuntimeClass();
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void AfxThrowInvalidArgException();
@@ -141,12 +141,12 @@ internal static void DiscoveryScanDoDataExchange(DDiscoveryScan* dialog, CDataEx
     DDX_Text(pDX, 1008, (double*)((nint)dialog + 168));
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* AssignString(ATL.at* target, ATL.at* source);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int AskUser(ushort* prompt, ATL.at* answer, int* choice, AskUserCallback* callback, uint* options, tagLOGFONTW* font, int* result);
@@ -163,32 +163,32 @@ internal static CRuntimeClass* ScanParamSetsBaseClass()
     return DialogRuntimeClass();
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void SetWndText(CWnd* wnd, ushort* text);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void StringDestructor(ATL.at* str);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* StringConstructor(ATL.at* str);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ushort* GetStringChars(ATL.au* str);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int SendMessageW(HWND__* hWnd, uint message, uint wParam, int lParam);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int DialogOnInitDialog(CDialog* dialog);
@@ -204,47 +204,47 @@ internal static void ScanParamSetsDoDataExchange(DScanParamSets* dialog, CDataEx
     DDX_Control(pDX, 1018, (CWnd*)((nint)dialog + 844));
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DDX_Control(CDataExchange* pDX, int controlId, CWnd* control);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void StaticDestructor(CStatic* control);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CWnd* WndConstructor(CWnd* wnd);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void WndDestructor(CWnd* wnd);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ComboBoxDestructor(CComboBox* comboBox);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* StringMid(ATL.at* str, ATL.at* result, int position);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* StringLeft(ATL.at* str, ATL.at* result, int count);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* StringConstructor(ATL.at* str, ushort* text, int length);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* StringConstructor(ATL.at* str, sbyte* text, int length);
@@ -262,62 +262,62 @@ internal static int ScanParamSetsOnInitDialog(DScanParamSets* dialog)
     return 1;
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void* malloc(uint size);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void free(void* block);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern uint ArchiveRead(CArchive* archive, void* buffer, uint size);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern uint AfxReadStringLength(CArchive* archive, int* charSize);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ArchiveWrite(CArchive* archive, void* buffer, uint size);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void AfxWriteStringLength(CArchive* archive, uint length, int unicode);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void AfxClassInit(CRuntimeClass* runtimeClass);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CRuntimeClass* InstBaseRuntimeClass();
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ArchiveFillBuffer(CArchive* archive, uint bytesNeeded);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void AfxThrowArchiveException(int cause, ushort* archiveName);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ArchiveFlush(CArchive* archive);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void InstBaseSerialize(SAInstBase* instrument, CArchive* archive);
@@ -357,80 +357,80 @@ internal static void TorsaraDestroyTransform(SATorsara* instrument)
     TransformDestructor((Transform*)((nint)instrument + 48));
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int StringsEqual(ushort* first, ushort* second);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 [return: MarshalAs(UnmanagedType.U1)]
 internal static extern bool VectorArrayAdd(VectorArray* array, Vector* vector);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern double VectorMagnitude(Vector* vector);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 [return: MarshalAs(UnmanagedType.U1)]
 internal static extern bool VectorArrayContains(VectorArray* array, Vector* vector);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 [return: MarshalAs(UnmanagedType.U1)]
 internal static extern bool VectorArrayGetAt(VectorArray* array, Vector* key, Vector* result);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int VectorArrayCount(VectorArray* array);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void InstBaseSetState(SAInstBase* instrument, int state);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void InstBaseDestructor(SAInstBase* instrument);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void Sleep(uint milliseconds);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void TransformDestructor(Transform* transform);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void StdioFileDestructor(CStdioFile* file);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ProcessWaitingMessages(HWND__* hWnd);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void VectorClear(Vector* vector);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void TransformApply(Transform* transform, Vector* vector);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void TransformFromAxes(Transform* transform, Vector* origin, Vector* xAxis, Vector* yAxis);
@@ -517,113 +517,113 @@ internal static void ThrowHResult(int hr)
     AfxThrowOleException(hr);
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void TransformReset(Transform* transform);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern Transform* TransformConstructor(Transform* transform);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern Vector* VectorConstructor(Vector* vector, double x, double y, double z);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int StdioFileReadString(CStdioFile* file, ATL.at* line);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void VectorDestructor(Vector* vector);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern Vector* VectorConstructor(Vector* vector);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int StdioFileOpen(CStdioFile* file, ushort* fileName, uint openFlags, CFileException* error);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void StdioFileClose(CStdioFile* file);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CStdioFile* StdioFileConstructor(CStdioFile* file);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* StringConstructor(ATL.at* str, ushort* text);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* FileDialogGetPathName(CFileDialog* dialog, ATL.at* result);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 [return: MarshalAs(UnmanagedType.U1)]
 internal static extern bool StringIsEmpty(ATL.au* str);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int FileDialogDoModal(CFileDialog* dialog);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern tagOFNW* FileDialogGetOptions(CFileDialog* dialog);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void FileDialogDestructor(CFileDialog* dialog);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DeleteCriticalSection(_RTL_CRITICAL_SECTION* criticalSection);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CFileDialog* FileDialogConstructor(CFileDialog* dialog, int openFileDialog, ushort* defaultExtension, ushort* fileName, uint flags, ushort* filter, CWnd* parent, uint size, int vistaStyle);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void CloudAddPoint(SAIPCloud* cloud, SAIPCloudBlockPt* point);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int SocketSendObject(QuickSock* socket, CObject* obj);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern uint CloudPointCount(SAIPCloud* cloud);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void LockDestructor(CriticalSectionLock* sectionLock);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CriticalSectionLock* LockConstructor(CriticalSectionLock* sectionLock, CriticalSectionWrapper* section);
@@ -663,118 +663,118 @@ internal static void ResetUninitialized()
     Uninitialized = 0;
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int DialogDoModal(CDialog* dialog);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern AFX_MODULE_STATE* AfxGetModuleState();
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DialogCheckTemplate(CDialog* dialog, uint templateId, int flags, ushort* templateName, HINSTANCE__* instance);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void InstBaseRefresh(SAInstBase* instrument);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int ProgressSetStatus(GARSALIAProgress* progress, ATL.at* text);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int ProgressSetTitle(GARSALIAProgress* progress, ATL.at* text);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ProgressDestructor(GARSALIAProgress* progress);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern GARSALIAProgress* ProgressConstructor(GARSALIAProgress* progress, ATL.at* title, int* cancelled, int* position);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 [return: MarshalAs(UnmanagedType.U1)]
 internal static extern bool CommandSocketConnected(CmdLineSocket* socket);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int AfxMessageBox(ushort* text, uint type, uint helpId);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int InstBaseStart(SAInstBase* instrument);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void PostQuitMessage(int exitCode);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* StringConstructor(ATL.at* str, ATL.at* source);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void CloudDestructor(SAIPCloud* cloud);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int StringLength(ATL.au* str);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* AssignString(ATL.at* target, ushort* text);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern SAIPCloud* CloudConstructor(SAIPCloud* cloud);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CriticalSectionWrapper* CriticalSectionConstructor(CriticalSectionWrapper* section);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void* @new(uint size);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void AfxThrowMemoryException();
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void AfxThrowOleException(int hr);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void InstBaseShutdown(SAInstBase* instrument);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern SAInstBase* InstBaseConstructor(SAInstBase* instrument);
@@ -854,12 +854,12 @@ internal static bool ScannerDeleteScanFiles(Scanner* scanner)
     return SdkRootDereference((bn*)((nint)scanner + 4)).DeleteScanFiles();
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ushort* StringToPointer(ATL.au* str);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CRuntimeClass* ObjectRuntimeClass();
@@ -869,12 +869,12 @@ internal static CRuntimeClass* ScannerBaseClass()
     return ObjectRuntimeClass();
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int ProgressSetRange(GARSALIAProgress* progress, int low, int high);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void Delay(double seconds, int processMessages);
@@ -928,42 +928,42 @@ internal static TestSDK.sdkInterface SdkRootDereference(bn* root)
     return (TestSDK.sdkInterface)gCHandle.Target;
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.au* SimpleStringConstructor(ATL.au* str, ATL.IAtlStringMgr* manager);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.IAtlStringMgr* AfxGetStringManager();
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void SimpleStringDestructor(ATL.au* str);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ObArraySetAtGrow(CObArray* array, int index, CObject* element);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ObArrayRemoveAt(CObArray* array, int index, int count);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ObArraySetSize(CObArray* array, int newSize, int growBy);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ObArrayDestructor(CObArray* array);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CObArray* ObArrayConstructor(CObArray* array);
@@ -1051,7 +1051,7 @@ internal static CRuntimeClass* ScanParameterSetBaseClass()
     return ObjectRuntimeClass();
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void BrowseTreeOptionOn(SABrowseTree* tree);
@@ -1061,27 +1061,27 @@ internal static void DestroyParameterSetArray(aq* array)
     ObArrayDestructor((CObArray*)array);
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int UpdateData(CWnd* wnd, int saveAndValidate);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int WndEnableWindow(CWnd* wnd, int enable);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DialogOnOK(CDialog* dialog);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int BrowseTreeGetSelection(SABrowseTree* tree, ATL.at* name, uint* address, ATL.at* description);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void TranslateDialog(GARSALIALanguageSupport* languageSupport, CDialog* dialog, int dialogId);
@@ -1109,7 +1109,7 @@ internal static bool NameUsedByOther(ScanParamWrapper* wrapper, ATL.at* name, in
                 // of the wrapper. Each entry's name string is at offset 4.
                 ScanParameterSet** entry = (ScanParameterSet**)(current * 4 + *(int*)((nint)wrapper + 4 + 4));
                 // A nonzero result from StringsEqual is treated as a match.
-                if (StringsEqual(GetStringChars((ATL.au*)name), GetStringChars((ATL.au*)((nint)*entry + 4))) != 0)
+                if (StringsEqual(GetStringChars((ATL.au*)name), GetStringChars((ATL.au*)((nint)(*entry) + 4))) != 0)
                 {
                     return true;
                 }
@@ -1131,7 +1131,7 @@ internal static bool UseParameterSetAt(ScanParamWrapper* wrapper, int idx)
         {
             ScanParameterSet** entry = (ScanParameterSet**)(idx * 4 + *(int*)((nint)wrapper + 4 + 4));
             // The name of the chosen set is passed on, not the set itself.
-            return wf(wrapper, (ATL.at*)((nint)*entry + 4));
+            return wf(wrapper, (ATL.at*)((nint)(*entry) + 4));
         }
         AfxThrowInvalidArgException();
     }
@@ -1155,7 +1155,7 @@ internal static bool FindParameterSet(ScanParamWrapper* wrapper, ATL.at* name, i
             ScanParameterSet** entry = (ScanParameterSet**)(current * 4 + *(int*)((nint)wrapper + 4 + 4));
             // The first match wins. The index output is written only when a match is found and is
             // left untouched otherwise.
-            if (StringsEqual(GetStringChars((ATL.au*)name), GetStringChars((ATL.au*)((nint)*entry + 4))) != 0)
+            if (StringsEqual(GetStringChars((ATL.au*)name), GetStringChars((ATL.au*)((nint)(*entry) + 4))) != 0)
             {
                 *index = current;
                 return true;
@@ -1218,97 +1218,97 @@ internal static void ConnectionOnAdvancedOptionChanged(DSAConnection* dialog)
     WndEnableWindow((CWnd*)((nint)dialog + 1316), enable);
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void BrowseTreeOptionOff(SABrowseTree* tree);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void BrowseTreeSetMask(SABrowseTree* tree, ushort first, ushort second);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void BrowseTreeClearMask(SABrowseTree* tree, ushort first, ushort second);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void BrowseTreeUpdate(SABrowseTree* tree);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void BrowseTreeClear(SABrowseTree* tree);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void BrowseTreeSetRoot(SABrowseTree* tree, ATL.at* name, ATL.at* description);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern HICON__* LoadIconW(HINSTANCE__* instance, ushort* iconName);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern HINSTANCE__* AfxFindResourceHandle(ushort* name, ushort* type);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DDX_Check(CDataExchange* pDX, int controlId, int* value);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ButtonDestructor(CButton* button);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void EditDestructor(CEdit* edit);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void BrowseTreeDestructor(SABrowseTree* tree);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern SABrowseTree* BrowseTreeConstructor(SABrowseTree* tree);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CDialog* DialogConstructor(CDialog* dialog);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void CollectionNamePickerDestructor(CollectionNamePicker* picker);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DockingButtonDestructor(CDockingBtnCtrl* button);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void ParseCommandLine(CWinApp* app, CCommandLineInfo* commandLineInfo);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void SetRegistryKey(CWinApp* app, ushort* registryKey);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int AfxMessageBox(uint promptId, uint type, uint helpId);
@@ -1317,22 +1317,22 @@ internal static extern int AfxMessageBox(uint promptId, uint type, uint helpId);
 [SuppressUnmanagedCodeSecurity]
 internal static extern int AfxSocketInit(WSAData* data);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int WinAppInitInstance(CWinApp* app);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int InitCommonControlsEx(tagINITCOMMONCONTROLSEX* controls);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void WinAppDestructor(CWinApp* app);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CWinApp* WinAppConstructor(CWinApp* app, ushort* appName);
@@ -1411,52 +1411,52 @@ internal static void AboutDialogDoDataExchange(CAboutDlg* dialog, CDataExchange*
 {
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int DockDialog(DockWrapper* dock, CDialog* dialog, uint dialogId, int visible);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void GetWndText(CWnd* wnd, ATL.at* text);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int StringToInteger(ATL.at* text, int defaultValue);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DialogOnCancel(CDialog* dialog);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int DrawIcon(HDC__* hDC, int x, int y, HICON__* hIcon);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int GetClientRect(HWND__* hWnd, tagRECT* rect);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int GetSystemMetrics(int index);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void PaintDCDestructor(CPaintDC* dc);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CPaintDC* PaintDCConstructor(CPaintDC* dc, CWnd* wnd);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int IsIconic(HWND__* hWnd);
@@ -1486,72 +1486,72 @@ internal static HICON__* GetDialogIcon(CTorsaraDlg* dialog)
     return (HICON__*)*(int*)((nint)dialog + 148);
 }
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int WndQuery(CWnd* wnd);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern ATL.at* InstBaseGetName(SAInstBase* instrument, ATL.at* result);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int InstBaseGetState(SAInstBase* instrument);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int AppendMenuW(HMENU__* hMenu, uint flags, uint itemId, ushort* text);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CMenu* MenuFromHandle(HMENU__* hMenu);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern HMENU__* GetSystemMenu(HWND__* hWnd, int revert);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int DockAttach(DockWrapper* dock, SAInstBase* instrument);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DockAddButton(DockWrapper* dock, CDockingBtnCtrl* button);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern DockWrapper* InstBaseGetDock(SAInstBase* instrument);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void DDX_Text(CDataExchange* pDX, int controlId, ATL.at* value);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CollectionNamePicker* CollectionNamePickerConstructor(CollectionNamePicker* picker, SAInstBase* instrument);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int WndSetValue(CWnd* wnd, uint itemId, int value);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern CDockingBtnCtrl* DockingButtonConstructor(CDockingBtnCtrl* button);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int LoadStringResource(ATL.at* str, uint resourceId);
@@ -1560,7 +1560,7 @@ internal static extern int LoadStringResource(ATL.at* str, uint resourceId);
 [SuppressUnmanagedCodeSecurity]
 internal static extern void* _getFiberPtrId();
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void _amsg_exit(int errorCode);
@@ -1569,17 +1569,17 @@ internal static extern void _amsg_exit(int errorCode);
 [SuppressUnmanagedCodeSecurity]
 internal static extern void __security_init_cookie();
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void _cexit();
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
 
-[DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 internal static extern void terminate();

@@ -1,0 +1,70 @@
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Security;
+
+// The rest of Module1: native functions and data of the same program that Module1.cs reaches by
+// short name, declared the way Module1.cs declares its others.
+internal unsafe partial class Module1 : CppCliRuntime
+{
+// The scanner object the status callbacks write into.
+internal static Scanner* pScanner;
+// Imported stop flag, watched by the instrument's worker code.
+internal static int* __imp_StopNow;
+
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[MethodImpl(MethodImplOptions.Unmanaged)]
+[SuppressUnmanagedCodeSecurity]
+internal static extern AFX_MSGMAP* tc();
+
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[MethodImpl(MethodImplOptions.Unmanaged)]
+[SuppressUnmanagedCodeSecurity]
+internal static extern AFX_MSGMAP* wz();
+
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+[MethodImpl(MethodImplOptions.Unmanaged)]
+[SuppressUnmanagedCodeSecurity]
+internal static extern AFX_MSGMAP* zs();
+
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[MethodImpl(MethodImplOptions.Unmanaged)]
+[SuppressUnmanagedCodeSecurity]
+internal static extern void te(DScanParamSets* dialog);
+
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[MethodImpl(MethodImplOptions.Unmanaged)]
+[SuppressUnmanagedCodeSecurity]
+internal static extern SATorsara* tl(SATorsara* instrument);
+
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[MethodImpl(MethodImplOptions.Unmanaged)]
+[SuppressUnmanagedCodeSecurity]
+internal static extern Scanner* uq(Scanner* scanner);
+
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[MethodImpl(MethodImplOptions.Unmanaged)]
+[SuppressUnmanagedCodeSecurity]
+internal static extern ScanParameterSet* vl(ScanParameterSet* parameterSet);
+
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[MethodImpl(MethodImplOptions.Unmanaged)]
+[SuppressUnmanagedCodeSecurity]
+internal static extern ScanParameterSet* vl(ScanParameterSet* parameterSet, ScanParameterSet* source);
+
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+[MethodImpl(MethodImplOptions.Unmanaged)]
+[SuppressUnmanagedCodeSecurity]
+[return: MarshalAs(UnmanagedType.U1)]
+internal static extern bool wf(ScanParamWrapper* wrapper, ATL.at* name);
+
+[DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+[MethodImpl(MethodImplOptions.Unmanaged)]
+[SuppressUnmanagedCodeSecurity]
+internal static extern void yq();
+}
+
+// The C++/CLI runtime's marker of this module: it lives in this assembly, since Module1 resolves
+// method tokens against the module of this type.
+internal static class ThisModule
+{
+}

@@ -1,0 +1,98 @@
+// Stand-in for the C++/CLI runtime pieces that a mixed-mode module's start-up and shutdown code (005_part's Module1) uses: plain declarations; the native start-up itself is not here.
+using System;
+
+public class Progress
+{
+    public enum State
+    {
+        Uninitialized
+    }
+}
+
+public enum __enative_startup_state
+{
+    __uninitialized
+}
+
+public struct LanguageSupport { }
+
+/// <summary>A native root holding a handle to a managed string.</summary>
+public struct dn { }
+
+public class ModuleLoadException : Exception
+{
+    public ModuleLoadException(string message) : base(message)
+    {
+    }
+
+    public ModuleLoadException(string message, Exception innerException) : base(message, innerException)
+    {
+    }
+}
+
+public class ModuleLoadExceptionHandlerException : ModuleLoadException
+{
+    public Exception NestedException { get; }
+
+    public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException) : base(message, innerException)
+    {
+        NestedException = nestedException;
+    }
+}
+
+public class ModuleUninitializer
+{
+    public static readonly ModuleUninitializer _ModuleUninitializer = new ModuleUninitializer();
+
+    public void AddHandler(EventHandler handler)
+    {
+        AppDomain.CurrentDomain.DomainUnload += handler;
+    }
+}
+
+/// <summary>
+/// The runtime's globals and functions that a module's own start-up code reaches by short name;
+/// the module's class derives from it.
+/// </summary>
+public unsafe class CppCliRuntime
+{
+    public static bool rq;
+    public static bool rr;
+    public static bool rs;
+    public static bool rw;
+    public static int rt;
+    public static uint sa;
+    public static delegate*<void>* sb;
+    public static delegate*<void>* sc;
+    public static uint __native_dllmain_reason = uint.MaxValue;
+    public static uint __native_vcclrit_reason = uint.MaxValue;
+    public static __enative_startup_state __native_startup_state;
+    static object lockObject;
+
+    // The runtime's native start-up and its exit lists are not here.
+    public static bool aav() => throw new NotSupportedException();
+
+    public static bool aaw() => throw new NotSupportedException();
+
+    public static void aaz() => throw new NotSupportedException();
+
+    public static void abn(LanguageSupport* support) => throw new NotSupportedException();
+
+    public static void abq() => throw new NotSupportedException();
+
+    // The module's lock object: stored, read and dropped.
+    public static void acd(object value) => lockObject = value;
+
+    public static object ace() => lockObject;
+
+    public static void acf() => lockObject = null;
+
+    public static int _atexit_m(delegate*<void> func) => throw new NotSupportedException();
+
+    public static void _exit_callback() => throw new NotSupportedException();
+
+    public static void _app_exit_callback() => throw new NotSupportedException();
+
+    // Runs the destructor on the block while an exception unwinds.
+    public static void ___CxxCallUnwindDelDtor(delegate*<void*, void> destructor, void* block) => destructor(block);
+}
