@@ -73,7 +73,7 @@ namespace Obratec.License
 				Data[index++] = Convert.ToByte(li.Expire.Month);
 				// For a floating licence, the year byte holds year minus 2000 with the top bit
 				// set. For example, 2025 becomes 25 | 128 = 153.
-				Data[index++] = Convert.ToByte((li.Expire.Year - 2000) | (li.Floating?128:0));
+				Data[index++] = Convert.ToByte((li.Expire.Year - 2000) | (li.Floating?128:127));
 			}
 
 			this.Write(0, Data);
