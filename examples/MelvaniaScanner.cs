@@ -88,6 +88,20 @@ namespace Examples
             return USBDevice.Instance.OnConnect(USBDevice.Instance.USB.ClassGUID, "board");
         }
 
+        /// <summary>
+        /// The library on the woken board, out of emulation, for the jobs that stream. The ADC
+        /// board's FPGA images are absent, so that module stays in its own emulation mode.
+        /// </summary>
+        public static ScannerLibDeflection Woken(string paramFile, string boardFile, TextWriter log)
+        {
+            ScannerLibDeflection lib = Open(paramFile, log);
+            Plug(boardFile);
+            HWDebugging.EmulationMode = false;
+            lib.DeviceInit();
+            lib.GetModules().GetCommunicationModule().m_digital.LVDS.EmulationMode = true;
+            return lib;
+        }
+
         // Job 1
         static int Modules(string paramFile)
         {
@@ -118,9 +132,7 @@ namespace Examples
         // Job 4: a spherical scan of a 2-degree pan sector, its stream from the board's scene.
         static int Scan(string paramFile, string boardFile, string outFile)
         {
-            ScannerLibDeflection lib = Open(paramFile);
-            Plug(boardFile);
-            lib.DeviceInit();
+            ScannerLibDeflection lib = Woken(paramFile, boardFile, Console.Out);
             lib.SetScanFileName(outFile);
             ScanSphericalStarter starter = (ScanSphericalStarter)lib.CreateScanStarter(new ScanHeaderInfo("example", 10, 10, 0, 2));
             SphericalScanData data = new SphericalScanData();
@@ -132,8 +144,33 @@ namespace Examples
             starter.ScanProgress = done => Console.WriteLine("4. progress {0}", done);
             starter.ScanSectionCompleted += e => Console.WriteLine("4. section completed");
             bool ok = starter.Run(CalibrSect.NONE);
-            Console.WriteLine("4. scan: {0}, file {1} bytes", ok, new FileInfo(outFile).Length);
-            return ok ? 0 : 1;
+            int sections, points = ScanPoints(outFile, out sections);
+            Console.WriteLine("4. scan: {0}, file {1} bytes, {2} work sections, {3} points", ok, new FileInfo(outFile).Length, sections, points);
+            return ok && points > 0 ? 0 : 1;
+        }
+
+        /// <summary>
+        /// The points of the first pass's work sections in a scan file: the file is a row of
+        /// records (int type, int length, the data); a work section's point counter is its fifth int.
+        /// </summary>
+        public static int ScanPoints(string file, out int sections)
+        {
+            int work = (int)melvania.sc.ScanStreaming.RecFile.WorkTypeMFC(0), points = 0;
+            sections = 0;
+            using (BinaryReader r = new BinaryReader(File.OpenRead(file)))
+                while (r.BaseStream.Length - r.BaseStream.Position >= 8)
+                {
+                    long at = r.BaseStream.Position;
+                    int type = r.ReadInt32(), len = r.ReadInt32();
+                    if (type == work && len >= 12)
+                    {
+                        r.ReadInt64();
+                        points += r.ReadInt32();
+                        sections++;
+                    }
+                    r.BaseStream.Position = at + 8 + len;
+                }
+            return points;
         }
 
         /// <summary>
@@ -204,10 +241,7 @@ namespace Examples
         // Job 10: 3-D recording, a raw dump of the board's stream
         static int Record(string paramFile, string boardFile, string outFile)
         {
-            ScannerLibDeflection lib = Open(paramFile);
-            Plug(boardFile);
-            HWDebugging.EmulationMode = false;
-            lib.DeviceInit();
+            Woken(paramFile, boardFile, Console.Out);
             S3DRecorder rec = new S3DRecorder(outFile, null, 4 << 20, done => Console.WriteLine("10. progress {0}", done), RecordMode.Dump);
             rec.Start();
             rec.Stop();

@@ -5,7 +5,8 @@
    37 state. Registers and EMB cells hold what was written (the XTEST register answers the
    complement); a command written to the CBUS transmit cell is answered in the receive cell by
    the station at its address (id, version, parameters, EEPROM, signals, ADC channels as the
-   board file sets them); endpoint 0x82 delivers the stream made by stream.c. */
+   board file sets them); the UART registers reach the motor drives of drive.c; endpoint 0x82
+   delivers the stream made by stream.c. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -87,7 +88,7 @@ static uint32_t cbus(uint32_t code)
     if (!s->present) return 2 << 8;
     if (op == 6) data = s->id;                                  /* ID */
     else if (op == 16) data = s->ver;                           /* VER */
-    else if (op == 1) data = 0;                                 /* QSTAT: idle */
+    else if (op == 1) data = 0x10;                              /* QSTAT: idle, the last move done */
     else if (op == 4) s->ee[a0] = a1;                           /* WEE */
     else if (op == 5) data = s->ee[a0];                         /* REE */
     else if ((op >= 8 && op <= 15) || (op >= 25 && op <= 28) || (op >= 41 && op <= 44) || (op >= 54 && op <= 69)) {
@@ -128,10 +129,14 @@ int board_control(int type, int req, int value, int index, uint8_t *buf, int len
             if (index == EMB_ISOGO) stream_go(Board.emb[index]);
         }
         return len;
-    case 34:                                   /* XIL register, 16 bits; XTEST (0) answers the complement */
-        index &= 0xff;
-        if (in) put_le(buf, len < 2 ? len : 2, index == 0 ? (uint16_t)~Board.xil[0] : Board.xil[index]);
-        else Board.xil[index] = (uint16_t)get_le(buf, len < 2 ? len : 2);
+    case 34:                                   /* XIL register, 16 bits; XTEST (0) answers the complement; */
+        index &= 0xff;                         /* the UARTs and encoder counters are the drives' (drive.c) */
+        if (in) {
+            uint16_t v = index == 0 ? (uint16_t)~Board.xil[0] : Board.xil[index];
+            drive_read(index, &v);
+            put_le(buf, len < 2 ? len : 2, v);
+        } else if (!drive_write(index, (uint16_t)get_le(buf, len < 2 ? len : 2)))
+            Board.xil[index] = (uint16_t)get_le(buf, len < 2 ? len : 2);
         return len;
     case 36:                                   /* SPI register: index | 0x100 writes value */
         if (index & 0x100) Board.spi[index & 0xff] = (uint16_t)value;

@@ -10,3 +10,8 @@ void scene_reset(void);
 void scene_line(const char *line);
 void stream_go(uint32_t mode);
 int stream_read(uint8_t *buf, int len);
+double board_ms(void);
+int drive_read(int reg, uint16_t *v);
+int drive_write(int reg, uint16_t v);
+uint32_t drive_encoder(int c, double t);
+double drive_position(int c, double t);

@@ -1,12 +1,16 @@
 /* Stand-in for the scanner board's data stream on endpoint 0x82 (see board.c): combined records
-   of the layout the board file names, made from its scene while the mirror and pan turn.
+   of the layout the board file names, made from its scene where the mirror and pan drives
+   (drive.c) point, at the board file's record rate in real time.
    A record: header (1, length, source, order), per frequency the four words Sy, Sx, By, Bx,
-   the mirror and pan encoder words (time count in the top byte, position below), the time.
+   the mirror and pan encoder words (time count in the top byte, position below), the time;
+   source 164 is the ADC board's C4 combined record of 10 words, Sy and Sx of up to three
+   frequencies (in the order 1, 0, 2) against the fixed reference, the encoders, the time.
    The signal S has the wall's amplitude and a phase of 2*pi*range/ambiguity against the base B. */
 #include <stdio.h>
 #include <string.h>
 #include <stdint.h>
 #include <math.h>
+#include <unistd.h>
 #include "board.h"
 
 #define MAXWALLS 64
@@ -16,7 +20,7 @@ struct wall { double p0, p1, m0, m1, range, amp; };
 static struct wall walls[MAXWALLS];
 static int nwalls;
 static int source_id, nfreq, reclen;
-static double enc_pan, enc_mirror, mirror_tps, pan_tps, rate, ambiguity, background_range, background_amp;
+static double enc_pan, enc_mirror, t0, rate, ambiguity, background_range, background_amp;
 static int window;
 static uint64_t nrec;
 static uint16_t order;
@@ -28,7 +32,7 @@ void scene_reset(void)
     nwalls = 0;
     source_id = 1; nfreq = 1;
     enc_pan = 1 << 20; enc_mirror = 1 << 16;
-    mirror_tps = 25; pan_tps = 25 * 0.036 / 360; rate = 250000;
+    rate = 250000; t0 = 0;
     ambiguity = 40; background_range = 30; background_amp = 200;
     window = 400;
     nrec = 0; order = 0; npending = pendpos = 0;
@@ -41,7 +45,6 @@ void scene_line(const char *line)
     if (sscanf(line, "%31s", key) != 1) return;
     if (!strcmp(key, "record")) sscanf(line, "%*s %i %i", &source_id, &nfreq);
     else if (!strcmp(key, "encoders")) sscanf(line, "%*s %lf %lf", &enc_pan, &enc_mirror);
-    else if (!strcmp(key, "speed")) sscanf(line, "%*s %lf %lf", &mirror_tps, &pan_tps);
     else if (!strcmp(key, "rate")) sscanf(line, "%*s %lf %d", &rate, &window);
     else if (!strcmp(key, "ambiguity")) sscanf(line, "%*s %lf", &ambiguity);
     else if (!strcmp(key, "background")) sscanf(line, "%*s %lf %lf", &background_range, &background_amp);
@@ -50,42 +53,58 @@ void scene_line(const char *line)
         walls[nwalls++] = w;
 }
 
-void stream_go(uint32_t mode) { }
+/* The stream starts (again) now */
+void stream_go(uint32_t mode) { if (mode) { t0 = board_ms(); nrec = 0; } }
 
 static int32_t word(double v) { return (int32_t)lrint(v) & ~0xff; }
 
 /* The next record into pending[] */
 static void make_record(void)
 {
-    double t = nrec / rate;
-    double pan = fmod(360.0 * pan_tps * t, 360.0), mirror = fmod(360.0 * mirror_tps * t, 360.0);
+    double t = t0 + nrec * 1e3 / rate;
+    double pan = 360.0 * drive_position(1, t) / enc_pan, mirror = 360.0 * drive_position(0, t) / enc_mirror;
     double range = background_range, amp = background_amp, phi;
     int i, f, n = 0;
+    pan -= 360.0 * floor(pan / 360.0); mirror -= 360.0 * floor(mirror / 360.0);
     for (i = 0; i < nwalls; i++)
         if (pan >= walls[i].p0 && pan < walls[i].p1 && mirror >= walls[i].m0 && mirror < walls[i].m1) {
             range = walls[i].range; amp = walls[i].amp; break;
         }
-    reclen = 4 * nfreq + 4;
+    reclen = source_id == 164 ? 10 : 4 * nfreq + 4;
     pending[n++] = ((uint32_t)(0x8000 + (reclen << 8) + source_id) << 16) | order++;
-    for (f = 0; f < nfreq; f++) {
+    if (source_id == 164) {                  /* the C4 combined record: Sy, Sx of frequencies 1, 0, 2 */
+        for (f = 0; f < 6; f++) pending[n + f] = 0;
+        for (f = 0; f < nfreq && f < 3; f++) {
+            int k = f == 0 ? 2 : f == 1 ? 0 : 4;
+            phi = 2 * M_PI * range / ambiguity * (f + 1);
+            pending[n + k] = (uint32_t)word(amp * 65536.0 * sin(phi));
+            pending[n + k + 1] = (uint32_t)word(amp * 65536.0 * cos(phi));
+        }
+        n += 6;
+    }
+    else for (f = 0; f < nfreq; f++) {
         phi = 2 * M_PI * range / ambiguity * (f + 1);
         pending[n++] = (uint32_t)word(amp * 65536.0 * sin(phi));     /* Sy */
         pending[n++] = (uint32_t)word(amp * 65536.0 * cos(phi));     /* Sx */
         pending[n++] = 0;                                            /* By */
         pending[n++] = (uint32_t)word(1 << 26);                      /* Bx */
     }
-    pending[n++] = (0u << 24) | ((uint32_t)lrint(mirror / 360.0 * enc_mirror) & 0xffffff);
-    pending[n++] = (0u << 24) | ((uint32_t)lrint(pan / 360.0 * enc_pan) & 0xffffff);
+    pending[n++] = drive_encoder(0, t);
+    pending[n++] = drive_encoder(1, t);
     pending[n++] = (uint32_t)((nrec * window) & 0x7fffffff);
     npending = n; pendpos = 0;
     nrec++;
 }
 
-/* Fills len bytes with whole words of the endless record stream. */
+/* Fills len bytes with whole words of the endless record stream, once the board has made them. */
 int stream_read(uint8_t *buf, int len)
 {
     uint32_t *w = (uint32_t *)buf;
     int i, nw = len / 4;
+    double due;
+    if (t0 == 0) t0 = board_ms();
+    due = t0 + (nrec + nw / (4.0 * nfreq + 4)) * 1e3 / rate - board_ms();
+    if (due > 0) usleep((useconds_t)(due * 1e3));
     for (i = 0; i < nw; i++) {
         if (pendpos >= npending) make_record();
         w[i] = pending[pendpos++];

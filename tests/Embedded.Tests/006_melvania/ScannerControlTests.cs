@@ -60,7 +60,7 @@ namespace Embedded.Tests
             ModuleManager mm = MelvaniaScannerExample.Open(paramFile, log).GetModules();
             Assert.IsType<BY73CModule>(mm.GetCommunicationModule().m_digital);
             Assert.IsType<BA83_C4_Module>(mm.GetCommunicationModule().m_digital.LVDS);
-            Assert.Equal(new[] { "LSFTY", "PWR", "S3DQ" }, mm.CBUS_Stations.Keys.Cast<string>().OrderBy(k => k));
+            Assert.Equal(new[] { "LSFTY", "PWR", "S3DC", "S3DC1", "S3DL0", "S3DL1", "S3DO0", "S3DO1", "S3DQ" }, mm.CBUS_Stations.Keys.Cast<string>().OrderBy(k => k));
             Assert.Equal(0xF9, ((CBUSStation)mm.CBUS_Stations["LSFTY"]).StationAddress);
             foreach (FBRole role in new[] { FBRole.Laser, FBRole.LaserSafety, FBRole.Power, FBRole.PanAxis, FBRole.MirrorAxis, FBRole.DeflectionSystem, FBRole.ADC, FBRole.MainGenerator })
                 Assert.NotNull(mm.Fblocks[role]);
@@ -137,16 +137,17 @@ namespace Embedded.Tests
         }
 
         [Fact]
-        public void Recording_TheBoardsStream_StopsAtTheMissingAdcImage()
+        public void Recording_TheBoardsStream_DumpsItWithTheAdcBoardInEmulation()
         {
-            ScannerLibDeflection lib;
-            OnBoard(out lib);
+            MelvaniaScannerExample.Woken(paramFile, board, log);
             string dump = Path.GetTempFileName();
             try
             {
-                new S3DRecorder(dump, null, 1 << 20, null, RecordMode.Dump).Start();
-                Assert.Contains("DownloadMicrocode Failure in Module_BA83_C40 for Dump", log.ToString());
-                Assert.True(new FileInfo(dump).Length < 1 << 20);
+                S3DRecorder rec = new S3DRecorder(dump, null, 1 << 20, null, RecordMode.Dump);
+                rec.Start();
+                rec.Stop();
+                rec.Close();
+                Assert.True(new FileInfo(dump).Length >= 1 << 20);
             }
             finally
             {
@@ -155,8 +156,29 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void SphericalScan_WritesTheBoardsScene_AsWorkSectionsWithPoints()
+        {
+            string scan = Path.GetTempFileName();
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(log);
+                Assert.Equal(0, MelvaniaScannerExample.Run("scan", new[] { paramFile, board, scan }));
+                int sections, points = MelvaniaScannerExample.ScanPoints(scan, out sections);
+                Assert.True(sections > 1 && points > 10000, sections + " sections, " + points + " points");
+                Assert.Contains("End Segment 0 pass 0 at position 2.500 degrees", log.ToString());
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(scan);
+            }
+        }
+
+        [Fact]
         public void Stream_OnTheBoardsEndpoint_DeliversWholeRecords()
         {
+            BoardLine("record 1 1");
             ScannerLibDeflection lib;
             ModuleManager mm = OnBoard(out lib);
             string dump = Path.GetTempFileName();

@@ -875,9 +875,13 @@ namespace melvania.lib.RelPRVClasses {
         
         private CPU1Type cPU1Field;
         
-        private S3DLxType s3DL0Field;
+        private S3DFType s3DCField;
         
-        private S3DLxType s3DL1Field;
+        private S3DFType s3DC1Field;
+        
+        private SYNTHESIZERType s3DL0Field;
+        
+        private SYNTHESIZERType s3DL1Field;
         
         private S3DFType s3DNField;
         
@@ -924,7 +928,27 @@ namespace melvania.lib.RelPRVClasses {
         }
         
         /// <remarks/>
-        public S3DLxType S3DL0 {
+        public S3DFType S3DC {
+            get {
+                return this.s3DCField;
+            }
+            set {
+                this.s3DCField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public S3DFType S3DC1 {
+            get {
+                return this.s3DC1Field;
+            }
+            set {
+                this.s3DC1Field = value;
+            }
+        }
+        
+        /// <remarks/>
+        public SYNTHESIZERType S3DL0 {
             get {
                 return this.s3DL0Field;
             }
@@ -934,7 +958,7 @@ namespace melvania.lib.RelPRVClasses {
         }
         
         /// <remarks/>
-        public S3DLxType S3DL1 {
+        public SYNTHESIZERType S3DL1 {
             get {
                 return this.s3DL1Field;
             }

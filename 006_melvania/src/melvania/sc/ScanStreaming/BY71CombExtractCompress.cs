@@ -729,7 +729,7 @@ namespace melvania.sc.ScanStreaming
     [System.Runtime.InteropServices.DllImport("Kernel32.dll", SetLastError = true)]
     public extern static int CloseHandle(IntPtr h);
     [System.Runtime.InteropServices.DllImport("Kernel32.dll", SetLastError = true)]
-    public extern static int WriteFile(IntPtr hFile, UInt32 buf, UInt32 len, ref UInt32 done, IntPtr over);
+    public extern static int WriteFile(IntPtr hFile, IntPtr buf, UInt32 len, ref UInt32 done, IntPtr over);
     [System.Runtime.InteropServices.DllImport("Kernel32.dll", EntryPoint = "WriteFile", SetLastError = true)]
     public extern static int WriteFileStr(IntPtr hFile, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPStr)] string buf,
                                           UInt32 len, ref UInt32 done, IntPtr over);
@@ -784,8 +784,7 @@ namespace melvania.sc.ScanStreaming
     //-----------------------------
     {
       uint done = 0;
-      // Passes the stack address as a 32-bit number, so this works only in a 32-bit process.
-      CheckWrite(WriteFile(fh, (uint)&v, 4, ref done, IntPtr.Zero));
+      CheckWrite(WriteFile(fh, (IntPtr)(&v), 4, ref done, IntPtr.Zero));
     }
 
     //-----------------------------
@@ -820,8 +819,7 @@ namespace melvania.sc.ScanStreaming
         // Large blocks are written in pieces of at most chunk bytes.
         UInt32 todo = ulen - i; if (todo > chunk) todo = chunk;   // write too chunks at time
         UInt32 done = 0;
-        // The pointer is cut to 32 bits here, as in WriteInt.
-        CheckWrite(WriteFile(fh, (uint)(int)data + i, todo, ref done, IntPtr.Zero));
+        CheckWrite(WriteFile(fh, data + (int)i, todo, ref done, IntPtr.Zero));
         i += todo;
       }
     }
@@ -850,7 +848,7 @@ namespace melvania.sc.ScanStreaming
       // write BLOB
       done = 0;
       fixed(byte *p = c)
-      { CheckWrite(WriteFile(fh, (uint)p, (uint)(c.Length), ref done, IntPtr.Zero)); }
+      { CheckWrite(WriteFile(fh, (IntPtr)p, (uint)(c.Length), ref done, IntPtr.Zero)); }
     }
 
     //-----------------------------------------------------
