@@ -33,7 +33,7 @@ namespace Examples
             switch (job)
             {
                 case "modules": return Modules(args[0]);
-                case "motors": return Motors(args[0]);
+                case "motors": return Motors(args[0], args.Length > 1 ? args[1] : null);
                 case "wakeup": return WakeUp(args[0], args.Length > 1 ? args[1] : null);
                 case "laser":
                 case "power":
@@ -250,15 +250,16 @@ namespace Examples
             return 0;
         }
 
-        // Job 6: motors and deflection, in the code's own emulation mode (the drives are not simulated)
-        static int Motors(string paramFile)
+        // Job 6: motors and deflection, on the board's drives (or in the code's own emulation mode without a board)
+        static int Motors(string paramFile, string boardFile)
         {
-            ModuleManager mm = Open(paramFile).GetModules();
+            ModuleManager mm = (boardFile == null ? Open(paramFile) : Woken(paramFile, boardFile, Console.Out)).GetModules();
             FBSphericalDeflection deflection = (FBSphericalDeflection)mm.Fblocks[FBRole.DeflectionSystem];
             SphericalScannerInfo info = new SphericalScannerInfo(mm);
             deflection.PowerUp(info);
             Console.WriteLine("6. pan move to 30: {0}, pan at {1:F3}", deflection.MovePanTo(30), deflection.PanAxis.GetControllerPosition());
             Console.WriteLine("6. mirror zero mark at {0:F3}", deflection.MirrorAxis.LocateZeroMark());
+            Console.WriteLine("6. pan zero mark at {0:F3}, pan at {1:F3}", deflection.PanAxis.LocateZeroMark(), deflection.PanAxis.GetControllerPosition());
             deflection.MoveToStartPosition(info);
             deflection.PanAxis.SetZeroPosition();
             deflection.PanAxis.Stop();

@@ -15,6 +15,7 @@ using zendenix.verify;
 
 namespace Embedded.Tests
 {
+    [Collection("melvania board")]
     public class MelvaniaFoundationTests
     {
         const string Zendenix =

@@ -16,6 +16,7 @@ namespace Embedded.Tests
     /// 006 scanner control on the parameter file of the example and the simulated board of stubs/Win32.
     /// The library keeps its modules and the board in statics, so these tests run one after another.
     /// </summary>
+    [Collection("melvania board")]
     public class ScannerControlTests : IDisposable
     {
         static readonly string dir = FindExamples();
@@ -30,6 +31,7 @@ namespace Embedded.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("MELVANIA_BOARD", null);
             File.Delete(board);
         }
 
@@ -153,6 +155,21 @@ namespace Embedded.Tests
             {
                 File.Delete(dump);
             }
+        }
+
+        [Fact]
+        public void Motors_OnTheBoardsDrives_MoveThePanWhereCommanded_AndPark()
+        {
+            ModuleManager mm = MelvaniaScannerExample.Woken(paramFile, board, log).GetModules();
+            FBSphericalDeflection deflection = (FBSphericalDeflection)mm.Fblocks[FBRole.DeflectionSystem];
+            SphericalScannerInfo info = new SphericalScannerInfo(mm);
+            deflection.PowerUp(info);
+            Assert.True(deflection.MovePanTo(30));
+            Assert.Equal(30, deflection.PanAxis.GetControllerPosition(), 2);
+            Assert.True(deflection.MovePanTo(10));
+            Assert.Equal(10, deflection.PanAxis.GetControllerPosition(), 2);
+            deflection.PowerDown(info);
+            Assert.Contains("AxisOff for: FBPanMotor", log.ToString());
         }
 
         [Fact]
