@@ -21,7 +21,7 @@ namespace Examples
     /// </summary>
     public static class MelvaniaScannerExample
     {
-        public static readonly string[] Jobs = { "modules", "wakeup", "scan", "laser", "power", "registers", "record", "motors", "stream" };
+        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream" };
 
         public static int Run(string job, string[] args)
         {
@@ -40,6 +40,9 @@ namespace Examples
                 case "registers":
                     if (args.Length != 2) break;
                     return OnBoard(job, args[0], args[1]);
+                case "opmodes":
+                    if (args.Length != 2) break;
+                    return OpModes(args[0], args[1]);
                 case "scan":
                     if (args.Length != 3) break;
                     return Scan(args[0], args[1], args[2]);
@@ -126,6 +129,28 @@ namespace Examples
             HWDebugging.EmulationMode = false;
             bool ok = lib.DeviceInit();
             Console.WriteLine("2. device init: {0}, state {1}", ok, lib.DeviceState);
+            return 0;
+        }
+
+        // Job 3: operation modes, frequencies and CBUS parameters of the default configuration
+        static int OpModes(string paramFile, string boardFile)
+        {
+            ScannerLibDeflection lib = Woken(paramFile, boardFile, Console.Out);
+            melvania.sc.MelraVex.OperationModeManager om = (melvania.sc.MelraVex.OperationModeManager)lib.OperationModeManager;
+            string cfg = om.GetDefaultConfig();
+            Console.WriteLine("3. set configuration {0}: {1}, {2} passes", cfg, om.SetConfigurationX(cfg), om.NPasses);
+            om.SetFreq(0);
+            om.SetPass(0);
+            Console.WriteLine("3. pass {0}: {1}", om.GetFreq(), om.GetFreqState(0));
+            om.PrepareForScanStart();
+            Hashtable pars = lib.GetModules().GetCBUSParameters();
+            foreach (DictionaryEntry e in om.GetCBUSVals(0))
+            {
+                ICbusParameter p = (ICbusParameter)pars[((string)e.Key).Substring(10)];
+                Console.WriteLine("3. CBUS {0} = {1}: {2}", e.Key, e.Value, p == null ? "no such parameter" : p.FullName + " holds " + p.GetValue());
+            }
+            om.TiltOn(true);
+            melvania.sc.MelraVex.OperationModeManager.CMEAS();
             return 0;
         }
 

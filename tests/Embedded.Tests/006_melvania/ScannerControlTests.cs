@@ -173,6 +173,26 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void OperationModes_SetTheConfigurationsFrequencies_AndItsCbusParameters()
+        {
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(log);
+                Assert.Equal(0, MelvaniaScannerExample.Run("opmodes", new[] { paramFile, board }));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            string text = log.ToString();
+            Assert.Contains("3. set configuration C1: True, 1 passes", text);
+            Assert.Contains("HF0 131.25 True", text);
+            Assert.Contains("Frequency synthesizer code download for S3DL1", text);
+            Assert.Contains("3. CBUS CBUS_P_S3DL1_A = 20: CBUS_P_S3DL1_A holds 20", text);
+        }
+
+        [Fact]
         public void SphericalScan_WritesTheBoardsScene_AsWorkSectionsWithPoints()
         {
             string scan = Path.GetTempFileName();
