@@ -21,7 +21,7 @@ namespace Examples
     /// </summary>
     public static class MelvaniaScannerExample
     {
-        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream" };
+        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream", "qc" };
 
         public static int Run(string job, string[] args)
         {
@@ -32,6 +32,7 @@ namespace Examples
             }
             switch (job)
             {
+                case "qc": return QualityCheck(args[0]);
                 case "modules": return Modules(args[0]);
                 case "motors": return Motors(args[0], args.Length > 1 ? args[1] : null);
                 case "wakeup": return WakeUp(args[0], args.Length > 1 ? args[1] : null);
@@ -72,7 +73,8 @@ namespace Examples
         public static ScannerLibDeflection Open(string paramFile, TextWriter log)
         {
             Environment.SetEnvironmentVariable("MELVANIA_BOARD", null);
-            USBDevice.Instance.OnDisconnect("board");
+            if (USBDevice.Instance.OnDisconnect("board"))
+                ScannerLibDeflection.ScannerOff();      // as the device watch reports the removal
             HWDebugging.EmulationMode = true;
             HWEnv.SetStream(log);
             melvania.lib.Gen.LogWin.Default.Log = log;
@@ -151,6 +153,17 @@ namespace Examples
             }
             om.TiltOn(true);
             melvania.sc.MelraVex.OperationModeManager.CMEAS();
+            return 0;
+        }
+
+        // Job 11: the QC test chain over a saved dump (the record job's file): the dump records'
+        // analyser between the file reader and a terminator, its statistics printed
+        static int QualityCheck(string dumpFile)
+        {
+            HardwareTests.FileStreamDumpRecordsV2AnalyzerChain chain = new HardwareTests.FileStreamDumpRecordsV2AnalyzerChain(dumpFile, 0, 1);
+            chain.RunSync();
+            chain.Stop();
+            chain.PrintStatistics(Console.Out);
             return 0;
         }
 

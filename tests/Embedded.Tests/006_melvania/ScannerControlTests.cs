@@ -193,6 +193,34 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void QualityCheck_OfARecordedDump_CountsItsRecordsWithoutFaults()
+        {
+            MelvaniaScannerExample.Woken(paramFile, board, log);
+            string dump = Path.GetTempFileName();
+            TextWriter console = Console.Out;
+            try
+            {
+                S3DRecorder rec = new S3DRecorder(dump, null, 1 << 20, null, RecordMode.Dump);
+                rec.Start();
+                rec.Stop();
+                rec.Close();
+                StringWriter qc = new StringWriter();
+                Console.SetOut(qc);
+                Assert.Equal(0, MelvaniaScannerExample.Run("qc", new[] { dump }));
+                string text = qc.ToString();
+                Assert.Matches(@"Counter\[Records\] = [1-9]", text);
+                Assert.Contains("Counter[BadHeader] = 0", text);
+                Assert.Contains("Counter[GapInRecordNumbers] = 0", text);
+                Assert.Contains("Test Terminator: processed", text);
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(dump);
+            }
+        }
+
+        [Fact]
         public void SphericalScan_WritesTheBoardsScene_AsWorkSectionsWithPoints()
         {
             string scan = Path.GetTempFileName();
@@ -200,7 +228,8 @@ namespace Embedded.Tests
             try
             {
                 Console.SetOut(log);
-                Assert.Equal(0, MelvaniaScannerExample.Run("scan", new[] { paramFile, board, scan }));
+                int rc = MelvaniaScannerExample.Run("scan", new[] { paramFile, board, scan });
+                Assert.Equal(0, rc);
                 int sections, points = MelvaniaScannerExample.ScanPoints(scan, out sections);
                 Assert.True(sections > 1 && points > 10000, sections + " sections, " + points + " points");
                 Assert.Contains("End Segment 0 pass 0 at position 2.500 degrees", log.ToString());
