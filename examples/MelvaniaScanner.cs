@@ -21,7 +21,7 @@ namespace Examples
     /// </summary>
     public static class MelvaniaScannerExample
     {
-        public static readonly string[] Jobs = { "modules", "wakeup", "scan", "laser", "power", "registers", "record", "motors", "stream" };
+        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream", "qc" };
 
         public static int Run(string job, string[] args)
         {
@@ -32,14 +32,18 @@ namespace Examples
             }
             switch (job)
             {
+                case "qc": return QualityCheck(args[0]);
                 case "modules": return Modules(args[0]);
-                case "motors": return Motors(args[0]);
+                case "motors": return Motors(args[0], args.Length > 1 ? args[1] : null);
                 case "wakeup": return WakeUp(args[0], args.Length > 1 ? args[1] : null);
                 case "laser":
                 case "power":
                 case "registers":
                     if (args.Length != 2) break;
                     return OnBoard(job, args[0], args[1]);
+                case "opmodes":
+                    if (args.Length != 2) break;
+                    return OpModes(args[0], args[1]);
                 case "scan":
                     if (args.Length != 3) break;
                     return Scan(args[0], args[1], args[2]);
@@ -69,7 +73,8 @@ namespace Examples
         public static ScannerLibDeflection Open(string paramFile, TextWriter log)
         {
             Environment.SetEnvironmentVariable("MELVANIA_BOARD", null);
-            USBDevice.Instance.OnDisconnect("board");
+            if (USBDevice.Instance.OnDisconnect("board"))
+                ScannerLibDeflection.ScannerOff();      // as the device watch reports the removal
             HWDebugging.EmulationMode = true;
             HWEnv.SetStream(log);
             melvania.lib.Gen.LogWin.Default.Log = log;
@@ -86,6 +91,20 @@ namespace Examples
         {
             Environment.SetEnvironmentVariable("MELVANIA_BOARD", Path.GetFullPath(boardFile));
             return USBDevice.Instance.OnConnect(USBDevice.Instance.USB.ClassGUID, "board");
+        }
+
+        /// <summary>
+        /// The library on the woken board, out of emulation, for the jobs that stream. The ADC
+        /// board's FPGA images are absent, so that module stays in its own emulation mode.
+        /// </summary>
+        public static ScannerLibDeflection Woken(string paramFile, string boardFile, TextWriter log)
+        {
+            ScannerLibDeflection lib = Open(paramFile, log);
+            Plug(boardFile);
+            HWDebugging.EmulationMode = false;
+            lib.DeviceInit();
+            lib.GetModules().GetCommunicationModule().m_digital.LVDS.EmulationMode = true;
+            return lib;
         }
 
         // Job 1
@@ -115,12 +134,43 @@ namespace Examples
             return 0;
         }
 
+        // Job 3: operation modes, frequencies and CBUS parameters of the default configuration
+        static int OpModes(string paramFile, string boardFile)
+        {
+            ScannerLibDeflection lib = Woken(paramFile, boardFile, Console.Out);
+            melvania.sc.MelraVex.OperationModeManager om = (melvania.sc.MelraVex.OperationModeManager)lib.OperationModeManager;
+            string cfg = om.GetDefaultConfig();
+            Console.WriteLine("3. set configuration {0}: {1}, {2} passes", cfg, om.SetConfigurationX(cfg), om.NPasses);
+            om.SetFreq(0);
+            om.SetPass(0);
+            Console.WriteLine("3. pass {0}: {1}", om.GetFreq(), om.GetFreqState(0));
+            om.PrepareForScanStart();
+            Hashtable pars = lib.GetModules().GetCBUSParameters();
+            foreach (DictionaryEntry e in om.GetCBUSVals(0))
+            {
+                ICbusParameter p = (ICbusParameter)pars[((string)e.Key).Substring(10)];
+                Console.WriteLine("3. CBUS {0} = {1}: {2}", e.Key, e.Value, p == null ? "no such parameter" : p.FullName + " holds " + p.GetValue());
+            }
+            om.TiltOn(true);
+            melvania.sc.MelraVex.OperationModeManager.CMEAS();
+            return 0;
+        }
+
+        // Job 11: the QC test chain over a saved dump (the record job's file): the dump records'
+        // analyser between the file reader and a terminator, its statistics printed
+        static int QualityCheck(string dumpFile)
+        {
+            HardwareTests.FileStreamDumpRecordsV2AnalyzerChain chain = new HardwareTests.FileStreamDumpRecordsV2AnalyzerChain(dumpFile, 0, 1);
+            chain.RunSync();
+            chain.Stop();
+            chain.PrintStatistics(Console.Out);
+            return 0;
+        }
+
         // Job 4: a spherical scan of a 2-degree pan sector, its stream from the board's scene.
         static int Scan(string paramFile, string boardFile, string outFile)
         {
-            ScannerLibDeflection lib = Open(paramFile);
-            Plug(boardFile);
-            lib.DeviceInit();
+            ScannerLibDeflection lib = Woken(paramFile, boardFile, Console.Out);
             lib.SetScanFileName(outFile);
             ScanSphericalStarter starter = (ScanSphericalStarter)lib.CreateScanStarter(new ScanHeaderInfo("example", 10, 10, 0, 2));
             SphericalScanData data = new SphericalScanData();
@@ -132,8 +182,33 @@ namespace Examples
             starter.ScanProgress = done => Console.WriteLine("4. progress {0}", done);
             starter.ScanSectionCompleted += e => Console.WriteLine("4. section completed");
             bool ok = starter.Run(CalibrSect.NONE);
-            Console.WriteLine("4. scan: {0}, file {1} bytes", ok, new FileInfo(outFile).Length);
-            return ok ? 0 : 1;
+            int sections, points = ScanPoints(outFile, out sections);
+            Console.WriteLine("4. scan: {0}, file {1} bytes, {2} work sections, {3} points", ok, new FileInfo(outFile).Length, sections, points);
+            return ok && points > 0 ? 0 : 1;
+        }
+
+        /// <summary>
+        /// The points of the first pass's work sections in a scan file: the file is a row of
+        /// records (int type, int length, the data); a work section's point counter is its fifth int.
+        /// </summary>
+        public static int ScanPoints(string file, out int sections)
+        {
+            int work = (int)melvania.sc.ScanStreaming.RecFile.WorkTypeMFC(0), points = 0;
+            sections = 0;
+            using (BinaryReader r = new BinaryReader(File.OpenRead(file)))
+                while (r.BaseStream.Length - r.BaseStream.Position >= 8)
+                {
+                    long at = r.BaseStream.Position;
+                    int type = r.ReadInt32(), len = r.ReadInt32();
+                    if (type == work && len >= 12)
+                    {
+                        r.ReadInt64();
+                        points += r.ReadInt32();
+                        sections++;
+                    }
+                    r.BaseStream.Position = at + 8 + len;
+                }
+            return points;
         }
 
         /// <summary>
@@ -204,10 +279,7 @@ namespace Examples
         // Job 10: 3-D recording, a raw dump of the board's stream
         static int Record(string paramFile, string boardFile, string outFile)
         {
-            ScannerLibDeflection lib = Open(paramFile);
-            Plug(boardFile);
-            HWDebugging.EmulationMode = false;
-            lib.DeviceInit();
+            Woken(paramFile, boardFile, Console.Out);
             S3DRecorder rec = new S3DRecorder(outFile, null, 4 << 20, done => Console.WriteLine("10. progress {0}", done), RecordMode.Dump);
             rec.Start();
             rec.Stop();
@@ -216,15 +288,16 @@ namespace Examples
             return 0;
         }
 
-        // Job 6: motors and deflection, in the code's own emulation mode (the drives are not simulated)
-        static int Motors(string paramFile)
+        // Job 6: motors and deflection, on the board's drives (or in the code's own emulation mode without a board)
+        static int Motors(string paramFile, string boardFile)
         {
-            ModuleManager mm = Open(paramFile).GetModules();
+            ModuleManager mm = (boardFile == null ? Open(paramFile) : Woken(paramFile, boardFile, Console.Out)).GetModules();
             FBSphericalDeflection deflection = (FBSphericalDeflection)mm.Fblocks[FBRole.DeflectionSystem];
             SphericalScannerInfo info = new SphericalScannerInfo(mm);
             deflection.PowerUp(info);
             Console.WriteLine("6. pan move to 30: {0}, pan at {1:F3}", deflection.MovePanTo(30), deflection.PanAxis.GetControllerPosition());
             Console.WriteLine("6. mirror zero mark at {0:F3}", deflection.MirrorAxis.LocateZeroMark());
+            Console.WriteLine("6. pan zero mark at {0:F3}, pan at {1:F3}", deflection.PanAxis.LocateZeroMark(), deflection.PanAxis.GetControllerPosition());
             deflection.MoveToStartPosition(info);
             deflection.PanAxis.SetZeroPosition();
             deflection.PanAxis.Stop();

@@ -31,6 +31,7 @@ namespace Embedded.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("MELVANIA_BOARD", null);
             File.Delete(board);
         }
 
@@ -61,7 +62,7 @@ namespace Embedded.Tests
             ModuleManager mm = MelvaniaScannerExample.Open(paramFile, log).GetModules();
             Assert.IsType<BY73CModule>(mm.GetCommunicationModule().m_digital);
             Assert.IsType<BA83_C4_Module>(mm.GetCommunicationModule().m_digital.LVDS);
-            Assert.Equal(new[] { "LSFTY", "PWR", "S3DQ" }, mm.CBUS_Stations.Keys.Cast<string>().OrderBy(k => k));
+            Assert.Equal(new[] { "LSFTY", "PWR", "S3DC", "S3DC1", "S3DL0", "S3DL1", "S3DO0", "S3DO1", "S3DQ" }, mm.CBUS_Stations.Keys.Cast<string>().OrderBy(k => k));
             Assert.Equal(0xF9, ((CBUSStation)mm.CBUS_Stations["LSFTY"]).StationAddress);
             foreach (FBRole role in new[] { FBRole.Laser, FBRole.LaserSafety, FBRole.Power, FBRole.PanAxis, FBRole.MirrorAxis, FBRole.DeflectionSystem, FBRole.ADC, FBRole.MainGenerator })
                 Assert.NotNull(mm.Fblocks[role]);
@@ -138,16 +139,17 @@ namespace Embedded.Tests
         }
 
         [Fact]
-        public void Recording_TheBoardsStream_StopsAtTheMissingAdcImage()
+        public void Recording_TheBoardsStream_DumpsItWithTheAdcBoardInEmulation()
         {
-            ScannerLibDeflection lib;
-            OnBoard(out lib);
+            MelvaniaScannerExample.Woken(paramFile, board, log);
             string dump = Path.GetTempFileName();
             try
             {
-                new S3DRecorder(dump, null, 1 << 20, null, RecordMode.Dump).Start();
-                Assert.Contains("DownloadMicrocode Failure in Module_BA83_C40 for Dump", log.ToString());
-                Assert.True(new FileInfo(dump).Length < 1 << 20);
+                S3DRecorder rec = new S3DRecorder(dump, null, 1 << 20, null, RecordMode.Dump);
+                rec.Start();
+                rec.Stop();
+                rec.Close();
+                Assert.True(new FileInfo(dump).Length >= 1 << 20);
             }
             finally
             {
@@ -156,8 +158,93 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void Motors_OnTheBoardsDrives_MoveThePanWhereCommanded_AndPark()
+        {
+            ModuleManager mm = MelvaniaScannerExample.Woken(paramFile, board, log).GetModules();
+            FBSphericalDeflection deflection = (FBSphericalDeflection)mm.Fblocks[FBRole.DeflectionSystem];
+            SphericalScannerInfo info = new SphericalScannerInfo(mm);
+            deflection.PowerUp(info);
+            Assert.True(deflection.MovePanTo(30));
+            Assert.Equal(30, deflection.PanAxis.GetControllerPosition(), 2);
+            Assert.True(deflection.MovePanTo(10));
+            Assert.Equal(10, deflection.PanAxis.GetControllerPosition(), 2);
+            deflection.PowerDown(info);
+            Assert.Contains("AxisOff for: FBPanMotor", log.ToString());
+        }
+
+        [Fact]
+        public void OperationModes_SetTheConfigurationsFrequencies_AndItsCbusParameters()
+        {
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(log);
+                Assert.Equal(0, MelvaniaScannerExample.Run("opmodes", new[] { paramFile, board }));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            string text = log.ToString();
+            Assert.Contains("3. set configuration C1: True, 1 passes", text);
+            Assert.Contains("HF0 131.25 True", text);
+            Assert.Contains("Frequency synthesizer code download for S3DL1", text);
+            Assert.Contains("3. CBUS CBUS_P_S3DL1_A = 20: CBUS_P_S3DL1_A holds 20", text);
+        }
+
+        [Fact]
+        public void QualityCheck_OfARecordedDump_CountsItsRecordsWithoutFaults()
+        {
+            MelvaniaScannerExample.Woken(paramFile, board, log);
+            string dump = Path.GetTempFileName();
+            TextWriter console = Console.Out;
+            try
+            {
+                S3DRecorder rec = new S3DRecorder(dump, null, 1 << 20, null, RecordMode.Dump);
+                rec.Start();
+                rec.Stop();
+                rec.Close();
+                StringWriter qc = new StringWriter();
+                Console.SetOut(qc);
+                Assert.Equal(0, MelvaniaScannerExample.Run("qc", new[] { dump }));
+                string text = qc.ToString();
+                Assert.Matches(@"Counter\[Records\] = [1-9]", text);
+                Assert.Contains("Counter[BadHeader] = 0", text);
+                Assert.Contains("Counter[GapInRecordNumbers] = 0", text);
+                Assert.Contains("Test Terminator: processed", text);
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(dump);
+            }
+        }
+
+        [Fact]
+        public void SphericalScan_WritesTheBoardsScene_AsWorkSectionsWithPoints()
+        {
+            string scan = Path.GetTempFileName();
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(log);
+                int rc = MelvaniaScannerExample.Run("scan", new[] { paramFile, board, scan });
+                Assert.Equal(0, rc);
+                int sections, points = MelvaniaScannerExample.ScanPoints(scan, out sections);
+                Assert.True(sections > 1 && points > 10000, sections + " sections, " + points + " points");
+                Assert.Contains("End Segment 0 pass 0 at position 2.500 degrees", log.ToString());
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(scan);
+            }
+        }
+
+        [Fact]
         public void Stream_OnTheBoardsEndpoint_DeliversWholeRecords()
         {
+            BoardLine("record 1 1");
             ScannerLibDeflection lib;
             ModuleManager mm = OnBoard(out lib);
             string dump = Path.GetTempFileName();
