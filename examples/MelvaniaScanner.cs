@@ -6,6 +6,7 @@ using melvania.lib.RelPRV;
 using melvania.sc.Deflection;
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
+using melvania.sc.ScanStreaming;
 using melvania.sc.MelraVex;
 using melvania.sc.MelraVex.SLSupport;
 using melvania.sc.ScanDeflection;
@@ -21,7 +22,7 @@ namespace Examples
     /// </summary>
     public static class MelvaniaScannerExample
     {
-        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream", "qc" };
+        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream", "qc", "compress" };
 
         public static int Run(string job, string[] args)
         {
@@ -50,11 +51,14 @@ namespace Examples
                 case "record":
                     if (args.Length != 3) break;
                     return Record(args[0], args[1], args[2]);
+                case "compress":
+                    if (args.Length != 4) break;
+                    return Compress(args[0], args[1], args[2], args[3]);
                 case "stream":
                     if (args.Length != 3) break;
                     return Stream(args[0], args[1], args[2]);
             }
-            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" || job == "stream" ? " <out-file>" : "");
+            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" || job == "stream" ? " <out-file>" : job == "compress" ? " <dump-file> <out-file>" : "");
             return 2;
         }
 
@@ -165,6 +169,29 @@ namespace Examples
             chain.Stop();
             chain.PrintStatistics(Console.Out);
             return 0;
+        }
+
+        // Job 9: the stream saved raw with its format (the recorder's StreamToFile), then that dump
+        // through the compress-and-save chain into a scan file, as the scan does on the board's stream
+        static int Compress(string paramFile, string boardFile, string dumpFile, string outFile)
+        {
+            ModuleManager mm = Woken(paramFile, boardFile, Console.Out).GetModules();
+            S3DRecorder rec = new S3DRecorder(dumpFile, null, 2 << 20, null, RecordMode.StreamToFile);
+            rec.Start();
+            rec.Stop();
+            rec.Close();
+            Console.WriteLine("9. raw stream saved: {0} bytes", new FileInfo(dumpFile).Length);
+
+            StreamScanHelper helper;
+            melvania.sc.MelraVex.Scan.OpModes.PrepareForScan(out helper);
+            IFilterBuilder fb = (IFilterBuilder)mm.Fblocks[FBRole.ADC];
+            ScanRecordParams p = new ScanRecordParams { len = 2 << 20, rFile = new RecFile(outFile), rType = RecFile.WorkTypeMFC(0) };
+            ChainSegment seg = fb.CompressAndSaveSegment(fb.ScanExtractStopChain(dumpFile, null, 0, helper), p, new Updater());
+            seg.RunSync();
+            p.rFile.Close();
+            int sections, points = ScanPoints(outFile, out sections);
+            Console.WriteLine("9. compressed: {0} bytes, {1} work sections, {2} points", new FileInfo(outFile).Length, sections, points);
+            return points > 0 ? 0 : 1;
         }
 
         // Job 4: a spherical scan of a 2-degree pan sector, its stream from the board's scene.

@@ -221,6 +221,26 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void Compression_OfASavedRawStream_WritesEveryRecordAsAPoint()
+        {
+            string dump = Path.GetTempFileName(), scan = Path.GetTempFileName();
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(log);
+                Assert.Equal(0, MelvaniaScannerExample.Run("compress", new[] { paramFile, board, dump, scan }));
+                int sections, points = MelvaniaScannerExample.ScanPoints(scan, out sections);
+                Assert.Equal((2 << 20) / 40, points);                  // whole 10-word records of 2 MB
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(dump);
+                File.Delete(scan);
+            }
+        }
+
+        [Fact]
         public void SphericalScan_WritesTheBoardsScene_AsWorkSectionsWithPoints()
         {
             string scan = Path.GetTempFileName();
