@@ -250,7 +250,10 @@ namespace Examples
             if (job == "laser")
                 return Laser(mm);
             if (job == "power")
+            {
+                lib.DeviceInit();       // wakes the stations, the thermometers among them
                 return Power(mm);
+            }
             return Registers(mm);
         }
 

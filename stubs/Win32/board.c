@@ -4,8 +4,8 @@
    Control requests: 32 data-flow write, 33 EMB cell, 34 XIL register, 36 SPI register,
    37 state. Registers and EMB cells hold what was written (the XTEST register answers the
    complement); a command written to the CBUS transmit cell is answered in the receive cell by
-   the station at its address (id, version, parameters, EEPROM, signals, ADC channels as the
-   board file sets them); the UART registers reach the motor drives of drive.c; endpoint 0x82
+   the station at its address (id, version, parameters, EEPROM, signals, ADC channels and 1-Wire
+   thermometers as the board file sets them); the UART registers reach the motor drives of drive.c; endpoint 0x82
    delivers the stream made by stream.c. */
 #include <stdio.h>
 #include <stdlib.h>
@@ -13,6 +13,7 @@
 #include <stdint.h>
 #include <errno.h>
 #include <sys/stat.h>
+#include <math.h>
 #include "board.h"
 
 #define EMB_CBUSXMT 50
@@ -21,7 +22,8 @@
 #define EMB_SSERNUM 72
 #define EMB_ISOGO 6
 
-struct station { int addr, id, ver; uint16_t prm[64]; uint8_t ee[256]; uint8_t sigs[8]; uint16_t adc[32]; int chan, present; };
+struct station { int addr, id, ver; uint16_t prm[64]; uint8_t ee[256]; uint8_t sigs[8]; uint16_t adc[32]; int chan, present;
+                 uint8_t pad[4][9]; int dsn, dsrd, dswr, latch; };   /* 1-Wire thermometers: scratchpads */
 
 struct board Board;
 static struct station stations[256];
@@ -42,6 +44,7 @@ static void load_board(const char *path)
     while (fgets(line, sizeof(line), f)) {
         char key[32];
         int a, id, ver = 1;
+        double deg;
         if (sscanf(line, "%31s", key) != 1 || key[0] == '#') continue;
         if (!strcmp(key, "station") && sscanf(line, "%*s %i %i %i", &a, &id, &ver) >= 2 && a >= 0 && a < 256) {
             stations[a].present = 1; stations[a].addr = a; stations[a].id = id; stations[a].ver = ver;
@@ -49,6 +52,10 @@ static void load_board(const char *path)
             stations[a].sigs[id & 7] = (uint8_t)ver;
         } else if (!strcmp(key, "adc") && sscanf(line, "%*s %i %i %i", &a, &id, &ver) == 3 && a >= 0 && a < 256) {
             stations[a].adc[id & 31] = (uint16_t)ver;
+        } else if (!strcmp(key, "temperature") && sscanf(line, "%*s %i %i %lf", &a, &id, &deg) == 3 && a >= 0 && a < 256) {
+            int16_t t = (int16_t)lrint(deg * 16);                /* DS18B20: 1/16 degree */
+            stations[a].pad[id & 3][0] = t & 0xff;
+            stations[a].pad[id & 3][1] = (t >> 8) & 0xff;
         } else if (!strcmp(key, "serial")) {
             sscanf(line, "%*s %u", &Board.emb[EMB_SSERNUM]);
         } else {
@@ -99,6 +106,14 @@ static uint32_t cbus(uint32_t code)
     else if (op == 18) s->sigs[a0 & 7] = (s->sigs[a0 & 7] & 0xfe) | (a1 & 1); /* WSIGS: the alarm latch */
     else if (op == 19) data = s->sigs[a0 & 7];                  /* RSIGS */
     else if (op == 36) s->chan = a0 & 31;                       /* ADCN: select channel */
+    else if (op == 22) {                                        /* DSCMD: thermometer a0, command a1 */
+        s->dsn = a0 & 3;
+        if (a1 == 0xBE) s->dsrd = 0;                            /* read scratchpad */
+        if (a1 == 0x4E) s->dswr = 2;                            /* write scratchpad: TH, TL, config */
+    }
+    else if (op == 24) { if (s->dswr < 9) s->pad[s->dsn][s->dswr++] = a0; }   /* DSWBT */
+    else if (op == 7) s->latch = 0x100 | s->pad[s->dsn][s->dsrd < 9 ? s->dsrd++ : 8];   /* RVAL: next byte */
+    else if (op == 21 && s->latch) { data = s->latch & 0xff; s->latch = 0; }  /* RDAT of a byte read */
     else if (op == 21) data = (s->adc[s->chan] >> (a0 ? 8 : 0)) & 0xff;   /* RDAT */
     else if (op == 51) data = (s->adc[a1 & 31] >> (a0 ? 8 : 0)) & 0xff;   /* ADCD */
     else if (op == 2 || op == 3 || op == 37 || op == 38 || op == 70) data = 0; /* ACT0/1, ADCS, ADCR, CMEAS */

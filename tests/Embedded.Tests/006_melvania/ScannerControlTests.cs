@@ -122,6 +122,16 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void Thermometers_ReadTheBoardsSensors_AndAHotLaserIsAnOverheat()
+        {
+            BoardLine("temperature 0xF3 0 72.5");                      // the laser's sensor
+            ModuleManager mm = MelvaniaScannerExample.Woken(paramFile, board, log).GetModules();
+            double[] t = mm.m_TSManager.GetThermo();
+            Assert.Equal(new[] { 72.5, 28.25, -4.5 }, t);
+            Assert.True(new OverheatInfo().Check(t));
+        }
+
+        [Fact]
         public void Registers_AndBus_ReachTheBoard()
         {
             ScannerLibDeflection lib;
