@@ -122,6 +122,16 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void Thermometers_ReadTheBoardsSensors_AndAHotLaserIsAnOverheat()
+        {
+            BoardLine("temperature 0xF3 0 72.5");                      // the laser's sensor
+            ModuleManager mm = MelvaniaScannerExample.Woken(paramFile, board, log).GetModules();
+            double[] t = mm.m_TSManager.GetThermo();
+            Assert.Equal(new[] { 72.5, 28.25, -4.5 }, t);
+            Assert.True(new OverheatInfo().Check(t));
+        }
+
+        [Fact]
         public void Registers_AndBus_ReachTheBoard()
         {
             ScannerLibDeflection lib;
@@ -217,6 +227,26 @@ namespace Embedded.Tests
             {
                 Console.SetOut(console);
                 File.Delete(dump);
+            }
+        }
+
+        [Fact]
+        public void Compression_OfASavedRawStream_WritesEveryRecordAsAPoint()
+        {
+            string dump = Path.GetTempFileName(), scan = Path.GetTempFileName();
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(log);
+                Assert.Equal(0, MelvaniaScannerExample.Run("compress", new[] { paramFile, board, dump, scan }));
+                int sections, points = MelvaniaScannerExample.ScanPoints(scan, out sections);
+                Assert.Equal((2 << 20) / 40, points);                  // whole 10-word records of 2 MB
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(dump);
+                File.Delete(scan);
             }
         }
 
