@@ -199,7 +199,7 @@ namespace LedInternal
                         break;
                     case "Released":
                         ((TextFrame)ledCommand.Sender).Clear();
-                        this.RemoveAt(((TextFrame)ledCommand.Sender).Index);
+                        this.Remove(ledCommand.Sender);
                         this.ReconfigureMemory();
                         this.Set();
                         break;

@@ -276,7 +276,9 @@ namespace LedInternal
             {
                 return Convert.ToByte((int)myProtocolTable[command]);
             }
-            catch
+            // Only the failed lookup is turned into ArgumentException, not the abort that stops the
+            // command thread on Dispose.
+            catch (Exception e) when (e is NullReferenceException || e is OverflowException)
             {
                 string message = String.Format("value {0} is not legal in the alpha protocol", command);
                 throw new ArgumentException(message);
@@ -289,7 +291,9 @@ namespace LedInternal
             {
                 return Convert.ToByte((int)myProtocolTable[codename]);
             }
-            catch
+            // Only the failed lookup is turned into ArgumentException, not the abort that stops the
+            // command thread on Dispose.
+            catch (Exception e) when (e is NullReferenceException || e is OverflowException)
             {
                 string message = String.Format("value {0} is not legal in the alpha protocol", codename);
                 throw new ArgumentException(message);

@@ -102,7 +102,12 @@ namespace Embedded.Tests
             Shows(sign, " world");
             hello.Visible = true;
             Shows(sign, "HELLO world");
+            LedLine third = led.GetLine(1);
+            third.Add(new LedString("!"));
+            Shows(sign, "HELLO world!");
             first.Release();
+            Shows(sign, " world!");
+            third.Release();
             Shows(sign, " world");
             Disconnect(led, manager, sign);
         }
