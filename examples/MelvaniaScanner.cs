@@ -22,7 +22,7 @@ namespace Examples
     /// </summary>
     public static class MelvaniaScannerExample
     {
-        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream", "qc", "compress" };
+        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream", "qc", "compress", "preview" };
 
         public static int Run(string job, string[] args)
         {
@@ -57,8 +57,11 @@ namespace Examples
                 case "stream":
                     if (args.Length != 3) break;
                     return Stream(args[0], args[1], args[2]);
+                case "preview":
+                    if (args.Length != 3) break;
+                    return Preview(args[0], args[1], args[2]);
             }
-            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" || job == "stream" ? " <out-file>" : job == "compress" ? " <dump-file> <out-file>" : "");
+            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" || job == "stream" || job == "preview" ? " <out-file>" : job == "compress" ? " <dump-file> <out-file>" : "");
             return 2;
         }
 
@@ -194,24 +197,65 @@ namespace Examples
             return points > 0 ? 0 : 1;
         }
 
-        // Job 4: a spherical scan of a 2-degree pan sector, its stream from the board's scene.
-        static int Scan(string paramFile, string boardFile, string outFile)
+        // The scan's sector: pan 0..2 degrees at 10 x 10 points a degree.
+        static void Sector(ScanSphericalStarter starter, ScannerLibDeflection lib)
         {
-            ScannerLibDeflection lib = Woken(paramFile, boardFile, Console.Out);
-            lib.SetScanFileName(outFile);
-            ScanSphericalStarter starter = (ScanSphericalStarter)lib.CreateScanStarter(new ScanHeaderInfo("example", 10, 10, 0, 2));
             SphericalScanData data = new SphericalScanData();
             data.Areas = new SphericalAreas(0, 2);
             data.HDens = 10;
             data.VDens = 10;
             starter.ScanData = data;
             starter.ScanInfo = (ISphericalInfoProvider)lib.m_scannerinfo;
+        }
+
+        // Job 4: a spherical scan of a 2-degree pan sector, its stream from the board's scene.
+        static int Scan(string paramFile, string boardFile, string outFile)
+        {
+            ScannerLibDeflection lib = Woken(paramFile, boardFile, Console.Out);
+            lib.SetScanFileName(outFile);
+            ScanSphericalStarter starter = (ScanSphericalStarter)lib.CreateScanStarter(new ScanHeaderInfo("example", 10, 10, 0, 2));
+            Sector(starter, lib);
             starter.ScanProgress = done => Console.WriteLine("4. progress {0}", done);
             starter.ScanSectionCompleted += e => Console.WriteLine("4. section completed");
             bool ok = starter.Run(CalibrSect.NONE);
             int sections, points = ScanPoints(outFile, out sections);
             Console.WriteLine("4. scan: {0}, file {1} bytes, {2} work sections, {3} points", ok, new FileInfo(outFile).Length, sections, points);
             return ok && points > 0 ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Job 5: the preview's amplitude picture (ScanPreviewBMP, 5 pixels a degree, pan 0..2, mirror
+        /// 0..180 front and back) drawn by the fast scan chain from the board's C5 records while
+        /// the preview starter scans pan 0..2 degrees into a scan file beside the picture.
+        /// </summary>
+        public static System.Drawing.Bitmap Preview(ScannerLibDeflection lib, string picFile)
+        {
+            ScanSphericalStarter starter = lib.CreateScanPreview();
+            starter.ScanWriter = new ScanWriterN(Path.ChangeExtension(picFile, ".c3d")) { Params = new ScanHeaderInfo("preview", 10, 10, 0, 2) };
+            Sector(starter, lib);
+            ScanPreviewBMP pic = new ScanPreviewBMP(5, 0, 2, 0, 180, true, true);
+            starter.m_scanImg = pic;
+            starter.UseFastScan = true;
+            starter.Run(CalibrSect.NONE);
+            pic.BMP.Save(picFile, System.Drawing.Imaging.ImageFormat.Bmp);
+            int side = (pic.Width - 16) / 2;        // the front and the back half, 16 pixels apart
+            foreach (double[] d in pic.RegionsToDegrees(new[] { new[] { 0, side - 1, 0, pic.Height - 1 }, new[] { pic.Width - side, pic.Width - 1, 0, pic.Height - 1 } }, true))
+                Console.WriteLine("5. picture region: pan {0:F1}..{1:F1}, mirror {2:F1}..{3:F1} degrees", d[0], d[1], d[2], d[3]);
+            return pic.BMP;
+        }
+
+        static int Preview(string paramFile, string boardFile, string picFile)
+        {
+            System.Drawing.Bitmap bmp = Preview(Woken(paramFile, boardFile, Console.Out), picFile);
+            Console.WriteLine("5. preview {0}: {1} x {2} pixels, {3} bytes", picFile, bmp.Width, bmp.Height, new FileInfo(picFile).Length);
+            foreach (int y in new[] { 100, 225, 600 })
+            {
+                string row = "";
+                for (int x = 0; x < bmp.Width; x++)
+                    row += " " + bmp.GetPixel(x, y).R;
+                Console.WriteLine("5. pixels of row {0}:{1}", y, row);
+            }
+            return 0;
         }
 
         /// <summary>

@@ -5,7 +5,11 @@
    the mirror and pan encoder words (time count in the top byte, position below), the time;
    source 164 is the ADC board's C4 combined record of 10 words, Sy and Sx of up to three
    frequencies (in the order 1, 0, 2) against the fixed reference, the encoders, the time.
-   The signal S has the wall's amplitude and a phase of 2*pi*range/ambiguity against the base B. */
+   The signal S has the wall's amplitude and a phase of 2*pi*range/ambiguity against the base B.
+   Source 165 is the C5 record: the mirror (source 64) and pan (65) encoder records (header,
+   position, time), then the C5 record of four points (header, packed words, time); a point is
+   two groups of four channels (0, Sy or Sx of frequencies 0, 1, 2), each field its flag bit 1
+   and a 16-bit value (12-bit mantissa and exponent), 31 bits a word, lowest bits first. */
 #include <stdio.h>
 #include <string.h>
 #include <stdint.h>
@@ -20,6 +24,7 @@ struct wall { double p0, p1, m0, m1, range, amp; };
 static struct wall walls[MAXWALLS];
 static int nwalls;
 static int source_id, nfreq, reclen;
+static double wpp = 8;             /* words per point */
 static double enc_pan, enc_mirror, t0, rate, ambiguity, background_range, background_amp;
 static int window;
 static uint64_t nrec;
@@ -34,7 +39,7 @@ void scene_reset(void)
     enc_pan = 1 << 20; enc_mirror = 1 << 16;
     rate = 250000; t0 = 0;
     ambiguity = 40; background_range = 30; background_amp = 200;
-    window = 400;
+    window = 400; wpp = 8;
     nrec = 0; order = 0; npending = pendpos = 0;
 }
 
@@ -58,18 +63,75 @@ void stream_go(uint32_t mode) { if (mode) { t0 = board_ms(); nrec = 0; } }
 
 static int32_t word(double v) { return (int32_t)lrint(v) & ~0xff; }
 
+/* The range and amplitude of the scene where the drives point at time t */
+static void look(double t, double *range, double *amp)
+{
+    double pan = 360.0 * drive_position(1, t) / enc_pan, mirror = 360.0 * drive_position(0, t) / enc_mirror;
+    int i;
+    *range = background_range; *amp = background_amp;
+    pan -= 360.0 * floor(pan / 360.0); mirror -= 360.0 * floor(mirror / 360.0);
+    for (i = 0; i < nwalls; i++)
+        if (pan >= walls[i].p0 && pan < walls[i].p1 && mirror >= walls[i].m0 && mirror < walls[i].m1) {
+            *range = walls[i].range; *amp = walls[i].amp; return;
+        }
+}
+
+static int32_t code16(double v)       /* the inverse of the C5 value's exponent coding */
+{
+    int32_t x = (int32_t)lrint(fabs(v)), s = 1;
+    if (x > 524287) x = 524287;
+    if (x >= 8192) { while ((x >> s) >= 8192) s++; x = ((s + 1) << 12) | ((x >> s) - 4096); }
+    return v < 0 ? ~x : x;
+}
+
+static uint64_t bits; static int nbits, nw5;
+static void put_field(int32_t v)
+{
+    bits |= (uint64_t)((((uint32_t)v & 0xffff) << 1) | 1) << nbits;
+    for (nbits += 17; nbits >= 31; nbits -= 31, bits >>= 31) pending[nw5++] = (uint32_t)(bits & 0x7fffffff);
+}
+
+/* The encoder records and a C5 record of four points into pending[] */
+static void make_c5(void)
+{
+    double t = t0 + nrec * 1e3 / rate, sx[3], sy[3];
+    int p, f, g, n = 0;
+    uint32_t time = (uint32_t)((nrec * window) & 0x7fffffff);
+    for (f = 0; f < 2; f++) {
+        pending[n++] = ((uint32_t)(0x8000 + (3 << 8) + 64 + f) << 16) | order++;
+        pending[n++] = drive_encoder(f, t);
+        pending[n++] = time;
+    }
+    pending[n] = ((uint32_t)(0x8000 + (20 << 8) + 165) << 16) | order++;
+    nw5 = n + 1; bits = 0; nbits = 0;
+    for (p = 0; p < 4; p++) {
+        double tp = t + p * 1e3 / rate;
+        double range, amp;
+        look(tp, &range, &amp);
+        for (f = 0; f < 3; f++) {
+            sy[f] = f < nfreq ? 64 * amp * sin(2 * M_PI * range / ambiguity * (f + 1)) : 0;
+            sx[f] = f < nfreq ? 64 * amp * cos(2 * M_PI * range / ambiguity * (f + 1)) : 0;
+        }
+        for (g = 0; g < 2; g++) {
+            put_field(0);
+            for (f = 0; f < 3; f++) put_field(code16(g ? sx[f] : sy[f]));
+        }
+    }
+    if (nbits) pending[nw5++] = (uint32_t)(bits & 0x7fffffff);
+    pending[nw5++] = time;
+    npending = nw5; pendpos = 0;
+    nrec += 4;
+    wpp = nw5 / 4.0;
+}
+
 /* The next record into pending[] */
 static void make_record(void)
 {
     double t = t0 + nrec * 1e3 / rate;
-    double pan = 360.0 * drive_position(1, t) / enc_pan, mirror = 360.0 * drive_position(0, t) / enc_mirror;
-    double range = background_range, amp = background_amp, phi;
-    int i, f, n = 0;
-    pan -= 360.0 * floor(pan / 360.0); mirror -= 360.0 * floor(mirror / 360.0);
-    for (i = 0; i < nwalls; i++)
-        if (pan >= walls[i].p0 && pan < walls[i].p1 && mirror >= walls[i].m0 && mirror < walls[i].m1) {
-            range = walls[i].range; amp = walls[i].amp; break;
-        }
+    double range, amp, phi;
+    int f, n = 0;
+    if (source_id == 165) { make_c5(); return; }
+    look(t, &range, &amp);
     reclen = source_id == 164 ? 10 : 4 * nfreq + 4;
     pending[n++] = ((uint32_t)(0x8000 + (reclen << 8) + source_id) << 16) | order++;
     if (source_id == 164) {                  /* the C4 combined record: Sy, Sx of frequencies 1, 0, 2 */
@@ -94,6 +156,7 @@ static void make_record(void)
     pending[n++] = (uint32_t)((nrec * window) & 0x7fffffff);
     npending = n; pendpos = 0;
     nrec++;
+    wpp = n;
 }
 
 /* Fills len bytes with whole words of the endless record stream, once the board has made them. */
@@ -103,7 +166,7 @@ int stream_read(uint8_t *buf, int len)
     int i, nw = len / 4;
     double due;
     if (t0 == 0) t0 = board_ms();
-    due = t0 + (nrec + nw / (4.0 * nfreq + 4)) * 1e3 / rate - board_ms();
+    due = t0 + (nrec + nw / wpp) * 1e3 / rate - board_ms();
     if (due > 0) usleep((useconds_t)(due * 1e3));
     for (i = 0; i < nw; i++) {
         if (pendpos >= npending) make_record();

@@ -272,6 +272,28 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void Preview_DrawsTheAmplitudePicture_FromTheBoardsC5Records()
+        {
+            File.Copy(Path.Combine(dir, "board-c5.txt"), board, true);
+            string pic = Path.GetTempFileName();
+            try
+            {
+                ScannerLibDeflection lib = MelvaniaScannerExample.Woken(Path.Combine(dir, "preview.zendenix"), board, log);
+                System.Drawing.Bitmap bmp = MelvaniaScannerExample.Preview(lib, pic);
+                Assert.Equal(36, bmp.Width);
+                Assert.Equal(217, bmp.GetPixel(7, 100).R);          // pan 0..1 degrees, the wall of amplitude 900
+                Assert.Equal(255, bmp.GetPixel(7, 650).R);          // mirror 30..60: the bright wall
+                Assert.Equal(217, bmp.GetPixel(33, 100).R);         // the back half
+                Assert.Equal((byte)'B', File.ReadAllBytes(pic)[0]);
+            }
+            finally
+            {
+                File.Delete(pic);
+                File.Delete(Path.ChangeExtension(pic, ".c3d"));
+            }
+        }
+
+        [Fact]
         public void Stream_OnTheBoardsEndpoint_DeliversWholeRecords()
         {
             BoardLine("record 1 1");
