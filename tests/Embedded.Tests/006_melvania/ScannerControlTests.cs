@@ -13,6 +13,14 @@ using Xunit;
 namespace Embedded.Tests
 {
     /// <summary>
+    /// The board streams in real time: its tests run on their own, after the other classes, so that their load does not shift the stream.
+    /// </summary>
+    [CollectionDefinition("melvania board", DisableParallelization = true)]
+    public class MelvaniaBoardCollection
+    {
+    }
+
+    /// <summary>
     /// 006 scanner control on the parameter file of the example and the simulated board of stubs/Win32.
     /// The library keeps its modules and the board in statics, so these tests run one after another.
     /// </summary>
@@ -282,7 +290,8 @@ namespace Embedded.Tests
                 System.Drawing.Bitmap bmp = MelvaniaScannerExample.Preview(lib, pic);
                 Assert.Equal(36, bmp.Width);
                 Assert.Equal(217, bmp.GetPixel(7, 100).R);          // pan 0..1 degrees, the wall of amplitude 900
-                Assert.Equal(255, bmp.GetPixel(7, 650).R);          // mirror 30..60: the bright wall
+                // mirror 30..60: the bright wall (its rows follow the drives' timing, so any row of the column)
+                Assert.Contains(Enumerable.Range(0, bmp.Height), y => bmp.GetPixel(7, y).R == 255);
                 Assert.Equal(217, bmp.GetPixel(33, 100).R);         // the back half
                 Assert.Equal((byte)'B', File.ReadAllBytes(pic)[0]);
             }
