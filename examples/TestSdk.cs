@@ -3,6 +3,9 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using BsEvScanApi;
+using melvania.lib.HWEnv;
+using melvania.sc.HWCore;
+using melvania.sc.MelraVex;
 using TestSDK;
 
 namespace Examples
@@ -20,6 +23,24 @@ namespace Examples
     public static class TestSdkExample
     {
         const int Timeout = 120000;
+
+        /// <summary>
+        /// The board arrives after the hardware was initialised in the code's emulation mode:
+        /// emulation is switched off and the library hears what the device notifier (which watches
+        /// the bus through WMI, absent here) reports on a device change, off and then ready, so it
+        /// wakes the modules on the board. The ADC board's FPGA images are absent, so that one
+        /// module stays in its own emulation mode, as in the melvania scan job.
+        /// </summary>
+        public static bool BoardArrives(string boardFile)
+        {
+            if (!MelvaniaScannerExample.Plug(boardFile))
+                return false;
+            HWDebugging.EmulationMode = false;
+            Scan.Modules.GetCommunicationModule().m_digital.LVDS.EmulationMode = true;
+            ScannerLibBase.onDev(USBDevice.Instance, false);
+            ScannerLibBase.onDev(USBDevice.Instance, true);
+            return true;
+        }
 
         public static int Run(string[] args)
         {
@@ -46,11 +67,12 @@ namespace Examples
                 return 2;
             }
 
-            // 1. connect, id, configurations, hardware; with no board named, in the code's own
-            // emulation mode
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MELVANIA_BOARD")))
-                melvania.lib.HWEnv.HWDebugging.EmulationMode = true;
-            Console.WriteLine("device: {0}", melvania.lib.HWEnv.HWDebugging.EmulationMode ? "the code's emulation mode" : "the board " + Environment.GetEnvironmentVariable("MELVANIA_BOARD"));
+            // 1. connect, id, configurations, hardware in the code's own emulation mode; a board
+            // named arrives afterwards
+            string board = Environment.GetEnvironmentVariable("MELVANIA_BOARD");
+            Environment.SetEnvironmentVariable("MELVANIA_BOARD", null);
+            HWDebugging.EmulationMode = true;
+            Console.WriteLine("device: the code's emulation mode{0}", string.IsNullOrEmpty(board) ? "" : ", then the board " + board);
             ok = false;
             bool started = sdk.StartScanner(Path.GetFullPath(args[1]), Path.GetFullPath(args[2]));
             Console.WriteLine("StartScanner: {0}, scanner id {1}, state {2}", started, sdk.m_scan.ScannerID(), sdk.m_state);
@@ -58,6 +80,11 @@ namespace Examples
             if (!started || !done.WaitOne(Timeout) || !ok)
                 return 1;
             Console.WriteLine("state {0}", sdk.m_state);
+            if (!string.IsNullOrEmpty(board))
+            {
+                BoardArrives(board);
+                Console.WriteLine("board arrived: scanner id {0}, state {1}", sdk.m_scan.ScannerID(), sdk.m_state);
+            }
             if (at == 0)
             {
                 sdk.DisconnectScanner();
@@ -86,7 +113,8 @@ namespace Examples
             }
             if (!done.WaitOne(Timeout) || !ok)
                 return 1;
-            Console.WriteLine("scan file {0} ({1} bytes), pan at {2:F1} degrees", sdk.m_lastC3D, new FileInfo(sdk.m_lastC3D).Length, sdk.m_scan.Position());
+            int sections, scanned = MelvaniaScannerExample.ScanPoints(sdk.m_lastC3D, out sections);
+            Console.WriteLine("scan file {0} ({1} bytes, {2} work sections, {3} points), pan at {4:F1} degrees", sdk.m_lastC3D, new FileInfo(sdk.m_lastC3D).Length, sections, scanned, sdk.m_scan.Position());
 
             // 3. process the last scan to points
             if (at >= 2)

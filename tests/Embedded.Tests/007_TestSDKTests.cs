@@ -72,6 +72,38 @@ namespace Embedded.Tests
             Assert.True(m_sdk.m_scan.IsIDLE());
         }
 
+        /// <summary>
+        /// Job 1 in the code's emulation mode, then the board arrives.
+        /// </summary>
+        void StartWithTheBoard()
+        {
+            HWDebugging.EmulationMode = true;
+            Assert.True(m_sdk.StartScanner(ParamFile, LogFile));
+            Assert.True(Wait());
+            Assert.True(TestSdkExample.BoardArrives(Path.Combine(Examples, "board.txt")));
+            Assert.True(m_sdk.m_state.HasFlag(State.Connected));
+        }
+
+        [Fact]
+        public void ScanRegion_WritesANewNumberedScanWithPoints_AndMovesThePanHome()
+        {
+            StartWithTheBoard();
+            int progress = -1;
+            m_sdk.ScanProgressCallback += p => progress = p;
+            m_sdk.ScanDoneCallback += s => { m_ok = s; m_done.Set(); };
+            m_sdk.hScanDensityLPD = 2;
+            m_sdk.vScanDensityPPD = 20;
+            m_sdk.ScanRegion(0, 2, 40, 170);
+            Assert.True(Wait());
+            Assert.Equal(m_dir, Path.GetDirectoryName(m_sdk.m_lastC3D));
+            Assert.Matches(@"^Scan_\d+_\d+_\d+_001\.c3d$", Path.GetFileName(m_sdk.m_lastC3D));
+            int sections;
+            Assert.True(MelvaniaScannerExample.ScanPoints(m_sdk.m_lastC3D, out sections) > 0);
+            Assert.True(progress >= 0);
+            Assert.False(m_sdk.m_state.HasFlag(State.Scanning));
+            Assert.Equal(0.0, m_sdk.m_scan.Position(), 1);
+        }
+
         [Fact]
         public void AScanIsRefusedBeforeHardwareInit()
         {
