@@ -105,6 +105,23 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void StopCurrentScan_InterruptsTheScan_WithNoScanDone_AndMovesThePanHome()
+        {
+            StartWithTheBoard();
+            bool scanDone = false;
+            m_sdk.ScanDoneCallback += s => scanDone = true;
+            m_sdk.m_scan.OnScanStarted += (o, e) => m_sdk.m_scan.StopCurrentScan();
+            m_sdk.m_scan.OnScanInterrupted += (o, e) => { m_ok = true; m_done.Set(); };
+            m_sdk.hScanDensityLPD = 2;
+            m_sdk.vScanDensityPPD = 20;
+            m_sdk.Scan(0, 90);
+            Assert.True(Wait());
+            Assert.False(scanDone);
+            Assert.False(m_sdk.m_state.HasFlag(State.Scanning));
+            Assert.Equal(0.0, m_sdk.m_scan.Position(), 1);
+        }
+
+        [Fact]
         public void AScanIsRefusedBeforeHardwareInit()
         {
             Assert.False(m_sdk.StartScanner(null, LogFile));
