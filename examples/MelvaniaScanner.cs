@@ -21,7 +21,7 @@ namespace Examples
     /// </summary>
     public static class MelvaniaScannerExample
     {
-        public static readonly string[] Jobs = { "modules", "wakeup", "scan", "laser", "power", "registers", "record", "motors", "stream" };
+        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream" };
 
         public static int Run(string job, string[] args)
         {
@@ -33,13 +33,16 @@ namespace Examples
             switch (job)
             {
                 case "modules": return Modules(args[0]);
-                case "motors": return Motors(args[0]);
+                case "motors": return Motors(args[0], args.Length > 1 ? args[1] : null);
                 case "wakeup": return WakeUp(args[0], args.Length > 1 ? args[1] : null);
                 case "laser":
                 case "power":
                 case "registers":
                     if (args.Length != 2) break;
                     return OnBoard(job, args[0], args[1]);
+                case "opmodes":
+                    if (args.Length != 2) break;
+                    return OpModes(args[0], args[1]);
                 case "scan":
                     if (args.Length != 3) break;
                     return Scan(args[0], args[1], args[2]);
@@ -126,6 +129,28 @@ namespace Examples
             HWDebugging.EmulationMode = false;
             bool ok = lib.DeviceInit();
             Console.WriteLine("2. device init: {0}, state {1}", ok, lib.DeviceState);
+            return 0;
+        }
+
+        // Job 3: operation modes, frequencies and CBUS parameters of the default configuration
+        static int OpModes(string paramFile, string boardFile)
+        {
+            ScannerLibDeflection lib = Woken(paramFile, boardFile, Console.Out);
+            melvania.sc.MelraVex.OperationModeManager om = (melvania.sc.MelraVex.OperationModeManager)lib.OperationModeManager;
+            string cfg = om.GetDefaultConfig();
+            Console.WriteLine("3. set configuration {0}: {1}, {2} passes", cfg, om.SetConfigurationX(cfg), om.NPasses);
+            om.SetFreq(0);
+            om.SetPass(0);
+            Console.WriteLine("3. pass {0}: {1}", om.GetFreq(), om.GetFreqState(0));
+            om.PrepareForScanStart();
+            Hashtable pars = lib.GetModules().GetCBUSParameters();
+            foreach (DictionaryEntry e in om.GetCBUSVals(0))
+            {
+                ICbusParameter p = (ICbusParameter)pars[((string)e.Key).Substring(10)];
+                Console.WriteLine("3. CBUS {0} = {1}: {2}", e.Key, e.Value, p == null ? "no such parameter" : p.FullName + " holds " + p.GetValue());
+            }
+            om.TiltOn(true);
+            melvania.sc.MelraVex.OperationModeManager.CMEAS();
             return 0;
         }
 
@@ -250,15 +275,16 @@ namespace Examples
             return 0;
         }
 
-        // Job 6: motors and deflection, in the code's own emulation mode (the drives are not simulated)
-        static int Motors(string paramFile)
+        // Job 6: motors and deflection, on the board's drives (or in the code's own emulation mode without a board)
+        static int Motors(string paramFile, string boardFile)
         {
-            ModuleManager mm = Open(paramFile).GetModules();
+            ModuleManager mm = (boardFile == null ? Open(paramFile) : Woken(paramFile, boardFile, Console.Out)).GetModules();
             FBSphericalDeflection deflection = (FBSphericalDeflection)mm.Fblocks[FBRole.DeflectionSystem];
             SphericalScannerInfo info = new SphericalScannerInfo(mm);
             deflection.PowerUp(info);
             Console.WriteLine("6. pan move to 30: {0}, pan at {1:F3}", deflection.MovePanTo(30), deflection.PanAxis.GetControllerPosition());
             Console.WriteLine("6. mirror zero mark at {0:F3}", deflection.MirrorAxis.LocateZeroMark());
+            Console.WriteLine("6. pan zero mark at {0:F3}, pan at {1:F3}", deflection.PanAxis.LocateZeroMark(), deflection.PanAxis.GetControllerPosition());
             deflection.MoveToStartPosition(info);
             deflection.PanAxis.SetZeroPosition();
             deflection.PanAxis.Stop();

@@ -31,6 +31,7 @@ namespace Embedded.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("MELVANIA_BOARD", null);
             File.Delete(board);
         }
 
@@ -154,6 +155,41 @@ namespace Embedded.Tests
             {
                 File.Delete(dump);
             }
+        }
+
+        [Fact]
+        public void Motors_OnTheBoardsDrives_MoveThePanWhereCommanded_AndPark()
+        {
+            ModuleManager mm = MelvaniaScannerExample.Woken(paramFile, board, log).GetModules();
+            FBSphericalDeflection deflection = (FBSphericalDeflection)mm.Fblocks[FBRole.DeflectionSystem];
+            SphericalScannerInfo info = new SphericalScannerInfo(mm);
+            deflection.PowerUp(info);
+            Assert.True(deflection.MovePanTo(30));
+            Assert.Equal(30, deflection.PanAxis.GetControllerPosition(), 2);
+            Assert.True(deflection.MovePanTo(10));
+            Assert.Equal(10, deflection.PanAxis.GetControllerPosition(), 2);
+            deflection.PowerDown(info);
+            Assert.Contains("AxisOff for: FBPanMotor", log.ToString());
+        }
+
+        [Fact]
+        public void OperationModes_SetTheConfigurationsFrequencies_AndItsCbusParameters()
+        {
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(log);
+                Assert.Equal(0, MelvaniaScannerExample.Run("opmodes", new[] { paramFile, board }));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            string text = log.ToString();
+            Assert.Contains("3. set configuration C1: True, 1 passes", text);
+            Assert.Contains("HF0 131.25 True", text);
+            Assert.Contains("Frequency synthesizer code download for S3DL1", text);
+            Assert.Contains("3. CBUS CBUS_P_S3DL1_A = 20: CBUS_P_S3DL1_A holds 20", text);
         }
 
         [Fact]
