@@ -134,6 +134,7 @@ namespace Examples
             if (at == 3)
                 Console.WriteLine("DeleteScanFiles: {0}", sdk.DeleteScanFiles());
             sdk.DisconnectScanner();
+            Console.WriteLine("disconnected: state {0}", sdk.m_state);
             return 0;
         }
     }

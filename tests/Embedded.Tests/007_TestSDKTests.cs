@@ -152,8 +152,9 @@ namespace Embedded.Tests
         }
 
         [Fact]
-        public void DeleteScanFiles_RemovesTheScanAndItsPoints()
+        public void DeleteScanFiles_RemovesTheScanAndItsPoints_AndDisconnectScannerEndsTheSession()
         {
+            StartWithTheBoard();
             Assert.False(m_sdk.DeleteScanFiles());
             m_sdk.m_lastC3D = Path.Combine(m_dir, "Scan_1_1_2026_001.c3d");
             File.WriteAllText(m_sdk.m_lastC3D, "scan");
@@ -163,7 +164,11 @@ namespace Embedded.Tests
             m_sdk.GetPathToLastPointsFile(ref points);
             File.WriteAllText(points, "points");
             Assert.True(m_sdk.DeleteScanFiles());
-            Assert.Empty(Directory.GetFiles(m_dir));
+            Assert.Equal(new[] { LogFile }, Directory.GetFiles(m_dir));
+            m_sdk.DisconnectScanner();
+            Assert.False(m_sdk.m_state.HasFlag(State.Connected));
+            Assert.False(m_sdk.m_scan.IsIDLE());
+            Assert.Throws<InvalidOperationException>(() => m_sdk.Scan(0, 2));
         }
     }
 }
