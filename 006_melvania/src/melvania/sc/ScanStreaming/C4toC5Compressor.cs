@@ -55,14 +55,14 @@ namespace melvania.sc.ScanStreaming
 			int angHeader=0;
 			switch(m_NConv) {
 				case 1:
-                    angHeader = 4;
+                    angHeader = 2;
                     m_mapConv[0] = 4;
                     m_mapConv[1] = 0;
                     m_mapConv[2] = 7;
                     m_mapConv[3] = 3;
 					break;
 				case 2:
-					angHeader=5;
+					angHeader=3;
 					m_mapConv[0]=5; m_mapConv[1]=1;
                     m_mapConv[2] =8; m_mapConv[3]=8;
 					m_mapConv[4]=4; m_mapConv[5]=0;
@@ -94,7 +94,7 @@ namespace melvania.sc.ScanStreaming
 			// Four encoder slots (two channels with two ints each) start as NOANGLE, so AddEncoder
 			// can tell the first reading in a section from later ones.
 			for(int i=0;i<4;i++) intptr[11+i]=NOANGLE;
-			intptr[15]=-1;
+			intptr[15]=0;	// channel type: four channels (MFC5SectReader)
 			intptr[16]=3;	// compressorConstants
 			intptr[17]=wS;	// short convolution
 			intptr[18]=wB;	// "broad" convolution
@@ -236,9 +236,9 @@ namespace melvania.sc.ScanStreaming
 		}
 
 		public unsafe void AddEncoder(int ch,int tim,int val) {
-			// Time is taken relative to the block start and masked to 31 bits, so wraparound stays
-			// positive.
-			int t_p=(m_LastTime-tim)&0x7fffffff;
+			// The reading's time: the record's time less the reading's offset in the record, masked
+			// to 31 bits, so wraparound stays positive.
+			int t_p=(m_curTime-tim)&0x7fffffff;
 			int v_p=val&((1<<24)-1);	// 24 bits (angular_routine)
 			// A reading with no pulse bits is dropped entirely, even before the first angle slot
 			// is set.
