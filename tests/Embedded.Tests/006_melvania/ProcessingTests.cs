@@ -9,10 +9,12 @@ using melvania.processing.mflib.common;
 using melvania.processing.mflib.resolve;
 using norlania.lib.math;
 using norlania.lib.math.geom;
+using Examples;
 using Xunit;
 
 namespace Embedded.Tests
 {
+    [Collection("melvania board")]
     public class ProcessingTests
     {
         static string Example(string name)
@@ -131,6 +133,44 @@ namespace Embedded.Tests
             melvania.lib.Gen.VarCprRead r = new melvania.lib.Gen.VarCprRead(20, lowBits, 0);
             foreach (int v in vals)
                 Assert.Equal(v >> (2 - lowBits), r.Read(br));
+        }
+
+        // A scan of the board's scene (examples/melvania/board.txt: a wall at 5.5 m over pan 0 to
+        // 90 degrees) made by the scanner layer through the example's scan job, made once; in a
+        // process of its own, as the scanner library keeps its modules and the board in statics.
+        static readonly Lazy<string> BoardScan = new Lazy<string>(() =>
+        {
+            string scan = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".c3d");
+            string exe = typeof(MelvaniaExample).Assembly.Location;
+            System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("mono",
+                string.Format("\"{0}\" melvania scan \"{1}\" \"{2}\" \"{3}\"", exe, Example("scanner-control.zendenix"), Example("board.txt"), scan))
+                { UseShellExecute = false, RedirectStandardOutput = true };
+            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, output);
+            }
+            return scan;
+        });
+
+        // Job 1: ProcessC3D, as the SDK host runs it, turns the scan into points; they lie on the
+        // scene's wall, 5.5 m away, in front of the scanner (pan near 0).
+        [Fact]
+        public void ScanOfTheBoardsScene_ProcessesToThePointsOfItsWall()
+        {
+            string pts = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pts");
+            Assert.Equal(0, MelvaniaExample.Process(BoardScan.Value, pts, Example("scanner-control.zendenix")));
+            string[] lines = File.ReadAllLines(pts);
+            File.Delete(pts);
+            Assert.True(int.Parse(lines[0]) > 1000, lines[0] + " points");
+            Assert.Equal(int.Parse(lines[0]), lines.Length - 1);
+            for (int i = 1; i < lines.Length; i++)
+            {
+                double[] p = Array.ConvertAll(lines[i].Split(' '), InvDouble.Parse);
+                Assert.InRange(Math.Sqrt(p[0] * p[0] + p[1] * p[1] + p[2] * p[2]), 5490, 5510);
+                Assert.InRange(p[0], -100, 250);
+            }
         }
 
         // A scan's header as the scanner side's ScanWriterN writes it (its comment sections; the

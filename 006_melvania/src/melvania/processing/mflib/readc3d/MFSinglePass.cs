@@ -360,7 +360,7 @@ namespace melvania.processing.mflib.readc3d
             if(wl != 0) m_TiltWL=wl;
         }
         private int[] m_LastAngles;
-        private int m_NextEnc;
+        private int m_NextEnc=-1;
         private int m_NextValFrom;
         private int m_NextValTo;
         private bool m_LastPointGood;

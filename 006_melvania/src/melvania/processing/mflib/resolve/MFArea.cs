@@ -153,7 +153,7 @@ namespace melvania.processing.mflib.resolve
                     ClearPoint(pstart);
                     pstart = ip;
                 }
-                else if ((pend-pstart >= 0) ? (ip-pend>0) : (ip-pend<0))
+                else if ((pend-pstart >= 0) ? (ip-pend<0) : (ip-pend>0))
                 {
                     Flush();
                     pstart = ip;
