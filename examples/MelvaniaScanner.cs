@@ -6,6 +6,7 @@ using melvania.lib.RelPRV;
 using melvania.sc.Deflection;
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
+using melvania.sc.ScanStreaming;
 using melvania.sc.MelraVex;
 using melvania.sc.MelraVex.SLSupport;
 using melvania.sc.ScanDeflection;
@@ -21,7 +22,7 @@ namespace Examples
     /// </summary>
     public static class MelvaniaScannerExample
     {
-        public static readonly string[] Jobs = { "modules", "wakeup", "scan", "laser", "power", "registers", "record", "motors", "stream" };
+        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream", "qc", "compress" };
 
         public static int Run(string job, string[] args)
         {
@@ -32,25 +33,32 @@ namespace Examples
             }
             switch (job)
             {
+                case "qc": return QualityCheck(args[0]);
                 case "modules": return Modules(args[0]);
-                case "motors": return Motors(args[0]);
+                case "motors": return Motors(args[0], args.Length > 1 ? args[1] : null);
                 case "wakeup": return WakeUp(args[0], args.Length > 1 ? args[1] : null);
                 case "laser":
                 case "power":
                 case "registers":
                     if (args.Length != 2) break;
                     return OnBoard(job, args[0], args[1]);
+                case "opmodes":
+                    if (args.Length != 2) break;
+                    return OpModes(args[0], args[1]);
                 case "scan":
                     if (args.Length != 3) break;
                     return Scan(args[0], args[1], args[2]);
                 case "record":
                     if (args.Length != 3) break;
                     return Record(args[0], args[1], args[2]);
+                case "compress":
+                    if (args.Length != 4) break;
+                    return Compress(args[0], args[1], args[2], args[3]);
                 case "stream":
                     if (args.Length != 3) break;
                     return Stream(args[0], args[1], args[2]);
             }
-            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" || job == "stream" ? " <out-file>" : "");
+            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" || job == "stream" ? " <out-file>" : job == "compress" ? " <dump-file> <out-file>" : "");
             return 2;
         }
 
@@ -69,7 +77,8 @@ namespace Examples
         public static ScannerLibDeflection Open(string paramFile, TextWriter log)
         {
             Environment.SetEnvironmentVariable("MELVANIA_BOARD", null);
-            USBDevice.Instance.OnDisconnect("board");
+            if (USBDevice.Instance.OnDisconnect("board"))
+                ScannerLibDeflection.ScannerOff();      // as the device watch reports the removal
             HWDebugging.EmulationMode = true;
             HWEnv.SetStream(log);
             melvania.lib.Gen.LogWin.Default.Log = log;
@@ -129,6 +138,62 @@ namespace Examples
             return 0;
         }
 
+        // Job 3: operation modes, frequencies and CBUS parameters of the default configuration
+        static int OpModes(string paramFile, string boardFile)
+        {
+            ScannerLibDeflection lib = Woken(paramFile, boardFile, Console.Out);
+            melvania.sc.MelraVex.OperationModeManager om = (melvania.sc.MelraVex.OperationModeManager)lib.OperationModeManager;
+            string cfg = om.GetDefaultConfig();
+            Console.WriteLine("3. set configuration {0}: {1}, {2} passes", cfg, om.SetConfigurationX(cfg), om.NPasses);
+            om.SetFreq(0);
+            om.SetPass(0);
+            Console.WriteLine("3. pass {0}: {1}", om.GetFreq(), om.GetFreqState(0));
+            om.PrepareForScanStart();
+            Hashtable pars = lib.GetModules().GetCBUSParameters();
+            foreach (DictionaryEntry e in om.GetCBUSVals(0))
+            {
+                ICbusParameter p = (ICbusParameter)pars[((string)e.Key).Substring(10)];
+                Console.WriteLine("3. CBUS {0} = {1}: {2}", e.Key, e.Value, p == null ? "no such parameter" : p.FullName + " holds " + p.GetValue());
+            }
+            om.TiltOn(true);
+            melvania.sc.MelraVex.OperationModeManager.CMEAS();
+            return 0;
+        }
+
+        // Job 11: the QC test chain over a saved dump (the record job's file): the dump records'
+        // analyser between the file reader and a terminator, its statistics printed
+        static int QualityCheck(string dumpFile)
+        {
+            HardwareTests.FileStreamDumpRecordsV2AnalyzerChain chain = new HardwareTests.FileStreamDumpRecordsV2AnalyzerChain(dumpFile, 0, 1);
+            chain.RunSync();
+            chain.Stop();
+            chain.PrintStatistics(Console.Out);
+            return 0;
+        }
+
+        // Job 9: the stream saved raw with its format (the recorder's StreamToFile), then that dump
+        // through the compress-and-save chain into a scan file, as the scan does on the board's stream
+        static int Compress(string paramFile, string boardFile, string dumpFile, string outFile)
+        {
+            ModuleManager mm = Woken(paramFile, boardFile, Console.Out).GetModules();
+            S3DRecorder rec = new S3DRecorder(dumpFile, null, 2 << 20, null, RecordMode.StreamToFile);
+            rec.Start();
+            rec.Stop();
+            rec.Close();
+            Console.WriteLine("9. raw stream saved: {0} bytes", new FileInfo(dumpFile).Length);
+
+            StreamScanHelper helper;
+            melvania.sc.MelraVex.Scan.OpModes.PrepareForScan(out helper);
+            IFilterBuilder fb = (IFilterBuilder)mm.Fblocks[FBRole.ADC];
+            ScanRecordParams p = new ScanRecordParams { len = 2 << 20, rFile = new RecFile(outFile), rType = RecFile.WorkTypeMFC(0) };
+            ChainSegment seg = fb.CompressAndSaveSegment(fb.ScanExtractStopChain(dumpFile, null, 0, helper), p, new Updater());
+            seg.RunSync();
+            p.rFile.Close();
+            int sections, points = ScanPoints(outFile, out sections);
+            Console.WriteLine("9. compressed: {0} bytes, {1} work sections, {2} points", new FileInfo(outFile).Length, sections, points);
+            return points > 0 ? 0 : 1;
+        }
+
         // Job 4: a spherical scan of a 2-degree pan sector, its stream from the board's scene.
         static int Scan(string paramFile, string boardFile, string outFile)
         {
@@ -185,7 +250,10 @@ namespace Examples
             if (job == "laser")
                 return Laser(mm);
             if (job == "power")
+            {
+                lib.DeviceInit();       // wakes the stations, the thermometers among them
                 return Power(mm);
+            }
             return Registers(mm);
         }
 
@@ -250,15 +318,16 @@ namespace Examples
             return 0;
         }
 
-        // Job 6: motors and deflection, in the code's own emulation mode (the drives are not simulated)
-        static int Motors(string paramFile)
+        // Job 6: motors and deflection, on the board's drives (or in the code's own emulation mode without a board)
+        static int Motors(string paramFile, string boardFile)
         {
-            ModuleManager mm = Open(paramFile).GetModules();
+            ModuleManager mm = (boardFile == null ? Open(paramFile) : Woken(paramFile, boardFile, Console.Out)).GetModules();
             FBSphericalDeflection deflection = (FBSphericalDeflection)mm.Fblocks[FBRole.DeflectionSystem];
             SphericalScannerInfo info = new SphericalScannerInfo(mm);
             deflection.PowerUp(info);
             Console.WriteLine("6. pan move to 30: {0}, pan at {1:F3}", deflection.MovePanTo(30), deflection.PanAxis.GetControllerPosition());
             Console.WriteLine("6. mirror zero mark at {0:F3}", deflection.MirrorAxis.LocateZeroMark());
+            Console.WriteLine("6. pan zero mark at {0:F3}, pan at {1:F3}", deflection.PanAxis.LocateZeroMark(), deflection.PanAxis.GetControllerPosition());
             deflection.MoveToStartPosition(info);
             deflection.PanAxis.SetZeroPosition();
             deflection.PanAxis.Stop();

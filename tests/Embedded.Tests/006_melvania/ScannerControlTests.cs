@@ -31,6 +31,7 @@ namespace Embedded.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("MELVANIA_BOARD", null);
             File.Delete(board);
         }
 
@@ -121,6 +122,16 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void Thermometers_ReadTheBoardsSensors_AndAHotLaserIsAnOverheat()
+        {
+            BoardLine("temperature 0xF3 0 72.5");                      // the laser's sensor
+            ModuleManager mm = MelvaniaScannerExample.Woken(paramFile, board, log).GetModules();
+            double[] t = mm.m_TSManager.GetThermo();
+            Assert.Equal(new[] { 72.5, 28.25, -4.5 }, t);
+            Assert.True(new OverheatInfo().Check(t));
+        }
+
+        [Fact]
         public void Registers_AndBus_ReachTheBoard()
         {
             ScannerLibDeflection lib;
@@ -157,6 +168,89 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void Motors_OnTheBoardsDrives_MoveThePanWhereCommanded_AndPark()
+        {
+            ModuleManager mm = MelvaniaScannerExample.Woken(paramFile, board, log).GetModules();
+            FBSphericalDeflection deflection = (FBSphericalDeflection)mm.Fblocks[FBRole.DeflectionSystem];
+            SphericalScannerInfo info = new SphericalScannerInfo(mm);
+            deflection.PowerUp(info);
+            Assert.True(deflection.MovePanTo(30));
+            Assert.Equal(30, deflection.PanAxis.GetControllerPosition(), 2);
+            Assert.True(deflection.MovePanTo(10));
+            Assert.Equal(10, deflection.PanAxis.GetControllerPosition(), 2);
+            deflection.PowerDown(info);
+            Assert.Contains("AxisOff for: FBPanMotor", log.ToString());
+        }
+
+        [Fact]
+        public void OperationModes_SetTheConfigurationsFrequencies_AndItsCbusParameters()
+        {
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(log);
+                Assert.Equal(0, MelvaniaScannerExample.Run("opmodes", new[] { paramFile, board }));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            string text = log.ToString();
+            Assert.Contains("3. set configuration C1: True, 1 passes", text);
+            Assert.Contains("HF0 131.25 True", text);
+            Assert.Contains("Frequency synthesizer code download for S3DL1", text);
+            Assert.Contains("3. CBUS CBUS_P_S3DL1_A = 20: CBUS_P_S3DL1_A holds 20", text);
+        }
+
+        [Fact]
+        public void QualityCheck_OfARecordedDump_CountsItsRecordsWithoutFaults()
+        {
+            MelvaniaScannerExample.Woken(paramFile, board, log);
+            string dump = Path.GetTempFileName();
+            TextWriter console = Console.Out;
+            try
+            {
+                S3DRecorder rec = new S3DRecorder(dump, null, 1 << 20, null, RecordMode.Dump);
+                rec.Start();
+                rec.Stop();
+                rec.Close();
+                StringWriter qc = new StringWriter();
+                Console.SetOut(qc);
+                Assert.Equal(0, MelvaniaScannerExample.Run("qc", new[] { dump }));
+                string text = qc.ToString();
+                Assert.Matches(@"Counter\[Records\] = [1-9]", text);
+                Assert.Contains("Counter[BadHeader] = 0", text);
+                Assert.Contains("Counter[GapInRecordNumbers] = 0", text);
+                Assert.Contains("Test Terminator: processed", text);
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(dump);
+            }
+        }
+
+        [Fact]
+        public void Compression_OfASavedRawStream_WritesEveryRecordAsAPoint()
+        {
+            string dump = Path.GetTempFileName(), scan = Path.GetTempFileName();
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(log);
+                Assert.Equal(0, MelvaniaScannerExample.Run("compress", new[] { paramFile, board, dump, scan }));
+                int sections, points = MelvaniaScannerExample.ScanPoints(scan, out sections);
+                Assert.Equal((2 << 20) / 40, points);                  // whole 10-word records of 2 MB
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(dump);
+                File.Delete(scan);
+            }
+        }
+
+        [Fact]
         public void SphericalScan_WritesTheBoardsScene_AsWorkSectionsWithPoints()
         {
             string scan = Path.GetTempFileName();
@@ -164,7 +258,8 @@ namespace Embedded.Tests
             try
             {
                 Console.SetOut(log);
-                Assert.Equal(0, MelvaniaScannerExample.Run("scan", new[] { paramFile, board, scan }));
+                int rc = MelvaniaScannerExample.Run("scan", new[] { paramFile, board, scan });
+                Assert.Equal(0, rc);
                 int sections, points = MelvaniaScannerExample.ScanPoints(scan, out sections);
                 Assert.True(sections > 1 && points > 10000, sections + " sections, " + points + " points");
                 Assert.Contains("End Segment 0 pass 0 at position 2.500 degrees", log.ToString());
