@@ -140,10 +140,13 @@ namespace Embedded.Tests
         // process of its own, as the scanner library keeps its modules and the board in statics.
         static readonly Lazy<string> BoardScan = new Lazy<string>(() =>
         {
-            string scan = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".c3d");
+            string scan = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".c3d"), board = Path.GetTempFileName();
+            // The board's phase turn is set to the configuration's ambiguity (10.5 MHz), so the
+            // ranges come out as the scene has them.
+            File.WriteAllText(board, File.ReadAllText(Example("board.txt")).Replace("\nambiguity 40\n", "\nambiguity 14.275831\n"));
             string exe = typeof(MelvaniaExample).Assembly.Location;
             System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("mono",
-                string.Format("\"{0}\" melvania scan \"{1}\" \"{2}\" \"{3}\"", exe, Example("scanner-control.zendenix"), Example("board.txt"), scan))
+                string.Format("\"{0}\" melvania scan \"{1}\" \"{2}\" \"{3}\"", exe, Example("scanner-control.zendenix"), board, scan))
                 { UseShellExecute = false, RedirectStandardOutput = true };
             using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
             {
@@ -151,6 +154,7 @@ namespace Embedded.Tests
                 p.WaitForExit();
                 Assert.True(p.ExitCode == 0, output);
             }
+            File.Delete(board);
             return scan;
         });
 
@@ -173,42 +177,20 @@ namespace Embedded.Tests
             }
         }
 
-        // A scan's header as the scanner side's ScanWriterN writes it (its comment sections; the
-        // scan chain that adds the point sections stops before it, see the README).
-        static string WriteScanHeader()
-        {
-            string scan = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".c3d");
-            melvania.sc.MelraVex.ScanWriterN w = new melvania.sc.MelraVex.ScanWriterN(scan);
-            w.recfile.AddComment("ScanTime=13.12.2026 14:00:00");
-            w.recfile.AddComment("Configuration=C1");
-            w.recfile.AddComment("ScannerId=SN-0001");
-            w.recfile.AddComment("HDens=20");
-            w.recfile.AddComment("VDens=40");
-            w.recfile.AddComment("LeftAngle=10");
-            w.recfile.AddComment("RightAngle=100");
-            w.SaveAreas(new[] { new double[] { 10, 100, 30, 150 } });
-            w.recfile.AddComment("PrvFile=", File.ReadAllBytes(Example("processing.zendenix")));
-            w.Close();
-            return scan;
-        }
-
-        // Job 2: the header of a scan file and the parameter file it holds.
+        // Job 2: the header of that scan: the board's scanner, the configuration and densities
+        // the scan job asked for, its field of view and the parameter file it holds.
         [Fact]
-        public void ScanHeaderQueries()
+        public void HeaderOfTheBoardsScan()
         {
-            string scan = WriteScanHeader();
-            C3DHeaderCheck(melvania.processing.mflib.helper.MFHelper.ReadScanHeader(scan));
+            string scan = BoardScan.Value;
+            melvania.processing.mflib.readc3d.C3DHeader h = melvania.processing.mflib.helper.MFHelper.ReadScanHeader(scan);
+            Assert.Equal("4711", h.ScannerId);
+            Assert.Equal(10, h.GetHRes().PPD, 6);
+            Assert.Equal(0, h.GetAStart().Deg, 6);
             Assert.Equal("C1", melvania.processing.mflib.helper.MFHelper.ConfigFromFile(scan));
-            Assert.Equal(90, melvania.processing.mflib.helper.MFHelper.GetFOV(scan), 3);
-            Assert.Equal(File.ReadAllText(Example("processing.zendenix")), melvania.processing.mflib.helper.MFHelper.GetZendenixFromFile(scan));
-            File.Delete(scan);
+            Assert.Equal(2, melvania.processing.mflib.helper.MFHelper.GetFOV(scan), 3);
+            Assert.Equal(File.ReadAllText(Example("scanner-control.zendenix")), melvania.processing.mflib.helper.MFHelper.GetZendenixFromFile(scan));
         }
 
-        static void C3DHeaderCheck(melvania.processing.mflib.readc3d.C3DHeader h)
-        {
-            Assert.Equal("SN-0001", h.ScannerId);
-            Assert.Equal(20, h.GetHRes().PPD, 6);
-            Assert.Equal(10, h.GetAStart().Deg, 6);
-        }
     }
 }
