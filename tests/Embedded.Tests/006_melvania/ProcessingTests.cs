@@ -9,10 +9,12 @@ using melvania.processing.mflib.common;
 using melvania.processing.mflib.resolve;
 using norlania.lib.math;
 using norlania.lib.math.geom;
+using Examples;
 using Xunit;
 
 namespace Embedded.Tests
 {
+    [Collection("melvania board")]
     public class ProcessingTests
     {
         static string Example(string name)
@@ -133,42 +135,62 @@ namespace Embedded.Tests
                 Assert.Equal(v >> (2 - lowBits), r.Read(br));
         }
 
-        // A scan's header as the scanner side's ScanWriterN writes it (its comment sections; the
-        // scan chain that adds the point sections stops before it, see the README).
-        static string WriteScanHeader()
+        // A scan of the board's scene (examples/melvania/board.txt: a wall at 5.5 m over pan 0 to
+        // 90 degrees) made by the scanner layer through the example's scan job, made once; in a
+        // process of its own, as the scanner library keeps its modules and the board in statics.
+        static readonly Lazy<string> BoardScan = new Lazy<string>(() =>
         {
-            string scan = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".c3d");
-            melvania.sc.MelraVex.ScanWriterN w = new melvania.sc.MelraVex.ScanWriterN(scan);
-            w.recfile.AddComment("ScanTime=13.12.2026 14:00:00");
-            w.recfile.AddComment("Configuration=C1");
-            w.recfile.AddComment("ScannerId=SN-0001");
-            w.recfile.AddComment("HDens=20");
-            w.recfile.AddComment("VDens=40");
-            w.recfile.AddComment("LeftAngle=10");
-            w.recfile.AddComment("RightAngle=100");
-            w.SaveAreas(new[] { new double[] { 10, 100, 30, 150 } });
-            w.recfile.AddComment("PrvFile=", File.ReadAllBytes(Example("processing.zendenix")));
-            w.Close();
+            string scan = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".c3d"), board = Path.GetTempFileName();
+            // The board's phase turn is set to the configuration's ambiguity (10.5 MHz), so the
+            // ranges come out as the scene has them.
+            File.WriteAllText(board, File.ReadAllText(Example("board.txt")).Replace("\nambiguity 40\n", "\nambiguity 14.275831\n"));
+            string exe = typeof(MelvaniaExample).Assembly.Location;
+            System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("mono",
+                string.Format("\"{0}\" melvania scan \"{1}\" \"{2}\" \"{3}\"", exe, Example("scanner-control.zendenix"), board, scan))
+                { UseShellExecute = false, RedirectStandardOutput = true };
+            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, output);
+            }
+            File.Delete(board);
             return scan;
-        }
+        });
 
-        // Job 2: the header of a scan file and the parameter file it holds.
+        // Job 1: ProcessC3D, as the SDK host runs it, turns the scan into points; they lie on the
+        // scene's wall, 5.5 m away, in front of the scanner (pan near 0).
         [Fact]
-        public void ScanHeaderQueries()
+        public void ScanOfTheBoardsScene_ProcessesToThePointsOfItsWall()
         {
-            string scan = WriteScanHeader();
-            C3DHeaderCheck(melvania.processing.mflib.helper.MFHelper.ReadScanHeader(scan));
-            Assert.Equal("C1", melvania.processing.mflib.helper.MFHelper.ConfigFromFile(scan));
-            Assert.Equal(90, melvania.processing.mflib.helper.MFHelper.GetFOV(scan), 3);
-            Assert.Equal(File.ReadAllText(Example("processing.zendenix")), melvania.processing.mflib.helper.MFHelper.GetZendenixFromFile(scan));
-            File.Delete(scan);
+            string pts = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pts");
+            Assert.Equal(0, MelvaniaExample.Process(BoardScan.Value, pts, Example("scanner-control.zendenix")));
+            string[] lines = File.ReadAllLines(pts);
+            File.Delete(pts);
+            Assert.True(int.Parse(lines[0]) > 1000, lines[0] + " points");
+            Assert.Equal(int.Parse(lines[0]), lines.Length - 1);
+            for (int i = 1; i < lines.Length; i++)
+            {
+                double[] p = Array.ConvertAll(lines[i].Split(' '), InvDouble.Parse);
+                Assert.InRange(Math.Sqrt(p[0] * p[0] + p[1] * p[1] + p[2] * p[2]), 5490, 5510);
+                Assert.InRange(p[0], -100, 250);
+            }
         }
 
-        static void C3DHeaderCheck(melvania.processing.mflib.readc3d.C3DHeader h)
+        // Job 2: the header of that scan: the board's scanner, the configuration and densities
+        // the scan job asked for, its field of view and the parameter file it holds.
+        [Fact]
+        public void HeaderOfTheBoardsScan()
         {
-            Assert.Equal("SN-0001", h.ScannerId);
-            Assert.Equal(20, h.GetHRes().PPD, 6);
-            Assert.Equal(10, h.GetAStart().Deg, 6);
+            string scan = BoardScan.Value;
+            melvania.processing.mflib.readc3d.C3DHeader h = melvania.processing.mflib.helper.MFHelper.ReadScanHeader(scan);
+            Assert.Equal("4711", h.ScannerId);
+            Assert.Equal(10, h.GetHRes().PPD, 6);
+            Assert.Equal(0, h.GetAStart().Deg, 6);
+            Assert.Equal("C1", melvania.processing.mflib.helper.MFHelper.ConfigFromFile(scan));
+            Assert.Equal(2, melvania.processing.mflib.helper.MFHelper.GetFOV(scan), 3);
+            Assert.Equal(File.ReadAllText(Example("scanner-control.zendenix")), melvania.processing.mflib.helper.MFHelper.GetZendenixFromFile(scan));
         }
+
     }
 }
