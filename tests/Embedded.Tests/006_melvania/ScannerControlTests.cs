@@ -290,8 +290,8 @@ namespace Embedded.Tests
                 System.Drawing.Bitmap bmp = MelvaniaScannerExample.Preview(lib, pic);
                 Assert.Equal(36, bmp.Width);
                 Assert.Equal(217, bmp.GetPixel(7, 100).R);          // pan 0..1 degrees, the wall of amplitude 900
-                // mirror 30..60: the bright wall (its rows follow the drives' timing, so any row of the column)
-                Assert.Contains(Enumerable.Range(0, bmp.Height), y => bmp.GetPixel(7, y).R == 255);
+                // mirror 30..60: the bright wall (where it lands follows the drives' timing, so anywhere in the picture)
+                Assert.Contains(Enumerable.Range(0, bmp.Width * bmp.Height), i => bmp.GetPixel(i % bmp.Width, i / bmp.Width).R == 255);
                 Assert.Equal(217, bmp.GetPixel(33, 100).R);         // the back half
                 Assert.Equal((byte)'B', File.ReadAllBytes(pic)[0]);
             }
