@@ -183,9 +183,9 @@ namespace LedInternal
 
 			public virtual void txtframes_ListChanged(Obratec.DataBinding.IBindingSource sender, string path, EventArgs args)
 			{
-				// The mutex serializes enqueuing from list and property events.
-				_syncMutex.WaitOne();
-				try{
+				// The queue's own lock serializes enqueuing. No mutex is taken here: the queue thread
+				// comes here holding that lock (Released clears its frame), while another thread that
+				// held the mutex would be waiting for the lock.
 				try{
 					BindingListChangedEventArgs e = (BindingListChangedEventArgs) args;
 					myCommanList.Add(new LedCommand(e.ListChangedType.ToString(),sender,args));
@@ -194,22 +194,16 @@ namespace LedInternal
 				{
 					vtkLog.Error("Exception Caught: ", ex);
 				}
-				}
-				finally {_syncMutex.ReleaseMutex();}
 			}
 
 			public virtual void txtframes_PropertyChanged(Obratec.DataBinding.IBindingSource sender, string path, EventArgs args)
 			{
-				_syncMutex.WaitOne();
-				try {
 				// "Released" jumps to the front, and the queue clears everything after running it,
 				// so pending commands are dropped.
 				if(path == "Released")
 					myCommanList.AddFirst(new LedCommand(path,sender,args));
 				else
 					myCommanList.Add(new LedCommand(path,sender,args));
-				}
-				finally{_syncMutex.ReleaseMutex();}
 			}
 
 			public void OnScanned(IntScanEventArgs arg)

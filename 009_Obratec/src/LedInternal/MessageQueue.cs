@@ -78,9 +78,9 @@ namespace LedInternal
 				if(_stopped){} // do nothing
 				else if(this.Count == 0)
 				{
-					// Reset comes before the wait, and adders set the event under the same lock,
-					// so a new command wakes the thread.
-					_execEvent.Reset();
+					// The event is reset only while the list is seen empty under the lock that adders
+					// set it under, so a command added after the check still wakes the thread.
+					lock(_messages) if(_messages.Count == 0) _execEvent.Reset();
 					_execEvent.WaitOne();
 				}
 				else

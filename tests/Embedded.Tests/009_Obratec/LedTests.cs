@@ -193,6 +193,24 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void LinesChangedFromTheQueueWhileAnotherIsReleasedDoNotDeadlock()
+        {
+            Sign sign = new Sign(1);
+            sign.Start(5406);
+            LedManager manager;
+            LedDisplay led = Lease(5406, out manager);
+            LedLine released = led.GetLine(1), kept = led.GetLine(1);
+            // The Connected handler runs on the queue's thread. While it runs, another thread
+            // releases a line and waits for the queue; then the handler changes a line itself.
+            Thread releaser = new Thread(released.Release) { IsBackground = true };
+            led.Connected += (s, e) => { releaser.Start(); Thread.Sleep(300); kept.Add(new LedString("ready")); };
+            Assert.True(Connect(led));
+            Assert.True(releaser.Join(5000));
+            Shows(sign, "ready");
+            Disconnect(led, manager, sign);
+        }
+
+        [Fact]
         public void NestedSettingChangesReachTheSignAsPaths()
         {
             LedManager manager;
