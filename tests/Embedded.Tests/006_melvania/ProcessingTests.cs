@@ -177,6 +177,30 @@ namespace Embedded.Tests
             }
         }
 
+        // Job 1 to .ptx, through the gridded file: a column a pan step, a row a mirror step; the
+        // cells that hold a point hold the wall's.
+        [Fact]
+        public void ScanOfTheBoardsScene_ProcessesToAGridOfItsWall()
+        {
+            string ptx = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ptx");
+            Assert.Equal(0, MelvaniaExample.Process(BoardScan.Value, ptx, Example("scanner-control.zendenix")));
+            string[] lines = File.ReadAllLines(ptx);
+            File.Delete(ptx);
+            int cols = int.Parse(lines[0].Trim()), rows = int.Parse(lines[1]), n = 0;
+            Assert.True(cols > 1, cols + " columns");
+            Assert.Equal(10 + cols * rows, lines.Length);
+            for (int i = 10; i < lines.Length; i++)
+            {
+                double[] p = Array.ConvertAll(lines[i].Split(' '), InvDouble.Parse);
+                if (p[0] == 0 && p[1] == 0 && p[2] == 0)
+                    continue;
+                n++;
+                Assert.InRange(Math.Sqrt(p[0] * p[0] + p[1] * p[1] + p[2] * p[2]), 5490, 5510);
+                Assert.InRange(p[0], -100, 250);
+            }
+            Assert.True(n > 1000, n + " points");
+        }
+
         // Job 2: the header of that scan: the board's scanner, the configuration and densities
         // the scan job asked for, its field of view and the parameter file it holds.
         [Fact]

@@ -24,8 +24,9 @@ namespace melvania.processing.mflib.work
 	/// sections, number of points, orientation, steps, the angle ranges, at 0x38 the offset of the
 	/// markers (none), from word 16 the 4x4 matrix as doubles), then a section a scan area: 16 ints
 	/// (section length as a long, its point count, steps, NX columns, NY points a column, start
-	/// angles) and NX*NY records of 16 bytes: x, y, z in micrometres and the amplitude's square
-	/// root in the top half of the fourth int.
+	/// angles) and NX*NY records of 16 bytes: x, y, z in micrometres, and in the fourth int the
+	/// amplitude's square root in the top half and the count of points in the cell in the low half
+	/// (the readers take a cell whose count is 0 as empty).
 	/// </summary>
 	public class SaveBTXv2
 	{
@@ -169,20 +170,21 @@ namespace melvania.processing.mflib.work
 				MFResolvedPoint p = pts.Points[i];
 				if ( ( p.Flag & MFResolvedPoint.FL_ACEPTED ) == 0 || ( p.Flag & MFResolvedPoint.FL_SMALLREJ ) != 0 || p.Dist == 0 )
 					continue;
-				int ix = (int)( (uint)( p.AX - P0 ) / m_dphi ), iy = (int)( (uint)( p.AY - M0 ) / m_dth );
+				// A line runs along the mirror (AX); the pan (AY) steps from line to line
+				int ix = (int)( (uint)( p.AY - P0 ) / m_dphi ), iy = (int)( (uint)( p.AX - M0 ) / m_dth );
 				if ( ix < 0 || ix >= NX || iy < 0 || iy >= NY )
 					continue;
 				VD3 v;
 				m_parent.Conf.Deflector.GetSinglePoint( p.AX, p.AY, p.Dist, out v );
 				if ( m_parent.Pack != null && m_parent.Pack.CPt != null )
 					v	= m_parent.Pack.CPt( v );
-				int c = 4 * ( ix * NY + iy );
-				if ( m_cells[c] == 0 && m_cells[c + 1] == 0 && m_cells[c + 2] == 0 )
+				int c = 4 * ( ix * NY + iy ), n = m_cells[c + 3] & 0xFFFF;
+				if ( n == 0 )
 					NPoints++;
 				m_cells[c]		= MyMath.Round( v.X );
 				m_cells[c + 1]	= MyMath.Round( v.Y );
 				m_cells[c + 2]	= MyMath.Round( v.Z );
-				m_cells[c + 3]	= Math.Min( 32767, MyMath.Round( Math.Sqrt( Math.Max( 0, p.Amp ) * 0.8192 ) ) ) << 16;
+				m_cells[c + 3]	= ( Math.Min( 32767, MyMath.Round( Math.Sqrt( Math.Max( 0, p.Amp ) * 0.8192 ) ) ) << 16 ) | Math.Min( n + 1, 0xFFFF );
 			}
 		}
 
