@@ -22,7 +22,7 @@ namespace Examples
     /// </summary>
     public static class MelvaniaScannerExample
     {
-        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream", "qc", "compress", "preview" };
+        public static readonly string[] Jobs = { "modules", "wakeup", "opmodes", "scan", "laser", "power", "registers", "record", "motors", "stream", "qc", "compress", "preview", "cprread" };
 
         public static int Run(string job, string[] args)
         {
@@ -54,6 +54,9 @@ namespace Examples
                 case "compress":
                     if (args.Length != 4) break;
                     return Compress(args[0], args[1], args[2], args[3]);
+                case "cprread":
+                    if (args.Length != 3) break;
+                    return CprRead(args[0], args[1], args[2]);
                 case "stream":
                     if (args.Length != 3) break;
                     return Stream(args[0], args[1], args[2]);
@@ -61,7 +64,7 @@ namespace Examples
                     if (args.Length != 3) break;
                     return Preview(args[0], args[1], args[2]);
             }
-            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" || job == "stream" || job == "preview" ? " <out-file>" : job == "compress" ? " <dump-file> <out-file>" : "");
+            Console.Error.WriteLine("usage: Examples melvania {0} <param-file> <board-file>{1}", job, job == "scan" || job == "record" || job == "stream" || job == "preview" ? " <out-file>" : job == "cprread" ? " <dump-file>" : job == "compress" ? " <dump-file> <out-file>" : "");
             return 2;
         }
 
@@ -174,20 +177,26 @@ namespace Examples
             return 0;
         }
 
-        // Job 9: the stream saved raw with its format (the recorder's StreamToFile), then that dump
-        // through the compress-and-save chain into a scan file, as the scan does on the board's stream
-        static int Compress(string paramFile, string boardFile, string dumpFile, string outFile)
+        // The board's stream, len bytes, saved raw with its format (the recorder's StreamToFile) to
+        // dumpFile; the ADC block and the scan's helper that read it back
+        static FBADCChainBuilder SaveRaw(string paramFile, string boardFile, string dumpFile, ulong len, out StreamScanHelper helper)
         {
             ModuleManager mm = Woken(paramFile, boardFile, Console.Out).GetModules();
-            S3DRecorder rec = new S3DRecorder(dumpFile, null, 2 << 20, null, RecordMode.StreamToFile);
+            S3DRecorder rec = new S3DRecorder(dumpFile, null, len, null, RecordMode.StreamToFile);
             rec.Start();
             rec.Stop();
             rec.Close();
             Console.WriteLine("9. raw stream saved: {0} bytes", new FileInfo(dumpFile).Length);
-
-            StreamScanHelper helper;
             melvania.sc.MelraVex.Scan.OpModes.PrepareForScan(out helper);
-            IFilterBuilder fb = (IFilterBuilder)mm.Fblocks[FBRole.ADC];
+            return (FBADCChainBuilder)mm.Fblocks[FBRole.ADC];
+        }
+
+        // Job 9: the stream saved raw with its format (the recorder's StreamToFile), then that dump
+        // through the compress-and-save chain into a scan file, as the scan does on the board's stream
+        static int Compress(string paramFile, string boardFile, string dumpFile, string outFile)
+        {
+            StreamScanHelper helper;
+            IFilterBuilder fb = SaveRaw(paramFile, boardFile, dumpFile, 2 << 20, out helper);
             ScanRecordParams p = new ScanRecordParams { len = 2 << 20, rFile = new RecFile(outFile), rType = RecFile.WorkTypeMFC(0) };
             ChainSegment seg = fb.CompressAndSaveSegment(fb.ScanExtractStopChain(dumpFile, null, 0, helper), p, new Updater());
             seg.RunSync();
@@ -195,6 +204,24 @@ namespace Examples
             int sections, points = ScanPoints(outFile, out sections);
             Console.WriteLine("9. compressed: {0} bytes, {1} work sections, {2} points", new FileInfo(outFile).Length, sections, points);
             return points > 0 ? 0 : 1;
+        }
+
+        // Job 9, the C5 records' reader (CprReader.cs): 64 KB of the board's C5 stream saved raw with its
+        // format, then that dump through the ADC block's CompressSegment (BY71_ECSSegmentStat,
+        // BY71C5StatProcess) into a TiltCollector, with no scan file
+        static int CprRead(string paramFile, string boardFile, string dumpFile)
+        {
+            StreamScanHelper helper;
+            FBADCChainBuilder fb = SaveRaw(paramFile, boardFile, dumpFile, 64 << 10, out helper);
+            Updater run = new Updater();
+            TiltCollector tilt = new TiltCollector(run.OperationModeManager.GetEncoderData());
+            ScanRecordParams p = new ScanRecordParams { len = 64 << 10, rType = RecFile.WorkTypeMFC(0) };
+            ChainSegment seg = fb.CompressSegment(fb.ScanExtractStopChain(dumpFile, null, 0, helper), p, run, tilt);
+            seg.RunSync();
+            seg.PrintStatistics(Console.Out);
+            double[] fit = tilt.GetResult();
+            Console.WriteLine("9. tilt fit: {0}", fit == null ? "none (no tilt records)" : string.Join(" ", Array.ConvertAll(fit, v => v.ToString("F3"))));
+            return 0;
         }
 
         // The scan's sector: pan 0..2 degrees at 10 x 10 points a degree.

@@ -259,6 +259,29 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void CprRead_OfASavedC5Stream_ReadsEveryC5Record()
+        {
+            File.Copy(Path.Combine(dir, "board-c5.txt"), board, true);
+            string dump = Path.GetTempFileName();
+            TextWriter console = Console.Out;
+            try
+            {
+                Console.SetOut(log);
+                Assert.Equal(0, MelvaniaScannerExample.Run("cprread", new[] { Path.Combine(dir, "preview.zendenix"), board, dump }));
+                string text = log.ToString();
+                int records = int.Parse(System.Text.RegularExpressions.Regex.Match(text, @"For Combined Records:\s+Records: (\d+)").Groups[1].Value);
+                Assert.InRange(records, (64 << 10) / 104 - 2, (64 << 10) / 104);     // 64 KB of two 3-word encoder records and a 20-word C5 record
+                Assert.Contains("Tilt records: 0", text);
+                Assert.Contains("9. tilt fit: none", text);
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(dump);
+            }
+        }
+
+        [Fact]
         public void SphericalScan_WritesTheBoardsScene_AsWorkSectionsWithPoints()
         {
             string scan = Path.GetTempFileName();
