@@ -221,7 +221,30 @@ namespace Examples
             seg.PrintStatistics(Console.Out);
             double[] fit = tilt.GetResult();
             Console.WriteLine("9. tilt fit: {0}", fit == null ? "none (no tilt records)" : string.Join(" ", Array.ConvertAll(fit, v => v.ToString("F3"))));
+
+            RecFile raw = new RecFile(dumpFile + ".rec");
+            new RawSaveSegment(fb.ScanExtractStopChain(dumpFile, null, 0, helper), raw).RunSync();
+            raw.Close();
+            Console.WriteLine("9. raw sections saved: {0} bytes", new FileInfo(dumpFile + ".rec").Length);
             return 0;
+        }
+
+        // The stream's RawSaveFilter as a segment's sink (nothing in the code builds one): 16 KB
+        // sections of the stream type into the record file
+        class RawSaveSegment : ChainSegment
+        {
+            readonly RecFile file;
+
+            public RawSaveSegment(melvania.lib.Streaming.IFilterChain head, RecFile file) : base(head)
+            {
+                this.file = file;
+            }
+
+            public override void BuildChainComponents()
+            {
+                base.BuildChainComponents();
+                new RawSaveFilter(this) { RecFile = file, RecType = RecType.ST_3D, SectionSize = 16 << 10 };
+            }
         }
 
         // The scan's sector: pan 0..2 degrees at 10 x 10 points a degree.

@@ -273,11 +273,13 @@ namespace Embedded.Tests
                 Assert.InRange(records, (64 << 10) / 104 - 2, (64 << 10) / 104);     // 64 KB of two 3-word encoder records and a 20-word C5 record
                 Assert.Contains("Tilt records: 0", text);
                 Assert.Contains("9. tilt fit: none", text);
+                Assert.Equal(64 * 1024 + 4 * 8, new FileInfo(dump + ".rec").Length);     // the stream's 64 KB in four 16 KB sections
             }
             finally
             {
                 Console.SetOut(console);
                 File.Delete(dump);
+                File.Delete(dump + ".rec");
             }
         }
 
