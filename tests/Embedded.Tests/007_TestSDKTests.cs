@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Examples;
 using melvania.lib.HWEnv;
@@ -136,6 +138,29 @@ namespace Embedded.Tests
             Assert.False(Wait());
             string points = null;
             Assert.False(m_sdk.GetPathToLastPointsFile(ref points));
+        }
+
+        [Fact]
+        public void StartImageProcess_TurnsTheLastScanIntoTheScenesPoints()
+        {
+            StartWithTheBoard();
+            m_sdk.ScanDoneCallback += s => { m_ok = s; m_done.Set(); };
+            m_sdk.hScanDensityLPD = 2;
+            m_sdk.vScanDensityPPD = 20;
+            m_sdk.ScanRegion(0, 10, 40, 170);
+            Assert.True(Wait());
+            int progress = -1;
+            m_sdk.ProcessProgressCallback += p => progress = p;
+            m_sdk.StartImageProcess();
+            Assert.True(Wait());
+            Assert.True(progress >= 0);
+            string points = null;
+            Assert.True(m_sdk.GetPathToLastPointsFile(ref points));
+            Assert.Equal(Path.ChangeExtension(m_sdk.m_lastC3D, ".ptx"), points);
+            // PTX: columns, rows, the scanner's position and axes, its 4 x 4 matrix, then x y z intensity
+            string[] lines = File.ReadAllLines(points);
+            Assert.True(int.Parse(lines[0].Trim()) * int.Parse(lines[1].Trim()) > 0);
+            Assert.Contains(lines.Skip(10), l => l.Split(' ').Take(3).Any(v => double.Parse(v, CultureInfo.InvariantCulture) != 0));
         }
 
         [Fact]
