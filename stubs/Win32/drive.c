@@ -2,9 +2,10 @@
    turns the mirror, channel 1 the pan. A plain drive: it answers the TML frames the host sends
    (sync 0xFF -> 0x0D, each command acknowledged with 0x4F, value requests answered with a value
    frame), holds the parameters written to it, and its position follows the commands: speed
-   mode turns at CSPD, position mode moves by CPOS at CSPD and stops there; Stp stops, AxisOff
-   and Reset switch it off. Units are the drive's counts and milliseconds, and each drive's
-   encoder (counts the same) feeds the board's encoder counter registers. */
+   mode turns at CSPD, position mode moves by CPOS at CSPD and stops there, its speed changing
+   at CACC on the way (braking in time to stop at the target); Stp stops, AxisOff and Reset
+   switch it off. Units are the drive's counts and milliseconds, and each drive's encoder
+   (counts the same) feeds the board's encoder counter registers. */
 #include <string.h>
 #include <stdint.h>
 #include <math.h>
@@ -23,7 +24,7 @@ struct drive {
     uint8_t out[64]; int ohead, otail;       /* bytes to the host */
     uint16_t mem[0x1000];                    /* parameters by address */
     int on, mode, pending, relative;
-    double pos, speed, target, t;            /* counts, counts/ms, ms */
+    double pos, speed, cruise, target, t;    /* counts, counts/ms (now and commanded), ms */
     double zero;                             /* encoder counter cleared here */
 };
 
@@ -40,24 +41,33 @@ double board_ms(void)
 static int32_t get_long(struct drive *d, int a) { return (int32_t)(d->mem[a & 0xfff] | ((uint32_t)d->mem[(a + 1) & 0xfff] << 16)); }
 static double get_fixed(struct drive *d, int a) { return (int16_t)d->mem[(a + 1) & 0xfff] + d->mem[a & 0xfff] / 65536.0; }
 
-/* The drive's position at time t (ms), moving on from its last state */
+/* The drive moves on to time t (ms) in steps of at most 0.05 ms: its speed goes at CACC (counts
+   per ms squared; none written: at once) towards the commanded one, which a position move
+   lowers so as to stop at its target. A time before the last state is taken back linearly. */
 static double pos_at(struct drive *d, double t)
 {
-    double p = d->pos + d->speed * (t - d->t);
-    if (d->mode == MODE_POSITION && d->speed != 0 && (d->speed > 0 ? p >= d->target : p <= d->target))
-        p = d->target;
-    return p;
-}
-
-static void advance(struct drive *d)
-{
-    double t = board_ms();
-    d->pos = pos_at(d, t);
-    if (d->mode == MODE_POSITION && d->pos == d->target) d->speed = 0;
+    double acc = fabs(get_fixed(d, 674)), v, want, h, p;
+    if (t <= d->t) return d->pos - d->speed * (d->t - t);
+    for (; d->t < t; d->t += h) {
+        h = fmin(t - d->t, 0.05);
+        want = d->mode == MODE_SPEED ? d->cruise : 0;
+        if (d->mode == MODE_POSITION) {
+            want = fmin(d->cruise, acc > 0 ? sqrt(2 * acc * fabs(d->target - d->pos)) : d->cruise);
+            if (d->target < d->pos) want = -want;
+        } else if (d->speed == want) h = t - d->t;
+        v = acc <= 0 || fabs(want - d->speed) <= acc * h ? want : d->speed + (want > d->speed ? acc * h : -acc * h);
+        p = d->pos + (d->speed + v) / 2 * h;
+        d->speed = v;
+        if (d->mode == MODE_POSITION && (d->target - d->pos) * (d->target - p) <= 0) { p = d->target; d->speed = 0; }
+        d->pos = p;
+    }
     d->t = t;
+    return d->pos;
 }
 
-static void halt(struct drive *d) { advance(d); d->speed = 0; d->mode = MODE_NONE; }
+static void advance(struct drive *d) { pos_at(d, board_ms()); }
+
+static void halt(struct drive *d) { advance(d); d->speed = d->cruise = 0; d->mode = MODE_NONE; }
 
 static void put(struct drive *d, uint8_t b)
 {
@@ -76,7 +86,7 @@ static uint16_t word(struct drive *d, int a)
         v = (int32_t)lrint(d->speed * 65536);
         return (uint16_t)(a == 556 ? v : v >> 16);
     case 776:                                /* MSR: axis on, motion complete */
-        return (uint16_t)((d->on ? 0x2000 : 0) | (d->speed == 0 ? 0x200 : 0));
+        return (uint16_t)((d->on ? 0x2000 : 0) | ((d->mode == MODE_POSITION ? d->pos == d->target : d->speed == 0 && d->cruise == 0) ? 0x200 : 0));
     }
     return d->mem[a & 0xfff];
 }
@@ -85,6 +95,7 @@ static void reply_value(struct drive *d, const uint8_t *f)
 {
     int a = (f[7] << 8) | f[8], n = f[4] == 5 ? 12 : 10, i, s = 0;
     uint8_t r[14] = { 0 };
+    advance(d);
     r[0] = (uint8_t)n;
     r[1] = f[5]; r[2] = f[6];                /* from the host's axis */
     r[3] = f[1]; r[4] = f[2];
@@ -102,11 +113,11 @@ static void execute(struct drive *d, const uint8_t *f)
     if (n == 2) {
         if (op1 == 0x01 && op2 == 0x08) {    /* Upd: the motion set up starts */
             double cspd = get_fixed(d, 672);
-            if (d->pending == MODE_SPEED) { d->mode = MODE_SPEED; d->speed = d->on ? cspd : 0; }
+            if (d->pending == MODE_SPEED) { d->mode = MODE_SPEED; d->cruise = d->on ? cspd : 0; }
             else if (d->pending == MODE_POSITION) {
                 d->mode = MODE_POSITION;
                 d->target = (d->relative ? d->pos : 0) + get_long(d, 670);
-                d->speed = d->on && d->target != d->pos ? (d->target > d->pos ? fabs(cspd) : -fabs(cspd)) : 0;
+                d->cruise = d->on ? fabs(cspd) : 0;
             }
         }
         else if (op1 == 0x01 && op2 == 0xC4) halt(d);                    /* Stp */
@@ -121,7 +132,7 @@ static void execute(struct drive *d, const uint8_t *f)
         int a = 0x200 | ((op1 & 1) << 8) | op2;
         d->mem[a] = (uint16_t)((f[5] << 8) | f[6]);
         if (n == 6) d->mem[a + 1] = (uint16_t)((f[7] << 8) | f[8]);
-        if (a == 672 && d->mode == MODE_SPEED && d->on) d->speed = get_fixed(d, 672);
+        if (a == 672 && d->mode == MODE_SPEED && d->on) d->cruise = get_fixed(d, 672);
     }
 }
 

@@ -24,7 +24,6 @@ struct wall { double p0, p1, m0, m1, range, amp; };
 static struct wall walls[MAXWALLS];
 static int nwalls;
 static int source_id, nfreq, reclen;
-static double wpp = 8;             /* words per point */
 static double enc_pan, enc_mirror, t0, rate, ambiguity, background_range, background_amp;
 static int window;
 static uint64_t nrec;
@@ -39,7 +38,7 @@ void scene_reset(void)
     enc_pan = 1 << 20; enc_mirror = 1 << 16;
     rate = 250000; t0 = 0;
     ambiguity = 40; background_range = 30; background_amp = 200;
-    window = 400; wpp = 8;
+    window = 400;
     nrec = 0; order = 0; npending = pendpos = 0;
 }
 
@@ -121,7 +120,6 @@ static void make_c5(void)
     pending[nw5++] = time;
     npending = nw5; pendpos = 0;
     nrec += 4;
-    wpp = nw5 / 4.0;
 }
 
 /* The next record into pending[] */
@@ -156,20 +154,22 @@ static void make_record(void)
     pending[n++] = (uint32_t)((nrec * window) & 0x7fffffff);
     npending = n; pendpos = 0;
     nrec++;
-    wpp = n;
 }
 
-/* Fills len bytes with whole words of the endless record stream, once the board has made them. */
+/* Fills len bytes with whole words of the endless record stream; the board makes each record
+   at its time (within a millisecond), where the drives point then. */
 int stream_read(uint8_t *buf, int len)
 {
     uint32_t *w = (uint32_t *)buf;
     int i, nw = len / 4;
     double due;
     if (t0 == 0) t0 = board_ms();
-    due = t0 + (nrec + nw / wpp) * 1e3 / rate - board_ms();
-    if (due > 0) usleep((useconds_t)(due * 1e3));
     for (i = 0; i < nw; i++) {
-        if (pendpos >= npending) make_record();
+        if (pendpos >= npending) {
+            due = t0 + nrec * 1e3 / rate - board_ms();
+            if (due > 1) usleep((useconds_t)(due * 1e3));
+            make_record();
+        }
         w[i] = pending[pendpos++];
     }
     return nw * 4;

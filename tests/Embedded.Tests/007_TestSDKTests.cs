@@ -147,7 +147,7 @@ namespace Embedded.Tests
             m_sdk.ScanDoneCallback += s => { m_ok = s; m_done.Set(); };
             m_sdk.hScanDensityLPD = 2;
             m_sdk.vScanDensityPPD = 20;
-            m_sdk.ScanRegion(0, 10, 40, 170);
+            m_sdk.ScanRegion(0, 2, 40, 170);
             Assert.True(Wait());
             int progress = -1;
             m_sdk.ProcessProgressCallback += p => progress = p;
