@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using melvania.CorrLib;
 using melvania.lib.Interfaces;
 using melvania.lib.RelPRV;
 using melvania.processing.mflib.helper;
 using melvania.processing.markers.align;
 using melvania.processing.markers.io;
+using melvania.processing.pslib;
 using norlania.lib.math.geom;
 
 namespace Examples
@@ -14,7 +16,7 @@ namespace Examples
     /// <summary>
     /// The processing jobs of 006_melvania: <c>correct &lt;file.zendenix&gt; [config]</c>,
     /// <c>markers &lt;base.mrk&gt; &lt;scan.mrk&gt; &lt;out.mrk&gt;</c>, <c>header &lt;in.c3d&gt;</c> and
-    /// <c>process &lt;in.c3d&gt; &lt;out&gt; &lt;file.zendenix&gt;</c>.
+    /// <c>process &lt;in.c3d&gt; &lt;out&gt; &lt;file.zendenix&gt;</c> and <c>charts &lt;in.c3d&gt; &lt;out&gt; &lt;file.zendenix&gt;</c>.
     /// </summary>
     public static partial class MelvaniaExample
     {
@@ -26,6 +28,7 @@ namespace Examples
                 case "markers": return Markers(args[1], args[2], args[3]);
                 case "header": return Header(args[1]);
                 case "process": return Process(args[1], args[2], args[3]);
+                case "charts": return Charts(args[1], args[2], args[3]);
             }
             return 2;
         }
@@ -119,6 +122,105 @@ namespace Examples
             DorviZa.ProcessC3D.OnEnd -= onEnd;
             Console.WriteLine("  done: {0}, {1} bytes", done, File.Exists(output) ? new FileInfo(output).Length : 0);
             return done ? 0 : 1;
+        }
+
+        /// <summary>
+        /// The scan's charts through PSC3DFile, as ExtractCharts makes them: the tilt charts (a
+        /// point a degree of pan) to out.tilt and the reflective marker charts (a point a section)
+        /// to out.marker, both from the pass's section map (ReadMap, through ReadFileChain1), and
+        /// the angle and signal charts of every 100th point to out.angles. Then the work sections
+        /// are read on four threads (ReadFileMT): the whole file, and again by the list it gave
+        /// (ReadSectionsByList).
+        /// </summary>
+        public static int Charts(string scan, string output, string zendenix)
+        {
+            PSC3DFile c3d = new PSC3DFile(scan);
+            c3d.GetHeader();
+            c3d.SetRays(MFHelper.ReadConfig(zendenix, MFHelper.ConfigFromFile(scan)));
+            ExtractCharts.ExtractTilt(output + ".tilt", 360, c3d, 0);
+            ExtractCharts.ExtractReflMarker(output + ".marker", c3d, 0);
+            ExtractCharts.ExtractAngles(output + ".angles", c3d, 0, 1, 100, 0, true, false);
+            foreach (string ext in new[] { ".tilt", ".marker", ".angles" })
+            {
+                if (!File.Exists(output + ext))
+                {
+                    Console.WriteLine("  {0}: none (the scan holds no such records)", output + ext);
+                    continue;
+                }
+                Console.WriteLine("  {0}: {1}", output + ext, File.ReadLines(output + ext).First());
+                foreach (KeyValuePair<string, float[]> c in ReadChart(output + ext))
+                    Console.WriteLine("    {0}: {1} values, {2} non-zero, {3:G6}..{4:G6}", c.Key, c.Value.Length, c.Value.Count(v => v != 0), c.Value.Min(), c.Value.Max());
+            }
+            long[] read = ReadSectionsByList(c3d);
+            c3d.Close();
+            Console.WriteLine("  work sections on 4 threads: {0}, {1} points; read again by their list: {2}, {3} points", read[0], read[1], read[2], read[3]);
+            return 0;
+        }
+
+        /// <summary>
+        /// The work sections of the scan's first pass read on four threads (PSC3DFile.ReadFileMT),
+        /// then again by the list of their places (PSProcFileByList): the count of sections and
+        /// points of each reading.
+        /// </summary>
+        public static long[] ReadSectionsByList(PSC3DFile c3d)
+        {
+            SectionReader all = new SectionReader(), byList = new SectionReader();
+            c3d.ReadFileMT(all, null, false);
+            c3d.ReadFileMT(byList, all.Sections.OrderBy(s => s.Ord).ToArray(), false);
+            return new long[] { all.Sections.Count, all.Points, byList.Sections.Count, byList.Points };
+        }
+
+        /// <summary>
+        /// A chart file as ChartWriter writes it: each section's values by its name.
+        /// </summary>
+        public static Dictionary<string, float[]> ReadChart(string file)
+        {
+            Dictionary<string, float[]> res = new Dictionary<string, float[]>();
+            string name = null;
+            List<float> values = new List<float>();
+            foreach (string line in File.ReadLines(file).Skip(1).Concat(new[] { "#section" }))
+            {
+                if (!line.StartsWith("#section"))
+                {
+                    values.Add(float.Parse(line, System.Globalization.CultureInfo.InvariantCulture));
+                    continue;
+                }
+                if (name != null)
+                    res[name] = values.ToArray();
+                string[] w = line.Split(' ');
+                name = w.Length > 2 ? w[2] : null;
+                values.Clear();
+            }
+            return res;
+        }
+
+        /// <summary>
+        /// The host's section processor for PSC3DFile.ReadFileMT: its threads note each work
+        /// section of the first pass (offset, order, tag, length) and its points (the section's
+        /// third int).
+        /// </summary>
+        class SectionReader : IPSProcSectMT, IPSProcSectTh
+        {
+            public readonly List<PSSectList> Sections = new List<PSSectList>();
+            public long Points;
+
+            public int NThread { get { return 4; } }
+            public IPSProcSectTh GetThread(int n) { return this; }
+
+            public void ProcSect(int ord, long pos, int tag, int len, byte[] buf)
+            {
+                if (tag % 100 != 4)
+                    return;
+                lock (Sections)
+                {
+                    Sections.Add(new PSSectList { Offset = pos, Ord = ord, Tag = tag, Len = len });
+                    Points += BitConverter.ToInt32(buf, 8);
+                }
+            }
+
+            public void EndPass(int lpass) { }
+            public void Close(int lpass) { }
+            public void Abort() { }
         }
     }
 }

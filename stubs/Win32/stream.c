@@ -9,7 +9,9 @@
    Source 165 is the C5 record: the mirror (source 64) and pan (65) encoder records (header,
    position, time), then the C5 record of four points (header, packed words, time); a point is
    two groups of four channels (0, Sy or Sx of frequencies 0, 1, 2), each field its flag bit 1
-   and a 16-bit value (12-bit mantissa and exponent), 31 bits a word, lowest bits first. */
+   and a 16-bit value (12-bit mantissa and exponent), 31 bits a word, lowest bits first.
+   With a tilt line in the board file, tilt records (source 0x55) of the head's two-axis
+   inclinometer come between those records at the rate it names, see make_tilt. */
 #include <stdio.h>
 #include <string.h>
 #include <stdint.h>
@@ -26,6 +28,8 @@ static int nwalls;
 static int source_id, nfreq, reclen;
 static double wpp = 8;             /* words per point */
 static double enc_pan, enc_mirror, t0, rate, ambiguity, background_range, background_amp;
+static double tilt_rate, tilt_x, tilt_y, tilt_temp;   /* tilt records a second, tilt (arc-seconds), degrees C */
+static uint64_t ntilt;
 static int window;
 static uint64_t nrec;
 static uint16_t order;
@@ -41,6 +45,7 @@ void scene_reset(void)
     ambiguity = 40; background_range = 30; background_amp = 200;
     window = 400; wpp = 8;
     nrec = 0; order = 0; npending = pendpos = 0;
+    tilt_rate = 0; ntilt = 0;
 }
 
 void scene_line(const char *line)
@@ -52,6 +57,7 @@ void scene_line(const char *line)
     else if (!strcmp(key, "encoders")) sscanf(line, "%*s %lf %lf", &enc_pan, &enc_mirror);
     else if (!strcmp(key, "rate")) sscanf(line, "%*s %lf %d", &rate, &window);
     else if (!strcmp(key, "ambiguity")) sscanf(line, "%*s %lf", &ambiguity);
+    else if (!strcmp(key, "tilt")) sscanf(line, "%*s %lf %lf %lf %lf", &tilt_rate, &tilt_x, &tilt_y, &tilt_temp);
     else if (!strcmp(key, "background")) sscanf(line, "%*s %lf %lf", &background_range, &background_amp);
     else if (!strcmp(key, "wall") && nwalls < MAXWALLS
              && sscanf(line, "%*s %lf %lf %lf %lf %lf %lf", &w.p0, &w.p1, &w.m0, &w.m1, &w.range, &w.amp) == 6)
@@ -59,7 +65,7 @@ void scene_line(const char *line)
 }
 
 /* The stream starts (again) now */
-void stream_go(uint32_t mode) { if (mode) { t0 = board_ms(); nrec = 0; } }
+void stream_go(uint32_t mode) { if (mode) { t0 = board_ms(); nrec = 0; ntilt = 0; } }
 
 static int32_t word(double v) { return (int32_t)lrint(v) & ~0xff; }
 
@@ -124,12 +130,38 @@ static void make_c5(void)
     wpp = nw5 / 4.0;
 }
 
+/* A tilt record into pending[] when the next one is due: header, extension mask 1 in the top
+   byte, 0, the temperature in 1/200 degree, sensor 0, 0, sensor 1, the time. The sensors turn
+   with the head: at pan a (the pan encoder's) they read x cos a + y sin a and x sin a - y cos a,
+   2^19 units a degree, 24 bits offset by 2^23. */
+static int make_tilt(void)
+{
+    double a, s0, s1;
+    int n = 0;
+    if (tilt_rate <= 0 || nrec * tilt_rate < ntilt * rate) return 0;
+    a = 2 * M_PI * (((int32_t)(drive_encoder(1, t0 + nrec * 1e3 / rate) << 8)) >> 8) / enc_pan;
+    s0 = tilt_x * cos(a) + tilt_y * sin(a);
+    s1 = tilt_x * sin(a) - tilt_y * cos(a);
+    pending[n++] = ((uint32_t)(0x8000 + (8 << 8) + 0x55) << 16) | order++;
+    pending[n++] = 1u << 24;
+    pending[n++] = 0;
+    pending[n++] = (uint32_t)lrint(tilt_temp * 200) & 0x7fff;
+    pending[n++] = ((uint32_t)lrint(s0 * 524288 / 3600) + 0x800000) & 0xffffff;
+    pending[n++] = 0;
+    pending[n++] = ((uint32_t)lrint(s1 * 524288 / 3600) + 0x800000) & 0xffffff;
+    pending[n++] = (uint32_t)((nrec * window) & 0x7fffffff);
+    npending = n; pendpos = 0;
+    ntilt++;
+    return 1;
+}
+
 /* The next record into pending[] */
 static void make_record(void)
 {
     double t = t0 + nrec * 1e3 / rate;
     double range, amp, phi;
     int f, n = 0;
+    if (make_tilt()) return;
     if (source_id == 165) { make_c5(); return; }
     look(t, &range, &amp);
     reclen = source_id == 164 ? 10 : 4 * nfreq + 4;

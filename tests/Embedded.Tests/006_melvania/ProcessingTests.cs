@@ -140,13 +140,21 @@ namespace Embedded.Tests
         // process of its own, as the scanner library keeps its modules and the board in statics.
         static readonly Lazy<string> BoardScan = new Lazy<string>(() =>
         {
-            string scan = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".c3d"), board = Path.GetTempFileName();
+            string board = Path.GetTempFileName();
             // The board's phase turn is set to the configuration's ambiguity (10.5 MHz), so the
             // ranges come out as the scene has them.
             File.WriteAllText(board, File.ReadAllText(Example("board.txt")).Replace("\nambiguity 40\n", "\nambiguity 14.275831\n"));
+            string scan = ScanOf(Example("scanner-control.zendenix"), board);
+            File.Delete(board);
+            return scan;
+        });
+
+        static string ScanOf(string zendenix, string board)
+        {
+            string scan = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".c3d");
             string exe = typeof(MelvaniaExample).Assembly.Location;
             System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("mono",
-                string.Format("\"{0}\" melvania scan \"{1}\" \"{2}\" \"{3}\"", exe, Example("scanner-control.zendenix"), board, scan))
+                string.Format("\"{0}\" melvania scan \"{1}\" \"{2}\" \"{3}\"", exe, zendenix, board, scan))
                 { UseShellExecute = false, RedirectStandardOutput = true };
             using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
             {
@@ -154,9 +162,8 @@ namespace Embedded.Tests
                 p.WaitForExit();
                 Assert.True(p.ExitCode == 0, output);
             }
-            File.Delete(board);
             return scan;
-        });
+        }
 
         // Job 1: ProcessC3D, as the SDK host runs it, turns the scan into points; they lie on the
         // scene's wall, 5.5 m away, in front of the scanner (pan near 0).
@@ -214,6 +221,46 @@ namespace Embedded.Tests
             Assert.Equal("C1", melvania.processing.mflib.helper.MFHelper.ConfigFromFile(scan));
             Assert.Equal(2, melvania.processing.mflib.helper.MFHelper.GetFOV(scan), 3);
             Assert.Equal(File.ReadAllText(Example("scanner-control.zendenix")), melvania.processing.mflib.helper.MFHelper.GetZendenixFromFile(scan));
+        }
+
+        // Job 3: a scan of examples/melvania/board-tilt.txt (C5 records with the tilt records of a
+        // head tilted 60" and -30" at 31.5 degrees; a wall at 8 m over the marker window, mirror
+        // 0..180) through the C5 chain. The tilt chart holds the inclinometer's readings where the
+        // pan stood (2^19 units a degree, the chart's 129.6 units an arc-second without a
+        // TiltSensor correction), the marker chart the background (30 m, one phase turn 14.275831
+        // m) before the pan reaches the wall and the wall after; the sections read by list are the
+        // file's.
+        [Fact]
+        public void ChartsOfATiltedBoardScan()
+        {
+            string scan = ScanOf(Example("preview.zendenix"), Example("board-tilt.txt")), output = Path.ChangeExtension(scan, null);
+            Assert.Equal(0, MelvaniaExample.Charts(scan, output, Example("preview.zendenix")));
+            Dictionary<string, float[]> tilt = MelvaniaExample.ReadChart(output + ".tilt"), marker = MelvaniaExample.ReadChart(output + ".marker");
+            double k = 524288.0 / 3600 / 129.6;
+            int n = 0;
+            for (int b = 0; b < 360; b++)
+            {
+                if (tilt["T0"][b] == 0)
+                    continue;
+                n++;
+                double a = (b > 180 ? b - 360 : b) * Math.PI / 180;
+                Assert.InRange(tilt["T0"][b], (60 * Math.Cos(a) - 30 * Math.Sin(a)) * k - 0.7, (60 * Math.Cos(a) - 30 * Math.Sin(a)) * k + 0.7);
+                Assert.InRange(tilt["T1"][b], (60 * Math.Sin(a) + 30 * Math.Cos(a)) * k - 0.7, (60 * Math.Sin(a) + 30 * Math.Cos(a)) * k + 0.7);
+                Assert.Equal(31.5, tilt["CTemp"][b], 3);
+            }
+            Assert.True(n >= 2, n + " degrees of pan with tilt");
+            Assert.InRange(marker["D0"][0], 1447000, 1450000);
+            Assert.InRange(marker["D0"][marker["D0"].Length - 1], 7990000, 8010000);
+            Assert.True(marker["A0"][marker["A0"].Length - 1] > 5 * marker["A0"][0]);
+            Assert.All(MelvaniaExample.ReadChart(output + ".angles")["AY"], v => Assert.InRange(v, -1, 2.5));
+
+            int sections, points = MelvaniaScannerExample.ScanPoints(scan, out sections);
+            melvania.processing.pslib.PSC3DFile c3d = new melvania.processing.pslib.PSC3DFile(scan);
+            c3d.GetHeader();
+            Assert.Equal(new long[] { sections, points, sections, points }, MelvaniaExample.ReadSectionsByList(c3d));
+            c3d.Close();
+            foreach (string f in new[] { scan, output + ".tilt", output + ".marker", output + ".angles" })
+                File.Delete(f);
         }
 
     }

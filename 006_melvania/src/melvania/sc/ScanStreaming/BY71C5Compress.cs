@@ -219,7 +219,7 @@ namespace melvania.sc.ScanStreaming
                 _firstPt[i] = q / 2;
             }
 
-            for (ip--; ip < cnt - 2; ip++)
+            for (ip--; ip < cnt - 2; )
             {
                 for (int i = 0; i < m_NCh; i++)
                 {
