@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using melvania.CorrLib;
 using melvania.lib.RelPRV;
 using melvania.processing.markers.align;
@@ -159,15 +160,31 @@ namespace Embedded.Tests
         });
 
         // Job 1: ProcessC3D, as the SDK host runs it, turns the scan into points; they lie on the
-        // scene's wall, 5.5 m away, in front of the scanner (pan near 0).
+        // scene's wall, 5.5 m away, in front of the scanner (pan near 0). Its picture (.png, 4 pixels
+        // a degree: 9 columns for pan 0..2 on each side of the mirror, 8 apart; a row a mirror step
+        // over the half turn) shows the wall over the whole half turn where the pan went.
         [Fact]
         public void ScanOfTheBoardsScene_ProcessesToThePointsOfItsWall()
         {
+            Assert.True(WallPoints(BoardScan.Value) > 1000);
+            string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            Assert.Equal(0, MelvaniaExample.Process(BoardScan.Value, png, Example("scanner-control.zendenix")));
+            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(png))
+            {
+                Assert.Equal(2 * 9 + 8, bmp.Width);
+                Assert.Equal(4 * 180 + 1, bmp.Height);
+                Assert.Contains(Enumerable.Range(0, 9), x => Enumerable.Range(1, bmp.Height - 2).All(y => bmp.GetPixel(x, y).R == 255));
+            }
+            File.Delete(png);
+        }
+
+        // The points a scan processes to (ProcessC3D to .pts), each on the scene's wall.
+        static int WallPoints(string scan)
+        {
             string pts = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pts");
-            Assert.Equal(0, MelvaniaExample.Process(BoardScan.Value, pts, Example("scanner-control.zendenix")));
+            Assert.Equal(0, MelvaniaExample.Process(scan, pts, Example("scanner-control.zendenix")));
             string[] lines = File.ReadAllLines(pts);
             File.Delete(pts);
-            Assert.True(int.Parse(lines[0]) > 1000, lines[0] + " points");
             Assert.Equal(int.Parse(lines[0]), lines.Length - 1);
             for (int i = 1; i < lines.Length; i++)
             {
@@ -175,6 +192,39 @@ namespace Embedded.Tests
                 Assert.InRange(Math.Sqrt(p[0] * p[0] + p[1] * p[1] + p[2] * p[2]), 5490, 5510);
                 Assert.InRange(p[0], -100, 250);
             }
+            return lines.Length - 1;
+        }
+
+        // A scan that ends inside its last work section: mflib's section walker (MFC3DFile) reads
+        // that section up to the cut (more of the wall than without it), pslib's (PSC3DFile) leaves
+        // it out, as their code says: its section map is that of the scan without it.
+        [Fact]
+        public void AScanCutInItsLastSection_IsReadUpToTheCut()
+        {
+            byte[] scan = File.ReadAllBytes(BoardScan.Value);
+            int last = 0;
+            for (int p = 0; p + 8 <= scan.Length; p += 8 + BitConverter.ToInt32(scan, p + 4))
+                if (BitConverter.ToInt32(scan, p) != 0)
+                    last = p;
+            string cut = Path.GetTempFileName(), without = Path.GetTempFileName();
+            File.WriteAllBytes(cut, scan.Take(last + 8 + BitConverter.ToInt32(scan, last + 4) / 2).ToArray());
+            File.WriteAllBytes(without, scan.Take(last).ToArray());
+            Assert.True(WallPoints(cut) > WallPoints(without));
+            Assert.Equal(SectionMap(without), SectionMap(cut));
+            File.Delete(cut);
+            File.Delete(without);
+        }
+
+        static string SectionMap(string scan)
+        {
+            melvania.processing.pslib.PSC3DFile f = new melvania.processing.pslib.PSC3DFile(scan);
+            f.GetHeader();
+            f.SetRays(melvania.processing.mflib.helper.MFHelper.ReadConfig(Example("scanner-control.zendenix"), "C1"));
+            f.ReadMap();
+            StringWriter map = new StringWriter();
+            f.PrintSectInfo(map);
+            f.Close();
+            return map.ToString();
         }
 
         // Job 1 to .ptx, through the gridded file: a column a pan step, a row a mirror step; the
