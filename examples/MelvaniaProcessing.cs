@@ -16,7 +16,7 @@ namespace Examples
     /// <summary>
     /// The processing jobs of 006_melvania: <c>correct &lt;file.zendenix&gt; [config]</c>,
     /// <c>markers &lt;base.mrk&gt; &lt;scan.mrk&gt; &lt;out.mrk&gt;</c>, <c>header &lt;in.c3d&gt;</c> and
-    /// <c>process &lt;in.c3d&gt; &lt;out&gt; &lt;file.zendenix&gt;</c> and <c>charts &lt;in.c3d&gt; &lt;out&gt; &lt;file.zendenix&gt;</c>.
+    /// <c>process</c>, <c>charts</c> and <c>expressview &lt;in.c3d&gt; &lt;out&gt; &lt;file.zendenix&gt;</c>.
     /// </summary>
     public static partial class MelvaniaExample
     {
@@ -29,6 +29,7 @@ namespace Examples
                 case "header": return Header(args[1]);
                 case "process": return Process(args[1], args[2], args[3]);
                 case "charts": return Charts(args[1], args[2], args[3]);
+                case "expressview": return ExpressView(args[1], args[2], args[3]);
             }
             return 2;
         }
@@ -122,6 +123,31 @@ namespace Examples
             DorviZa.ProcessC3D.OnEnd -= onEnd;
             Console.WriteLine("  done: {0}, {1} bytes", done, File.Exists(output) ? new FileInfo(output).Length : 0);
             return done ? 0 : 1;
+        }
+
+        /// <summary>
+        /// The scan's express view as the SDK host asks for it: DorviZa.ProcessC3D.Preview on its
+        /// thread; OnPreviewEnd's picture (amplitudes 0..2000) is saved to output, and the angles of
+        /// its pixels (the converter) and its size printed.
+        /// </summary>
+        public static int ExpressView(string scan, string output, string zendenix)
+        {
+            EVProcPreviewEndArgs view = null;
+            System.Threading.ManualResetEvent end = new System.Threading.ManualResetEvent(false);
+            DorviZa.EVProcPreviewEnd onView = (o, e) => view = e;
+            DorviZa.EVProcEnd onEnd = (o, e) => end.Set();
+            DorviZa.ProcessC3D.OnPreviewEnd += onView;
+            DorviZa.ProcessC3D.OnEnd += onEnd;
+            DorviZa.ProcessC3D.Preview(zendenix, scan, 0, 2000);
+            end.WaitOne();
+            DorviZa.ProcessC3D.OnPreviewEnd -= onView;
+            DorviZa.ProcessC3D.OnEnd -= onEnd;
+            if (view == null)
+                return 1;
+            view.Image.Save(output, System.Drawing.Imaging.ImageFormat.Png);
+            double[] deg = view.Converter.ToAngle(new[] { new System.Drawing.Rectangle(1, 1, view.Image.Width - 1, view.Image.Height - 1) })[0];
+            Console.WriteLine("  express view {0} x {1} pixels, pan {2:F2}..{3:F2}, mirror {4:F2}..{5:F2} degrees", view.Image.Width, view.Image.Height, deg[0], deg[1], deg[2], deg[3]);
+            return 0;
         }
 
         /// <summary>

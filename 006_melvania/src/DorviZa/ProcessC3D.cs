@@ -40,8 +40,9 @@ namespace DorviZa
     }
 
     /// <summary>
-    /// Turns a scan (.c3d) into a point file, a mesh or a picture through C3DProcessor. Process runs
-    /// on its own thread and reports through the static events; Stop aborts it.
+    /// Turns a scan (.c3d) into a point file, a mesh or a picture through C3DProcessor, or into its
+    /// express view (Preview). Process and Preview run on their own thread and report through the
+    /// static events; Stop aborts the processing.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
     public class ProcessC3D : IProcessC3D
@@ -49,6 +50,7 @@ namespace DorviZa
         public static event EVProcStart OnStart;
         public static event EVProcEnd OnEnd;
         public static event EVProcProgress OnProgress;
+        public static event EVProcPreviewEnd OnPreviewEnd;
 
         private static C3DProcessor m_proc;
         private static volatile bool m_running;
@@ -69,6 +71,50 @@ namespace DorviZa
             bool EqResol, bool bZUp, bool AltYUp, bool bOnGrid, int[] angles, ImageOptions imgOpt)
         {
             return Run(fnameZendenix, fnameC3d, fnamePts, fnameFilters, units, EqResol, bZUp, AltYUp, bOnGrid, angles, imgOpt);
+        }
+
+        /// <summary>
+        /// The express view of a scan (its amplitudes over the mirror's half turn, 4 pixels a degree,
+        /// aMin..aMax black to white) on its own thread; OnPreviewEnd hands on the picture, the
+        /// converter of its pixels to angles and one that draws it again for other amplitudes.
+        /// </summary>
+        public static void Preview(string fnameZendenix, string fnameC3d, int aMin, int aMax)
+        {
+            Thread th = new Thread(() =>
+            {
+                if (OnStart != null) OnStart(null, new EVProcStartArgs());
+                System.Drawing.Bitmap bmp = null;
+                norlania.lib.math.geom.RSPadCS rsc = null;
+                try
+                {
+                    bmp = C3DProcessor.ExpressView(fnameC3d, fnameZendenix, aMin, aMax, out rsc);
+                }
+                catch (Exception e)
+                {
+                    LogWin.TraceError(e);
+                }
+                if (bmp != null && OnPreviewEnd != null)
+                    OnPreviewEnd(null, new norlania.lib.math.geom.EVProcPreviewEndArgs(bmp,
+                        new norlania.lib.math.geom.RegionConverter(rsc.CS), new ExpressViewImage(rsc)));
+                if (OnEnd != null) OnEnd(null, new EVProcEndArgs(bmp != null));
+            });
+            th.IsBackground = true;
+            th.Start();
+        }
+
+        /// <summary>
+        /// Draws the express view's amplitudes again for another amplitude range and colours.
+        /// </summary>
+        private class ExpressViewImage : norlania.lib.math.geom.IImageConverter
+        {
+            private readonly norlania.lib.math.geom.RSPadCS m_rsc;
+
+            public ExpressViewImage(norlania.lib.math.geom.RSPadCS rsc) { m_rsc = rsc; }
+
+            public System.Drawing.Bitmap Get(int aMin, int aMax, System.Drawing.Color cMin, System.Drawing.Color cMax)
+            {
+                return C3DProcessor.GetBitmap(m_rsc.RSP.GetBedArray("A"), new Val2ColorBase(aMin, aMax, cMin, cMax));
+            }
         }
 
         public static void Stop()

@@ -169,7 +169,8 @@ namespace Embedded.Tests
         // Job 1: ProcessC3D, as the SDK host runs it, turns the scan into points; they lie on the
         // scene's wall, 5.5 m away, in front of the scanner (pan near 0). Its picture (.png, 4 pixels
         // a degree: 9 columns for pan 0..2 on each side of the mirror, 8 apart; a row a mirror step
-        // over the half turn) shows the wall over the whole half turn where the pan went.
+        // over the half turn) shows the wall over the whole half turn where the pan went, and so does
+        // its express view.
         [Fact]
         public void ScanOfTheBoardsScene_ProcessesToThePointsOfItsWall()
         {
@@ -182,6 +183,10 @@ namespace Embedded.Tests
                 Assert.Equal(4 * 180 + 1, bmp.Height);
                 Assert.Contains(Enumerable.Range(0, 9), x => Enumerable.Range(1, bmp.Height - 2).All(y => bmp.GetPixel(x, y).R == 255));
             }
+            // The express view (ProcessC3D.Preview, amplitudes 0..2000) has the wall (1799) in its first column
+            Assert.Equal(0, MelvaniaExample.ExpressView(BoardScan.Value, png, Example("scanner-control.zendenix")));
+            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(png))
+                Assert.True(Enumerable.Range(0, bmp.Height).Count(y => bmp.GetPixel(0, y).R == 229) > bmp.Height - 5);
             File.Delete(png);
         }
 
