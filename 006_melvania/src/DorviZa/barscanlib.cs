@@ -426,7 +426,7 @@ namespace DorviZa
         
         /// <summary>
         /// This deletes the whole project directory, including any temporary cloud files. Errors
-        /// are ignored because it also runs from the finalizer.
+        /// are ignored because it also runs from the finalizer, which a Close has done away with.
         /// </summary>
         internal void Close()
         {
@@ -438,6 +438,7 @@ namespace DorviZa
                     Directory.Delete(ProjectDirectory, true);
             }
             catch { }
+            GC.SuppressFinalize(this);
         }
 
         ~C3DProcessor()
