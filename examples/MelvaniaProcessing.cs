@@ -4,17 +4,22 @@ using System.IO;
 using melvania.CorrLib;
 using melvania.lib.Interfaces;
 using melvania.lib.RelPRV;
+using melvania.processing.mflib.common;
 using melvania.processing.mflib.helper;
+using melvania.processing.mflib.project;
+using melvania.processing.mflib.work;
 using melvania.processing.markers.align;
 using melvania.processing.markers.io;
+using norlania.lib.math;
 using norlania.lib.math.geom;
 
 namespace Examples
 {
     /// <summary>
     /// The processing jobs of 006_melvania: <c>correct &lt;file.zendenix&gt; [config]</c>,
-    /// <c>markers &lt;base.mrk&gt; &lt;scan.mrk&gt; &lt;out.mrk&gt;</c>, <c>header &lt;in.c3d&gt;</c> and
-    /// <c>process &lt;in.c3d&gt; &lt;out&gt; &lt;file.zendenix&gt;</c>.
+    /// <c>markers &lt;base.mrk&gt; &lt;scan.mrk&gt; &lt;out.mrk&gt;</c>, <c>header &lt;in.c3d&gt;</c>,
+    /// <c>process &lt;in.c3d&gt; &lt;out&gt; &lt;file.zendenix&gt;</c> and
+    /// <c>calibrate &lt;in.c3d&gt; &lt;targets.mrk&gt; &lt;out.mrk&gt;</c>.
     /// </summary>
     public static partial class MelvaniaExample
     {
@@ -26,6 +31,7 @@ namespace Examples
                 case "markers": return Markers(args[1], args[2], args[3]);
                 case "header": return Header(args[1]);
                 case "process": return Process(args[1], args[2], args[3]);
+                case "calibrate": return Calibrate(args[1], args[2], args[3]);
             }
             return 2;
         }
@@ -119,6 +125,55 @@ namespace Examples
             DorviZa.ProcessC3D.OnEnd -= onEnd;
             Console.WriteLine("  done: {0}, {1} bytes", done, File.Exists(output) ? new FileInfo(output).Length : 0);
             return done ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Calibration from a scan file, as a host runs it on the scan's project (MFHelper.Init from
+        /// the parameter file the scan holds): the targets of a marker file, searched where they
+        /// should be (MFProject.FindMarkersByCoord: CheckMarkers3 for a rectangular target,
+        /// CheckMarkers4 for a circular one, CheckMarkers5 for a sphere), written to out; then the
+        /// two faces' pictures that MFDoAdjustCalibr compares (the front of the mirror at pan 0..7
+        /// and 178..185 against the back at the other pan) and their differences.
+        /// </summary>
+        public static int Calibrate(string scan, string targetsFile, string outFile)
+        {
+            MFHelper helper = new MFHelper();
+            string temp = Path.Combine(Path.GetTempPath(), "melvania-calibrate");
+            Directory.CreateDirectory(temp);
+            helper.Init(scan, temp, new MFProjectParams());
+            MFProject proj = helper.Proj;
+            List<MarkerAA> targets = MarkerIO.ReadFile(targetsFile);
+            foreach (MarkerAA m in targets)
+            {
+                VD3 p = m.Point3D;
+                m.PointSph = proj.BackCalc(ref p);
+            }
+            MarkerAA[] found = proj.FindMarkersByCoord(targets.ToArray(), new MFMarkersOptions { SSize = 2 * 11930465 });
+            foreach (MarkerAA m in found)
+                Console.WriteLine("  {0} {1}: ({2:F0}, {3:F0}, {4:F0}), pan {5:F3}, mirror {6:F3} degrees, quality {7:F4}", m.Name, m.Type,
+                    m.Point3D.X, m.Point3D.Y, m.Point3D.Z, new SphericalAngle(m.PointSph.X).Deg, new SphericalAngle(m.PointSph.Y).Deg, m.qual);
+            MarkerIO.SaveFile(outFile, found, null, false);
+
+            RSPadM diff = new MFDoAdjustCalibr(proj).GetDiffRSP().RSP;
+            MemS a0 = (MemS)diff.GetBedArray("A0"), a1 = (MemS)diff.GetBedArray("A1");
+            MemI d0 = (MemI)diff.GetBedArray("D0"), d1 = (MemI)diff.GetBedArray("D1"), dd = (MemI)diff.GetBedArray("DD");
+            MemF da = (MemF)diff.GetBedArray("DA");
+            int half = (diff.Grid.NX - 16) / 2;
+            for (int h = 0; h < 2; h++)
+            {
+                int n0 = 0, n1 = 0, n = 0;
+                double r0 = 0, r1 = 0, sd = 0, sa = 0;
+                for (int i = h * (half + 16); i < h * (half + 16) + half; i++)
+                    for (int j = 0; j < diff.Grid.NY; j++)
+                    {
+                        if (a0[i, j] != 0) { n0++; r0 += d0[i, j]; }
+                        if (a1[i, j] != 0) { n1++; r1 += d1[i, j]; }
+                        if (a0[i, j] != 0 && a1[i, j] != 0) { n++; sd += dd[i, j]; sa += da[i, j]; }
+                    }
+                Console.WriteLine("  faces {0}: front {1} cells (mean range {2:F0}), back {3} cells (mean range {4:F0}); seen from both {5}, range difference {6:F0}, amplitude log ratio {7:F4}",
+                    h == 0 ? "pan 0..7 front, 178..185 back" : "pan 178..185 front, 0..7 back", n0, n0 == 0 ? 0 : r0 / n0, n1, n1 == 0 ? 0 : r1 / n1, n, n == 0 ? 0 : sd / n, n == 0 ? 0 : sa / n / 10000);
+            }
+            return Array.TrueForAll(found, m => m.Type != MarkerType.Nomarker) ? 0 : 1;
         }
     }
 }

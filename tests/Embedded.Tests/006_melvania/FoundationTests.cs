@@ -148,7 +148,7 @@ namespace Embedded.Tests
         public void Spherical_ConversionRoundTrips()
         {
             double r, az, el;
-            MyMath.ToSphere(0, 2, 2, out r, out az, out el);
+            MyMath.ToSphere(2, 0, 2, out r, out az, out el);
             Assert.Equal(Math.Sqrt(8), r, 12);
             Assert.Equal(Math.PI / 2, az, 12);
             Assert.Equal(Math.PI / 4, el, 12);

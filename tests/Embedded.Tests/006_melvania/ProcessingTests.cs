@@ -216,5 +216,37 @@ namespace Embedded.Tests
             Assert.Equal(File.ReadAllText(Example("scanner-control.zendenix")), melvania.processing.mflib.helper.MFHelper.GetZendenixFromFile(scan));
         }
 
+        // Job 5: calibration from the board's scan: the targets the board puts on its wall, 5.5 m
+        // away (a black-and-white one crossing at pan 0.3, mirror 90 degrees, a bright patch around
+        // pan 0.3, mirror 120), searched a few millimetres off, are found where they are.
+        [Fact]
+        public void BoardScan_CalibratesToTheTargetsOnItsWall()
+        {
+            string mrk = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mrk");
+            Assert.Equal(0, MelvaniaExample.Calibrate(BoardScan.Value, Example("targets.mrk"), mrk));
+            List<MarkerAA> found = MarkerIO.ReadFile(mrk);
+            File.Delete(mrk);
+            VD3 r1 = new VD3(28798, 5499925, 0), c1 = new VD3(24940, 4763074, 2750000);
+            Assert.Equal(MarkerType.Rectangular, found[0].Type);
+            Assert.True(found[0].Point3D.Dist(ref r1) < 15000, found[0].Point3D.ToString());
+            Assert.Equal(MarkerType.Circular, found[1].Type);
+            Assert.True(found[1].Point3D.Dist(ref c1) < 15000, found[1].Point3D.ToString());
+        }
+
+        // A target's search area rests on it: the spherical deflector's back calculation of a
+        // ray's point (through MyMath.ToSphere) gives back the ray's pan, mirror angle and range.
+        [Fact]
+        public void DeflectorBackCalcGivesTheRaysAngles()
+        {
+            RelPrvContentS prv = new RelPrvContentS(Example("scanner-control.zendenix"));
+            SphericalRayDeflector d = (SphericalRayDeflector)new RayInfoEx(prv.GetConfiguration(prv.DefaultConfigName)).Deflector;
+            VD3 p = d.GetPointByFS(SphericalAngle.FromDeg(60).IUnits, SphericalAngle.FromDeg(30).IUnits, 5500000);
+            double r, az, el, pan, mirror, range;
+            MyMath.ToSphere(p.X, p.Y, p.Z, out r, out az, out el);
+            Assert.True(d.BackCalc(true, az, el, r, out pan, out mirror, out range));
+            Assert.Equal(30, new SphericalAngle(pan).Deg, 2);
+            Assert.Equal(60, new SphericalAngle(mirror).Deg, 2);
+            Assert.Equal(5500000, range, 0);
+        }
     }
 }

@@ -44,13 +44,14 @@ namespace norlania.lib.math
 		public static double GetPhase(double y, double x) { return Math.Atan2(y, x) / M_2PI; }
 
 		/// <summary>
-		/// Cartesian to spherical: r the distance, az the azimuth atan2(y, x) in (-pi, pi],
-		/// el the elevation above the XY plane in [-pi/2, pi/2].
+		/// Cartesian to spherical: r the distance, az the azimuth atan2(x, y) in (-pi, pi], from
+		/// the Y axis towards X as the spherical deflector turns its pan (SphericalRayDeflector.BackCalc
+		/// takes it as the pan), el the elevation above the XY plane in [-pi/2, pi/2].
 		/// </summary>
 		public static void ToSphere(double x, double y, double z, out double r, out double az, out double el)
 		{
 			r = pyth(x, y, z);
-			az = Math.Atan2(y, x);
+			az = Math.Atan2(x, y);
 			el = Math.Atan2(z, pyth(x, y));
 		}
 

@@ -49,7 +49,7 @@ namespace norlania.lib.math.geom
 		public VD3 FromSpherical()
 		{
 			double c = Math.Cos(Y);
-			return new VD3(Z * c * Math.Cos(X), Z * c * Math.Sin(X), Z * Math.Sin(Y));
+			return new VD3(Z * c * Math.Sin(X), Z * c * Math.Cos(X), Z * Math.Sin(Y));
 		}
 
 		public static VD3 operator +(VD3 a, VD3 b) { return new VD3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }

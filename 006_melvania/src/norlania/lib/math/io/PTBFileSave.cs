@@ -42,7 +42,7 @@ namespace norlania.lib.math.io
 			if (m_ver == 70)
 			{
 				double r, az, el;
-				MyMath.ToSphere(x, z, y, out r, out az, out el);
+				MyMath.ToSphere(z, x, y, out r, out az, out el);
 				m_bw.Write(MyMath.Round(r));
 				Write24(MyMath.IRound(az * Const.UNITS_PER_RADIAN) >> 8);
 				Write24(MyMath.IRound(el * Const.UNITS_PER_RADIAN) >> 8);
