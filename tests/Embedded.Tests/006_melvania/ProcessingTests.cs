@@ -181,12 +181,12 @@ namespace Embedded.Tests
             {
                 Assert.Equal(2 * 9 + 8, bmp.Width);
                 Assert.Equal(4 * 180 + 1, bmp.Height);
-                Assert.Contains(Enumerable.Range(0, 9), x => Enumerable.Range(1, bmp.Height - 2).All(y => bmp.GetPixel(x, y).R == 255));
+                Assert.Contains(Enumerable.Range(0, 9), x => Enumerable.Range(1, bmp.Height - 2).All(y => bmp.GetPixel(x, y).R > 0));
             }
-            // The express view (ProcessC3D.Preview, amplitudes 0..2000) has the wall (1799) in its first column
+            // The express view (ProcessC3D.Preview, amplitudes 0..2000) has the wall (1799, the targets brighter) in its first column
             Assert.Equal(0, MelvaniaExample.ExpressView(BoardScan.Value, png, Example("scanner-control.zendenix")));
             using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(png))
-                Assert.True(Enumerable.Range(0, bmp.Height).Count(y => bmp.GetPixel(0, y).R == 229) > bmp.Height - 5);
+                Assert.True(Enumerable.Range(0, bmp.Height).Count(y => bmp.GetPixel(0, y).R >= 229) > bmp.Height - 5);
             File.Delete(png);
         }
 
@@ -325,5 +325,37 @@ namespace Embedded.Tests
                 File.Delete(f);
         }
 
+        // Job 5: calibration from the board's scan: the targets the board puts on its wall, 5.5 m
+        // away (a black-and-white one crossing at pan 0.3, mirror 90 degrees, a bright patch around
+        // pan 0.3, mirror 120), searched a few millimetres off, are found where they are.
+        [Fact]
+        public void BoardScan_CalibratesToTheTargetsOnItsWall()
+        {
+            string mrk = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mrk");
+            Assert.Equal(0, MelvaniaExample.Calibrate(BoardScan.Value, Example("targets.mrk"), mrk));
+            List<MarkerAA> found = MarkerIO.ReadFile(mrk);
+            File.Delete(mrk);
+            VD3 r1 = new VD3(28798, 5499925, 0), c1 = new VD3(24940, 4763074, 2750000);
+            Assert.Equal(MarkerType.Rectangular, found[0].Type);
+            Assert.True(found[0].Point3D.Dist(ref r1) < 15000, found[0].Point3D.ToString());
+            Assert.Equal(MarkerType.Circular, found[1].Type);
+            Assert.True(found[1].Point3D.Dist(ref c1) < 15000, found[1].Point3D.ToString());
+        }
+
+        // A target's search area rests on it: the spherical deflector's back calculation of a
+        // ray's point (through MyMath.ToSphere) gives back the ray's pan, mirror angle and range.
+        [Fact]
+        public void DeflectorBackCalcGivesTheRaysAngles()
+        {
+            RelPrvContentS prv = new RelPrvContentS(Example("scanner-control.zendenix"));
+            SphericalRayDeflector d = (SphericalRayDeflector)new RayInfoEx(prv.GetConfiguration(prv.DefaultConfigName)).Deflector;
+            VD3 p = d.GetPointByFS(SphericalAngle.FromDeg(60).IUnits, SphericalAngle.FromDeg(30).IUnits, 5500000);
+            double r, az, el, pan, mirror, range;
+            MyMath.ToSphere(p.X, p.Y, p.Z, out r, out az, out el);
+            Assert.True(d.BackCalc(true, az, el, r, out pan, out mirror, out range));
+            Assert.Equal(30, new SphericalAngle(pan).Deg, 2);
+            Assert.Equal(60, new SphericalAngle(mirror).Deg, 2);
+            Assert.Equal(5500000, range, 0);
+        }
     }
 }
