@@ -6,6 +6,11 @@
    source 164 is the ADC board's C4 combined record of 10 words, Sy and Sx of up to three
    frequencies (in the order 1, 0, 2) against the fixed reference, the encoders, the time.
    The signal S has the wall's amplitude and a phase of 2*pi*range/ambiguity against the base B.
+   The scene: walls (a range over a pan and mirror sector) and balls (sphere lines: the centre on
+   the ray of a pan and mirror angle at a range, a radius), before a background. The ray of pan p
+   and mirror angle m leaves the origin along (sin m sin p, sin m cos p, -cos m), as the
+   processing's spherical deflector computes it for a mirror at 45 degrees without tilts or shifts;
+   where it meets a ball it returns the range to the ball's near surface.
    Source 165 is the C5 record: the mirror (source 64) and pan (65) encoder records (header,
    position, time), then the C5 record of four points (header, packed words, time); a point is
    two groups of four channels (0, Sy or Sx of frequencies 0, 1, 2), each field its flag bit 1
@@ -22,9 +27,11 @@
 #define MAXWALLS 64
 
 struct wall { double p0, p1, m0, m1, range, amp; };
+struct ball { double c[3], radius, amp; };
 
 static struct wall walls[MAXWALLS];
-static int nwalls;
+static struct ball balls[MAXWALLS];
+static int nwalls, nballs;
 static int source_id, nfreq, reclen;
 static double enc_pan, enc_mirror, t0, rate, ambiguity, background_range, background_amp;
 static double tilt_rate, tilt_x, tilt_y, tilt_temp;   /* tilt records a second, tilt (arc-seconds), degrees C */
@@ -37,7 +44,7 @@ static int npending, pendpos;
 
 void scene_reset(void)
 {
-    nwalls = 0;
+    nwalls = nballs = 0;
     source_id = 1; nfreq = 1;
     enc_pan = 1 << 20; enc_mirror = 1 << 16;
     rate = 250000; t0 = 0;
@@ -47,10 +54,19 @@ void scene_reset(void)
     tilt_rate = 0; ntilt = 0;
 }
 
+/* The ray's direction at pan p and mirror angle m (degrees) */
+static void ray(double p, double m, double d[3])
+{
+    p *= M_PI / 180; m *= M_PI / 180;
+    d[0] = sin(m) * sin(p); d[1] = sin(m) * cos(p); d[2] = -cos(m);
+}
+
 void scene_line(const char *line)
 {
     char key[32];
     struct wall w;
+    double p, m, r;
+    int i;
     if (sscanf(line, "%31s", key) != 1) return;
     if (!strcmp(key, "record")) sscanf(line, "%*s %i %i", &source_id, &nfreq);
     else if (!strcmp(key, "encoders")) sscanf(line, "%*s %lf %lf", &enc_pan, &enc_mirror);
@@ -61,6 +77,12 @@ void scene_line(const char *line)
     else if (!strcmp(key, "wall") && nwalls < MAXWALLS
              && sscanf(line, "%*s %lf %lf %lf %lf %lf %lf", &w.p0, &w.p1, &w.m0, &w.m1, &w.range, &w.amp) == 6)
         walls[nwalls++] = w;
+    else if (!strcmp(key, "sphere") && nballs < MAXWALLS
+             && sscanf(line, "%*s %lf %lf %lf %lf %lf", &p, &m, &r, &balls[nballs].radius, &balls[nballs].amp) == 5) {
+        ray(p, m, balls[nballs].c);
+        for (i = 0; i < 3; i++) balls[nballs].c[i] *= r;
+        nballs++;
+    }
 }
 
 /* The stream starts (again) now */
@@ -72,9 +94,20 @@ static int32_t word(double v) { return (int32_t)lrint(v) & ~0xff; }
 static void look(double t, double *range, double *amp)
 {
     double pan = 360.0 * drive_position(1, t) / enc_pan, mirror = 360.0 * drive_position(0, t) / enc_mirror;
+    double d[3], b, q, near = 0;
     int i;
     *range = background_range; *amp = background_amp;
     pan -= 360.0 * floor(pan / 360.0); mirror -= 360.0 * floor(mirror / 360.0);
+    ray(pan, mirror, d);
+    for (i = 0; i < nballs; i++) {           /* the nearest ball the ray meets */
+        struct ball *s = &balls[i];
+        b = d[0] * s->c[0] + d[1] * s->c[1] + d[2] * s->c[2];
+        q = b * b - (s->c[0] * s->c[0] + s->c[1] * s->c[1] + s->c[2] * s->c[2]) + s->radius * s->radius;
+        if (q >= 0 && b - sqrt(q) > 0 && (near == 0 || b - sqrt(q) < near)) {
+            near = b - sqrt(q); *amp = s->amp;
+        }
+    }
+    if (near > 0) { *range = near; return; }
     for (i = 0; i < nwalls; i++)
         if (pan >= walls[i].p0 && pan < walls[i].p1 && mirror >= walls[i].m0 && mirror < walls[i].m1) {
             *range = walls[i].range; *amp = walls[i].amp; return;

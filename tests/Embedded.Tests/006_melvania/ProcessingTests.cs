@@ -327,7 +327,10 @@ namespace Embedded.Tests
 
         // Job 5: calibration from the board's scan: the targets the board puts on its wall, 5.5 m
         // away (a black-and-white one crossing at pan 0.3, mirror 90 degrees, a bright patch around
-        // pan 0.3, mirror 120), searched a few millimetres off, are found where they are.
+        // pan 0.3, mirror 120), searched a few millimetres off, are found where they are, and so is
+        // its ball of 20 mm radius at pan 0.3, mirror 60, 5 m (CheckMarkers5): its points' mirror
+        // angles lie about half the 0.08 degrees between records below those of their ranges, which
+        // turns the ball some 4 mm about the mirror axis; 8 mm allows a whole record's step at 5 m.
         [Fact]
         public void BoardScan_CalibratesToTheTargetsOnItsWall()
         {
@@ -340,6 +343,9 @@ namespace Embedded.Tests
             Assert.True(found[0].Point3D.Dist(ref r1) < 15000, found[0].Point3D.ToString());
             Assert.Equal(MarkerType.Circular, found[1].Type);
             Assert.True(found[1].Point3D.Dist(ref c1) < 15000, found[1].Point3D.ToString());
+            VD3 s1 = new VD3(22672, 4330068, -2500000);
+            Assert.Equal(MarkerType.Spherical, found[2].Type);
+            Assert.True(found[2].Point3D.Dist(ref s1) < 8000, found[2].Point3D.ToString());
         }
 
         // A target's search area rests on it: the spherical deflector's back calculation of a
