@@ -36,7 +36,7 @@ namespace Examples
                 return Usb();
             if (new[] { "export", "btx2ptx", "mesh", "pld" }.Contains(job))
                 return RunFileFormats(job, args);
-            if (new[] { "correct", "markers", "header", "process", "charts", "expressview", "calibrate" }.Contains(job) && args.Length >= (job == "markers" || job == "process" || job == "charts" || job == "expressview" || job == "calibrate" ? 4 : 2))
+            if (new[] { "correct", "markers", "header", "process", "charts", "expressview", "calibrate", "xtalk" }.Contains(job) && args.Length >= (job == "markers" || job == "process" || job == "charts" || job == "expressview" || job == "calibrate" ? 4 : 2))
                 return RunProcessing(job, args);
             if (MelvaniaScannerExample.Jobs.Contains(job))
                 return MelvaniaScannerExample.Run(job, args.Skip(1).ToArray());
@@ -55,7 +55,7 @@ namespace Examples
                 Console.Error.WriteLine("       Examples melvania prv <file.zendenix> [<scanner.zendenix> <merged.zendenix>] | rsparm <file> <section> <name> <value> <out>");
                 Console.Error.WriteLine("       Examples melvania records|chain <records.bin> | layers <grid.txt> [seconds]");
                 Console.Error.WriteLine("       Examples melvania correct <file.zendenix> [config] | markers <base.mrk> <scan.mrk> <out.mrk> | header <in.c3d> | process|charts|expressview <in.c3d> <out> <file.zendenix>");
-                Console.Error.WriteLine("       Examples melvania calibrate <in.c3d> <targets.mrk> <out.mrk>");
+                Console.Error.WriteLine("       Examples melvania calibrate <in.c3d> <targets.mrk> <out.mrk> | xtalk <in.c3d>");
                 return 2;
             }
             switch (job)

@@ -8,6 +8,7 @@ using melvania.lib.RelPRV;
 using melvania.processing.mflib.common;
 using melvania.processing.mflib.helper;
 using melvania.processing.mflib.project;
+using melvania.processing.mflib.resolve;
 using melvania.processing.mflib.work;
 using melvania.processing.markers.align;
 using melvania.processing.markers.io;
@@ -21,7 +22,7 @@ namespace Examples
     /// The processing jobs of 006_melvania: <c>correct &lt;file.zendenix&gt; [config]</c>,
     /// <c>markers &lt;base.mrk&gt; &lt;scan.mrk&gt; &lt;out.mrk&gt;</c>, <c>header &lt;in.c3d&gt;</c>,
     /// <c>process</c>, <c>charts</c> and <c>expressview &lt;in.c3d&gt; &lt;out&gt; &lt;file.zendenix&gt;</c> and
-    /// <c>calibrate &lt;in.c3d&gt; &lt;targets.mrk&gt; &lt;out.mrk&gt;</c>.
+    /// <c>calibrate &lt;in.c3d&gt; &lt;targets.mrk&gt; &lt;out.mrk&gt;</c> and <c>xtalk &lt;in.c3d&gt;</c>.
     /// </summary>
     public static partial class MelvaniaExample
     {
@@ -36,6 +37,7 @@ namespace Examples
                 case "charts": return Charts(args[1], args[2], args[3]);
                 case "expressview": return ExpressView(args[1], args[2], args[3]);
                 case "calibrate": return Calibrate(args[1], args[2], args[3]);
+                case "xtalk": return XTalk(args[1]);
             }
             return 2;
         }
@@ -303,5 +305,77 @@ namespace Examples
             }
             return Array.TrueForAll(found, m => m.Type != MarkerType.Nomarker) ? 0 : 1;
         }
-    }
+    
+        /// <summary>
+        /// The optical crosstalk calibration from a scan, as a host runs it on the scan's project
+        /// (MFHelper.Init with the parameter file the scan holds): the first pass over the scan's
+        /// pan and mirror 30..150 degrees is resolved (MFArea, MFResolve) into the per-frequency
+        /// picture of MFBuildTBProc (SetTBProc: amplitude, phase and phase residual of each
+        /// frequency, a column a line, a row a point); the cells that hold a point make the user's
+        /// mask, and MFFindOptXTalk fits the crosstalk of each frequency (FindHFXTalk: the centre
+        /// of the circle its amplitude-phase vectors lie on) and all of them with the frequencies'
+        /// offsets (FindBR18XTalk: the parameter file's corr:C.OptXT lines). What they log is
+        /// printed, after the picture's size and the mask's cells. MFBuildTBProc leaves its
+        /// pictures ($$TB_*) in the current folder.
+        /// </summary>
+        public static int XTalk(string scan)
+        {
+            string[] log = FindXTalk(scan);
+            foreach (string line in log)
+                Console.WriteLine("  " + line);
+            return log.Length > 0 ? 0 : 1;
+        }
+
+        /// <summary>
+        /// The lines the crosstalk calibration of a scan logs (see XTalk).
+        /// </summary>
+        public static string[] FindXTalk(string scan)
+        {
+            MFHelper helper = new MFHelper();
+            string temp = Path.Combine(Path.GetTempPath(), "melvania-xtalk");
+            Directory.CreateDirectory(temp);
+            helper.Init(scan, temp, new MFProjectParams());
+            MFProject proj = helper.Proj;
+            RayInfoEx rays = proj.Conf;
+            int[] angs = { proj.PStart, proj.PEnd, SphericalAngle.FromDeg(30).IUnits, SphericalAngle.FromDeg(150).IUnits };
+            double hres = proj.Head.GetHRes().UnitsPerPoint, vres = proj.Head.GetVRes().UnitsPerPoint;
+            int[] flen = new int[Math.Max(3, rays.NFreqs())];
+            for (int i = 0; i < rays.NFreqs(); i++)
+                flen[i] = rays.Corrector(i).WaveLength;
+            MFBuildTBProc tb = new MFBuildTBProc(angs, hres, vres, rays.NFreqs(), rays.Deflector.IsPanInverted(), 0, flen);
+            MFResolve res = new MFResolve(rays, proj.DCorr);
+            res.SetParam(proj.Parm.msParm);
+            res.SetTBProc(tb);
+            MFArea area = new MFArea(rays, 0);
+            area.SetAngles(angs[0], angs[1], angs[2], angs[3], vres);
+            area.SetProcessor(res);
+            System.Collections.ArrayList heads = new System.Collections.ArrayList();
+            proj.ClearChain();
+            proj.AddChain(0, area, heads);
+            MFProcess.ComputeChain(heads, "Optical crosstalk");
+            proj.ClearChain();
+
+            BitMask set = tb.rsp.AddBedB("bUserMask", tb.rsp.GetBedBitMask("bSet"));
+            int cells = 0;
+            for (int i = 0; i < set.NX; i++)
+                for (int j = 0; j < set.NY; j++)
+                    if (set[i, j])
+                        cells++;
+            StringWriter log = new StringWriter();
+            log.WriteLine("picture {0} x {1} cells, {2} frequencies; {3} cells hold a point (the mask)", set.NX, set.NY, rays.NFreqs(), cells);
+            TextWriter before = melvania.lib.Gen.LogWin.Default.LogEx;
+            melvania.lib.Gen.LogWin.Default.LogEx = log;
+            try
+            {
+                MFFindOptXTalk xt = new MFFindOptXTalk(new RSPadCS(tb.rsp, ScanPicCS.FromGridRect(tb.rsp.Grid)), rays);
+                xt.FindHFXTalk();
+                xt.FindBR18XTalk();
+            }
+            finally
+            {
+                melvania.lib.Gen.LogWin.Default.LogEx = before;
+            }
+            return log.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        }
+}
 }

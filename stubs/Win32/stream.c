@@ -5,7 +5,9 @@
    the mirror and pan encoder words (time count in the top byte, position below), the time;
    source 164 is the ADC board's C4 combined record of 10 words, Sy and Sx of up to three
    frequencies (in the order 1, 0, 2) against the fixed reference, the encoders, the time.
-   The signal S has the wall's amplitude and a phase of 2*pi*range/ambiguity against the base B.
+   The signal S has the wall's amplitude and a phase of 2*pi*range/ambiguity against the base B;
+   a crosstalk line adds its constant (Sx, Sy) to the signal of every frequency of a C4 record,
+   as light leaking inside the head would.
    The scene: walls (a range over a pan and mirror sector) and balls (sphere lines: the centre on
    the ray of a pan and mirror angle at a range, a radius), before a background. The ray of pan p
    and mirror angle m leaves the origin along (sin m sin p, sin m cos p, -cos m), as the
@@ -34,6 +36,7 @@ static struct ball balls[MAXWALLS];
 static int nwalls, nballs;
 static int source_id, nfreq, reclen;
 static double enc_pan, enc_mirror, t0, rate, ambiguity, background_range, background_amp;
+static double xtalk_x, xtalk_y;   /* crosstalk added to Sx, Sy (amplitude units) */
 static double tilt_rate, tilt_x, tilt_y, tilt_temp;   /* tilt records a second, tilt (arc-seconds), degrees C */
 static uint64_t ntilt;
 static int window;
@@ -52,6 +55,7 @@ void scene_reset(void)
     window = 400;
     nrec = 0; order = 0; npending = pendpos = 0;
     tilt_rate = 0; ntilt = 0;
+    xtalk_x = xtalk_y = 0;
 }
 
 /* The ray's direction at pan p and mirror angle m (degrees) */
@@ -72,6 +76,7 @@ void scene_line(const char *line)
     else if (!strcmp(key, "encoders")) sscanf(line, "%*s %lf %lf", &enc_pan, &enc_mirror);
     else if (!strcmp(key, "rate")) sscanf(line, "%*s %lf %d", &rate, &window);
     else if (!strcmp(key, "ambiguity")) sscanf(line, "%*s %lf", &ambiguity);
+    else if (!strcmp(key, "crosstalk")) sscanf(line, "%*s %lf %lf", &xtalk_x, &xtalk_y);
     else if (!strcmp(key, "tilt")) sscanf(line, "%*s %lf %lf %lf %lf", &tilt_rate, &tilt_x, &tilt_y, &tilt_temp);
     else if (!strcmp(key, "background")) sscanf(line, "%*s %lf %lf", &background_range, &background_amp);
     else if (!strcmp(key, "wall") && nwalls < MAXWALLS
@@ -202,8 +207,8 @@ static void make_record(void)
         for (f = 0; f < nfreq && f < 3; f++) {
             int k = f == 0 ? 2 : f == 1 ? 0 : 4;
             phi = 2 * M_PI * range / ambiguity * (f + 1);
-            pending[n + k] = (uint32_t)word(amp * 65536.0 * sin(phi));
-            pending[n + k + 1] = (uint32_t)word(amp * 65536.0 * cos(phi));
+            pending[n + k] = (uint32_t)word((amp * sin(phi) + xtalk_y) * 65536.0);
+            pending[n + k + 1] = (uint32_t)word((amp * cos(phi) + xtalk_x) * 65536.0);
         }
         n += 6;
     }

@@ -348,6 +348,27 @@ namespace Embedded.Tests
             Assert.True(found[2].Point3D.Dist(ref s1) < 8000, found[2].Point3D.ToString());
         }
 
+        // Job 5, the optical crosstalk: a three-frequency scan of board-xtalk.txt (stripes of one
+        // amplitude whose ranges turn the phases; the board adds the crosstalk (20, -10) to every
+        // frequency's signal) is resolved into MFBuildTBProc's picture, in which MFFindOptXTalk
+        // finds that crosstalk in each frequency, in the scan's amplitude units (twice the
+        // board's: the walls' 1500 lie at 3000): FindHFXTalk as the centre of the circle of the
+        // amplitude-phase vectors, FindBR18XTalk in the OptXT lines it writes.
+        [Fact]
+        public void ThreeFrequencyBoardScan_FindsTheBoardsCrosstalk()
+        {
+            string scan = ScanOf(Example("three-frequencies.zendenix"), Example("board-xtalk.txt"));
+            string[] log = MelvaniaExample.FindXTalk(scan);
+            File.Delete(scan);
+            Func<string, string, double> value = (line, name) => double.Parse(
+                System.Text.RegularExpressions.Regex.Match(line, name + "=\"?(-?[0-9.]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+            string[] hf = log.Where(l => l.StartsWith("For ")).ToArray(), opt = log.Where(l => l.Contains("corr:C.OptXT")).ToArray();
+            Assert.Equal(3, hf.Length);
+            Assert.All(hf, l => { Assert.InRange(value(l, "cx"), 39, 41); Assert.InRange(value(l, "cy"), -21, -19); });
+            Assert.Equal(3, opt.Length);
+            Assert.All(opt, l => { Assert.InRange(value(l, "OptXTX"), 37, 43); Assert.InRange(value(l, "OptXTY"), -23, -17); });
+        }
+
         // A target's search area rests on it: the spherical deflector's back calculation of a
         // ray's point (through MyMath.ToSphere) gives back the ray's pan, mirror angle and range.
         [Fact]
