@@ -305,7 +305,7 @@ namespace Examples
             }
             return Array.TrueForAll(found, m => m.Type != MarkerType.Nomarker) ? 0 : 1;
         }
-    
+
         /// <summary>
         /// The optical crosstalk calibration from a scan, as a host runs it on the scan's project
         /// (MFHelper.Init with the parameter file the scan holds): the first pass over the scan's
@@ -377,5 +377,5 @@ namespace Examples
             }
             return log.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
         }
-}
+    }
 }
