@@ -291,15 +291,16 @@ namespace Examples
             {
                 int n0 = 0, n1 = 0, n = 0;
                 double r0 = 0, r1 = 0, sd = 0, sa = 0;
+                List<int> both = new List<int>();
                 for (int i = h * (half + 16); i < h * (half + 16) + half; i++)
                     for (int j = 0; j < diff.Grid.NY; j++)
                     {
                         if (a0[i, j] != 0) { n0++; r0 += d0[i, j]; }
                         if (a1[i, j] != 0) { n1++; r1 += d1[i, j]; }
-                        if (a0[i, j] != 0 && a1[i, j] != 0) { n++; sd += dd[i, j]; sa += da[i, j]; }
+                        if (a0[i, j] != 0 && a1[i, j] != 0) { n++; sd += dd[i, j]; sa += da[i, j]; both.Add(dd[i, j]); }
                     }
-                Console.WriteLine("  faces {0}: front {1} cells (mean range {2:F0}), back {3} cells (mean range {4:F0}); seen from both {5}, range difference {6:F0}, amplitude log ratio {7:F4}",
-                    h == 0 ? "pan 0..7 front, 178..185 back" : "pan 178..185 front, 0..7 back", n0, n0 == 0 ? 0 : r0 / n0, n1, n1 == 0 ? 0 : r1 / n1, n, n == 0 ? 0 : sd / n, n == 0 ? 0 : sa / n / 10000);
+                Console.WriteLine("  faces {0}: front {1} cells (mean range {2:F0}), back {3} cells (mean range {4:F0}); seen from both {5}, range difference {6:F0} (median {8}), amplitude log ratio {7:F4}",
+                    h == 0 ? "pan 0..7 front, 178..185 back" : "pan 178..185 front, 0..7 back", n0, n0 == 0 ? 0 : r0 / n0, n1, n1 == 0 ? 0 : r1 / n1, n, n == 0 ? 0 : sd / n, n == 0 ? 0 : sa / n / 10000, n == 0 ? 0 : both.OrderBy(d => d).ElementAt(n / 2));
             }
             return Array.TrueForAll(found, m => m.Type != MarkerType.Nomarker) ? 0 : 1;
         }

@@ -10,7 +10,9 @@
    the ray of a pan and mirror angle at a range, a radius), before a background. The ray of pan p
    and mirror angle m leaves the origin along (sin m sin p, sin m cos p, -cos m), as the
    processing's spherical deflector computes it for a mirror at 45 degrees without tilts or shifts;
-   where it meets a ball it returns the range to the ball's near surface.
+   where it meets a ball it returns the range to the ball's near surface. The back face of the
+   mirror (angles past 180) sends the ray of the front's 360 - m at pan + 180, so the scene is
+   given for mirror 0..180 and both faces see it alike.
    Source 165 is the C5 record: the mirror (source 64) and pan (65) encoder records (header,
    position, time), then the C5 record of four points (header, packed words, time); a point is
    two groups of four channels (0, Sy or Sx of frequencies 0, 1, 2), each field its flag bit 1
@@ -98,6 +100,9 @@ static void look(double t, double *range, double *amp)
     int i;
     *range = background_range; *amp = background_amp;
     pan -= 360.0 * floor(pan / 360.0); mirror -= 360.0 * floor(mirror / 360.0);
+    if (mirror > 180) {                      /* the back face: the same ray as the front's at pan + 180 */
+        mirror = 360 - mirror; pan = pan < 180 ? pan + 180 : pan - 180;
+    }
     ray(pan, mirror, d);
     for (i = 0; i < nballs; i++) {           /* the nearest ball the ray meets */
         struct ball *s = &balls[i];

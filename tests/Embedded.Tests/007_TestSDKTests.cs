@@ -106,6 +106,39 @@ namespace Embedded.Tests
             Assert.Equal(0.0, m_sdk.m_scan.Position(), 1);
         }
 
+        // Both faces of the mirror over pan 0..185 (Scan asks for both), then the calibrate job's
+        // comparison (MFDoAdjustCalibr): the front at pan 0..7 sees what the back sees at 178..185
+        // and the reverse; the board has no calibration error, so their ranges agree (the mean
+        // also holds the cells along a range step, which each face's lines sample elsewhere).
+        [Fact]
+        public void Scan_OfBothFaces_GivesTheCalibrationTheSameRangesFromEachFace()
+        {
+            StartWithTheBoard();
+            m_sdk.ScanDoneCallback += s => { m_ok = s; m_done.Set(); };
+            m_sdk.hScanDensityLPD = 1;
+            m_sdk.vScanDensityPPD = 20;
+            m_sdk.Scan(0, 185);
+            Assert.True(Wait());
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                MelvaniaExample.Calibrate(m_sdk.m_lastC3D, Path.Combine(Examples, "targets.mrk"), Path.Combine(m_dir, "found.mrk"));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            var pairs = System.Text.RegularExpressions.Regex.Matches(output.ToString(), @"seen from both (\d+), range difference -?\d+ \(median (-?\d+)\)");
+            Assert.Equal(2, pairs.Count);
+            foreach (System.Text.RegularExpressions.Match m in pairs)
+            {
+                Assert.True(int.Parse(m.Groups[1].Value) > 1000, m.Value);
+                Assert.InRange(int.Parse(m.Groups[2].Value), -1000, 1000);
+            }
+        }
+
         [Fact]
         public void StopCurrentScan_InterruptsTheScan_WithNoScanDone_AndMovesThePanHome()
         {

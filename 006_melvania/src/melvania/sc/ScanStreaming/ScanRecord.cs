@@ -154,8 +154,9 @@ namespace melvania.sc.ScanStreaming
 				// The lower x edge gets two extra units beyond the dw margin.
 				int xmin = (int)(area[0] * encrng - dw - 2);
 				int xmax = (int)(area[1] * encrng + dw);
-				int ymin = (int)(area[2] * encrng - dh);
-				int ymax = (int)(area[3] * encrng + dh);
+				// A back-side area holds its mirror angles negated (-vmin, -vmax): it runs from -vmax to -vmin.
+				int ymin = (int)(Math.Min(area[2], area[3]) * encrng - dh);
+				int ymax = (int)(Math.Max(area[2], area[3]) * encrng + dh);
 				if (xmax < xmin)
 				{
 					xmax += _LBITS;

@@ -144,9 +144,9 @@ namespace melvania.processing.mflib.project
                 res[i] = new RSPadM(new GridRect(X0, hres, NX, Y0, vres, NY));
 
                 // The first and last pictures are treated differently from the middle ones by the
-                // third argument; the second argument is 1 for pictures 0-1 and 2 for pictures
-                // 2-3.
-                makers[i] = new MFCatchSphPic(res[i], 1 + i / 2,
+                // third argument; the second argument, the mirror side, is 1 (front) for the even
+                // areas and 2 (back) for the odd ones, as the areas alternate.
+                makers[i] = new MFCatchSphPic(res[i], 1 + i % 2,
                     !(i == 0 || i == count - 1), (SphericalRayDeflector)Proj.Conf.Deflector, null, null);
 
                 MyScn.AddChain(i, makers[i], LIST);
