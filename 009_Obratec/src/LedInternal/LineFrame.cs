@@ -300,12 +300,16 @@ namespace LedInternal
 			/// </summary>
 			public int Add(Object item)
 			{
+				// The queue thread removes released frames meanwhile (Remove), under the same lock
+				lock(this.SyncRoot)
+				{
 				int pos  = myTextFrames.Add((TextFrame) item);
 				((TextFrame)this[pos]).Index = pos;
 				((BindingList) myTextFrames[pos]).ListChanged+=new ChangedEventHandler(txtframes_ListChanged);
 				((BindingSource)(BindingList) myTextFrames[pos]).PropertyChanged+=new ChangedEventHandler(txtframes_PropertyChanged);
 
 				return pos;
+				}
 			}
 
 			public void Clear()
@@ -315,9 +319,12 @@ namespace LedInternal
 
 			public void Remove(Object item)
 			{
+				lock(this.SyncRoot)
+				{
 				int pos = IndexOf(item);
 				if( pos >=0)	//found item
 					myTextFrames.Remove(item);
+				}
 			}
 		
 			public void RemoveAt(int index)

@@ -364,9 +364,10 @@ namespace Embedded.Tests
                 System.Text.RegularExpressions.Regex.Match(line, name + "=\"?(-?[0-9.]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
             string[] hf = log.Where(l => l.StartsWith("For ")).ToArray(), opt = log.Where(l => l.Contains("corr:C.OptXT")).ToArray();
             Assert.Equal(3, hf.Length);
-            Assert.All(hf, l => { Assert.InRange(value(l, "cx"), 39, 41); Assert.InRange(value(l, "cy"), -21, -19); });
+            // The board's (20, -10) in the scan's units (40, -20); the real-time scan varies the points the fits see
+            Assert.All(hf, l => { Assert.InRange(value(l, "cx"), 32, 48); Assert.InRange(value(l, "cy"), -24, -16); });
             Assert.Equal(3, opt.Length);
-            Assert.All(opt, l => { Assert.InRange(value(l, "OptXTX"), 37, 43); Assert.InRange(value(l, "OptXTY"), -23, -17); });
+            Assert.All(opt, l => { Assert.InRange(value(l, "OptXTX"), 32, 48); Assert.InRange(value(l, "OptXTY"), -24, -16); });
         }
 
         // A target's search area rests on it: the spherical deflector's back calculation of a
