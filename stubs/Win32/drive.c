@@ -54,7 +54,8 @@ static double pos_at(struct drive *d, double t)
         if (d->mode == MODE_POSITION) {
             want = fmin(d->cruise, acc > 0 ? sqrt(2 * acc * fabs(d->target - d->pos)) : d->cruise);
             if (d->target < d->pos) want = -want;
-        } else if (d->speed == want) h = t - d->t;
+        }
+        if (d->speed == want && (d->mode != MODE_POSITION || d->pos == d->target)) h = t - d->t;
         v = acc <= 0 || fabs(want - d->speed) <= acc * h ? want : d->speed + (want > d->speed ? acc * h : -acc * h);
         p = d->pos + (d->speed + v) / 2 * h;
         d->speed = v;

@@ -101,7 +101,7 @@ static int32_t word(double v) { return (int32_t)lrint(v) & ~0xff; }
 static void look(double t, double *range, double *amp)
 {
     double pan = 360.0 * drive_position(1, t) / enc_pan, mirror = 360.0 * drive_position(0, t) / enc_mirror;
-    double d[3], b, q, near = 0;
+    double d[3], b, q, hit, near = 0;
     int i;
     *range = background_range; *amp = background_amp;
     pan -= 360.0 * floor(pan / 360.0); mirror -= 360.0 * floor(mirror / 360.0);
@@ -113,9 +113,9 @@ static void look(double t, double *range, double *amp)
         struct ball *s = &balls[i];
         b = d[0] * s->c[0] + d[1] * s->c[1] + d[2] * s->c[2];
         q = b * b - (s->c[0] * s->c[0] + s->c[1] * s->c[1] + s->c[2] * s->c[2]) + s->radius * s->radius;
-        if (q >= 0 && b - sqrt(q) > 0 && (near == 0 || b - sqrt(q) < near)) {
-            near = b - sqrt(q); *amp = s->amp;
-        }
+        if (q < 0) continue;
+        hit = b - sqrt(q);
+        if (hit > 0 && (near == 0 || hit < near)) { near = hit; *amp = s->amp; }
     }
     if (near > 0) { *range = near; return; }
     for (i = 0; i < nwalls; i++)
@@ -175,12 +175,12 @@ static void make_c5(void)
    byte, 0, the temperature in 1/200 degree, sensor 0, 0, sensor 1, the time. The sensors turn
    with the head: at pan a (the pan encoder's) they read x cos a + y sin a and x sin a - y cos a,
    2^19 units a degree, 24 bits offset by 2^23. */
-static int make_tilt(void)
+static int make_tilt(double t)
 {
     double a, s0, s1;
     int n = 0;
     if (tilt_rate <= 0 || nrec * tilt_rate < ntilt * rate) return 0;
-    a = 2 * M_PI * (((int32_t)(drive_encoder(1, t0 + nrec * 1e3 / rate) << 8)) >> 8) / enc_pan;
+    a = 2 * M_PI * (((int32_t)(drive_encoder(1, t) << 8)) >> 8) / enc_pan;
     s0 = tilt_x * cos(a) + tilt_y * sin(a);
     s1 = tilt_x * sin(a) - tilt_y * cos(a);
     pending[n++] = ((uint32_t)(0x8000 + (8 << 8) + 0x55) << 16) | order++;
@@ -202,7 +202,7 @@ static void make_record(void)
     double t = t0 + nrec * 1e3 / rate;
     double range, amp, phi;
     int f, n = 0;
-    if (make_tilt()) return;
+    if (make_tilt(t)) return;
     if (source_id == 165) { make_c5(); return; }
     look(t, &range, &amp);
     reclen = source_id == 164 ? 10 : 4 * nfreq + 4;
