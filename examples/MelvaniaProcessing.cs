@@ -258,6 +258,19 @@ namespace Examples
         }
 
         /// <summary>
+        /// The scan's project as a host opens it (MFHelper.Init with the parameter file the scan
+        /// holds), its folder the named one in the temporary folder.
+        /// </summary>
+        static MFProject OpenProject(string scan, string folder)
+        {
+            MFHelper helper = new MFHelper();
+            string temp = Path.Combine(Path.GetTempPath(), folder);
+            Directory.CreateDirectory(temp);
+            helper.Init(scan, temp, new MFProjectParams());
+            return helper.Proj;
+        }
+
+        /// <summary>
         /// Calibration from a scan file, as a host runs it on the scan's project (MFHelper.Init from
         /// the parameter file the scan holds): the targets of a marker file, searched where they
         /// should be (MFProject.FindMarkersByCoord: CheckMarkers3 for a rectangular target,
@@ -267,11 +280,7 @@ namespace Examples
         /// </summary>
         public static int Calibrate(string scan, string targetsFile, string outFile)
         {
-            MFHelper helper = new MFHelper();
-            string temp = Path.Combine(Path.GetTempPath(), "melvania-calibrate");
-            Directory.CreateDirectory(temp);
-            helper.Init(scan, temp, new MFProjectParams());
-            MFProject proj = helper.Proj;
+            MFProject proj = OpenProject(scan, "melvania-calibrate");
             List<MarkerAA> targets = MarkerIO.ReadFile(targetsFile);
             foreach (MarkerAA m in targets)
             {
@@ -332,11 +341,7 @@ namespace Examples
         /// </summary>
         public static string[] FindXTalk(string scan)
         {
-            MFHelper helper = new MFHelper();
-            string temp = Path.Combine(Path.GetTempPath(), "melvania-xtalk");
-            Directory.CreateDirectory(temp);
-            helper.Init(scan, temp, new MFProjectParams());
-            MFProject proj = helper.Proj;
+            MFProject proj = OpenProject(scan, "melvania-xtalk");
             RayInfoEx rays = proj.Conf;
             int[] angs = { proj.PStart, proj.PEnd, SphericalAngle.FromDeg(30).IUnits, SphericalAngle.FromDeg(150).IUnits };
             double hres = proj.Head.GetHRes().UnitsPerPoint, vres = proj.Head.GetVRes().UnitsPerPoint;
