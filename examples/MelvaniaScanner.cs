@@ -220,7 +220,7 @@ namespace Examples
             seg.RunSync();
             seg.PrintStatistics(Console.Out);
             double[] fit = tilt.GetResult();
-            Console.WriteLine("9. tilt fit: {0}", fit == null ? "none (no tilt records)" : string.Join(" ", Array.ConvertAll(fit, v => v.ToString("F3"))));
+            Console.WriteLine("9. tilt fit: {0}", fit == null ? "none (the pan does not turn: the fit needs a scan, see the charts job)" : string.Join(" ", Array.ConvertAll(fit, v => v.ToString("F3"))));
 
             RecFile raw = new RecFile(dumpFile + ".rec");
             new RawSaveSegment(fb.ScanExtractStopChain(dumpFile, null, 0, helper), raw).RunSync();

@@ -99,8 +99,10 @@ namespace Examples
                 Shows(sign, string.Concat(new[] { text.Text }.Concat(texts.Skip(1))));
                 text.Visible = false;
                 Shows(sign, string.Concat(texts.Skip(1)));
+                int files = sign.Memory.Count - first.Count - 1;
                 first.Clear();
                 first.Release();
+                Released(sign, led, files);
                 Shows(sign, string.Concat(texts.Skip(1)));
                 Console.WriteLine("  released copy {0}; GetLine(1) gives copy {1}, then the released one again: copy {2}", first.Index, led.GetLine(1).Index, led.GetLine(1).Index);
             });
@@ -189,6 +191,19 @@ namespace Examples
             connection.SerialPortSettings.CommParity = settings.CommParity;
             connection.SerialPortSettings.CommStopBits = settings.CommStopBits;
             return connection;
+        }
+
+        /// <summary>
+        /// Waits, as a host does, until a release is carried out: the sign's memory is down to
+        /// <paramref name="files"/> (the released copy's blank and strings are gone) and no packet
+        /// has come for longer than the line's display time, which the command thread waits after
+        /// the release's text. The commands given before then are discarded with the queue.
+        /// </summary>
+        static void Released(Sign sign, LedDisplay led, int files)
+        {
+            WaitFor(() => sign.Memory.Count == files);
+            for (int packets = -1; packets != sign.Packets; Thread.Sleep(led.DisplayTime + 300))
+                packets = sign.Packets;
         }
 
         static void Shows(Sign sign, string expected)

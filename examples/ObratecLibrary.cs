@@ -303,7 +303,7 @@ namespace Examples
     /// Station settings: entries in a fixed order, the password hidden, the port picked from the machine's ports.
     /// </summary>
     [TypeConverter(typeof(PropertyOrderLanguageConverter))]
-    [PropertyOrder("Name", "Port", "Units")]
+    [PropertyOrder("Port", "Name", "Units")]
     [PropertyHide("Password")]
     public class StationSettings
     {

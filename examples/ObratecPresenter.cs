@@ -36,6 +36,8 @@ namespace Examples
         public ToolStation Station;
         /// <summary>What the projectors see: target name, galvo position, laser error (feet).</summary>
         public readonly List<Tuple<string, Coord2D, Coord3D>> Seen = new List<Tuple<string, Coord2D, Coord3D>>();
+        /// <summary>The lasers of the <c>spare</c> lines.</summary>
+        public readonly List<string> Spares = new List<string>();
 
         public static PresenterStation Load(string[] lines)
         {
@@ -81,6 +83,7 @@ namespace Examples
                         break;
                     case "spare":
                         s.Lasers.Add(w[1]);
+                        s.Spares.Add(w[1]);
                         break;
                     case "seen":
                         s.Seen.Add(Tuple.Create(w[1], new Coord2D(num(2), num(3)), new Coord3D(num(4), num(5), num(6))));
@@ -138,17 +141,28 @@ namespace Examples
                 return 2;
             }
             PresenterStation s = PresenterStation.Load(File.ReadAllLines(args[0]));
+            // The first perspective's first target that the projector sees, another of its targets, a spare laser and a target name
+            // the file does not use.
+            ToolPerspective perspective = s.Station.Count > 0 ? s.Station[0] : null;
+            var seen = perspective == null ? null : s.Seen.FirstOrDefault(t => perspective.Targets[t.Item1] != null);
+            LaserTarget other = seen == null ? null : perspective.Targets.Cast<LaserTarget>().FirstOrDefault(t => t.ToolTarget.Name != seen.Item1);
+            if (other == null || s.Spares.Count == 0)
+            {
+                Console.Error.WriteLine("{0}: the first laser needs a target with a seen line and another target, and the file a spare laser", args[0]);
+                return 1;
+            }
+            string added = Enumerable.Range(1, 1000).Select(i => "T" + i).First(n => s.Station.Cast<ToolPerspective>().All(p => p.Targets[n] == null) && s.Seen.All(t => t.Item1 != n));
             DisplayContext context = new DisplayContext();
             ToolStationSynchronizer.EventLoaded += (sender, e) => Console.WriteLine("1 station loaded: {0} tool perspective synchronizer(s)", ((ToolStationSynchronizer)sender).ToolPerspectiveSynchronizers.Length);
             ToolStationSynchronizer sync = s.Connect(context);
-            ToolPerspective perspective = s.Station[0];
-            StandInLaser laser = s.Lasers[perspective.LaserMount.ActiveLaser.SerialNumber];
-            Synchronize(s, sync, context, perspective, laser);
-            LocateByHand(perspective, laser, "T1", 40, "Yes");
-            LocateByHand(perspective, laser, "T3", 0, "No");
-            perspective.LaserMount.ActiveLaser = new Laser("L1002");
-            Console.WriteLine("1 active laser L1002: the display context holds {0}; L1001 can be leased again: {1}",
-                string.Join(",", context.Cast<Obratec.Resources.IResource>().Select(r => r.Name)), s.Lasers.Resources.Available.Contains("L1001"));
+            string first = perspective.LaserMount.ActiveLaser.SerialNumber;
+            StandInLaser laser = s.Lasers[first];
+            Synchronize(s, sync, context, perspective, laser, seen.Item1, other.ToolTarget.Name, added);
+            LocateByHand(perspective, laser, seen.Item1, seen.Item2, 40, "Yes");
+            LocateByHand(perspective, laser, added, seen.Item2, 0, "No");
+            perspective.LaserMount.ActiveLaser = new Laser(s.Spares[0]);
+            Console.WriteLine("1 active laser {0}: the display context holds {1}; {2} can be leased again: {3}", s.Spares[0],
+                string.Join(",", context.Cast<Obratec.Resources.IResource>().Select(r => r.Name)), first, s.Lasers.Resources.Available.Contains(first));
             sync.Dispose();
             Console.WriteLine("1 disposed: display context holds {0} laser(s), projector targets {1}", context.Count, Names(laser.Targets));
             return 0;
@@ -164,7 +178,8 @@ namespace Examples
             return string.Join(",", targets.Cast<ILaserTarget>().Select(t => t.Name));
         }
 
-        static void Synchronize(PresenterStation s, ToolStationSynchronizer sync, DisplayContext context, ToolPerspective perspective, StandInLaser laser)
+        static void Synchronize(PresenterStation s, ToolStationSynchronizer sync, DisplayContext context, ToolPerspective perspective, StandInLaser laser,
+            string seen, string removed, string added)
         {
             Tool tool = s.Station.Tool;
             Laser model = perspective.LaserMount.ActiveLaser;
@@ -209,24 +224,24 @@ namespace Examples
             model.UseDynamicTiming = false;
             Console.WriteLine("1 model dynamic timing off: projector {0}", projector.DisplayListBuilder.AdaptiveBuilder.UseDynamicTiming);
 
-            LaserTarget t1 = perspective.Targets["T1"];
-            ILaserTarget v1 = laser.Targets["T1"];
+            LaserTarget t1 = perspective.Targets[seen];
+            ILaserTarget v1 = laser.Targets[seen];
             t1.Locate();
-            Console.WriteLine("1 locate T1: model {0} at {1}, laser error {2} {3}", t1.State, t1.GalvoLocation, t1.PositionError.LaserError, t1.ToolTarget.Units);
+            Console.WriteLine("1 locate {0}: model {1} at {2}, laser error {3} {4}", seen, t1.State, t1.GalvoLocation, t1.PositionError.LaserError, t1.ToolTarget.Units);
             t1.ToolTarget.Units = Units.Millimeters;
-            Console.WriteLine("1 T1 units Millimeters: laser error {0} mm", t1.PositionError.LaserError);
+            Console.WriteLine("1 {0} units Millimeters: laser error {1} mm", seen, t1.PositionError.LaserError);
             t1.LocationOptions.SearchSize = 300;
-            Console.WriteLine("1 T1 search size 300 mm: projector {0} ft", F(((ParallelProjectorTarget)v1).Locator.Search.SearchSize));
+            Console.WriteLine("1 {0} search size 300 mm: projector {1} ft", seen, F(((ParallelProjectorTarget)v1).Locator.Search.SearchSize));
             v1.State = TargetState.NotLocated;
-            Console.WriteLine("1 projector T1 not located: model {0}", t1.State);
+            Console.WriteLine("1 projector {0} not located: model {1}", seen, t1.State);
 
-            perspective.Targets.Add(PresenterStation.NewTarget("T3", Units.Millimeters, 150, 6000, 0.5, 8, false));
-            Console.WriteLine("1 T3 added to the model: projector targets {0}", Names(laser.Targets));
-            perspective.Targets.Remove(perspective.Targets["T2"]);
-            Console.WriteLine("1 T2 removed from the model: projector targets {0}", Names(laser.Targets));
+            perspective.Targets.Add(PresenterStation.NewTarget(added, Units.Millimeters, 150, 6000, 0.5, 8, false));
+            Console.WriteLine("1 {0} added to the model: projector targets {1}", added, Names(laser.Targets));
+            perspective.Targets.Remove(perspective.Targets[removed]);
+            Console.WriteLine("1 {0} removed from the model: projector targets {1}", removed, Names(laser.Targets));
 
             perspective.Targets.Drifted += (sender, e) => Console.WriteLine("1 model drift of {0}: {1} {2}", e.TargetName, e.PositionShift, perspective.Targets[e.TargetName].ToolTarget.Units);
-            laser.Drift("T1", new Coord3D(0.01, 0, -0.02));
+            laser.Drift(seen, new Coord3D(0.01, 0, -0.02));
 
             ProjectionSynchronizer projection = new ProjectionSynchronizer(s.Data, (Obratec.DataBinding.IBindingList)laser.GetDisplayList());
             DisplayList3D copies = (DisplayList3D)laser.DisplayLists[0];
@@ -253,10 +268,10 @@ namespace Examples
         }
 
         /// <summary>
-        /// Job 2: the operator drops the projected cursor <paramref name="offset"/> galvo units beside where the projector sees the target, then
-        /// picks <paramref name="answer"/> on the projected menu.
+        /// Job 2: the operator drops the projected cursor <paramref name="offset"/> galvo units beside <paramref name="seen"/> (where the
+        /// projector sees a target), then picks <paramref name="answer"/> on the projected menu.
         /// </summary>
-        public static bool LocateByHand(ToolPerspective perspective, StandInLaser laser, string targetName, double offset, string answer)
+        public static bool LocateByHand(ToolPerspective perspective, StandInLaser laser, string targetName, Coord2D seen, double offset, string answer)
         {
             Laser model = perspective.LaserMount.ActiveLaser;
             if (model.ProjectedCursor == null)
@@ -269,14 +284,14 @@ namespace Examples
             Console.WriteLine("2 {0}: the projector shows cursor \"{1}\" at {2}, size {3} ft", targetName, cursor.Name, cursor.Location, F(cursor.CursorSize));
             Thread dropping = new Thread(() =>
             {
-                cursor.Location = new Coord2D(31000 + offset, 30500 - offset);
+                cursor.Location = new Coord2D(seen.X + offset, seen.Y - offset);
                 cursor.Drop();
             });
             dropping.Start();
             var menu = laser.Projector.Menu;
             for (int i = 0; i < 100 && !menu.Displaying; i++)
                 Thread.Sleep(20);
-            Console.WriteLine("2 {0}: dropped at ({1}, {2}); the projector shows the menu {3} at {4}", targetName, 31000 + offset, 30500 - offset,
+            Console.WriteLine("2 {0}: dropped at ({1}, {2}); the projector shows the menu {3} at {4}", targetName, seen.X + offset, seen.Y - offset,
                 string.Join("/", menu.Cast<Obratec.CoreLaser.Projection.Projection2D.Controls.Icon2D>().Select(icon => icon.Name)), menu.Origin);
             menu.SelectedIconName = answer;
             bool completed = locator.WaitForComplete(5000);

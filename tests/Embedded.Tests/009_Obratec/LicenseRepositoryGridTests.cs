@@ -93,7 +93,7 @@ namespace Embedded.Tests
         [Fact]
         public void EntriesFollowTheOrderAndLeaveHiddenOnesOut()
         {
-            Assert.Equal(new[] { "Name", "Port", "Units" }, Names(new StationSettings()));
+            Assert.Equal(new[] { "Port", "Name", "Units" }, Names(new StationSettings()));
         }
 
         [Fact]

@@ -89,7 +89,7 @@ namespace Embedded.Tests
         [Fact]
         public void ATargetIsLocatedByHandThroughTheProjectedMenu()
         {
-            Assert.True(ObratecPresenterExample.LocateByHand(perspective, laser, "T1", 40, "Yes"));
+            Assert.True(ObratecPresenterExample.LocateByHand(perspective, laser, "T1", new Coord2D(31000, 30500), 40, "Yes"));
 
             Assert.Equal(TargetState.Located, perspective.Targets["T1"].State);
             Assert.Equal(new Coord2D(31000, 30500), perspective.Targets["T1"].GalvoLocation);
