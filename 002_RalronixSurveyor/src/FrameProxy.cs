@@ -203,6 +203,9 @@ namespace Ralronix.Surveyor
                 }
                 catch ( Exception )
                 {
+                    if ( _socket != null )
+                        _socket.Close();
+                    throw;
                 }
                 positionChangedClients = 1;
             }
@@ -222,6 +225,11 @@ namespace Ralronix.Surveyor
                 try
                 {
                     bytes = _socket.EndReceive( result );
+                    if ( bytes == 0 )
+                    {
+                        _socket.Close();
+                        return;
+                    }
                 }
                 catch ( Exception )
                 {
