@@ -104,11 +104,12 @@ namespace ScannerAPIDemo
             t.Start();
             try
             {
-                // ShowDialog blocks until the window closes. Any exception it raises is swallowed.
+                // ShowDialog blocks until the window closes. Any exception it raises is reported to the user.
                 ShowDialog();
             }
             catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message, "Scanner window error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
 
         }
