@@ -36,11 +36,13 @@ namespace Brimeto.BWPointFile
             nNumberRows = nSceneWidth;               // vertical 
             sFilename = filename;
             bVerticalRaster = bByColumn;
+            bUseMeter = true;
+            fRangeMax = 100.0;
             try
             {
-                // This overload always creates a meter scene with a range max of 100 and column
-                // order, whatever bByColumn holds.
-                int found = UnsafeNativeMethods.BWPAPI_CreateScene(filename, nSceneWidth, nSceneHeight, 100.0, true, true);
+                // This overload always creates a meter scene with a range max of 100, in the
+                // order given by bByColumn.
+                int found = UnsafeNativeMethods.BWPAPI_CreateScene(filename, nSceneWidth, nSceneHeight, 100.0, true, bByColumn);
                 return found;
             }
             catch (DllNotFoundException)
