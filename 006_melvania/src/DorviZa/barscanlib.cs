@@ -434,6 +434,11 @@ namespace DorviZa
                 return;
             try
             {
+                m_proj.Close();
+            }
+            catch { }
+            try
+            {
                 if (Directory.Exists(ProjectDirectory))
                     Directory.Delete(ProjectDirectory, true);
             }
@@ -680,7 +685,7 @@ namespace DorviZa
             if (GetIsFullVolume())
                 val.Deg = 0;
             else if (AngleStart != null)
-                val.Deg = double.Parse(AngleStart);
+                val.Deg = InvDouble.Parse(AngleStart);
             return val;
         }
         public SphAngle GetAEnd()
@@ -690,10 +695,10 @@ namespace DorviZa
             if (GetIsFullVolume())
                 val.Deg = 185;
             else if (AngleEnd != null)
-                val.Deg = double.Parse(AngleEnd);
+                val.Deg = InvDouble.Parse(AngleEnd);
             else if (FOV != null)
             {
-                val.FOV = double.Parse(FOV);
+                val.FOV = InvDouble.Parse(FOV);
                 val += GetAStart();
             }
             return val;
@@ -736,7 +741,7 @@ namespace DorviZa
             int l = sv.Length & ~3;
             SphAngle[] ret = new SphAngle[l];
             for (int i = 0; i < l; ++i)
-                ret[i].Deg = double.Parse(sv[i]);
+                ret[i].Deg = InvDouble.Parse(sv[i]);
             return ret;
         }
     }
