@@ -100,6 +100,21 @@ namespace melvania.CorrLib
       irs.SetOptXT(m_CorrData.OXTX, m_CorrData.OXTY);
       irs.SetIFCorr(m_CorrData.IFCorr);
       irs.SetMarkerData(m_CorrData.m_MarkerData);
+      irs.SetGainValue(m_CorrData.m_GainValue);
+      irs.SetXorFlag(m_CorrData.XorFlag);
+      irs.SetMaxXTalk(m_CorrData.MaxXTValue);
+
+      // SetDACorr scales the odd entries from index 2 on, so they go out in their original units.
+      double[] da = m_CorrData.m_DACorr;
+      if (da != null)
+      {
+        da = (double[]) da.Clone();
+        for (int i = 2; i + 1 < da.Length; i += 2)
+        {
+          da[i + 1] = da[i + 1] * 16667.0;
+        }
+      }
+      irs.SetDACorr(da);
 
       // The three tables are only sent when they have been set, so the target keeps whatever it
       // held for any table missing here.
