@@ -95,7 +95,7 @@ namespace melvania.CorrLib
 			res.LPanCorr = LPanCorr;
 			res.m_haveUPZ = m_haveUPZ;
 			// One spare row is allocated for interpolation from the last index. InitAngles fills
-			// only rows 0..65535, so the spare row stays at zero.
+			// it with the same angle as row 0, since the angle wraps a full turn.
 			res.VRay = new double[65536 + 1,6];
 			res.InitAngles();
 			return res;
@@ -104,7 +104,7 @@ namespace melvania.CorrLib
 		public void InitAngles()
 		{
 			SetGeometry();
-			for(int i = 0; i < 65536; i++) {
+			for(int i = 0; i <= 65536; i++) {
 				VD3 pt, vc;
 				// Each row i is sampled at the exact angle i << 16, which is the grid point that
 				// GetRawRay interpolates from.
