@@ -39,16 +39,15 @@ namespace melvania.DxExport {
 			fs.Close();
 			MyStream.Close();
 
-			// The first part is dereferenced before bOk is checked, so a failed read that leaves
-			// MPs null throws here instead of returning false.
+			// bOk is checked before the first part is dereferenced, so a failed read returns false.
+			if(!bOk)
+				return bOk;
 			NV                 = MPs[0].NV;
 			X                  = MPs[0].V;
 			VC                 = MPs[0].VC;
 			LFC                = MPs[0].NF;
 			FC                 = MPs[0].F;
 			
-			if(!bOk)
-				return bOk;
 			for(int i=0; i<NV; i++)
 					X[i] = new FPoint(X[i].X/kScale,X[i].Y/kScale,X[i].Z/kScale);
 			switch(mt){
@@ -532,7 +531,7 @@ namespace melvania.DxExport {
 				SaveNumber(fobj,X[i].X," ");
 				SaveNumber(fobj,X[i].Y," ");
 				SaveNumber(fobj,X[i].Z," ");
-				SaveRGB(fobj,VC[i],"\n");
+				SaveRGB(fobj,VC != null ? VC[i] : 0x808080,"\n");
 			}
 			fobj.Close();
 		}
