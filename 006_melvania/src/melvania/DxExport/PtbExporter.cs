@@ -186,10 +186,10 @@ namespace melvania.DxExport {
 			tw.Write(InvDouble.toString(p.Y,"F6")); tw.Write(' ');
 			tw.Write(InvDouble.toString(p.Z,"F6")); tw.Write(' ');
 			float v=pA.A; if(v>_maxA) v=_maxA;
-			// The grey fraction 0..1 is written three times as R G B; it uses the current
-			// culture's float format, unlike the coordinates.
+			// The grey fraction 0..1 is written three times as R G B; like the coordinates, it
+			// uses the invariant culture's float format.
 			float vf=(float)(v/_maxA);
-			string b=vf.ToString();
+			string b=vf.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			tw.Write(b);
 			tw.Write(' ');
 			tw.Write(b);
