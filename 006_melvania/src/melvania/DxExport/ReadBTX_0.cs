@@ -106,6 +106,8 @@ namespace melvania.DxExport {
 					m_lpt    = *(sc8+0);
 					m_offAmp = *(sc8+1);
 					m_offAdj = *(sc8+2);
+					if(m_offAdj == 0)
+						m_offAdj = m_offAmp;
 					m_offRGB = *(sc8+3);
 					m_offHDR = *(sc8+4);
 				}
