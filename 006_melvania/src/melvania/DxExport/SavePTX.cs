@@ -355,9 +355,9 @@ namespace melvania.DxExport {
 				double z = pts[j, 2]*m_scale;
 				double xc, yc, zc;
 				if(m_matr != null) {
-					xc = x*m_matr[0, 0] + y*m_matr[1, 0] + z*m_matr[2, 0] + m_matr[3, 0];
-					yc = x*m_matr[0, 1] + y*m_matr[1, 1] + z*m_matr[2, 1] + m_matr[3, 1];
-					zc = x*m_matr[0, 2] + y*m_matr[1, 2] + z*m_matr[2, 2] + m_matr[3, 2];
+					xc = x*m_matr[0, 0] + y*m_matr[1, 0] + z*m_matr[2, 0] + m_matr[3, 0]*m_scale;
+					yc = x*m_matr[0, 1] + y*m_matr[1, 1] + z*m_matr[2, 1] + m_matr[3, 1]*m_scale;
+					zc = x*m_matr[0, 2] + y*m_matr[1, 2] + z*m_matr[2, 2] + m_matr[3, 2]*m_scale;
 					x = xc;
 					y = yc;
 					z = zc;
