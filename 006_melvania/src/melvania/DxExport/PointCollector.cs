@@ -352,7 +352,7 @@ namespace melvania.DxExport {
 
 		static public FPointACollector InitFromPtb(string fn) {
 			FPointACollector rv = new FPointACollector();
-			FileStream fs = new FileStream(fn, FileMode.Open);
+			FileStream fs = new FileStream(fn, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 			BinaryReader br = new BinaryReader(fs);
 			int[] hd = new int[7];
 			for(int k = 0; k < 7; k++)
@@ -387,7 +387,7 @@ namespace melvania.DxExport {
 				if(km == 6) {
 					int mkm = a;
 					// km 6 stores a square root, so squaring it gives the amplitude back.
-					a = (int)(mkm*mkm/0.8192/65536.0);
+					a = (int)((double)mkm*mkm/0.8192/65536.0);
 				}
 				v[i] = new FPointA(x, y, z, a);
 			}

@@ -135,8 +135,8 @@ namespace melvania.DxExport
                 return null;
             double[,] Res = new double[4, 4];
             Res[0, 0] = Res[3, 3] = 1;
-            Res[1, 2] = 1;
-            Res[2, 1] = -1;
+            Res[1, 2] = -1;
+            Res[2, 1] = 1;
             return Res;
         }
 
@@ -345,8 +345,8 @@ namespace melvania.DxExport
                 FPointA p = new FPointA();
                 StreamReader sr = new StreamReader(fn);
                 string head = sr.ReadLine();
-                // Only four slots, so a line with more than four fields overruns the buffer.
-                float[] rr = new float[4];
+                // Seven slots, the most fields ParseLine accepts.
+                float[] rr = new float[7];
                 string line = sr.ReadLine();
                 while (line != null)
                 {
@@ -602,10 +602,9 @@ namespace melvania.DxExport
             while (true)
             {
                 // Only the first scan's header matrix is kept in m_matr; later scans use km. first
-                // is cleared right after, so every point, including the first scan's, goes through
-                // the km branch below.
+                // stays set through the first scan, so its points use the caller's matrix and only
+                // later scans go through the km branch below.
                 int num = first ? PtxSkipHeader(sr, ref m_matr) : PtxSkipHeader(sr, ref km);
-                first = false;
                 if (num == 0) break;
                 float[] r = new float[7];
                 InitProgress(num);
@@ -646,6 +645,7 @@ namespace melvania.DxExport
                             goto Exit;
                     }
                 }
+                first = false;
             }
         Exit:
             EndProgress();
@@ -654,7 +654,7 @@ namespace melvania.DxExport
 
         private void InitFromPtb(string fn)
         {
-            FileStream br = new FileStream(fn, FileMode.Open);
+            FileStream br = new FileStream(fn, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             BinaryReader bmp = new BinaryReader(br);
             try
             {
@@ -691,7 +691,7 @@ namespace melvania.DxExport
                         ptx = norlania.lib.math.MyMath.Round(normLength * norlania.lib.math.MyMath.Cos32(az) * cos);
                         pty = norlania.lib.math.MyMath.Round(normLength * norlania.lib.math.MyMath.Sin32(el));
                         ptz = norlania.lib.math.MyMath.Round(normLength * norlania.lib.math.MyMath.Sin32(az) * cos);
-                        ei = norlania.lib.math.MyMath.Round(ei * ei / 0.8192);
+                        ei = norlania.lib.math.MyMath.Round(Math.Min((double)ei * ei / 0.8192, int.MaxValue));
                     }
                     else
                     {
@@ -722,7 +722,7 @@ namespace melvania.DxExport
                                 break;
 
                             case 6:
-                                ei = (int)(ei * ei / 0.8192);
+                                ei = (int)Math.Min((double)ei * ei / 0.8192, int.MaxValue);
                                 break;
                         }
                     }
