@@ -77,6 +77,7 @@ namespace melvania.DxExport
         public int GetCount(int s)
         {
             if (s >= m_seg) { return -1; }
+            if (s == m_seg - 1) { return m_tot - s * MAXSEG; }
             return ((FPointA[])m_vi[s]).Length;
         }
         #endregion
@@ -153,7 +154,7 @@ namespace melvania.DxExport
                     int j = m_tot / MAXSEG;
                     int k = m_tot % MAXSEG;
                     // A new block is allocated only when the count crosses a MAXSEG boundary, so
-                    // the last block may be partly empty; GetCount returns the full block length.
+                    // the last block may be partly empty; GetCount returns only its filled length.
                     if (prev < j)
                     {
                         mass = new FPointA[MAXSEG];
