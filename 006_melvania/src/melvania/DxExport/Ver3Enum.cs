@@ -83,18 +83,17 @@ namespace melvania.DxExport {
 			int cnt = 0;
 			try {
 				string ln;
-				// Skips leading '#' comment lines. An empty line here throws, because ln[0] is
-				// read.
+				// Skips leading '#' comment lines and empty lines.
 				do {
 					ln = sr.ReadLine();
 					if (ln == null) break;
-				} while (ln[0] == '#');
+				} while (ln.Length == 0 || ln[0] == '#');
 
-				// Counting stops at the first line shorter than three characters, so InitFromXYZ,
-				// which reads every non-comment line, can index past m_cnt if such a line is
-				// followed by more data.
-				while (ln != null && ln.Length >= 3) {
-					cnt++;
+				// Counts every non-comment line of at least three characters, the same lines
+				// that InitFromXYZ reads.
+				while (ln != null) {
+					if (ln.Length >= 3 && ln[0] != '#')
+						cnt++;
 					ln = sr.ReadLine();
 				}
 			} finally {
@@ -208,8 +207,9 @@ namespace melvania.DxExport {
 						num = 0;
 						while (true) {
 							ln = sr.ReadLine();
-							if (ln.EndsWith("10"))
+							if (ln.Trim() == "10")
 								break;
+							sr.ReadLine();
 						}
 						for (; ; ) {
 							ln = sr.ReadLine();
@@ -230,8 +230,9 @@ namespace melvania.DxExport {
 					case "VERTEX":
 						while (true) {
 							ln = sr.ReadLine();
-							if (ln.EndsWith("10"))
+							if (ln.Trim() == "10")
 								break;
+							sr.ReadLine();
 						}
 						ln = sr.ReadLine();
 							pt.X = float.Parse(ln) * (float)scale;
@@ -281,13 +282,11 @@ namespace melvania.DxExport {
 					// num starts at -1 so the first POLYLINE selects segment 0; VERTEX lines
 					// before any POLYLINE would index m_arr[-1].
 					case "POLYLINE": num++; i = 0; break;
-					// Assumes the three lines after VERTEX hold the layer pair and the X group
-					// code, so the fourth line is X. Points are taken as written, without the
-					// header scan that the point reader performs.
+					// Skips group code/value pairs after VERTEX up to the X group code 10, so the
+					// next line is X. Points are taken as written.
 					case "VERTEX":
-						sr.ReadLine();
-						sr.ReadLine();
-						sr.ReadLine();
+						while ((ln = sr.ReadLine()) != null && ln.Trim() != "10")
+							sr.ReadLine();
 						ln = sr.ReadLine();
 							pt.X = float.Parse(ln);
 						sr.ReadLine();
@@ -317,8 +316,9 @@ namespace melvania.DxExport {
 					start = new FPoint();
 					while (true) {
 						ln = sr.ReadLine();
-						if (ln.EndsWith("10"))
+						if (ln.Trim() == "10")
 							break;
+						sr.ReadLine();
 					}
 					for (; ; ) {
 						ln = sr.ReadLine();
@@ -436,7 +436,7 @@ namespace melvania.DxExport {
 			StreamReader sr = new StreamReader(fn);
 			int li = 0;
 			for (string ln = sr.ReadLine(); ln != null; ln = sr.ReadLine()) {
-				if (ln[0] == '#') continue;
+				if (ln.Length < 3 || ln[0] == '#') continue;
 				// Splits on single spaces only, so repeated spaces or tabs misplace the
 				// coordinates.
 				string[] nums = ln.Split(new char[] { ' ' });
