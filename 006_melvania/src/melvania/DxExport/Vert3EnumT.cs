@@ -92,6 +92,10 @@ namespace melvania.DxExport
         #region IDisposable Members
         public void Free()
         {
+            foreach (IVertexEnumerator v in m_ivs)
+            {
+                v.Free();
+            }
         }
         #endregion
 
@@ -107,8 +111,8 @@ namespace melvania.DxExport
                 if (_ob is FPointA)
                 {
                     p = (FPointA)_ob;
-                    // Points with intensity skip both the world matrix and the input transform
-                    // when the world matrix is identity; plain points always get both.
+                    // Points with intensity skip the world matrix when it is identity; the input
+                    // transform is always applied, as for plain points.
                     if (bTr)
                     {
                         var v = new norlania.lib.math.geom.VD3(p.X, p.Y, p.Z);
@@ -116,8 +120,8 @@ namespace melvania.DxExport
                         p.X = (float)v.X;
                         p.Y = (float)v.Y;
                         p.Z = (float)v.Z;
-                        Trform(ref p);
                     }
+                    Trform(ref p);
                 }
                 else
                 {
