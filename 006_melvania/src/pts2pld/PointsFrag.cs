@@ -260,7 +260,7 @@ namespace pts2pld
 		public void Close() { m_fs.Close(); }
 		public bool Open()
 		{	if(!qExists()) return false;
-			m_fs  = new FileStream(m_fn, FileMode.Open);
+			m_fs  = new FileStream(m_fn, FileMode.Open, FileAccess.Read);
 			m_offset = 0;
 			return true;
 		}

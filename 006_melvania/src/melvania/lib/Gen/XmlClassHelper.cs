@@ -42,7 +42,7 @@ namespace melvania.lib.Gen
     {
       // FileMode.Open throws if the file does not exist; that happens before the try in the stream
       // overload, so it reaches the caller.
-      Stream fs = new FileStream(fname, FileMode.Open);
+      Stream fs = new FileStream(fname, FileMode.Open, FileAccess.Read);
       return LoadXML(fs, type);
     }
 

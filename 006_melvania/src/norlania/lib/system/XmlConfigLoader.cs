@@ -34,7 +34,7 @@ namespace norlania.lib.system
                 // DTDs and external resolution are disabled for the settings file.
                 settings.DtdProcessing = DtdProcessing.Prohibit;
                 settings.XmlResolver = null;
-                using (FileStream fs = new FileStream(fileName, FileMode.Open))
+                using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 using (XmlReader xr = XmlReader.Create(fs, settings))
                 {
                     p = (T)paramsSerializer.Deserialize(xr);

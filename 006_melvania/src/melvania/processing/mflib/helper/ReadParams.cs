@@ -52,7 +52,7 @@ namespace melvania.processing.mflib.helper
 			}
 			else
 			{
-				reader = new FileStream(fname, FileMode.Open);
+				reader = new FileStream(fname, FileMode.Open, FileAccess.Read);
 			}
 
 			// deserialize object
