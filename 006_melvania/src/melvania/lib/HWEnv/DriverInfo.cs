@@ -135,7 +135,7 @@ namespace melvania.lib.HWEnv {
             }
           // FILETIME is split into two 32-bit halves and combined as high<<32 plus low. For
           // example, high=1 and low=5 give 4294967301.
-          long n64 = ( ((long) DriverInfoData.DriverDate.dwHighDateTime) << 32 ) + DriverInfoData.DriverDate.dwLowDateTime;
+          long n64 = ( ((long) DriverInfoData.DriverDate.dwHighDateTime) << 32 ) + (long)(uint) DriverInfoData.DriverDate.dwLowDateTime;
           DateTime dt = DateTime.FromFileTimeUtc (n64);
           tw.WriteLine ("DriverDate    {0}", dt);
           tw.WriteLine ("Description    {0}", DriverInfoData.Description);
