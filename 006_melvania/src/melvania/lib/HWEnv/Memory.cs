@@ -175,6 +175,8 @@ public class Memory
     /// the new minimum is 200 KB + 1 MB + 5 MB.
     /// </summary>
     public static void IncWs(){
+      if (!MemoryInitialized)
+        Init();
       if (wsok && !SetWs(wsmin + len + ovr, wsmax + len + ovr)) 
         HWEnv.WriteLine("Can't change working set \r");
       return;
