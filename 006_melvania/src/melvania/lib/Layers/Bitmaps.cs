@@ -218,6 +218,7 @@ namespace melvania.lib.Layers {
                 }
                 IDX nx1 = bmBorder.Contour8Next( _1, _0);
                 if( nx1 == IDX.Null) return null;           // BAD!!!
+                if( nx1 == start) return null;
                 _0 = _1;
                 _1 = nx1;
             } while( true);
@@ -301,6 +302,7 @@ namespace melvania.lib.Layers {
 
         protected override void Dispose( bool disposing) {
             if (disposing) {
+                System.Windows.Forms.Application.Idle -= new System.EventHandler( IdleHandler);
                 if (components != null) {
                     components.Dispose();
                 }
@@ -329,7 +331,7 @@ namespace melvania.lib.Layers {
             // 
             // m_listBOXFrom
             // 
-            this.m_listBOXFrom.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
+            this.m_listBOXFrom.DrawMode = System.Windows.Forms.DrawMode.Normal;
             this.m_listBOXFrom.Font = new System.Drawing.Font("Tahoma", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.World);
             this.m_listBOXFrom.ItemHeight = 18;
             this.m_listBOXFrom.Location = new System.Drawing.Point(8, 40);
@@ -339,7 +341,7 @@ namespace melvania.lib.Layers {
             // 
             // m_listBOXTo
             // 
-            this.m_listBOXTo.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
+            this.m_listBOXTo.DrawMode = System.Windows.Forms.DrawMode.Normal;
             this.m_listBOXTo.Font = new System.Drawing.Font("Tahoma", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.World);
             this.m_listBOXTo.ItemHeight = 18;
             this.m_listBOXTo.Location = new System.Drawing.Point(8, 256);
