@@ -87,8 +87,8 @@ public class RefSection : IRefSection
 		string strGuid = xpe.InnerText;
 		if ( strGuid != null && strGuid !="" )
 		{
-			// Throws FormatException on text that is not a valid Guid; FromXmlString does not
-			// catch that type.
+			// Throws FormatException on text that is not a valid Guid; FromXmlString reports
+			// it through its error parameter.
 			guid = new Guid( strGuid );
 		}
 		string strRole = xpe.GetAttribute( "role" );
@@ -99,7 +99,7 @@ public class RefSection : IRefSection
 		if ( strRole != null && strRole != "" )
 		{
 			// Case-insensitive parse; an unknown name throws ArgumentException, which
-			// FromXmlString does not catch.
+			// FromXmlString reports through its error parameter.
 			Role = (VParams.SectionRole)Enum.Parse(typeof(VParams.SectionRole) ,strRole, true );
 		}
 	}
@@ -131,6 +131,14 @@ public class RefSection : IRefSection
 		{
 			error = ae.Message;
 		}
+		catch(FormatException fe)
+		{
+			error = fe.Message;
+		}
+		catch(ArgumentException arge)
+		{
+			error = arge.Message;
+		}
 	}
 
 	/// <summary>
@@ -143,6 +151,10 @@ public class RefSection : IRefSection
 		XmlElement xe = xd.CreateElement( "REF" );
 		xe.SetAttribute( "TO", Path );
 		xe.SetAttribute( "NAME", Name );
+		if ( Role != VParams.SectionRole.Optional )
+		{
+			xe.SetAttribute( "role", Role.ToString() );
+		}
 		// An empty Guid writes no text node, and FromXml then leaves guid at its default, so the
 		// round trip holds.
 		if ( !guid.Equals(Guid.Empty) )
