@@ -65,6 +65,16 @@ public class SubSections: ISubSections, ICollection, ICloneable
 		return 0;
 	}
 
+	private string FindKeyByName( string name )
+	{
+		foreach( DictionaryEntry de in m_sections )
+		{
+			if ( name.Equals( ((IVParams)de.Value).Name ) )
+				return (string)de.Key;
+		}
+		return null;
+	}
+
 
 
 
@@ -85,7 +95,7 @@ public class SubSections: ISubSections, ICollection, ICloneable
 			}
 			else if ( (int)m_sectCount[name]==1 )
 			{
-				return (IVParams)m_sections[name];
+				return (IVParams)m_sections[FindKeyByName( name )];
 			}
 			else
 			{
@@ -255,10 +265,10 @@ public class SubSections: ISubSections, ICollection, ICloneable
 	{
 		foreach( IParams pars in m_sections.Values )
 		{
-			IParams spars = sections[pars.Name];
+			IParams spars = sections[pars.Name, ((IVParams)pars).Index];
 			if ( spars != null )
 			{
-				pars.Update( sections[pars.Name], fAll );
+				pars.Update( spars, fAll );
 			}
 			else if ( fAll )
 			{
@@ -282,7 +292,7 @@ public class SubSections: ISubSections, ICollection, ICloneable
 
 			if ( ((int)m_sectCount[sectName]) == 1 )
 			{
-				m_sections.Remove( sectName );
+				m_sections.Remove( FindKeyByName( sectName ) );
 				m_sectCount.Remove( sectName );
 			}
 			else
