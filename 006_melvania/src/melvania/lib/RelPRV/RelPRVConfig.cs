@@ -67,7 +67,7 @@ namespace melvania.lib.RelPRV
             foreach ( OperationMode om in this.m_GivenPasses )
                 if ( sOpModeKey == om.Key )
                 {
-                    string name = "CBUS_P_S3D" + prm.ToString( );
+                    string name = prm.ToString( );
                     return om.GetCbusValue( name );
                 }
             throw new Exception( "CBUS settings for " + sOpModeKey + " not specified" );
@@ -78,7 +78,7 @@ namespace melvania.lib.RelPRV
             foreach ( OperationMode om in this.m_GivenPasses )
                 if ( sOpModeKey == om.Key )
                 {
-                    string name = "CBUS_P_S3D" + prm.ToString( );
+                    string name = prm.ToString( );
                     return om.CBUSPresent( name );
                 }
             return false;
