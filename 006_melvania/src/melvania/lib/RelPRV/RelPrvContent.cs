@@ -702,7 +702,7 @@ namespace melvania.lib.RelPRV
 
 		public double ReadGainValue( ProcessKeys keys )
 		{
-			if ( m_content.Corrections != null )
+			if ( m_content.Corrections != null && m_content.Corrections.CGainGroup != null )
 			{
 				foreach ( melvania.lib.RelPRVClasses.CGainType CGain in m_content.Corrections.CGainGroup )
 				{
@@ -911,7 +911,7 @@ namespace melvania.lib.RelPRV
 				_wdat = new double[_wdat_S.Length];
 
 				for ( int i = 0; i < _wdat.Length; i ++ )
-					_wdat[ i ] = Double.Parse( _wdat_S[ i ] );
+					_wdat[ i ] = InvDouble.Parse( _wdat_S[ i ] );
 			}
 
 			irc.SetTiltData( _Tilt.CoeffX, _Tilt.CoeffY, _Tilt.AngleX, _Tilt.AngleY, _Tilt.Delay, _wdat );
