@@ -88,13 +88,12 @@ namespace melvania.lib.RelPRV
             
             // копируем BX & BW в ScannerModule
             string mt = "BX";
-            // If the scanner has no BX module, m is null and null is written into the matching
-            // repair-unit slot.
+            // If the scanner has no BX module, m is null and the repair-unit BX module is kept.
             CBUSModuleType m = GetModule(scPar, mt);
             int i;
             // Only the first matching slot is replaced; when the repair unit has no BX module
             // nothing is added.
-            for (i = 0; i < ruPar.HardwareConfiguration.CBUS_Configuration.Length; i++)
+            for (i = 0; m != null && i < ruPar.HardwareConfiguration.CBUS_Configuration.Length; i++)
             {
                 if (ruPar.HardwareConfiguration.CBUS_Configuration[i].MODULE_ID.ToString().StartsWith(mt))
                 {
@@ -105,7 +104,7 @@ namespace melvania.lib.RelPRV
             mt = "BW";
             m = GetModule(scPar, mt);
             int j;
-            for (j = 0; j < ruPar.HardwareConfiguration.CBUS_Configuration.Length; j++)
+            for (j = 0; m != null && j < ruPar.HardwareConfiguration.CBUS_Configuration.Length; j++)
             {
                 if (ruPar.HardwareConfiguration.CBUS_Configuration[j].MODULE_ID.ToString().StartsWith(mt))
                 {
