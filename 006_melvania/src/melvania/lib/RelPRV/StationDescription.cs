@@ -80,9 +80,10 @@ namespace melvania.lib.RelPRV
 
 					if(aa is CBUSParameterDefinitionType)  
 					{
-						CBUSParameterDefinitionType cbdef = aa as CBUSParameterDefinitionType;
-						// Only the first definition's name is registered, so values are gathered
-						// for that parameter alone.
+						foreach(CBUSParameterDefinitionType cbdef in a)
+						{
+						// Each definition's name is registered, and values are gathered
+						// for that parameter.
 						string param_name = cbdef.Name;   
 						m_cbs.Add(param_name, cbdef);
 
@@ -113,6 +114,7 @@ namespace melvania.lib.RelPRV
 								}
 							}
 						
+						}
 						}
 						continue;
 					}
