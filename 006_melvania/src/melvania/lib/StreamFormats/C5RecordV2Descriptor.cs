@@ -24,8 +24,8 @@ namespace melvania.lib.StreamFormats
 		/// The five record types map to the tables below; any other type yields null, so callers
 		/// must check before indexing.
 		/// </summary>
-		public int[] CprInfo { get{ switch(RecordType) {case 5: return C5CprInfo; case 7: return C7CprInfo; case 8: return C8aCprInfo; case 9: return C8bCprInfo; default: return null;}}}
-		public int[] ChType { get{ switch (RecordType) {case 5: return C5ChType; case 7: return C7ChType; case 8: return C8aChType; case 9: return C8bChType; default: return null;} } }
+		public int[] CprInfo { get{ switch(RecordType) {case 5: return C5CprInfo; case 7: return C7CprInfo; case 8: return C8bCprInfo; case 9: return C8aCprInfo; default: return null;}}}
+		public int[] ChType { get{ switch (RecordType) {case 5: return C5ChType; case 7: return C7ChType; case 8: return C8bChType; case 9: return C8aChType; default: return null;} } }
 		/// <summary>
 		/// The stored id is the constructor argument plus 160, so this recovers that argument, e.g.
 		/// id 165 gives type 5.
