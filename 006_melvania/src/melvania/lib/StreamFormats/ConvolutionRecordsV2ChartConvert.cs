@@ -98,9 +98,9 @@ namespace melvania.lib.StreamFormats
     {
       
       // magnitude (Memo: holdover in Payload[128] as rows!)
-      double v1 = Math.Sqrt(_rec.PayLoad[0] * _rec.PayLoad[0] + _rec.PayLoad[1] * _rec.PayLoad[1]);
+      double v1 = Math.Sqrt((double)_rec.PayLoad[0] * _rec.PayLoad[0] + (double)_rec.PayLoad[1] * _rec.PayLoad[1]);
       // magnitude
-      double v2 = Math.Sqrt(_rec.PayLoad[2] * _rec.PayLoad[2] + _rec.PayLoad[3] * _rec.PayLoad[3]);
+      double v2 = Math.Sqrt((double)_rec.PayLoad[2] * _rec.PayLoad[2] + (double)_rec.PayLoad[3] * _rec.PayLoad[3]);
 
       // phase atan
       double p1 = Math.Atan2(_rec.PayLoad[0], _rec.PayLoad[1]);
