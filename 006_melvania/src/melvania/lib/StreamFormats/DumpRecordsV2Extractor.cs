@@ -85,8 +85,7 @@ namespace melvania.lib.StreamFormats
           ExtractChannelFromRecord4Ch(_rec);
         else//not much to tell input, the stream will be appearently issin discontinuiteis from now on
           ExtractChannelFromRecord2Ch(_rec);
-        // Only an exact match triggers the flush, so a record that overruns the buffer end is not
-        // caught here.
+        // The extractors stop or flush at the buffer end, so a full buffer always matches exactly.
         if (BufferPointer == m_PointsPerBuffer)
           Flush();
         return false;
@@ -161,8 +160,8 @@ namespace melvania.lib.StreamFormats
       }
     }
     /// <summary>
-    /// There is no buffer-end check inside the loop; the caller relies on records ending exactly at
-    /// the buffer end.
+    /// When the buffer end is reached inside the loop the buffers are flushed and filling continues
+    /// in the next ones.
     /// </summary>
     protected void ExtractChannelFromRecord2Ch(BYRecord _rec)
     {
@@ -173,6 +172,8 @@ namespace melvania.lib.StreamFormats
         DumpBuffers[0][BufferPointer] = (uint)low;
         DumpBuffers[1][BufferPointer] = (uint)high;
         BufferPointer++;
+        if (BufferPointer == m_PointsPerBuffer)
+          Flush();
       }
     }
     #endregion quad maniupulation
