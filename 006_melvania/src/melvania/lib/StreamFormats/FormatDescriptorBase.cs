@@ -22,6 +22,7 @@ namespace melvania.lib.StreamFormats
         public static StreamFormatDescriptor Deserialize(System.IO.Stream _file)
         {
             System.Runtime.Serialization.IFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            bf.Binder = new DescriptorBinder();
             StreamFormatDescriptor d = null;
             FormatDescriptorVersion v = (FormatDescriptorVersion)bf.Deserialize(_file);
             FormatDescriptorVersions vt = v.getVersion;
@@ -48,6 +49,22 @@ namespace melvania.lib.StreamFormats
         {
             System.IO.Stream ms = new System.IO.MemoryStream(_fd, false);
             return Deserialize(ms);
+        }
+
+        private sealed class DescriptorBinder : System.Runtime.Serialization.SerializationBinder
+        { // Only descriptor types of this library and Hashtable may be read
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                System.Reflection.Assembly own = typeof(FormatDescriptorVersion).Assembly;
+                Type t = null;
+                if (new System.Reflection.AssemblyName(assemblyName).Name == own.GetName().Name)
+                    t = own.GetType(typeName, false);
+                else if (typeName == typeof(Hashtable).FullName)
+                    t = typeof(Hashtable);
+                if (t == null)
+                    throw new System.Runtime.Serialization.SerializationException(String.Format("Type not allowed in format descriptor: {0}", typeName));
+                return t;
+            }
         }
     }
 
