@@ -40,6 +40,7 @@ namespace melvania.lib.StreamFormats
 			lastSequence = 0;
 			sequenceStarted = false;
 			errcounter = 0;
+			lost = 0;
 			maxBreak = 0;
       Breaks = new long[100,4];
 			ZeroQuadCounter = 0;
