@@ -364,9 +364,9 @@ namespace melvania.processing.markers
 			double _da1 = Math.Atan2( mbase.Z, MyMath.pyth( mbase.X, mbase.Y ) );
 			this.DPan = _a - _a1;
 			this.DMirror = _da - _da1;
-			// Angle between the two rays from the law of cosines; rounding can push the cosine
-			// slightly above 1 and give NaN.
-			this.DAng = Math.Acos( (_r * _r + _r1 * _r1 - _dist * _dist) / 2 / _r / _r1 );
+			// Angle between the two rays from the law of cosines; the cosine is kept within -1..1
+			// because rounding can push it slightly out of range.
+			this.DAng = Math.Acos( Math.Min( 1.0, Math.Max( -1.0, (_r * _r + _r1 * _r1 - _dist * _dist) / 2 / _r / _r1 ) ) );
 
 			// Wraps the pan difference into -PI..PI, e.g. 350 degrees becomes -10 degrees.
 			this.DPan -= 2 * Math.PI * Math.Round( this.DPan / 2 / Math.PI );
