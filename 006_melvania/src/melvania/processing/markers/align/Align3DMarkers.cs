@@ -86,8 +86,9 @@ namespace melvania.processing.markers.align {
       bool _useDist, out Constell3DReport _report, out MarkerAA[,] _corr
     ) {
       Constellations3D i3d = new Constellations3D();
-      // Matching here uses raw positions, not directions, and needs a non-null result.
+      // Matching here uses raw positions, not directions; with no correspondence there is nothing to align.
       _corr = i3d.FindCorr( _base, _dat, _lim, false, false, out _report );
+      if( _corr==null ) return null;
       var p1 = new List<VD3>();
       var p2 = new List<VD3>();
       for( int i=0; i<_corr.GetLength( 0 ); i++ ) {
