@@ -65,6 +65,7 @@ namespace melvania.processing.markers.align {
         double ds = dshift+_dist[i];
         // Shifted ranges are wrapped back into one window length.
         if( _WL != 0 && ds > _WL ) ds -= _WL;
+        else if( _WL != 0 && ds < 0 ) ds += _WL;
         // GetPointByFS takes the second column first.
         points.Add( _defl.GetPointByFS( _mrks[i,1], _mrks[i,0], ds ) );
         points3.Add( md[_bref[i]].Point3D );
@@ -121,6 +122,7 @@ namespace melvania.processing.markers.align {
       for( int i=0; i<M; i++ ) {
         double ds = dshift + _dist[i];
         if( _WL != 0 && ds > _WL ) ds -= _WL;
+        else if( _WL != 0 && ds < 0 ) ds += _WL;
         var v = _defl.GetPointByFS( _mrks[i,1], _mrks[i,0], ds );
         pdest[i] = new MarkerAA( "$" + i, v.X, v.Y, v.Z, MarkerType.Rectangular );
       }
