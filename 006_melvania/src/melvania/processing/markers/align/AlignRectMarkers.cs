@@ -29,19 +29,18 @@ namespace melvania.processing.markers.align {
 			MarkerInPic[] _mrks = _srch.FindMarkers(7, _base.Length*3/2);
 			int[,] _xy = ConvertPoints(_mrks, _rsp.CS);	// Positions in HPos-VPos
 			// Each base marker gives two rows, direct and reflected, so a pair index from the
-			// matcher is taken modulo the base length to recover the marker.
+			// matcher is halved to recover the marker.
 			int[,] _sph = ExtractDoubleSphAngles(_base);		// [f,sp], sp<0 <=> sph < 0
 			Constellations2DResult _rpt = Constellations2D.FindCorrespondence(_sph, _xy);
 			LogWin.Default.LogMaint.WriteLine("Corr2D Result: DX={0:F0}, DY={1:F0}, NPairs={2}, Qual={3:F0}", 
 				_rpt.DX/3314.017975308642, _rpt.DY/3314.017975308642, _rpt.NPairs, _rpt.Qual);
-			int _b0 = _base.Length;
 			int _pt = _rpt.NPairs;
 			_bref = new string[_pt];
 			int[,] _hv = new int[_pt, 2];
 			for (int i=0; i<_pt; ++i) {
-				// Pairs[i,0] indexes the doubled angle table; the modulo maps rows 2*k and 2*k+1
+				// Pairs[i,0] indexes the doubled angle table; halving maps rows 2*k and 2*k+1
 				// back to base marker k.
-				_bref[i] = _base[_rpt.Pairs[i,0]%_b0].Name;
+				_bref[i] = _base[_rpt.Pairs[i,0]/2].Name;
 				int j = _rpt.Pairs[i,1];
 				_hv[i, 0] = _xy[j, 0];
 				_hv[i, 1] = _xy[j, 1];
@@ -193,9 +192,8 @@ namespace melvania.processing.markers.align {
 					e += MyMath.sqr(Am[dx, dy0]-v);
 					}
 				_v2 += e / (dx1-dx0);
-				// The mean is divided by the width a second time, so stored values are scaled by
-				// 1/width squared relative to the raw amplitude.
-				_lst.Add(v/(dx1-dx0));
+				// The stored value is the mean amplitude across the stripe.
+				_lst.Add(v);
 				++_nv;
 				}
 			// Step is the coordinate span per stripe; with no stripes the count is zero and the
