@@ -148,11 +148,11 @@ namespace melvania.processing.markers.align
                 k++;
             }
             // The threshold is twice the residual of the pair at one sixth of the rank; pairs are
-            // kept up to that limit, which rejects outliers without a fixed distance. With num <
-            // 6, kn is 0 and dlim is zero, so no pair is kept and the averages divide by zero.
+            // kept up to that limit, which rejects outliers without a fixed distance. The limit is
+            // inclusive, so at least the pair at that rank is kept even when dlim is zero.
             kn = num / 6;
             double dlim = 2 * arr[kn].v;
-            while ((kn < num) && (arr[kn].v < dlim)) kn++;
+            while ((kn < num) && (arr[kn].v <= dlim)) kn++;
 
             int[,] pairs = new int[kn, 2];
             double sdx = 0, sdy = 0;
