@@ -50,9 +50,9 @@ public class ImproveBaseByLTracker
             {
                 VD3 _ptF = MTrans.Apply( ref MCorr[ _j, 1 ].Point3D );
                 VD3 _ptB = ApplyCorr( ref MCorr[ _j, 0 ].Point3D );
-                double rng0 = MyMath.pyth( _ptF.X, _ptF.Z );
-                double rng = MyMath.pyth( _ptF.Y, rng0 );
-                double thet = Math.Atan2( rng0, -_ptF.Y );
+                double rng0 = MyMath.pyth( _ptF.X, _ptF.Y );
+                double rng = MyMath.pyth( _ptF.Z, rng0 );
+                double thet = Math.Atan2( rng0, -_ptF.Z );
                 _lnCx[ 3+NSeg ] = -1;
                 _lnCx[ 7+NSeg ] = _ptF.Z;
                 _lnCx[ 8+NSeg ] = -_ptF.Y;
@@ -251,7 +251,7 @@ public class ImproveBaseByLTracker
         double s2th = Math.Sin( 2 * tht );
         tht += Corr[ 0 ] * sth + Corr[ 1 ] * s2th;
         fi += Corr[ 2 ] * s2th;
-        return new VD3( Math.Sin(tht) * Math.Cos( fi ) * d1, -Math.Cos( tht ) * d1, Math.Sin(tht) * Math.Sin( fi ) * d1 );
+        return new VD3( Math.Sin(tht) * Math.Cos( fi ) * d1, Math.Sin(tht) * Math.Sin( fi ) * d1, -Math.Cos( tht ) * d1 );
     }
     static int LMatr = 11;
     static int NSeg = 2;
