@@ -157,8 +157,9 @@ namespace melvania.processing.markers.align {
                 // The averaged set is fitted to the reference as a whole. Every scan then receives
                 // the same transform, which keeps them consistent with each other.
                 Matr T = FindTrans(avg, m_mbase, true);
-                foreach (FileInfo f in m_files)
-                    f.ApplyTrans(T);
+                if (T != null)
+                    foreach (FileInfo f in m_files)
+                        f.ApplyTrans(T);
                 ReBase();
                 // The averages are taken again because the base is still in the pre-fit frame
                 // until ReBase runs.
