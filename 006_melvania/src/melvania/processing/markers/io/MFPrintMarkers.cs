@@ -273,13 +273,13 @@ _accLog.WriteLine( "Maximum,{0:F0},{1:F0},{2:F1},{3:F1}",
 
         foreach( MarkerCorr _mc in mset.Markers ) if( _mc.status >= 2 )
         {
-              MarkerDiff _d = new MarkerDiff( _mc.MFound.Point3D, _mc.MGiven.Point3D, MyMath.IRound( _mc.MGiven.PointSph.Y ) >= 0 );
+              MarkerDiff _d = new MarkerDiff( _mc.MFound.Point3D, _mc.MGiven.Point3D, MyMath.RFraction( _mc.MFound.PointSph.Y, Math.Pow(2.0,32) ) >= 0 );
             if( _mc.status == 4 )
                 mst.AddMarkerDiff( ref _d );
         }
-        // Scale from 2^32-per-turn angle units to arcseconds, e.g. 2^32 units gives 1,296,000
+        // Scale from radians to arcseconds, e.g. 2*pi radians gives 1,296,000
         // arcsec.
-        const double _r = 3600.0 * 360.0 / 4294967296.0;
+        const double _r = 3600.0 * 180.0 / Math.PI;
         double[,] res = new double[7,4];
         _SetStatRes( res, 0, mst.S_D3D, 1.0 );
         _SetStatRes( res, 1, mst.S_Rel3D, 1e6 );
