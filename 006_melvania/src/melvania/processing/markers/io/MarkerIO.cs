@@ -90,6 +90,9 @@ namespace melvania.processing.markers.io{
                 xml_point.VY = (decimal)mrk.Norm.Y;
                 xml_point.VZ = (decimal)mrk.Norm.Z;
                 xml_point.p1 = (decimal)mrk.p1;
+                xml_point.p2 = (decimal)mrk.p2;
+                xml_point.p3 = (decimal)mrk.p3;
+                xml_point.p4 = (decimal)mrk.p4;
                 xml_point.Color = mrk.IColor;
                 points[k]=xml_point;
             }
@@ -264,6 +267,8 @@ namespace melvania.processing.markers.io{
 						{
 							pmrk.px = int.Parse(ll[16]);
 							pmrk.py = int.Parse(ll[17]);
+							if (ll.Length >= 19)
+								pmrk.qual = InvDouble.Parse(ll[18]);
 						}
 						mrks.Add(pmrk);
 						continue;
@@ -484,7 +489,7 @@ namespace melvania.processing.markers.io{
 				// Without zup, Y and Z are swapped with a sign change to turn a Y-up set into
 				// Z-up.
 				double z = (zup) ? mrk.Point3D.Z : -mrk.Point3D.Y;
-                wrt.WriteLine("{0}{4}{1:F6}{4}{2:F6}{4}{3:F6}", mrk.Name, x / units, y / units, z / units, sep);
+                wrt.WriteLine("{0}{4}{1}{4}{2}{4}{3}", mrk.Name, InvDouble.toString(x / units, "F6"), InvDouble.toString(y / units, "F6"), InvDouble.toString(z / units, "F6"), sep);
             }
             wrt.Close();
         }
@@ -500,6 +505,7 @@ namespace melvania.processing.markers.io{
 
 			// The old end of file is where the new block starts; it is saved before writing.
 			long len = fs.Length;
+			fs.Seek(len, SeekOrigin.Begin);
 			if (matr != null)
 				new Matr(matr);
 			var wrt = new BinaryWriter(fs);
