@@ -353,8 +353,8 @@ namespace melvania.processing.mflib.common
 		}
 
 		/// <summary>
-		/// CStepCoeff, JStepCoeff, CMaxCost and NWays are copied but not compared, so objects
-		/// differing only in these count as equal.
+		/// All members copied by CopyTo, including CStepCoeff, JStepCoeff, CMaxCost and NWays,
+		/// are compared.
 		/// </summary>
 		public bool IsEqual(MFMakeScanParams res)
 		{
@@ -370,7 +370,11 @@ namespace melvania.processing.mflib.common
 				res.CorrectPasses == this.CorrectPasses &&
 				res.CentralDistance == this.CentralDistance && 
 				res.SmoothLF == this.SmoothLF && 
-				res.DisparityLimit == this.DisparityLimit ;
+				res.DisparityLimit == this.DisparityLimit &&
+				res.CStepCoeff == this.CStepCoeff &&
+				res.JStepCoeff == this.JStepCoeff &&
+				res.CMaxCost == this.CMaxCost &&
+				res.NWays == this.NWays ;
 		}
 
 	}
