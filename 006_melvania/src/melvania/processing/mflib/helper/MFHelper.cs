@@ -791,11 +791,19 @@ namespace melvania.processing.mflib.helper
           {
             bExport.SetBit(k, l);
           }
+          if (filters.bUseIncAngle && bIncAngle != null && bIncAngle.GetBit(k, l))
+          {
+            bExport.SetBit(k, l);
+          }
           if (!bData.GetBit(k, l))
           {
             bExport.SetBit(k, l);
           }
         }
+      }
+      if (filters.bUseGaps)
+      {
+        bExport.AllOr(bFilm);
       }
       LogWin.Default.Log.WriteLine("Before SetSmallAreas");
       // This runs after the main loop because SetSmallAreas reads the finished film and export
