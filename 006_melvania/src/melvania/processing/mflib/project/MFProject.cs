@@ -447,8 +447,8 @@ namespace melvania.processing.mflib.project
             MFArea _area = new MFArea(Conf, npass);
 
             _area.SetProcessor(_ev);
-            // The window spans the smaller m value ± dm, not the range between m0 and m1.
-            _area.SetAngles((int)Math.Min(p0, p1), (int)Math.Max(p0, p1), (int)(Math.Min(m0, m1) - dm), (int)(Math.Min(m0, m1) + dm),
+            // The window spans the range between m0 and m1, widened by dm on each side.
+            _area.SetAngles((int)Math.Min(p0, p1), (int)Math.Max(p0, p1), (int)(Math.Min(m0, m1) - dm), (int)(Math.Max(m0, m1) + dm),
                 (int)(Head.GetVRes().UnitsPerPoint * Conf.Deflector.VAspect()));
 
             ArrayList heads = new ArrayList();
