@@ -392,7 +392,7 @@ namespace melvania.processing.mflib.project
 				{
 					MarkerDrawing mrap = chs[i].MInfo;
 					if ( mrap != null )
-						res.Add(mrk[j].Name,mrap);
+						res[mrk[j].Name] = mrap;
 				}
 			}
 		}
