@@ -75,6 +75,7 @@ namespace melvania.processing.mflib.project
         }
         public ScanAreas(int[] points, ScanPicCS ucs, double zoom, bool qdown) {
             PStart=ucs.GetStart();
+            PEnd=ucs.GetEnd();
             int npts=points.Length/4;
             ArrayList uu=new ArrayList();
             for(int i=0; i<npts; i++) {
