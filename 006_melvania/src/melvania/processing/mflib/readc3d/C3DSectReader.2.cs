@@ -319,7 +319,7 @@ namespace melvania.processing.mflib.readc3d
         if (mleast < 0) {
           __nemt++;
         }
-        for (int p = Math.Max(0,mleast); p < NPt; p++) {
+        for (int p = Math.Max(Pt0,mleast); p < NPt; p++) {
           int dt = (pts[agloff * p])<<1;
           double x = plast - (tlast - dt) * pslope;
           pts[agloff * p + ptofs + 2 * enc] = MyMath.IRound(x);
@@ -353,7 +353,11 @@ namespace melvania.processing.mflib.readc3d
           for (k = 0; k < larr; k++) {
             if (TestNear(panangle, k)) {
               last_set = k;
+              break;
             }
+          }
+          if (k < larr) {
+            continue;
           }
           if (larr == 10) {
             last_set = MinSet(larr);
