@@ -275,7 +275,7 @@ namespace melvania.processing.mflib.readc3d
 								{
 									if (itime0_ != -1)
 										ang[i].CloseSeg(itime0_);
-									ang[i].Reset(itime0+(1 + 4*m_NConv + i), r0, maxpt-curpt);
+									ang[i].Reset(itime0+(1 + 4*m_NConv + i), r0, i < 2 * m_NEnc ? maxpt-curpt : 0);
 								}
 								itime0_ = r0;
 							}
