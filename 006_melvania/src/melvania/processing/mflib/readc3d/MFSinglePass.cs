@@ -274,10 +274,10 @@ namespace melvania.processing.mflib.readc3d
             int npt=m_ird.ReadAllPoints(out c, out pt, true, atilt);
             int ic=1;
             for(int ip=0; ip < npt; ip++) {
-                // Angle words follow the phase data of nf frequencies. A zero in either angle
-                // marks a point without position, and that point is skipped.
-                int xa=c[ic+(nf*4)];
-                int ya=c[ic+(nf*4)+2];
+                // Angle words follow the phase data of all frequencies in the file. A zero in
+                // either angle marks a point without position, and that point is skipped.
+                int xa=c[ic+(m_Header.NFreq*4)];
+                int ya=c[ic+(m_Header.NFreq*4)+2];
                 if(xa != 0 && ya != 0) {
                     m_conf.Deflector.ToAngRI(xa,ya,out xa,out ya);
                     bool jump;
