@@ -159,7 +159,7 @@ namespace melvania.processing.mflib.readc3d
             int nn = args.Length & ~3;
             norlania.lib.math.SphericalAngle[] r = new norlania.lib.math.SphericalAngle[nn];
             for (int i = 0; i < nn; i++)
-                r[i].Deg = double.Parse(args[i]);
+                r[i].Deg = norlania.lib.math.InvDouble.Parse(args[i]);
             return (r);
         }
     }
