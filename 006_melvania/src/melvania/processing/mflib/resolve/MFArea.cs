@@ -250,7 +250,7 @@ namespace melvania.processing.mflib.resolve
             {
                 int d=(int)((m_curpt[i]-m_pts[pend,i])*cf);
                 // Slot kind 2 marks interpolated points, 3 measured ones.
-                m_pts[id,i]=m_curpt[i]-d;
+                m_pts[id,i]=m_pts[pend,i]+d;
             }
             m_pts[id,0]=2;
         }
