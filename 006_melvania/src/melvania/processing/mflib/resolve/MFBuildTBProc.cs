@@ -119,7 +119,7 @@ namespace melvania.processing.mflib.resolve
             for (int x = 0; x < NX; x++)
                 for (int y = 0; y < NY; y++) {
                     double r = m_Ph[0][x, y] * 100.0;
-                    double g = m_Ph[1][x, y] * 100.0;
+                    double g = (nfr > 1) ? m_Ph[1][x, y] * 100.0 : 0.0;
                     // With only two frequencies the third channel is written as zero.
                     double bl = (nfr > 2) ? m_Ph[2][x, y] * 100.0 : 0.0;
                     ptb.AddPoint(r, g, bl, m_A[0][x, y]);
