@@ -587,12 +587,12 @@ namespace melvania.processing.mflib.resolve
             DoClose()
         {
             // Groups every line still pending before the final flush, so all lines get area ids.
-            for (; m_lastsmall < m_curline - 1; m_lastsmall++)
+            for (; m_lastsmall < m_curline - 1; )
                 SetSmallAreas(m_lastsmall + 1);
 
-            // Flushing stops at one line left. FlushLine skips area testing when only one line
+            // Flushing runs until no line is left. FlushLine skips area testing when only one line
             // remains.
-            for (; m_curline > 1; )
+            for (; m_curline > 0; )
             {
                 if (FlushLine())
                     break;
