@@ -221,7 +221,7 @@ namespace melvania.processing.mflib.resolve
 									    // in 32-bit wrapping arithmetic, so a wrap through 2^32
 									    // still gives the short signed difference.
 									    int	tl=t[k+kx]-t[k];
-									    int	v0=gpts[k,3+2*j];
+									    int	v0=gpts[m+k+kx,3+2*j];
 									    AddMed(MyMath.Cos32(tl)*v0, u, kk+1, -kx); 
 									    AddMed(MyMath.Sin32(tl)*v0, v, kk+1, -kx); 
 									    }
@@ -467,6 +467,8 @@ namespace melvania.processing.mflib.resolve
                     }
                 }
             }
+			if (nw > 0)
+				ImproveLine(lpt-1, nw);
 		}
 
         /// <summary>
@@ -530,6 +532,7 @@ namespace melvania.processing.mflib.resolve
             m_SmoothLF = msParm.SmoothLF;
             m_MaxDist = msParm.CMaxCost;
             MAXNWAYS = msParm.NWays;
+            m_W = new double[MAXNWAYS];
         }
 
         public override void Abort()
