@@ -212,7 +212,7 @@ namespace melvania.processing.mflib.work
 				}
 			}
 
-			if (rspm != null) {
+			if (rspm != null && i00 >= 0) {
 				DrawCircle (i00, j00, RR);
 			}
 
