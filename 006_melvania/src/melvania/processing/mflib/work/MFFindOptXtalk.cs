@@ -303,7 +303,8 @@ namespace melvania.processing.mflib.work
 											// AX/AY are scaled by 2^17 to the fixed-point angles
 											// that GetPointByFS expects.
 											VD3 v3pt = rays.Deflector.GetPointByFS(MyMath.IRound(AX[i,j]*kf), MyMath.IRound(AY[i,j]*kf), D[i,j]);
-											double kt = planes[ir,0]*v3pt.X+planes[ir,1]*v3pt.Y+planes[ir,2]*v3pt.Z;
+											int pid = m_aPlnID[ir][m_aMaps[ir][i,j]];
+											double kt = planes[pid,0]*v3pt.X+planes[pid,1]*v3pt.Y+planes[pid,2]*v3pt.Z;
 											// Dividing the distance by the plane's dot product
 											// gives the point's deviation from its fitted plane,
 											// in distance units.
@@ -315,8 +316,8 @@ namespace melvania.processing.mflib.work
 											double py2 = AY[i,j]-ayav[ir];
 											if (stage != 0) {
 												fc = (ch[nl]*px+ch[nl+1]*py2+ch[nl+2]*px*px+ch[nl+3]*px*py2+ch[nl+4]*py2*py2)/wl;
-												double c0 = am/step;
-												int it = (int)c0;
+												double c0 = Math.Min(am/step, nel-1);
+												int it = Math.Min((int)c0, nel-2);
 												c0 -= it;
 												// Linear interpolation between amplitude nodes:
 												// am=450 with step 200 gives it=2, c0=0.25.
@@ -358,8 +359,8 @@ namespace melvania.processing.mflib.work
 											double py2 = AY[i,j]-ayav[ir];
 											if (stage != 0) {
 												fc = (ch[nl+0]+ch[nl+1]*py2+ch[nl+2]*j+ch[nl+3]*py2*py2+ch[nl+4]*j*j/iy)/wl;
-												double c0 = am/step;
-												int it = (int)c0;
+												double c0 = Math.Min(am/step, nel-1);
+												int it = Math.Min((int)c0, nel-2);
 												c0 -= it;
 												gc = (ch[it]*(1-c0)+ch[it+1]*c0)/wl;
 												py -= fc;
@@ -521,14 +522,14 @@ namespace melvania.processing.mflib.work
 								}
 							}
 						}
-					if (stage == 1) {
-						deltac2 = Math.Sqrt(deltac2/ndist);
-					} else {
-						for (int i=0; i<m_aNPln; i++) {
-							matr[i].GetBest (ch);
-							for (int j=0; j<3; j++)
-								planes[i,j] = ch[j];
-						}
+				}
+				if (stage == 1) {
+					deltac2 = Math.Sqrt(deltac2/ndist);
+				} else {
+					for (int i=0; i<m_aNPln; i++) {
+						matr[i].GetBest (ch);
+						for (int j=0; j<3; j++)
+							planes[i,j] = ch[j];
 					}
 				}
 			}
