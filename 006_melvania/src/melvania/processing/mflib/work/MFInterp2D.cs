@@ -96,6 +96,7 @@ namespace melvania.processing.mflib.work
                 if ((fl & 2) == 0)
                 {
                     FlushLast();
+                    nlast = 0;
                     continue;
                 }
 
