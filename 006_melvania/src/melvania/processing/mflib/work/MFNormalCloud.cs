@@ -66,8 +66,8 @@ namespace melvania.processing.mflib.work
 					
 					// Central difference when both neighbours exist, one-sided (divisor 1) when
 					// one is missing.
-					double	dzdx=(dr-dl)/nx;
-					double	dzdy=(du-dd)/ny;
+					double	dzdx=(double)(dr-dl)/nx;
+					double	dzdy=(double)(du-dd)/ny;
 
 					// Convert range steps per cell into slopes against arc length; the horizontal
 					// step shrinks with cos of elevation.
