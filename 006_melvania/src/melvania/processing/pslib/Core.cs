@@ -88,25 +88,28 @@ namespace melvania.processing.pslib
       // Tag digits: the units digit is the section type (3 cross-talk, 4 section map) and the tens
       // digit is the pass.
       PSSectMapEVResult eVRes = (PSSectMapEVResult)QSrc[0].GetResult();
-      if(eVRes == null || eVRes.SI == null)
+      if(eVRes == null)
         return;
-      // Sections arrive grouped by tag, so a change of tag means the previous group is complete
-      // and can be closed before this one is recorded.
-      if(eVRes.SI.Tag != m_lastTag)
+      if(eVRes.SI != null)
       {
-        if(0 != m_lastTag)
-          CloseTag();
-        m_lastTag = eVRes.SI.Tag;
+        // Sections arrive grouped by tag, so a change of tag means the previous group is complete
+        // and can be closed before this one is recorded.
+        if(eVRes.SI.Tag != m_lastTag)
+        {
+          if(0 != m_lastTag)
+            CloseTag();
+          m_lastTag = eVRes.SI.Tag;
+        }
+        // Grows by 100 slots at a time, keeping the items already gathered.
+        if(m_MaxSectItem >= m_sects.Length)
+        {
+          PSSectItem[] sci = new PSSectItem[m_MaxSectItem + 100];
+          for(int i=0; i<m_sects.Length; i++)
+            sci[i] = m_sects[i];
+          m_sects = sci;
+        }
+        m_sects[m_MaxSectItem++] = eVRes.SI;
       }
-      // Grows by 100 slots at a time, keeping the items already gathered.
-      if(m_MaxSectItem >= m_sects.Length)
-      {
-        PSSectItem[] sci = new PSSectItem[m_MaxSectItem + 100];
-        for(int i=0; i<m_sects.Length; i++)
-          sci[i] = m_sects[i];
-        m_sects = sci;
-      }
-      m_sects[m_MaxSectItem++] = eVRes.SI;
       int[,] a = eVRes.AmpLine;
       for(int i=0; i<eVRes.LLine; i++)
       {
@@ -732,6 +735,7 @@ namespace melvania.processing.pslib
         // A decrease of the unsigned mirror time marks a new mirror pass.
         if((uint)timaNext < (uint)timaPrev)
           nrf++;
+        timaPrev = timaNext;
 
         int pan = map[6*i+3];
         // Compared through differences so that pan values wrapping around the int limits still

@@ -122,9 +122,10 @@ namespace melvania.processing.pslib
             int iz = 0;
             for(int i = 0; i < lmp; i++) {
                 int j = map[6 * i + 8];
-                // Counts entries whose mirror position falls below the start value (unsigned),
+                // Counts entries whose mirror position falls below the previous one (unsigned),
                 // i.e. how many times it wrapped past zero.
                 if((uint)j < (uint)j1) iz += 1;
+                j1 = j;
                 int i1 = map[6 * i + 3];
                 if(i1 - i0 < 0) i0 = i1;
                 if(i1 - z0 > 0) z0 = i1;
