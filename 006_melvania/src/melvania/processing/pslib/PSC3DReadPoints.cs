@@ -251,12 +251,13 @@ namespace melvania.processing.pslib
             AreaMap = map;
             NM = nm;
             // The shift ends up as 1 plus the number of doublings it takes NM to overflow to zero
-            // or negative, and NM itself ends up at zero or below.
+            // or negative; the doubling runs on a copy, so NM itself keeps its value.
             ArrSH = 1;
-            while (NM > 0)
+            int nmd = NM;
+            while (nmd > 0)
             {
                 ArrSH++;
-                NM <<= 1;
+                nmd <<= 1;
             }
 
             m_DV = head.GetVRes().IUnits;
