@@ -63,7 +63,7 @@ namespace melvania.processing.pslib
         public int Read(byte[] res, int ptr, int len) {
             // Reads are clipped at end of file, so the return value can be less than len, and is
             // zero at or past the end.
-            len = (int)Math.Min(len, FLen - Pos);
+            len = (int)Math.Max(0, Math.Min(len, FLen - Pos));
             int lres = len;
             // A single request over 16 KiB marks the access as sequential, and from then on every
             // Read starts a read-ahead when none is in flight.
@@ -106,7 +106,7 @@ namespace melvania.processing.pslib
             int n1 = (int)Math.Min(FLen - npos, Buf2.Length);
             // At end of file there is nothing to prefetch, so eager mode ends until the next large
             // read.
-            if(n1 == 0) {
+            if(n1 <= 0) {
                 Eager = false;
                 return;
             }
