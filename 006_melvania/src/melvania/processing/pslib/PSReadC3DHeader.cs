@@ -73,7 +73,7 @@ namespace melvania.processing.pslib
 		private static string[] comments = new string[]{"FOV","HDens","VDens", "FreqRatio"
 														 ,"LeftAngle", "RightAngle", "FullVolumeScan"
 														 ,"UserPanZero", "ZeroPanIndex", "ScannerId"
-														 ,"Configurations/Current",  "ScanTime", "PrvName", "ScanAreas"};
+														 ,"Configurations/Current", "Configuration",  "ScanTime", "PrvName", "ScanAreas"};
 
 		PSC3DHeader m_Header;
 	};
