@@ -38,6 +38,7 @@ namespace melvania.processing.pslib
         int m_NY;
         int[,] m_line;       // result of make ev
         double[,] m_xt;
+        int m_xtdf;         // first frequency of the pass for AddXTalk
         SectData sd;
 
         public void ProcSect(int ord, long _pos, int tag, int len, byte[] buf) {
@@ -67,6 +68,7 @@ namespace melvania.processing.pslib
             // update XT
             if(m_MakeMap) {
                 if(it == 3) {
+                    m_xtdf = df;
                     AddXTalk(sd);
                 } else if(it == 4) {
                     AddMapItem(rays, df, sd, ord, _pos, tag, len);
@@ -87,10 +89,10 @@ namespace melvania.processing.pslib
                     for(int jj = 0; jj < nf; jj++) {
                         double px = sd.Pts[ip + lfr * jj];
                         double py = sd.Pts[ip + lfr * jj + 1];
-                        m_xt[jj, 0] += px;
-                        m_xt[jj, 1] += py;
-                        m_xt[jj, 2] += px * px + py * py;
-                        m_xt[jj, 3] += 1; // count points
+                        m_xt[jj + m_xtdf, 0] += px;
+                        m_xt[jj + m_xtdf, 1] += py;
+                        m_xt[jj + m_xtdf, 2] += px * px + py * py;
+                        m_xt[jj + m_xtdf, 3] += 1; // count points
                     }
                 }
             }
@@ -200,7 +202,7 @@ namespace melvania.processing.pslib
             // Update 2-nd head statistics
             for(int mir = 0; mir<2; mir++) {
                 int mirst = map[mir+2], pstart = map[mir+4];
-                for(int i = 1; i<lmp; i++) {
+                for(int i = 1; i<=lmp; i++) {
                     int j = i*6 + 2;
                     int mircur = map[j+mir];
                     int pend = map[j+mir+2];
