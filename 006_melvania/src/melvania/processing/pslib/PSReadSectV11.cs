@@ -187,7 +187,7 @@ namespace melvania.processing.pslib
 				scPt+=32;
 			}
 			//Add point at the end of record to calculate encoder for the last element
-			for( int j=0;j<m_NEnc;j++) _data.Map[rmlen*6+2+j]=m_encv[
+			if(m_ActPt>0) for( int j=0;j<m_NEnc;j++) _data.Map[rmlen*6+2+j]=m_encv[
 				(m_ActPt-1)*m_NEnc+j]+((j % 2)==1 ? 0 : m_vstep);
 		}
 
