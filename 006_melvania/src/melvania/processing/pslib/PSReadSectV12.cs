@@ -237,7 +237,7 @@ namespace melvania.processing.pslib
 				 }
 				 //Process Encoder data
 				 else 
-                     if (ttag<=4 || 
+                     if (ttag<MAX_NENC || 
 						 ttag>=64 && ttag<64+MAX_NENC)
 					 {
 						 if(cbytes<2) continue;
