@@ -99,7 +99,7 @@ namespace melvania.processing.pslib
 			double[] res = new double[3];
 
 			int cnt = 0;
-			double p0 = fcorr.MarkerPhase;
+			double p0 = fcorr.MarkerPhase + fcorr.OrigZPh;
 			foreach (PSSectItem sect in sects)
 			{
 				if (sect != null)
