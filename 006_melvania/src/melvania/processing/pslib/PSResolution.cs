@@ -33,6 +33,8 @@ namespace melvania.processing.pslib
 
 		public override object ConvertTo( ITypeDescriptorContext context, System.Globalization.CultureInfo culture,object value, Type destinationType)
 		{
+			if (destinationType == typeof(string))
+				return base.ConvertTo(context, culture, value, destinationType);
 			return new PSSphericalResolution {UnitsPerPoint = ((PSSphericalResolution)value).UnitsPerPoint};
 		}
 
