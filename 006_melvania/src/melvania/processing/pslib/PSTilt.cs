@@ -335,8 +335,8 @@ namespace melvania.processing.pslib
 						for (int k=0; k <= tt.Length-step; k+=step)
 						{
 							double p = tt[k]/(65536.0*65536.0/(2*Math.PI));
-							// The sign rule is the opposite of the one in GetTiltStat.
-							if (Rays.Defl.IsPanInverted) p = -p;
+							// The sign rule is the same as the one in GetTiltStat.
+							if (!Rays.Defl.IsPanInverted) p = -p;
 							int pp = MyMath.IRound(tt[k]*(npan/4294967296.0));
 							curr[0] = tt[k+1];
 							curr[1] = tt[k+2];
