@@ -34,7 +34,7 @@ namespace melvania.sc.Deflection {
             if (!tmlBridge.IsTMLActive()) HWEnv.WriteErrorLine("PowerActivator -*WARNING*- Motor Controllers are not active in Mirror Initialize Hardware");
             base.ctr.InitializeHardware();
             // The index search must finish before hall emulation starts; failures in either are
-            // logged, not rethrown.
+            // logged and passed on to the caller.
             try
             {
                 LocateIndexHE();
@@ -43,6 +43,7 @@ namespace melvania.sc.Deflection {
             catch
             {
                 HWEnv.WriteErrorLine("Failure during Mirror LocateIndexHE");
+                throw;
             }
 		}
 

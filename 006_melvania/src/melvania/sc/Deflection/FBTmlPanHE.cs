@@ -119,7 +119,7 @@ namespace melvania.sc.Deflection
         }
         /// <summary>
         /// Both encoders are initialised before the Hall index search. Any failure in the search or
-        /// mode switch is caught and logged, so the caller gets no exception.
+        /// mode switch is logged and passed on to the caller.
         /// </summary>
         public override void InitializeHardware()
         {
@@ -144,6 +144,7 @@ namespace melvania.sc.Deflection
             catch
             {
                 Env.WriteLine("Failure during Azimuth LocateIndexHE");
+                throw;
             }
         }
         #endregion
