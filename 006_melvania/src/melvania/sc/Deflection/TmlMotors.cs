@@ -360,6 +360,8 @@ namespace melvania.sc.Deflection
         {
             // True means a cancel was signalled rather than the time running out.
             bool res = eCancel.WaitOne(ms, false);
+            if (res)
+                eCancel.Set();
             return res;
         }
 
