@@ -182,10 +182,13 @@ namespace melvania.sc.Deflection
 		/// <param name="op2"></param>
 		public void Cmd(string nm, byte op1, byte op2)
 		{
-			b[3] = op1;
-			b[4] = op2;
-			MakeCmd(2);
-			DoCmd(nm);
+			lock (this)
+			{
+				b[3] = op1;
+				b[4] = op2;
+				MakeCmd(2);
+				DoCmd(nm);
+			}
 
 		}
 
@@ -208,12 +211,15 @@ namespace melvania.sc.Deflection
 		/// <param name="op4"></param>
 		public void Cmd(string nm, byte op1, byte op2, byte op3, byte op4)
 		{
-			b[3] = op1;
-			b[4] = op2;
-			b[5] = op3;
-			b[6] = op4;
-			MakeCmd(4);
-			DoCmd(nm);
+			lock (this)
+			{
+				b[3] = op1;
+				b[4] = op2;
+				b[5] = op3;
+				b[6] = op4;
+				MakeCmd(4);
+				DoCmd(nm);
+			}
 		}
 
 		/// <summary>
@@ -228,14 +234,17 @@ namespace melvania.sc.Deflection
 		/// <param name="op6"></param>
 		public void Cmd(string nm, byte op1, byte op2, byte op3, byte op4, byte op5, byte op6)
 		{
-			b[3] = op1;
-			b[4] = op2;
-			b[5] = op3;
-			b[6] = op4;
-			b[7] = op5;
-			b[8] = op6;
-			MakeCmd(6);
-			DoCmd(nm);
+			lock (this)
+			{
+				b[3] = op1;
+				b[4] = op2;
+				b[5] = op3;
+				b[6] = op4;
+				b[7] = op5;
+				b[8] = op6;
+				MakeCmd(6);
+				DoCmd(nm);
+			}
 		}
 
 		public void CmdAsync(string nm, byte op1, byte op2, byte op3, byte op4, byte op5, byte op6)
@@ -407,9 +416,12 @@ namespace melvania.sc.Deflection
 		/// <returns></returns>
 		public int GetInt(string nm, int p)
 		{
-			GetValue(nm, 0xB0, 4, p, 10);
 			int res = 0;
-			if (!EmulationMode) res = MkInt(rb[9], rb[10]);
+			lock (this)
+			{
+				GetValue(nm, 0xB0, 4, p, 10);
+				if (!EmulationMode) res = MkInt(rb[9], rb[10]);
+			}
 			if (fDetailedLog) Env.WriteLine("=> {0}", res);
 			return res;
 		}
@@ -422,9 +434,12 @@ namespace melvania.sc.Deflection
 		/// <returns></returns>
 		public int GetLong(string nm, int p)
 		{
-			GetValue(nm, 0xB0, 5, p, 12);
 			int res = 0;
-			if (!EmulationMode) res = MkInt(rb[11], rb[12], rb[9], rb[10]);
+			lock (this)
+			{
+				GetValue(nm, 0xB0, 5, p, 12);
+				if (!EmulationMode) res = MkInt(rb[11], rb[12], rb[9], rb[10]);
+			}
 			if (fDetailedLog) Env.WriteLine("=> {0}", res);
 			return res;
 		}
@@ -437,15 +452,18 @@ namespace melvania.sc.Deflection
 		/// <returns></returns>
 		public double GetFixed(string nm, int p)
 		{
-			GetValue(nm, 0xB0, 5, p, 12);
 			double res = 0;
-			if (!EmulationMode)
+			lock (this)
 			{
-				int h = MkInt(rb[11], rb[12]);
-				// Sign-extends the 16-bit integer part so that negative Q16.16 values decode
-				// correctly.
-				if ((h & 0x8000) != 0) h |= unchecked((int)0xFFFF0000);
-				res = h + MkInt(rb[9], rb[10]) / 65536.0;
+				GetValue(nm, 0xB0, 5, p, 12);
+				if (!EmulationMode)
+				{
+					int h = MkInt(rb[11], rb[12]);
+					// Sign-extends the 16-bit integer part so that negative Q16.16 values decode
+					// correctly.
+					if ((h & 0x8000) != 0) h |= unchecked((int)0xFFFF0000);
+					res = h + MkInt(rb[9], rb[10]) / 65536.0;
+				}
 			}
 			if (fDetailedLog) Env.WriteLine("=> {0}", res);
 			return res;
