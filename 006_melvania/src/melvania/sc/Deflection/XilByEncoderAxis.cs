@@ -119,6 +119,7 @@ namespace melvania.sc.Deflection
             m_digital.Registers.AROTH[m_channel + chI * 2].CLR.ForcedValue = 0;
 
             SetXilDivider();
+            m_digital.Registers.AROTH[m_channel + chI * 2].Coeff.ForcedValue = (ushort)(XilDivider);
         }
 
         public void EnableEncoderStreamData(int chI)
@@ -158,10 +159,10 @@ namespace melvania.sc.Deflection
         {
             uint h16 = m_digital.Registers.AROTL[m_channel].MROT.HValue;
             uint l16 = m_digital.Registers.AROTH[m_channel].MROT.HValue;
-            byte hlow16 = (byte)(h16);
+            ushort hlow16 = (ushort)(h16);
             ushort l8 = (ushort)(l16);
 
-            // Joins the low byte of the AROTL word with the AROTH word shifted by 16.
+            // Joins the AROTL word with the AROTH word shifted by 16.
             return (uint)(hlow16 | ((uint)l8 << 16));
         }
 
