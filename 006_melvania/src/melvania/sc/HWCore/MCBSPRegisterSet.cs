@@ -571,9 +571,9 @@ namespace melvania.sc.HWCore
         public override TimeStamp Refresh()
         {
             _Refresh();
-            // This sets the synchronized flag, not the refreshed flag; _Refresh sets refreshed
-            // itself.
-            _IsSynchronized = true;
+            // This sets the refreshed flag only; the synchronized flag is left as it is, so a
+            // pending write still happens on the next Sync.
+            _IsRefreshed = true;
             return GetDelay();
         }
 
