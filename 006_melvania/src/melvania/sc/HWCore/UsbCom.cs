@@ -273,8 +273,8 @@ namespace melvania.sc.HWCore
             int i = 0;
             for (; i < _l; i++)
                 buff[i + 4] = source[offset + i];
-            if ((i == _l - 1) && (_l < length)) // one more byte
-                buff[length - 1] = 0; // last byte of lentgh should be zero if length is odd
+            if ((i == _l) && (_l < length)) // one more byte
+                buff[length + 3] = 0; // last byte of lentgh should be zero if length is odd
 
             // Compute Checksum
             Swap2Byte(buff, 4, length + 4);
