@@ -483,7 +483,7 @@ namespace melvania.sc.MelraVex
                             bool hasAutoMode = (bool)hpar["HasAutoMode"];
                             // On the first call after construction, every thermo parameter is
                             // stopped so the hardware state matches the _Started flags.
-                            if (m_first_set) StopAuto(hpar, par);
+                            if (m_first_set && hasAutoMode) StopAuto(hpar, par);
                             if (!qskiptermo && tcorr != false)
                             {
 
