@@ -235,10 +235,16 @@ namespace melvania.sc.MelraVex.SLSupport
                          };
                 // Updater wraps inc, which may be null when no progress callback was given.
                 ch = ScanUtil.BuildScanChain(srp, new Updater(inc));
-                ch.RunSync();
-                // Clearing ch after the run lets Start be called again and makes Stop a no-op
-                // between runs.
-                ch = null;
+                try
+                {
+                    ch.RunSync();
+                }
+                finally
+                {
+                    // Clearing ch after the run lets Start be called again and makes Stop a no-op
+                    // between runs.
+                    ch = null;
+                }
                 
                 return ;
             }
