@@ -127,7 +127,7 @@ namespace melvania.sc.MelraVex
 			if((uint)m>=(uint)m_LY) return;
 
 			// Rows are flipped so higher elevation lands at the top of the image.
-			SetPixel(p-m_X0,m_LY-1-m, a);
+			SetPixel(p,m_LY-1-m, a);
 		}
 		/// <summary>
 		/// surphace pad
