@@ -71,7 +71,7 @@ namespace melvania.sc.MelraVex
         {
             // Inited is static, so constructing while a previous scanner is still initialized
             // tears down the shared modules first.
-            if (!Inited)
+            if (Inited)
                 Reset();
 
             log = xlog;
@@ -237,9 +237,9 @@ namespace melvania.sc.MelraVex
         /// </summary>
         ~ScannerLibBase()
         {
-            // Finalizer runs on the finalizer thread and clears the shared static notifier, even
-            // if another instance is still using it.
-            if (m_Notifier != null)
+            // Finalizer runs on the finalizer thread and clears the shared static notifier only
+            // when the device callback is still bound to this instance.
+            if (m_Notifier != null && onDev != null && ReferenceEquals(onDev.Target, this))
             {
                 m_Notifier.OnDeviceChanged -= new DeviceStateChanged(onDev);
                 m_Notifier.Dispose();
@@ -271,9 +271,11 @@ namespace melvania.sc.MelraVex
                 {
                     melvania.lib.HWEnv.HWEnv.WriteLine("Removing notifier");
 
-                    // The notifier is only unsubscribed here, not stopped or cleared; DeviceClose
-                    // does that after calling Reset.
+                    // The notifier is unsubscribed, stopped and cleared here so that
+                    // InitBaseNoParameters creates and subscribes a fresh one.
                     m_Notifier.OnDeviceChanged -= new DeviceStateChanged(onDev);
+                    m_Notifier.Stop();
+                    m_Notifier = null;
                 }
                 Scan.Modules = null;
                 Scan.CBUSMap = null;
