@@ -375,9 +375,9 @@ namespace melvania.sc.ScanDeflection
             {
                 double t;
                 long l;
-                // Uses the unwrapped difference, so a segment through zero gives a negative length
-                // here, unlike the wrapped length in ScanSection.
-                GetDataVolume(pa[1] - pa[0], out t, out l);
+                // Uses the wrapped difference, so a segment through zero gives a positive length
+                // here, like the wrapped length in ScanSection.
+                GetDataVolume(MyMath.Fraction(pa[1] - pa[0], 360), out t, out l);
                 len += l;
             }
 
@@ -424,7 +424,7 @@ namespace melvania.sc.ScanDeflection
 
             // Goes back to the pan position saved at the start of Run.
             if (ReturnToOrig)
-                defherical.MovePanTo(m_start_pos);
+                defherical.MovePanTo(m_start_pos - UserBase());
 
             defherical.PanAxis.PowerDown();
             Gen.Env.WriteLine("EndScan: Arrived to {0:F3} degrees", defherical.PanAxis.GetControllerPosition());
