@@ -738,6 +738,11 @@ namespace melvania.sc.ScanLib
 			}
 
 			int d	= ReadADC24();			     
+			if(d < 0)
+			{
+				HWEnv.WriteLine("CygnalADC24 read Failure");
+				return 0.0;
+			}
 			double dd	= ExtendSign(d);
 			VD2	xy = new VD2(1.0, 0.0);
 			
