@@ -112,6 +112,7 @@ namespace melvania.sc.ScanLib
 		{
             // Every overload ends here; the exception and address are not written to the log.
             melvania.lib.Gen.Env.log.WriteLine(String.Format("NotifyError:{0} ErrorLevel={1} ErrorLocation={2}", error, lev, loc));
+            errList.Add(new ErrorInfo(errList.Count, lev, loc, error, (e == null) ? null : e.Message, addr));
 		}
 	
 		public void NotifyError(string error, Exception e, ErrorLevel lev, ErrorLocation loc)
