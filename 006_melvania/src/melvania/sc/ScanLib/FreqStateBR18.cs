@@ -128,7 +128,7 @@ namespace melvania.sc.ScanLib
                         int ind = (int)((sum / v));
                         int ii = (k + ind) % LSeq;
                         m_bitTbl[ii >> 3] |= (byte)(1 << ((ii) & 7)); // update bit table; 
-                        if (ind < j - 1) // width is even, expand with one more bit
+                        if (((j - 1) & 1) == 0) // width is even, expand with one more bit
                         {
                             ii = (ii + 1) % LSeq;
                             m_bitTbl[ii >> 3] |= (byte)(1 << ((ii) & 7));
@@ -230,8 +230,8 @@ namespace melvania.sc.ScanLib
                     if (i >= m_NFreq) return false;
                     if (m_freqs[i] == 0) return false;
                 }
-                // Indexes m_freqs up to 3, so this assumes at least four tone entries.
-                if (m_freqs[i] != 0)
+                // Channels beyond the tone array have no tone to check.
+                if (i < m_freqs.Length && m_freqs[i] != 0)
                 {
                     if (conv == null || synt == null) return false;
                     double freq = ((double)m_bitCf / (double)m_bitLen) * m_freqs[i];
