@@ -270,6 +270,7 @@ namespace melvania.sc.ScanLib
         public void SetLowFreqParams(int _RDB, bool _active)
         {
             m_LF = m_MainFrequency / _RDB;
+            m_RDB = _RDB;
             m_LActive = _active;
             m_LFPeriods = new int[] { 1 };
             m_LFNumber = 1;
@@ -796,7 +797,7 @@ namespace melvania.sc.ScanLib
                     str += "  " + m_LFCoefficient[i].ToString("f2") + "*sin(" + (m_MainFrequency*m_LFPeriods[i]/m_LFBitSequenceLength).ToString("f3") + "*t) [Periods: " + m_LFPeriods[i] + "]\n";
                 }
             }
-            if (WindowLength != 0)
+            if (Array.Exists(m_Conv, x => x != null) && WindowLength != 0)
             {
                 str += "Convolution window length:" + WindowLength + " (Frequency sample:" + (MainFrequency / WindowLength).ToString("F3") + ")\r";
                 foreach (ConvParameters c in m_Conv)
