@@ -571,7 +571,7 @@ namespace melvania.sc.ScanLib
 			}
 			if (s2!=None)
 			{
-				wr.WriteLine("    <hwc:ConvDevice ID=\"1\">");
+				wr.WriteLine("    <hwc:ConvDevice ID=\"2\">");
 				wr.WriteLine("      <hwc:ConvDevice_Parameters FreqKey={0} FreqTypeKey=\"FH1\"", s2);
 				MF_RFSet tsm0 = (MF_RFSet)HFreqs[1];
 				wr.WriteLine("        Active=\"true\"");
