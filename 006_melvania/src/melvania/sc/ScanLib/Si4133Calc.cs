@@ -81,8 +81,7 @@ namespace melvania.sc.ScanLib
 
 			if (m_N0 != 0) 
 			{
-				// R must lie in 7..8189 (4093 * 2 + 3), but it is then masked to 12 bits, so
-				// values above 4095 wrap.
+				// R must lie in 7..8189 (4093 * 2 + 3), and it is then masked to 13 bits.
 				if (m_R0 < 7 || m_R0 > 4093 * 2 + 3) retval = false;
 				if (m_N0 > 0xffff || m_N0 < 1) retval = false;
 				if (m_D0 < 0 || m_D0 > 3) retval = false;
@@ -90,7 +89,7 @@ namespace melvania.sc.ScanLib
 
 			// compose the fields from from the parameters preserving the length
 			// equiv code as in S3DLIB
-			rfr = m_R0 & 0x0fff;
+			rfr = m_R0 & 0x1fff;
 			// Masking keeps each value within its field width, so an oversized N or R can never
 			// spill into the address nibble.
 			rfn = m_N0 & 0xffff;
@@ -109,7 +108,7 @@ namespace melvania.sc.ScanLib
 
 			// compose the fields from from the parameters preserving the length
 			ifn = m_N1 & 0x1ffff;
-			ifr = m_R1 & 0x0fff;
+			ifr = m_R1 & 0x1fff;
 
 			// estimate a value for KPIF
 			if (m_N1 != 0) 
