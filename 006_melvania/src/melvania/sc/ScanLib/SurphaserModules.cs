@@ -578,10 +578,10 @@ namespace melvania.sc.ScanLib{
             int wl=this.WindowLength;
             if(m_LActive){
                 if(m_LConv==null || m_RDB*m_LConv.NPeriods!=m_LConv.WindowLength) return false;
-                // Here NPeriods is compared with the window length taken from the first
+                // Here the window length is compared with the window length taken from the first
                 // convolution that is present, which is the low channel's own window length when
                 // one is set.
-                if(m_LConv.NPeriods!=wl) return false;
+                if(m_LConv.WindowLength!=wl) return false;
             }
             if(m_HActive0){
                 if(m_HConv0==null) return false;
@@ -592,13 +592,13 @@ namespace melvania.sc.ScanLib{
                 // right-hand side. Example: RDA=4, MR0=1, MK0=2, NPeriods=8 needs (MS0-MH0)*window
                 // length to equal 64.
                 if((m_MS0-m_MH0)*m_HConv0.WindowLength!=m_HConv0.NPeriods*m_RDA*m_MR0*m_MK0) return false;
-                if(m_HConv0.NPeriods!=wl) return false;
+                if(m_HConv0.WindowLength!=wl) return false;
             }
             if(m_HActive1){
                 if(m_HConv1==null) return false;
                 if(m_MH1>=m_MS1 || m_MR1==0) return false;
                 if((m_MS1-m_MH1)*m_HConv1.WindowLength!=m_HConv1.NPeriods*m_RDA*m_MR1) return false;
-                if(m_HConv1.NPeriods!=wl) return false;
+                if(m_HConv1.WindowLength!=wl) return false;
             }
             return true;
         }
