@@ -238,7 +238,10 @@ namespace melvania.sc.ScanLib
 			// Extended settings go first; their write sequence issues SoftPOR, which would
 			// otherwise run after the primary write.
 			DS_WriteExtendedSettings(ext, WEE);
-			DS_WritePrimarySettings(prim, WEE);
+			if(! DS_WritePrimarySettings(prim, WEE))
+			{
+				throw new ApplicationException(string.Format("Primary settings write failed"));
+			}
 		}
 
 		public int[] DS_ReadSettings()
@@ -310,7 +313,10 @@ namespace melvania.sc.ScanLib
 					break;
 				}
 			}
-			catch{}
+			catch
+			{
+				ok = false;
+			}
 
 			// After all tries fail the serial comes back as all zeros rather than throwing.
 			if(! ok)
@@ -465,7 +471,7 @@ namespace melvania.sc.ScanLib
 					if(BadRes(es))
 					continue;
 
-					es = DS_RBYTE() & 0xff;
+					es = DS_RBYTE();
 
 					if(BadRes(es))
 					continue;
@@ -477,7 +483,7 @@ namespace melvania.sc.ScanLib
 					if(BadRes(es))
 					continue;
 
-					es = DS_RBYTE() & 0xff;
+					es = DS_RBYTE();
 
 					if(BadRes(es))
 					continue;
@@ -605,8 +611,7 @@ namespace melvania.sc.ScanLib
 			int tries, es;
 
 			try {
-				// If all 8 tries fail without an exception, v keeps whatever was assembled so far
-				// (0 if nothing) and is converted anyway.
+				// If all 8 tries fail without an exception, Unknown is returned.
 				for(tries = 0; tries < 8; tries++)
 				{
 					// Запрос старшего и младшего регистров температуры
@@ -630,6 +635,11 @@ namespace melvania.sc.ScanLib
 					v |= (ushort) (es << 8);
 
 					break;
+				}
+
+				if(tries >= 8)
+				{
+					return Unknown;
 				}
 			}
 			catch
@@ -679,6 +689,11 @@ namespace melvania.sc.ScanLib
 					v |= (ushort)(es << 8);
 
 					break;
+				}
+
+				if(tries >= 8)
+				{
+					return Unknown;
 				}
 			}
 			catch(Exception ex)
