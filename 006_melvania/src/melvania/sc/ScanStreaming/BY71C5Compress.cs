@@ -239,7 +239,7 @@ namespace melvania.sc.ScanStreaming
                 pts++;
                 // Stops with false if decoding runs past the record's payload. In that case
                 // nothing is added to the counts.
-                if (ip * 31 + off > maxbit)
+                if ((ip - 1) * 31 + off > maxbit)
                     return false;
             }
             m_NPts += (int)pts;
