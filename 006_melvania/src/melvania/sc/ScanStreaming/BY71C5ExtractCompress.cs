@@ -392,6 +392,7 @@ namespace melvania.sc.ScanStreaming
 			int xd = (int)Math.Round(panang * 1024.0) & 0x3FF;
 			xLastPan = xd;
 			lastPan = nxd;
+			qLastPanWritten = true;
 			// The callback runs at most once per 1e6 ticks, scaled by m_FreqCf; unsigned
 			// subtraction keeps wraparound of the time word correct.
 			if (m_PanAngleCallback != null && ((m_RecBuf[2] - m_tLastPanTest) << 1) > (int)(1e6 * m_FreqCf))
@@ -439,14 +440,13 @@ namespace melvania.sc.ScanStreaming
 						NSignal = 4;
 						Increment = 5;
 					}
-					// xx is taken from the base index and xs from the signal index, but they are
-					// stored the other way round below, as the code stands.
+					// xx is taken from the base index and xs from the signal index.
 					double xx = Math.Sqrt((double)firstPt[NBase] * (double)firstPt[NBase] +
 							(double)firstPt[NBase + Increment] * (double)firstPt[NBase + Increment]) / 32768.0;
 					double xs = Math.Sqrt((double)firstPt[NSignal] * (double)firstPt[NSignal] +
 							(double)firstPt[NSignal + Increment] * (double)firstPt[NSignal + Increment]) / 32768.0;
-					MaxFHBase = Math.Max(MaxFHBase, xs);
-					MaxFHSignal = Math.Max(MaxFHSignal, xx);
+					MaxFHBase = Math.Max(MaxFHBase, xx);
+					MaxFHSignal = Math.Max(MaxFHSignal, xs);
 					NOutRec++;
 				}
 			}
