@@ -247,11 +247,14 @@ namespace melvania.sc.ScanStreaming
       if (m_Cntr > 0)
       {
         int inbeg = ptr;
-        while (m_Cntr > 0)         // up to the end of combined record
+        while (m_Cntr > 0 && ptr < _end)         // up to the end of combined record
         {
           m_RecBuf[m_RecPtr++] = buf[ptr++];         // read the rest of combined record
           m_Cntr--;
         }
+
+        if (m_Cntr > 0)
+          return;
 
         // check whether record is moved
         uint cmd = ((uint)m_RecId << 16);
@@ -570,7 +573,7 @@ namespace melvania.sc.ScanStreaming
         if (ct2 != 127 || (lastPan != 0 && !qLastPanWritten))
         {
           ct2 = Math.Min(m_ww, ct2 * m_EncTimeCoeff);
-          m_Compress.AddEncoder(1, ct2, cp2);
+          m_Compress.AddEncoder(1, ct2, lastPan);
           qLastPanWritten = true;
           m_NoEncoder[1] = 0;
         }
