@@ -291,9 +291,9 @@ namespace melvania.sc.ScanStreaming
             Int32 bx = 2 * _bx;
             Int32 by = 2 * _by;
 
-            SavePoint sp = m_SPoint[ch];
             if (m_isCompressed)
             {
+                SavePoint sp = m_SPoint[ch];
                 sp.CSX.Write(m_Outstr, i_Sxp1);
                 sp.CSY.Write(m_Outstr, i_Syp1);
                 sp.CBX.Write(m_Outstr, bx);
@@ -317,9 +317,9 @@ namespace melvania.sc.ScanStreaming
         /// </summary>
         public unsafe void AddEmptyConvolution(Int32 ch)
         {
-            SavePoint sp = m_SPoint[ch];
             if (m_isCompressed)
             {
+                SavePoint sp = m_SPoint[ch];
                 sp.CSX.Write(m_Outstr, 0);
                 sp.CSY.Write(m_Outstr, 0);
                 sp.CBX.Write(m_Outstr, 0);
@@ -363,11 +363,11 @@ namespace melvania.sc.ScanStreaming
                 *outp = *(outp + 1) = val;
             else
             {
-                // Reads the encoder's header word from the start of this record and uses it as the
-                // period; val is moved by whole periods towards the last saved angle. Example:
+                // Reads the encoder's pulse count per turn from the section header and uses it as
+                // the period; val is moved by whole periods towards the last saved angle. Example:
                 // period 1000, last 950, val 30 gives round(0.92)=1, so 1030 is saved. The raw
                 // sample written above stays unchanged.
-                int tilt = ((int*)m_outptr)[7 + ch];
+                int tilt = ((int*)m_outptr)[9 + ch];
                 double dd = (double)(*(outp + 1) - val) / (double)tilt;
                 val += ((int)Math.Round(dd)) * tilt;
                 *(outp + 1) = val; // Save 'correction' position
