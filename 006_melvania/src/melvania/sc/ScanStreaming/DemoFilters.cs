@@ -467,7 +467,7 @@ namespace melvania.sc.ScanStreaming
 		int FinishRecord(IWordMem _buf, int _count, int ptr)
 		{
 			int n = Math.Min(m_Cntr, _count - ptr);
-			if (m_AngWord > 0 && m_AngWord <= n)
+			if (m_AngWord > 0 && n > 0)
 			{
 				int adv = 0;
 				if (m_AngWord == 1)
@@ -476,7 +476,7 @@ namespace melvania.sc.ScanStreaming
 					m_AngWord = 2;
 					adv++;
 				}
-				if (m_AngWord <= n)
+				if (m_AngWord == 2 && adv < n)
 				{
 					int v = (int)_buf[ptr + adv];
 					m_AngWord = 0;
@@ -673,6 +673,7 @@ namespace melvania.sc.ScanStreaming
 					pass = true;
 					return;
 				}
+				pass = false;
 			}
 			else
 			{
