@@ -24,24 +24,24 @@ namespace melvania.sc.ScanStreaming
 		protected int m_nx;
 		protected int m_ny;
 		protected bool m_bPerm;
-		static int ph = GetProcessHeap();
+		static IntPtr ph = GetProcessHeap();
 		public 	static TextWriter log = TextWriter.Null;
 		public static MEMORYSTATUSEX status = new MEMORYSTATUSEX();
 
 		[DllImport("Kernel32")]
-		extern static Int32 GetProcessHeap();
+		extern static IntPtr GetProcessHeap();
 		
 		[DllImport("Kernel32")]
-		unsafe extern static void* HeapAlloc(Int32 hHeap, Int32 flags, Int32 size);
+		unsafe extern static void* HeapAlloc(IntPtr hHeap, Int32 flags, Int32 size);
 
 		[DllImport("Kernel32")]
-		unsafe extern static bool HeapFree(Int32 hHeap, Int32 flags, void* block);
+		unsafe extern static bool HeapFree(IntPtr hHeap, Int32 flags, void* block);
 
 		[DllImport("Kernel32")]
-		unsafe extern static void* HeapReAlloc(Int32 hHeap, Int32 flags, void* block, Int32 size);
+		unsafe extern static void* HeapReAlloc(IntPtr hHeap, Int32 flags, void* block, Int32 size);
 
 		[DllImport("Kernel32")]
-		unsafe extern static Int32 HeapSize(Int32 hHeap, Int32 flags, void* block);
+		unsafe extern static Int32 HeapSize(IntPtr hHeap, Int32 flags, void* block);
 		
 
 		[StructLayout(LayoutKind.Sequential)]
