@@ -219,9 +219,8 @@ namespace melvania.sc.ScanStreaming
             NLBit = NL;
             if (NLBit > 0) dh = (1 << (NLBit - 1));
             hmask = (NHBit == 32) ? -1 : (1 << NHBit) - 1;
-            // Computed from NCpr before the assignment below, so on the first Init it uses the
-            // field's default value of 0.
-            cmask = (1 << (NCpr + 2)) - 1;
+            // Computed from the new width passed in, before it is stored in NCpr below.
+            cmask = (1 << (_NCpr + 2)) - 1;
 
             NCpr = _NCpr;
             InitMargins();
