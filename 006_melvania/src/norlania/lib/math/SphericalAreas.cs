@@ -216,7 +216,7 @@ namespace norlania.lib.math
 			foreach (DegRectangle mrec in m_Areas) {
 				_bottom = Math.Min (_bottom, Math.Abs( mrec.Bottom ) );
 				_top = Math.Max (_top, Math.Abs( mrec.Top ) );
-				mask |= _top < 0 ? MIRROR_BACK : MIRROR_FRONT;
+				mask |= Math.Min (mrec.Bottom, mrec.Top) < 0 ? MIRROR_BACK : MIRROR_FRONT;
 			}
 			return mask;
 		}
