@@ -77,9 +77,9 @@ namespace pts2pld
 				}
 				if(na2 >= 0 && i0 < 0)
 					i0 = j;
-				if(na2 >= 0 && na1 > 0 && na1-na2 <= u)
+				if(na2 >= 0 && na1 > 0 && na1+NX-na2 <= u)
 				{	double d1 = m_Amp[na2,j];
-					double d2 = (double)(m_Amp[na1,j]-d1)/(na1-na2);
+					double d2 = (double)(m_Amp[na1,j]-d1)/(na1+NX-na2);
 					for(;;)
 					{	if(++na2 == NX)
 							na2 = 0;
@@ -91,7 +91,7 @@ namespace pts2pld
 				}
 			}
 			m_Cnt = null;
-			int NY1 = NY-i0;
+			int NY1 = NY-Math.Max(i0,0);
 			using(Bitmap B = new Bitmap(NX, NY1, PixelFormat.Format24bppRgb))
 			{
 				for(int j=0; j < NY1; j++)
