@@ -1646,6 +1646,11 @@ namespace zendenix.verify
 
         private void chk_frequency_in_cfg()
         {
+            if (m_freqopmodevalst == null)
+            {
+                return;
+            }
+
             foreach (DictionaryEntry de in m_conft)
             {
                 var cn = (XmlNode)de.Value;
