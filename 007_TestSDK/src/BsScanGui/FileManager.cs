@@ -61,7 +61,7 @@ namespace BsScanGui
         /// <param name="dir">directory path</param>
         public void SetDirectory(string dir)
         {
-            WorkPath = Path.Combine(dir, cstrScan001);
+            WorkPath = Path.Combine(dir, cstrScan001 + Ext);
         }
 
         //FILE SYSTEM
