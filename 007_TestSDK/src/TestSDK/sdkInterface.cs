@@ -430,10 +430,9 @@ namespace TestSDK
             m_state |= State.Scanning;
             if (scanForm != null)
             {
-                // Handlers re-enter themselves on the UI thread. In the first pass the state
-                // changes and public events also run, and on the UI thread pass they run a second
-                // time, so a scan done on a worker thread fires ScanDoneCallback twice and repeats
-                // MoveToPosition(0).
+                // Handlers re-enter themselves on the UI thread. Here the state changes run in
+                // both passes; the finished, interrupted and progress handlers marshal to the UI
+                // thread before doing any work, so their move home and events run once.
                 if (scanForm.InvokeRequired)
                 {
                     scanForm.Invoke(new CCK(m_scan_OnScanStarted), new object[] { ob, args });
@@ -448,6 +447,12 @@ namespace TestSDK
 
         void m_scan_OnScanFinished(object ob, EventArgs args)
         {
+            if (scanForm != null && scanForm.InvokeRequired)
+            {
+                scanForm.Invoke(new CCK(m_scan_OnScanFinished), new object[] { ob, args });
+                return;
+            }
+
             // Runs before the move home and before the event, so ScanDone handlers see Scanning
             // cleared.
             if ((m_state & State.Scanning) != 0)
@@ -472,6 +477,12 @@ namespace TestSDK
 
         void m_scan_OnScanInterrupted(object ob, EventArgs args)
         {
+            if (scanForm != null && scanForm.InvokeRequired)
+            {
+                scanForm.Invoke(new CCK(m_scan_OnScanInterrupted), new object[] { ob, args });
+                return;
+            }
+
             if ((m_state & State.Scanning) != 0)
                 m_state ^= State.Scanning;
 
@@ -494,6 +505,12 @@ namespace TestSDK
 
         void m_scan_OnScanProgress(object ob, EventArgs args)
         {
+            if (scanForm != null && scanForm.InvokeRequired)
+            {
+                scanForm.Invoke(new CCK(m_scan_OnScanProgress), new object[] { ob, args });
+                return;
+            }
+
             int done = ((EVScanProgressArgs)args).Done;
             FireScanProgressEvent(done);
             if (scanForm != null)
