@@ -173,11 +173,11 @@ namespace TestSDK
             m_valueBox.Minimum = Math.Round ( (decimal) min, decplaces );
             // The bar works in integer steps of 1/scale; with min 0, max 3 and scale 5 it runs
             // from 0 to 15.
-            m_bar.Minimum = (int) Math.Round ( min*scale );
+            m_bar.Minimum = (int) Math.Round ( scale * m_valueBox.Minimum );
             
             ml_maxValue.Text = string.Format ( toFmt, max );
             m_valueBox.Maximum = Math.Round ( (decimal) max, decplaces );
-            m_bar.Maximum = (int) Math.Round ( max*scale );
+            m_bar.Maximum = (int) Math.Round ( scale * m_valueBox.Maximum );
 
             relaxed = false;
         }
