@@ -197,7 +197,8 @@ namespace Led
 			{
 				led.Dispose();
 				RemoveLocalResource(name);
-				myLedConfigs.Remove(name);
+				lock(myLedConfigs.SyncRoot)
+					myLedConfigs.Remove(name);
 			}
 		}
 		
@@ -243,11 +244,14 @@ namespace Led
 					if(_config.ConnectionMode == LedControls.LedDisplay.ConnectMode.Network)
 					{
 						//Recreate led not found
-						myLedConfigs.Remove(resourcename);
-						// The old entry must be removed first, because Create skips names that are
-						// already present. Passing HostAddress makes the rebuilt sign local. Only
-						// the IP address and port are carried over.
-						Create(_config.Name,_config.Address,base.HostAddress,new LedNetworkConnection(_config.NetSettings.IPAddress,_config.NetSettings.PortNumber));
+						lock(myLedConfigs.SyncRoot)
+						{
+							myLedConfigs.Remove(resourcename);
+							// The old entry must be removed first, because Create skips names that are
+							// already present. Passing HostAddress makes the rebuilt sign local. Only
+							// the IP address and port are carried over.
+							Create(_config.Name,_config.Address,base.HostAddress,new LedNetworkConnection(_config.NetSettings.IPAddress,_config.NetSettings.PortNumber));
+						}
 						do{}
 						while(!IsAvailable(resourcename));
 						// The sign is leased again through this method, so the sharing step below
