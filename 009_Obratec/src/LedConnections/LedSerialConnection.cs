@@ -22,7 +22,7 @@ namespace LedConnections
         {
             vtkLog = new Log(MethodInfo.GetCurrentMethod().DeclaringType.ToString());
             RxLine = new ArrayList();
-            // Starts signalled. Read resets it after sending and waits for OnRxChar to set it
+            // Starts signalled. Read resets it before sending and waits for OnRxChar to set it
             // again.
             TransFlag = new ManualResetEvent(true);
             myError = "";
@@ -146,12 +146,12 @@ namespace LedConnections
                     Open();
                     if (myError == "")
                     {
+                        TransFlag.Reset();
                         foreach (byte b in command)
                         {
                             SendImmediate(b);
                         }
 
-                        TransFlag.Reset();
                         // Waits up to transactTimeout ms. On timeout Error is set, so later Reads
                         // return empty until a Send's Open succeeds and clears it.
                         if (!TransFlag.WaitOne((int)mysettings.transactTimeout, false))
@@ -159,7 +159,7 @@ namespace LedConnections
                             myError = "Serial connection timeout";
                             return new ArrayList();
                         }
-                        else lock (RxLine) { return RxLine; }
+                        else lock (RxLine) { return new ArrayList(RxLine); }
                     }
                     else
                     { return new ArrayList(); }
@@ -229,7 +229,7 @@ namespace LedConnections
             // 256 bytes the character at index 255 closes the line.
             if (ch == mysettings.rxTerminator || RxBufferP >= RxBuffer.GetUpperBound(0))
             {
-                lock (this)
+                lock (RxLine)
                 {
                     RxLine.Clear();
                     RxBuffer[RxBufferP] = ch;
