@@ -226,7 +226,10 @@ namespace LedControls {
 		public override void Clear() {
 			_syncMutex.WaitOne();
 			try {
-				// Clear removes no items. It only raises the "Clear" change.
+				// Clear removes all items, then raises the "Clear" change.
+				while (Count > 0) {
+					base.RemoveAt(Count - 1);
+				}
 				RaiseChangedEvent("Clear", new System.EventArgs());;
 			}
 			finally {
