@@ -32,8 +32,8 @@ namespace LedInternal {
 					ArrayList result = this.myConnection.Read(code);
 					string ad = this.DecodeAnswer(result);
 					// Convert.ToInt32 throws FormatException if the two decoded characters are not
-					// a decimal number.
-					myAddress = Convert.ToInt32(ad);
+					// a hexadecimal number.
+					myAddress = Convert.ToInt32(ad, 16);
 					return myAddress;
 				}
 			}
