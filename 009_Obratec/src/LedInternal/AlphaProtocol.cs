@@ -323,11 +323,11 @@ namespace LedInternal
         {
             byte label;
             int startFreePointer=myFreePointer;
-            myFreePointer += 1;
+            myFreePointer = (myFreePointer + 1) % myFreeLabels.Length;
             while (!myFreeLabels[myFreePointer] && myFreePointer!=startFreePointer)
             {
                 myFreePointer += 1;
-                if (myFreePointer == myFileLabels.Length - 1)
+                if (myFreePointer == myFileLabels.Length)
                     myFreePointer = 0;
             }
 
@@ -338,7 +338,7 @@ namespace LedInternal
                 label = myFileLabels[myFreePointer];
                 myFreeLabels[myFreePointer] = false;
                 myFreePointer += 1;
-                if (myFreePointer == myFreeLabels.Length - 1)
+                if (myFreePointer == myFreeLabels.Length)
                     myFreePointer = 0;
             }
             return label;
