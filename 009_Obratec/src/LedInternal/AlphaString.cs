@@ -160,6 +160,8 @@ namespace LedInternal
 			int startpos = answer.IndexOf(myProtocol.Code("STX"));
 			startpos += 3;
 			int endpos = answer.IndexOf(myProtocol.Code("ETX"));
+			if(endpos < startpos)
+				return string.Empty;
 			byte[] strbytes = new byte[endpos - startpos];
 			answer.CopyTo(startpos,strbytes,0,(endpos - startpos));
 			ASCIIEncoding encoder = new ASCIIEncoding(); 
