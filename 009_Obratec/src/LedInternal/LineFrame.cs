@@ -175,6 +175,8 @@ namespace LedInternal
 			foreach(TextFrame t in this.myTextFrames)
 				t.SetConnection(ref connection);
 
+			myConnection.ConnectionChanged-=new LedConnections.LedConnEventHandler(myConnection_ConnectionChanged);
+			myConnection = connection;
 			myConnection.ConnectionChanged+=new LedConnections.LedConnEventHandler(myConnection_ConnectionChanged);
 		}
 		#endregion
