@@ -163,6 +163,11 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 
 		protected virtual void Dispose(bool disposing)
 		{
+			if (!disposing)
+			{
+				return;
+			}
+
 			_model.PropertyChanged -= _eventHandlerShims[0];
 			_view.PropertyChanged -= _eventHandlerShims[1];
 
@@ -189,8 +194,8 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 
 		~SynchronizerBase()
 		{
-			// The finalizer also unsubscribes and disposes the syncs, so it reaches other objects
-			// that may already have been finalized.
+			// The finalizer leaves the subscriptions and syncs alone, since those objects
+			// may already have been finalized.
 			Dispose(false);
 		}
 
