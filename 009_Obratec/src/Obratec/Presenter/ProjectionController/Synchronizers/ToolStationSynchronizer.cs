@@ -113,9 +113,20 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 			try
 			{
 				ArrayList threads = new ArrayList();
+				Exception connectError = null;
 				foreach (ToolPerspective toolPerspective in this.ToolStation)
 				{
-					Thread thread = new Thread(new ParameterizedThreadStart(this.DoConnectPerspective));
+					Thread thread = new Thread(new ParameterizedThreadStart(delegate(object o)
+					{
+						try
+						{
+							this.DoConnectPerspective(o);
+						}
+						catch (Exception connectEx)
+						{
+							connectError = connectEx;
+						}
+					}));
 					thread.Name = "ConnectPerspective:" + toolPerspective.ToString();
 					threads.Add(thread);
 					thread.Start(toolPerspective);
@@ -126,6 +137,10 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 					{
 						thread.Join();
 					}
+				}
+				if (connectError != null)
+				{
+					throw connectError;
 				}
 
 				vtkLog.Info("Build Display Context Complete ");
