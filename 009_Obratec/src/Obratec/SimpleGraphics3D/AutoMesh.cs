@@ -242,6 +242,10 @@ namespace Obratec.SimpleGraphics3D
                 _label.Dispose();
                 _label = null;
             }
+            if(_originalObject is Obratec.DataBinding.BindingSource)
+            {
+                (_originalObject as Obratec.DataBinding.BindingSource).PropertyChanged -= new Obratec.DataBinding.ChangedEventHandler(_originalObject_PropertyChanged);
+            }
 
             System.GC.SuppressFinalize(this);
         }

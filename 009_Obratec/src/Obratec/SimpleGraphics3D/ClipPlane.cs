@@ -325,6 +325,10 @@ namespace Obratec.SimpleGraphics3D
 			{
 				_label.Dispose();
 			}
+			if(_originalObject is BindingSource)
+			{
+				((BindingSource)_originalObject).PropertyChanged -=  new ChangedEventHandler(_originalObject_PropertyChanged);
+			}
 		}
 	}
 }

@@ -272,6 +272,8 @@ namespace Obratec.SimpleGraphics3D
             {
                 _mesh.Dispose();
             }
+            if(_originalObject is BindingSource)
+                ((BindingSource)_originalObject).PropertyChanged -= new ChangedEventHandler(_originalObject_PropertyChanged);
 
             System.GC.SuppressFinalize(this);
         }
