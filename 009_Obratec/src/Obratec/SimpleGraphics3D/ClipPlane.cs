@@ -105,7 +105,7 @@ namespace Obratec.SimpleGraphics3D
 			_conorPoints[1]		= new Vector3(-sideSize,sideSize,0);
 			_conorPoints[2]		= new Vector3(sideSize,sideSize,0);
 			_conorPoints[3]		= new Vector3(sideSize,-sideSize,0);
-            // The last two points repeat the first two, so the five-triangle strip in Render
+            // The last two points repeat the first two, so the four-triangle strip in Render
             // closes the square.
             _conorPoints[4]		= new Vector3(-sideSize,-sideSize,0);
             _conorPoints[5]		= new Vector3(-sideSize, sideSize,0);
@@ -251,7 +251,7 @@ namespace Obratec.SimpleGraphics3D
 			{
 				device.SetStreamSource(0,_vertexBuffer,0);
 				// Six points in a triangle strip make four triangles.
-				device.DrawPrimitives(PrimitiveType.TriangleStrip,0 , 5);
+				device.DrawPrimitives(PrimitiveType.TriangleStrip,0 , 4);
 			}
 			//If we want the label
 			if(_label != null )
@@ -287,6 +287,8 @@ namespace Obratec.SimpleGraphics3D
 			// that cover the square.
 			count 				= 4;//numPoints
 			IntersectInformation intersectInfo	= new IntersectInformation();
+			try
+			{
 			for(int i = 0;i < count - 2;i++)
 			{
 				bool intersect   = Geometry.IntersectTri(vertices[0].Position,vertices[i+1].Position ,vertices[i  + 2].Position,rayPosition,rayDirection,out intersectInfo);
@@ -295,6 +297,11 @@ namespace Obratec.SimpleGraphics3D
 					// Returns 1 on the first hit and -1 on a miss; the hit distance is not used.
 					return 1;
 				}
+			}
+			}
+			finally
+			{
+				_vertexBuffer.Unlock();
 			}
 			return -1;
 		}
