@@ -75,6 +75,7 @@ namespace Obratec.SimpleGraphics3D
         public void Create(Device device, String fileName)
         {
             _mesh?.Dispose();
+            DisposeTextures();
 
             ExtendedMaterial[] materials = null;			
 			Microsoft.DirectX.GraphicsStream adjacency;			
@@ -179,6 +180,20 @@ namespace Obratec.SimpleGraphics3D
 			}
 		}
 
+        private void DisposeTextures()
+        {
+            if (meshTextures == null)
+                return;
+            for (int i = 0; i < meshTextures.Length; i++)
+            {
+                if (meshTextures[i] != null)
+                {
+                    meshTextures[i].Dispose();
+                    meshTextures[i] = null;
+                }
+            }
+        }
+
         protected override void ReCreate()
         {
             if (_device != null && _originalObject != null)
@@ -219,7 +234,9 @@ namespace Obratec.SimpleGraphics3D
 			{
 				// Create the mesh from provided file name				
 				Mesh mesh = Mesh.FromFile( fileName, MeshFlags.Managed, device, out adjacency, out materials );			
-				mesh.Optimize(MeshFlags.OptimizeCompact | MeshFlags.OptimizeVertexCache, adjacency);
+				Mesh optimized = mesh.Optimize(MeshFlags.OptimizeCompact | MeshFlags.OptimizeVertexCache, adjacency);
+				mesh.Dispose();
+				mesh = optimized;
 				// Three adjacency entries per face; 0.0001 is the distance within which vertices
 				// count as shared.
 				int[] adja = new int[mesh.NumberFaces*3];
@@ -291,6 +308,12 @@ namespace Obratec.SimpleGraphics3D
 
 		public override void Dispose()
         {
+            if( _originalObject is Obratec.DataBinding.BindingSource)
+            {
+                ((Obratec.DataBinding.BindingSource)_originalObject).PropertyChanged -=
+                    new Obratec.DataBinding.ChangedEventHandler(_originalObject_PropertyChanged);
+            }
+            DisposeTextures();
             // Dispose auto mesh
 			_mesh?.Dispose();
             _mesh = null;
