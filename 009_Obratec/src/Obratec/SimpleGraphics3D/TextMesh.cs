@@ -86,8 +86,8 @@ namespace Obratec.SimpleGraphics3D
 
             System.Drawing.Font font = _originalObject.TextFont;
             string text = _originalObject.Text;
-            // Blank text leaves _mesh and the materials null, and later Render, picking or bounds
-            // calls depend on them.
+            // Blank text leaves _mesh and the materials null; Render skips drawing then, but later
+            // picking or bounds calls depend on them.
             if(text.Trim() == "")
             {
                 return;
@@ -188,7 +188,7 @@ namespace Obratec.SimpleGraphics3D
 
         public override void Render(Device device)
         {
-            if(_visible)
+            if(_visible && _mesh != null)
             {
                 device.Transform.World = _worldMatrix;
                 if(_selected)
