@@ -38,11 +38,11 @@ namespace Obratec.SimpleGraphics3D
 				if (nums.Length == 3)
 				{
 
-					// Parsing uses the current culture, not the culture passed in, so a decimal
-					// comma would collide with the separator.
-					vector.X = Convert.ToSingle( nums[0] );
-					vector.Y = Convert.ToSingle( nums[1] );
-					vector.Z = Convert.ToSingle( nums[2] );
+					// Parsing uses the invariant culture so that the decimal separator never
+					// collides with the comma separator.
+					vector.X = Convert.ToSingle( nums[0], CultureInfo.InvariantCulture );
+					vector.Y = Convert.ToSingle( nums[1], CultureInfo.InvariantCulture );
+					vector.Z = Convert.ToSingle( nums[2], CultureInfo.InvariantCulture );
                 }
 			}
 
@@ -55,7 +55,7 @@ namespace Obratec.SimpleGraphics3D
             // Throws if the value is not a Vector3; destType is not checked.
             Vector3 vector = (Vector3)value;
 
-            strValue = string.Format("{0}, {1}, {2}", vector.X, vector.Y, vector.Z);
+            strValue = string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", vector.X, vector.Y, vector.Z);
 			
 			return strValue;
 		}
