@@ -140,6 +140,15 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void SubscribingToPositionsFailsWhenTheEventPortIsClosed()
+        {
+            _server.Dispose();
+            EventHandler<FramePositionChangedEventArgs> onPosition = ( s, e ) => { };
+
+            Assert.ThrowsAny<System.Net.Sockets.SocketException>( () => _proxy.PositionChanged += onPosition );
+        }
+
+        [Fact]
         public void ButtonPressesReachSubscribersUntilTheLastLeaves()
         {
             List<string> received = new List<string>();
