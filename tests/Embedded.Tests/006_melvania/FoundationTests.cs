@@ -55,6 +55,13 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void Verify_GoesThroughAScannerFileWithConfigurationsButNoBA83()
+        {
+            string xml = File.ReadAllText(Path.Combine(ScannerControlTests.FindExamples(), "params.zendenix"));
+            Assert.Contains("Warning: No corrections for deflection system: 'SPHERICAL'", Verify(xml));
+        }
+
+        [Fact]
         public void Licence_RefusesWrongCheckSumPackedContentAndMissingFile()
         {
             string dir = Path.Combine(Path.GetTempPath(), "melvania-lic");
