@@ -106,6 +106,32 @@ namespace Embedded.Tests
             Assert.Equal(0.0, m_sdk.m_scan.Position(), 1);
         }
 
+        // With the test window open the scanner's events reach it from the scan's thread: the
+        // scan ends with one ScanDone.
+        [Fact]
+        public void ScanRegion_WithTheTestFormOpen_EndsWithOneScanDone()
+        {
+            StartWithTheBoard();
+            int scanDone = 0;
+            m_sdk.ScanDoneCallback += s => { scanDone++; m_ok = s; m_done.Set(); };
+            using (TestForm form = new TestForm(m_sdk))
+            {
+                IntPtr handle = form.Handle;
+                m_sdk.scanForm = form;
+                m_sdk.hScanDensityLPD = 2;
+                m_sdk.vScanDensityPPD = 20;
+                m_sdk.ScanRegion(0, 2, 40, 170);
+                DateTime end = DateTime.Now.AddSeconds(60);
+                while (!m_done.WaitOne(10) && DateTime.Now < end)
+                    System.Windows.Forms.Application.DoEvents();
+                for (end = DateTime.Now.AddSeconds(2); DateTime.Now < end; Thread.Sleep(10))
+                    System.Windows.Forms.Application.DoEvents();
+                m_sdk.scanForm = null;
+            }
+            Assert.True(m_ok);
+            Assert.Equal(1, scanDone);
+        }
+
         // Both faces of the mirror over pan 0..185 (Scan asks for both), then the calibrate job's
         // comparison (MFDoAdjustCalibr): the front at pan 0..7 sees what the back sees at 178..185
         // and the reverse; the board has no calibration error, so their ranges agree (the mean
