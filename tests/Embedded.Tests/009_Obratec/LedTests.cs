@@ -135,6 +135,50 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void AClearedLineTakesNewText()
+        {
+            LedManager manager;
+            Sign sign;
+            LedDisplay led = Connected(5410, out manager, out sign);
+            LedLine line = led.GetLine(1);
+            line.Add(new LedString("hello"));
+            line.Add(new LedString(" world"));
+            Shows(sign, "hello world");
+            line.Clear();
+            Assert.Equal(0, line.Count);
+            line.Add(new LedString("bye"));
+            Shows(sign, "bye");
+            Disconnect(led, manager, sign);
+        }
+
+        [Fact]
+        public void AnAddressAboveNineIsReadBack()
+        {
+            LedManager manager;
+            Sign sign;
+            LedDisplay led = Connected(5411, out manager, out sign);
+            // The sign answers its address in hex: 16 is "10".
+            led.Address = 16;
+            ObratecExample.WaitFor(() => sign.Address == 16);
+            led.Refresh();
+            Assert.True(led.Scan());
+            Assert.Equal(16, led.Address);
+            Disconnect(led, manager, sign);
+        }
+
+        [Fact]
+        public void ALineTakesMoreStringsThanThereAreFileLabels()
+        {
+            LedManager manager;
+            LedDisplay led = Lease(5412, out manager);
+            LedLine line = led.GetLine(1);
+            for (int i = 0; i < 100; i++)
+                line.Add(new LedString("x"));
+            Assert.Equal(100, line.Count);
+            manager.Remove("front");
+        }
+
+        [Fact]
         public void TextIsSentAgainWhenTheSignComesBack()
         {
             LedManager manager;
