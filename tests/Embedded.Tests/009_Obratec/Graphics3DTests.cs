@@ -185,6 +185,15 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void BlankTextRendersNothing()
+        {
+            var device = new Device();
+            var manager = ObratecGraphics3DExample.CreateObjects(Load("text e 0 0 0 "), device);
+            manager[0].Render(device);
+            Assert.Empty(device.Drawn);
+        }
+
+        [Fact]
         public void PickingTogglesTheObjectUnderThePointAndMissesEmptySpace()
         {
             Scene scene = Load("box a 5 0 0  2 2 2", "poly d -5 0 0  -1 -1 0  1 -1 0  1 1 0  -1 1 0", "text e 0 -8 0  Hi",
