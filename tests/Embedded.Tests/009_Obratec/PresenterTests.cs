@@ -172,5 +172,15 @@ namespace Embedded.Tests
             t2.Locate();
             Assert.Equal(0, laser.Projector.GetTarget("T2").Locates);
         }
+
+        [Fact]
+        public void APerspectiveWhoseLaserIsMissingFailsTheBuildAndFreesTheOthers()
+        {
+            PresenterStation other = PresenterStation.Load(new[] { "station S2", "laser L5" });
+            other.Station.Add(new ToolPerspective(new Obratec.Application.LaserEdge.LaserMount.LaserMount(new Obratec.Application.LaserEdge.LaserMount.Laser("L9"))));
+            var error = Assert.Throws<InvalidOperationException>(() => other.Connect(new DisplayContext()));
+            Assert.Equal("Laser L9 is not available", error.Message);
+            Assert.Contains("L5", other.Lasers.Resources.Available);
+        }
     }
 }
