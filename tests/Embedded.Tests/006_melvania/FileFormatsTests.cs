@@ -92,6 +92,15 @@ namespace Embedded.Tests
             Assert.Equal(expected, Read(WriteText(".dxf", "0", "POINT", "8", "1", "10", "1", "20", "2", "30", "3", "0", "EOF")).Single());
         }
 
+        // A pts line with colour (x y z intensity r g b), and an xyz file with a comment line
+        // and blank lines among its points.
+        [Fact]
+        public void TextReadersTakeColourFieldsAndBlankLines()
+        {
+            Assert.Equal(new[] { 1f, 2f, 3f }, Read(WriteText(".pts", "1", "1 2 3 0 10 20 30")).Single());
+            Assert.Equal(new[] { 4f, 5f, 6f }, Read(WriteText(".xyz", "1 2 3", "", "# comment", "4 5 6", ""))[1]);
+        }
+
         [Fact]
         public void ColoursSurviveAColourPtb()
         {
