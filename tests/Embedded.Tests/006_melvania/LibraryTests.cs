@@ -63,6 +63,17 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void CbusParameterIsReadByOperationMode()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, File.ReadAllText(Input("params.zendenix")).Replace("CBUS_P_S3DLGAIN", "CBUS_P_S3DL1_A"));
+            IPrvConfiguration c2 = new RelPrvContentS(file).GetConfiguration("C2");
+            Assert.Equal(20, c2.CBUSParam(melvania.lib.Interfaces.CBUSParams.L1_A, "M2"));
+            Assert.True(c2.CBUSPresent(melvania.lib.Interfaces.CBUSParams.L1_A, "M1"));
+            File.Delete(file);
+        }
+
+        [Fact]
         public void SchemaViolationIsRejected()
         {
             Exception e = Assert.ThrowsAny<Exception>(() => new RelPrvContent(Input("params-broken.zendenix"), true));
@@ -77,6 +88,16 @@ namespace Embedded.Tests
             Assert.Equal(42, merged.HardwareConfiguration.CBUS_Configuration[0].MODULE_SN);
             Assert.Equal(new[] { "M1", "M2" }, merged.Corrections.CMarkerDataGroup.Select(m => m.OpModeKey));
             Assert.Equal("op", merged.History.Item.Single().OperatorID);
+        }
+
+        [Fact]
+        public void MergeKeepsTheRepairUnitModuleTheScannerLacks()
+        {
+            string scanner = Path.GetTempFileName();
+            File.WriteAllText(scanner, File.ReadAllText(Input("params-scanner.zendenix")).Replace("MODULE_ID=\"BX61\"", "MODULE_ID=\"BW61\""));
+            var merged = ZENDENIXMergeEx.Scanner2Ru(Input("params.zendenix"), scanner, "op", "1.0", "merge");
+            File.Delete(scanner);
+            Assert.Equal(17, merged.HardwareConfiguration.CBUS_Configuration.Single().MODULE_SN);
         }
 
         [Fact]
@@ -109,6 +130,19 @@ namespace Embedded.Tests
             Assert.Equal("quality", re.LastUpdateLine.Comment);
             Assert.Equal(root.CheckRSum(), re.CheckRSum());
             File.Delete(file);
+        }
+
+        [Fact]
+        public void SingleIndexedSectionIsFoundAndRemovedByName()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, File.ReadAllText(Input("scan-settings.xml")).Replace("<SECTION NAME=\"Scan\">", "<SECTION NAME=\"Scan\" INDEX=\"2\">"));
+            RootVParams root = new RootVParams();
+            root.Load(file, true);
+            File.Delete(file);
+            Assert.Equal("2", root.GetSection("Scan").Index);
+            root.SubSections.Remove("Scan");
+            Assert.Equal(new[] { "Output" }, root.SubSections.AllSections);
         }
 
         [Fact]
