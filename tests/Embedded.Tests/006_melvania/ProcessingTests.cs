@@ -51,6 +51,30 @@ namespace Embedded.Tests
             Assert.Equal(10000000, Math.Sqrt(p.Dist2(VD3.Zero)), 0);
         }
 
+        // Job 4 on a scan that shares only two markers with the base: no transform can be fitted,
+        // and the run still ends and writes its marker file, which holds none.
+        [Fact]
+        public void MarkersSharingTooFewNamesWithTheBase_AreNotAligned()
+        {
+            string scan = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mrk");
+            string outFile = Path.ChangeExtension(scan, ".out.mrk");
+            File.WriteAllLines(scan, File.ReadAllLines(Example("markers-b.mrk")).Take(3));
+            double[] err;
+            new MarkerFilesAlign(new List<string> { Example("markers-a.mrk"), scan },
+                new List<string> { "/base", "/outmrk:" + outFile }).Process(out err);
+            Assert.Null(MarkerIO.ReadFile(outFile));
+            File.Delete(scan);
+            File.Delete(outFile);
+        }
+
+        // A marker found exactly where it was given differs from it by no angle.
+        [Fact]
+        public void MarkerFoundAtItsGivenPoint_HasNoAngularError()
+        {
+            VD3 p = new VD3(3773000, 5180000, 1976000);
+            Assert.Equal(0, new melvania.processing.markers.MarkerDiff(p, p, true).DAng);
+        }
+
         // Job 4: a scan's markers, turned and moved, are registered to the base's frame.
         [Fact]
         public void MarkersRegisterToTheBase()
