@@ -409,5 +409,41 @@ namespace Embedded.Tests
             Assert.Equal(60, new SphericalAngle(mirror).Deg, 2);
             Assert.Equal(5500000, range, 0);
         }
+
+        // The express view of a scan whose section map is already read (ReadEV after ReadMap reads
+        // the amplitudes alone, without making the map again) holds the wall, as the first one does.
+        [Fact]
+        public void ExpressViewAfterTheSectionMap_HoldsTheWall()
+        {
+            RayInfoEx conf = melvania.processing.mflib.helper.MFHelper.ReadConfig(Example("scanner-control.zendenix"), "C1");
+            melvania.processing.pslib.PSC3DFile f = new melvania.processing.pslib.PSC3DFile(BoardScan.Value);
+            f.GetHeader();
+            f.SetRays(conf);
+            f.ReadMap();
+            IScanPicCS cs = new melvania.processing.mflib.work.MFCalcEV(conf).SetParam(0, SphericalAngle.FromDeg(0.25).IUnits, 0, SphericalAngle.FromDeg(179).IUnits, 0, SphericalAngle.FromDeg(2).IUnits);
+            MemS a = (MemS)f.ReadEV(cs).RSP.GetBedArray("A");
+            f.Close();
+            int lit = 0;
+            for (int x = 0; x < a.NX; x++)
+                for (int y = 0; y < a.NY; y++)
+                    if (a[x, y] != 0)
+                        lit++;
+            Assert.True(lit > a.NY, lit + " cells hold an amplitude");
+        }
+
+        // The tilt chart's residuals R0, R1 are what the pass's fit leaves of the sensors'
+        // readings; the board's inclinometer has no noise, so it leaves nothing.
+        [Fact]
+        public void TiltChartOfATiltedBoardScan_LeavesNoResidual()
+        {
+            string scan = ScanOf(Example("preview.zendenix"), Example("board-tilt.txt")), output = Path.ChangeExtension(scan, null);
+            Assert.Equal(0, MelvaniaExample.Charts(scan, output, Example("preview.zendenix")));
+            Dictionary<string, float[]> tilt = MelvaniaExample.ReadChart(output + ".tilt");
+            Assert.Contains(tilt["T0"], v => v != 0);
+            Assert.All(tilt["R0"], v => Assert.InRange(v, -0.05, 0.05));
+            Assert.All(tilt["R1"], v => Assert.InRange(v, -0.05, 0.05));
+            foreach (string f in new[] { scan, output + ".tilt", output + ".marker", output + ".angles" })
+                File.Delete(f);
+        }
     }
 }
