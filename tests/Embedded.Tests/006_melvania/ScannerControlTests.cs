@@ -78,6 +78,19 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void Preview_OfASectorAwayFromPanZero_DrawsEachPanInItsColumn()
+        {
+            // Pan 30..40 degrees at a pixel a degree, the front face only: pan 39 is the first
+            // column, pan 31 the ninth (the pan runs right to left), mirror 90 the row 89.
+            ScanPreviewBMP pic = new ScanPreviewBMP(1, 30, 40, 0, 180, true, false);
+            pic.SetArray(new[] { 2500 }, 0, 1, 39, 90);
+            pic.SetArray(new[] { 2500 }, 0, 1, 31, 90);
+            Assert.Equal(10, pic.Width);
+            Assert.Equal(90, pic.BMP.GetPixel(0, 89).R);
+            Assert.Equal(90, pic.BMP.GetPixel(8, 89).R);
+        }
+
+        [Fact]
         public void WakeUp_FindsTheStationsOfThePluggedBoard_AndNothingWithoutIt()
         {
             ScannerLibDeflection lib = MelvaniaScannerExample.Open(paramFile, log);
