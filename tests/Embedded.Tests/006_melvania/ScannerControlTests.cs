@@ -361,5 +361,14 @@ namespace Embedded.Tests
                 File.Delete(dump);
             }
         }
+
+        [Fact]
+        public void Thermometers_WhoseStationStopsAnswering_ReadUnknown_NotZeroDegrees()
+        {
+            ModuleManager mm = MelvaniaScannerExample.Woken(paramFile, board, log).GetModules();
+            File.WriteAllLines(board, File.ReadAllLines(board).Where(l => !l.StartsWith("station 0xC0")));   // S3DC unplugged
+            double[] t = mm.m_TSManager.GetThermo();
+            Assert.Equal(new[] { 31.5, ThermoSensor.Unknown, ThermoSensor.Unknown }, t);
+        }
     }
 }
