@@ -52,8 +52,7 @@ namespace TalraTra
                 return new Measurement(distance.SlopeDistance, angles.Angles.HorizontalAngle, angles.Angles.VerticalAngle);
 
             if (angles != null) {
-                Brimeto.Ssi.SphericalAngles a = angles.Angles;
-                return new Measurement(a.HorizontalAngle, angles.Angles.VerticalAngle);
+                return new Measurement(angles.Angles.HorizontalAngle, angles.Angles.VerticalAngle);
             }
 
             if (distance != null)
