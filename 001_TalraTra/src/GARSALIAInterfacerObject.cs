@@ -896,8 +896,8 @@ namespace TalraTra
                         
 
                         // Set the target workingmode to search if it supports advanced target and it's not a station
-                        Brimeto.Ssi.Interfaces.TotalStation.Targets.ITarget target1 = (Brimeto.Ssi.Interfaces.TotalStation.Targets.ITarget)target as Brimeto.Ssi.Interfaces.TotalStation.Targets.IPrismAdvancedTarget;
-                        Brimeto.Ssi.Interfaces.TotalStation.Targets.ITarget target2 = (Brimeto.Ssi.Interfaces.TotalStation.Targets.ITarget)target as Brimeto.Ssi.Interfaces.TotalStation.Targets.IPrismIdTarget;
+                        Brimeto.Ssi.Interfaces.TotalStation.Targets.ITarget target1 = target as Brimeto.Ssi.Interfaces.TotalStation.Targets.IPrismAdvancedTarget;
+                        Brimeto.Ssi.Interfaces.TotalStation.Targets.ITarget target2 = target as Brimeto.Ssi.Interfaces.TotalStation.Targets.IPrismIdTarget;
                         if ((target1 != null) && (target2 == null))
                         {
                             ((Brimeto.Ssi.Interfaces.TotalStation.Targets.IPrismAdvancedTarget)target1).WorkingMode = Brimeto.Ssi.Interfaces.TotalStation.Targets.WorkingMode.Search;
@@ -1366,7 +1366,7 @@ namespace TalraTra
                 ITarget target = this._targetsInterface.CreateTarget (t);
 
 
-                ITarget target1 = (ITarget)target as IPrismAdvancedTarget;
+                ITarget target1 = target as IPrismAdvancedTarget;
                 if (target1 != null)
                 {
                     ((IPrismAdvancedTarget)target1).WorkingMode = WorkingMode.Search;
