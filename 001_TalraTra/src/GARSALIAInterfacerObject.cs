@@ -848,8 +848,7 @@ namespace TalraTra
                         // With no current target, a DirectReflex target is created and set in its
                         // place. The direct cast throws if the created target is not direct
                         // reflex, and that is caught as a plain false.
-                        Brimeto.Ssi.Interfaces.TotalStation.Targets.TargetType p = Brimeto.Ssi.Interfaces.TotalStation.Targets.TargetType.DirectReflex;
-                        DirectReflexTargetInterface = (Brimeto.Ssi.Interfaces.TotalStation.Targets.IDirectReflexTarget)this._targetsInterface.CreateTarget (p);
+                        DirectReflexTargetInterface = (Brimeto.Ssi.Interfaces.TotalStation.Targets.IDirectReflexTarget)this._targetsInterface.CreateTarget (Brimeto.Ssi.Interfaces.TotalStation.Targets.TargetType.DirectReflex);
                     }
 
                     if (DirectReflexTargetInterface != null)
@@ -1362,8 +1361,7 @@ namespace TalraTra
             // This requires the sensor supports the Targets interface (a mandatory interface for Total Station)
             if (e.ConnectionState == ConnectionState.Disconnected && _tracking != null && _targetsInterface.ListSupportedTargetTypes().Contains(TargetType.PrismSurvey))
             {
-                TargetType t = TargetType.PrismSurvey;
-                ITarget target = this._targetsInterface.CreateTarget (t);
+                ITarget target = this._targetsInterface.CreateTarget (TargetType.PrismSurvey);
 
 
                 ITarget target1 = target as IPrismAdvancedTarget;
