@@ -1391,7 +1391,7 @@ namespace TalraTra
             // exist, and nothing here catches it. Errors from Argument and InvalidDriver
             // exceptions are swallowed. A license error shows a message box and the scan carries
             // on.
-            List<string> driverAssemblyNames = new List<string>();
+            List<string> driverDisplayNames = new List<string>();
 
             if (driverManager != null)
             {
@@ -1404,17 +1404,17 @@ namespace TalraTra
                     {
 
                         // Register driver in the located assembly
-                        Brimeto.Ssi.IDriverInformation[] driverDisplayStrings = driverManager.RegisterDriverAssembly(System.Reflection.Assembly.LoadFrom(driverFile));
+                        Brimeto.Ssi.IDriverInformation[] registeredDrivers = driverManager.RegisterDriverAssembly(System.Reflection.Assembly.LoadFrom(driverFile));
                         // Will only return a driver if one was not loaded before from the same assembly.
-                        if (driverDisplayStrings.Length == 0)
+                        if (registeredDrivers.Length == 0)
                         {
                             MessageBox.Show("Driver already loaded.","No New Driver Loaded",MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             continue;
                         }
 
-                        foreach (Brimeto.Ssi.IDriverInformation driverDisplayStr in driverDisplayStrings)
+                        foreach (Brimeto.Ssi.IDriverInformation registeredDriver in registeredDrivers)
                         {
-                            driverAssemblyNames.Add(driverDisplayStr.DisplayName);
+                            driverDisplayNames.Add(registeredDriver.DisplayName);
                         }
 
                     }
@@ -1432,7 +1432,7 @@ namespace TalraTra
                     }
                 }
             }
-            return  driverAssemblyNames;
+            return  driverDisplayNames;
         }
         /// <summary>
         /// Start joystick (subtended)
