@@ -872,8 +872,7 @@ namespace ScannerAPIDemo
             {
                 // The requested size is the control's current rendered size truncated to int.
                 // Before layout, ActualWidth and ActualHeight are 0.
-                System.Windows.Media.Imaging.BitmapImage _preview = _scannerControl.ScannerData.GetPreview(LastScanResult, (int)imgPreview.ActualWidth, (int)imgPreview.ActualHeight);
-                Preview = _preview;
+                Preview = _scannerControl.ScannerData.GetPreview(LastScanResult, (int)imgPreview.ActualWidth, (int)imgPreview.ActualHeight);
                 _previewId = LastScanResult.Id;
                 State = State.Ready;
             };
