@@ -439,13 +439,13 @@ namespace TrackerPilot.WizardRemoteControl
         private static ChannelFactory<Contracts.IWizardRemoteControl> CreateFactory(string host)
         {
             // Fixed local port and path; the wizard application must host the service there.
-            string mono_wizard_url = "http://" + host + ":22334/TrackerPilot/WizardRemoteControl";
+            string wizardUrl = "http://" + host + ":22334/TrackerPilot/WizardRemoteControl";
             // No message or transport security over plain HTTP.
-            var basicHttpSecurityMode = SecurityMode.None;
-            bool useSsl = false;
+            var securityMode = SecurityMode.None;
+            bool reliableSessionEnabled = false;
             var factory = new ChannelFactory<Contracts.IWizardRemoteControl>(
-                new WSHttpBinding(basicHttpSecurityMode, useSsl),
-                new EndpointAddress(mono_wizard_url));
+                new WSHttpBinding(securityMode, reliableSessionEnabled),
+                new EndpointAddress(wizardUrl));
 
             return factory;
         }
