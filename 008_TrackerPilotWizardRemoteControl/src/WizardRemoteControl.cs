@@ -313,8 +313,8 @@ namespace TrackerPilot.WizardRemoteControl
                 do
                 {
                     current = previous;
-                    WizardHasFinishedHandler current2 = (WizardHasFinishedHandler)Delegate.Combine(current, value);
-                    previous = System.Threading.Interlocked.CompareExchange(ref _WizardHasFinished, current2, current);
+                    WizardHasFinishedHandler updated = (WizardHasFinishedHandler)Delegate.Combine(current, value);
+                    previous = System.Threading.Interlocked.CompareExchange(ref _WizardHasFinished, updated, current);
                 }
                 while (previous != current);
             }
@@ -326,8 +326,8 @@ namespace TrackerPilot.WizardRemoteControl
                 do
                 {
                     current = previous;
-                    WizardHasFinishedHandler current2 = (WizardHasFinishedHandler)Delegate.Remove(current, value);
-                    previous = System.Threading.Interlocked.CompareExchange(ref _WizardHasFinished, current2, current);
+                    WizardHasFinishedHandler updated = (WizardHasFinishedHandler)Delegate.Remove(current, value);
+                    previous = System.Threading.Interlocked.CompareExchange(ref _WizardHasFinished, updated, current);
                 }
                 while (previous != current);
             }
