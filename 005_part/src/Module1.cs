@@ -851,7 +851,7 @@ internal static void OnProcessComplete([MarshalAs(UnmanagedType.U1)] bool proces
 internal static bool ScannerDeleteScanFiles(Scanner* scanner)
 {
     // The SDK root lives at offset 4 of the scanner object.
-    return SdkRootDereference((bn*)((nint)scanner + 4)).DeleteScanFiles();
+    return SdkRootDereference((SdkRoot*)((nint)scanner + 4)).DeleteScanFiles();
 }
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
@@ -881,7 +881,7 @@ internal static extern void Delay(double seconds, int processMessages);
 
 [SecuritySafeCritical]
 [DebuggerStepThrough]
-internal static bn* SdkRootConstructor(bn* root)
+internal static SdkRoot* SdkRootConstructor(SdkRoot* root)
 {
     // The handle is stored in the first four bytes of the native object, which assumes 32-bit
     // pointers. The target starts as null, so reading it before assignment yields null.
@@ -892,7 +892,7 @@ internal static bn* SdkRootConstructor(bn* root)
 
 [SecurityCritical]
 [DebuggerStepThrough]
-internal static void SdkRootDestructor(bn* root)
+internal static void SdkRootDestructor(SdkRoot* root)
 {
     // The handle is freed and the slot zeroed, so the object must not be read after this.
     IntPtr intPtr = new IntPtr(*(int*)root);
@@ -903,7 +903,7 @@ internal static void SdkRootDestructor(bn* root)
 
 [DebuggerStepThrough]
 [SecurityCritical]
-internal static bn* SdkRootAssign(bn* root, TestSDK.sdkInterface target)
+internal static SdkRoot* SdkRootAssign(SdkRoot* root, TestSDK.sdkInterface target)
 {
     IntPtr intPtr = new IntPtr(*(int*)root);
     GCHandle gCHandle = (GCHandle)intPtr;
@@ -913,7 +913,7 @@ internal static bn* SdkRootAssign(bn* root, TestSDK.sdkInterface target)
 }
 
 [SecuritySafeCritical]
-internal static TestSDK.sdkInterface SdkRootGet(bn* root)
+internal static TestSDK.sdkInterface SdkRootGet(SdkRoot* root)
 {
     IntPtr intPtr = new IntPtr(*(int*)root);
     GCHandle gCHandle = (GCHandle)intPtr;
@@ -921,7 +921,7 @@ internal static TestSDK.sdkInterface SdkRootGet(bn* root)
 }
 
 [SecuritySafeCritical]
-internal static TestSDK.sdkInterface SdkRootDereference(bn* root)
+internal static TestSDK.sdkInterface SdkRootDereference(SdkRoot* root)
 {
     IntPtr intPtr = new IntPtr(*(int*)root);
     GCHandle gCHandle = (GCHandle)intPtr;
@@ -1056,7 +1056,7 @@ internal static CRuntimeClass* ScanParameterSetBaseClass()
 [SuppressUnmanagedCodeSecurity]
 internal static extern void BrowseTreeOptionOn(SABrowseTree* tree);
 
-internal static void DestroyParameterSetArray(aq* array)
+internal static void DestroyParameterSetArray(ParameterSetArray* array)
 {
     ObArrayDestructor((CObArray*)array);
 }

@@ -27,7 +27,7 @@ internal struct ScanParameterSet { }
 internal struct ScanParamWrapper { }
 
 // The scan parameter sets' array.
-internal struct aq { }
+internal struct ParameterSetArray { }
 
 // The scanner's root holding a handle to its TestSDK.sdkInterface.
-internal struct bn { }
+internal struct SdkRoot { }

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using Xunit;
 using Module1 = part::Module1;
 using Scanner = part::Scanner;
-using bn = part::bn;
+using SdkRoot = part::SdkRoot;
 
 namespace Embedded.Tests
 {
@@ -37,7 +37,7 @@ namespace Embedded.Tests
                 Module1.OnProcessComplete(true);
                 Assert.Equal(1, *(int*)(scanner + 36));
 
-                bn* root = Module1.SdkRootConstructor((bn*)(scanner + 4));
+                SdkRoot* root = Module1.SdkRootConstructor((SdkRoot*)(scanner + 4));
                 Assert.Null(Module1.SdkRootGet(root));
                 var sdk = new TestSDK.sdkInterface { m_lastC3D = scanFile };
                 Module1.SdkRootAssign(root, sdk);
