@@ -1657,7 +1657,7 @@ internal static bool NeedsUninitialization()
 internal static void InitializeDefaultDomain(LanguageSupport* support)
 {
     // This message becomes the load error text if the call below throws.
-    StringRootAssign((dn*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+    StringRootAssign((StringRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
     aaz();
 }
 
@@ -1666,7 +1666,7 @@ internal static void InitializeDefaultDomain(LanguageSupport* support)
 internal static void RegisterUnloadHandler(LanguageSupport* support)
 {
     // This message becomes the load error text if registering the unload handler throws.
-    StringRootAssign((dn*)support, "The C++ module failed to load during registration for the unload events.\n");
+    StringRootAssign((StringRoot*)support, "The C++ module failed to load during registration for the unload events.\n");
     RegisterModuleUninitializer(new EventHandler(DomainUnload));
 }
 
@@ -1745,14 +1745,14 @@ internal static void CleanupAfterFailure(LanguageSupport* support, Exception inn
 [SecurityCritical]
 internal static LanguageSupport* LanguageSupportConstructor(LanguageSupport* support)
 {
-    StringRootConstructor((dn*)support);
+    StringRootConstructor((StringRoot*)support);
     return support;
 }
 
 [SecurityCritical]
 internal static void LanguageSupportDestructor(LanguageSupport* support)
 {
-    StringRootDestructor((dn*)support);
+    StringRootDestructor((StringRoot*)support);
 }
 
 [DebuggerStepThrough]
@@ -1767,7 +1767,7 @@ internal static void InitializeLanguageSupport(LanguageSupport* support)
     try
     {
         // The message is set before each stage so a failure reports the stage that was running.
-        StringRootAssign((dn*)support, "The C++ module failed to load.\n");
+        StringRootAssign((StringRoot*)support, "The C++ module failed to load.\n");
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
@@ -1787,7 +1787,7 @@ internal static void InitializeLanguageSupport(LanguageSupport* support)
         {
             CleanupAfterFailure(support, failure);
         }
-        ThrowModuleLoadException(StringRootGet((dn*)support), failure);
+        ThrowModuleLoadException(StringRootGet((StringRoot*)support), failure);
     }
     catch
     {
@@ -1795,13 +1795,13 @@ internal static void InitializeLanguageSupport(LanguageSupport* support)
         {
             CleanupAfterFailure(support, null);
         }
-        ThrowModuleLoadException(StringRootGet((dn*)support), (Exception)null);
+        ThrowModuleLoadException(StringRootGet((StringRoot*)support), (Exception)null);
     }
 }
 
 [SecuritySafeCritical]
 [DebuggerStepThrough]
-internal static dn* StringRootConstructor(dn* root)
+internal static StringRoot* StringRootConstructor(StringRoot* root)
 {
     // Same scheme as the SDK root: a handle with a null target kept in the first four bytes.
     IntPtr handle = (IntPtr)GCHandle.Alloc((object)null);
@@ -1811,7 +1811,7 @@ internal static dn* StringRootConstructor(dn* root)
 
 [SecurityCritical]
 [DebuggerStepThrough]
-internal static void StringRootDestructor(dn* root)
+internal static void StringRootDestructor(StringRoot* root)
 {
     IntPtr intPtr = new IntPtr(*(int*)root);
     GCHandle gCHandle = (GCHandle)intPtr;
@@ -1821,7 +1821,7 @@ internal static void StringRootDestructor(dn* root)
 
 [SecurityCritical]
 [DebuggerStepThrough]
-internal static dn* StringRootAssign(dn* root, string text)
+internal static StringRoot* StringRootAssign(StringRoot* root, string text)
 {
     IntPtr intPtr = new IntPtr(*(int*)root);
     GCHandle gCHandle = (GCHandle)intPtr;
@@ -1831,7 +1831,7 @@ internal static dn* StringRootAssign(dn* root, string text)
 }
 
 [SecuritySafeCritical]
-internal static string StringRootGet(dn* root)
+internal static string StringRootGet(StringRoot* root)
 {
     IntPtr intPtr = new IntPtr(*(int*)root);
     GCHandle gCHandle = (GCHandle)intPtr;

@@ -17,7 +17,7 @@ public enum __enative_startup_state
 public struct LanguageSupport { }
 
 /// <summary>A native root holding a handle to a managed string.</summary>
-public struct dn { }
+public struct StringRoot { }
 
 public class ModuleLoadException : Exception
 {
