@@ -55,7 +55,7 @@ internal static extern ScanParameterSet* vl(ScanParameterSet* parameterSet, Scan
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 [return: MarshalAs(UnmanagedType.U1)]
-internal static extern bool wf(ScanParamWrapper* wrapper, ATL.at* name);
+internal static extern bool wf(ScanParamWrapper* wrapper, ATL.CStringT* name);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]

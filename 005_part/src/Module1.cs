@@ -144,12 +144,12 @@ internal static void DiscoveryScanDoDataExchange(DDiscoveryScan* dialog, CDataEx
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* AssignString(ATL.at* target, ATL.at* source);
+internal static extern ATL.CStringT* AssignString(ATL.CStringT* target, ATL.CStringT* source);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern int AskUser(ushort* prompt, ATL.at* answer, int* choice, AskUserCallback* callback, uint* options, tagLOGFONTW* font, int* result);
+internal static extern int AskUser(ushort* prompt, ATL.CStringT* answer, int* choice, AskUserCallback* callback, uint* options, tagLOGFONTW* font, int* result);
 
 internal static int CreateDialogWindow(CDialog* dialog, uint nIDTemplate, CWnd* pParentWnd)
 {
@@ -171,17 +171,17 @@ internal static extern void SetWndText(CWnd* wnd, ushort* text);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern void StringDestructor(ATL.at* str);
+internal static extern void StringDestructor(ATL.CStringT* str);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* StringConstructor(ATL.at* str);
+internal static extern ATL.CStringT* StringConstructor(ATL.CStringT* str);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ushort* GetStringChars(ATL.au* str);
+internal static extern ushort* GetStringChars(ATL.CSimpleStringT* str);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -232,22 +232,22 @@ internal static extern void ComboBoxDestructor(CComboBox* comboBox);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* StringMid(ATL.at* str, ATL.at* result, int position);
+internal static extern ATL.CStringT* StringMid(ATL.CStringT* str, ATL.CStringT* result, int position);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* StringLeft(ATL.at* str, ATL.at* result, int count);
+internal static extern ATL.CStringT* StringLeft(ATL.CStringT* str, ATL.CStringT* result, int count);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* StringConstructor(ATL.at* str, ushort* text, int length);
+internal static extern ATL.CStringT* StringConstructor(ATL.CStringT* str, ushort* text, int length);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* StringConstructor(ATL.at* str, sbyte* text, int length);
+internal static extern ATL.CStringT* StringConstructor(ATL.CStringT* str, sbyte* text, int length);
 
 internal static AFX_MSGMAP* ScanParamSetsGetMessageMap(DScanParamSets* dialog)
 {
@@ -449,7 +449,7 @@ internal static CRuntimeClass* TorsaraBaseClass()
     return InstBaseRuntimeClass();
 }
 
-internal static void ReleaseCharBuffer(ATL.bd* buffer)
+internal static void ReleaseCharBuffer(ATL.CTempBufferA* buffer)
 {
     // When the pointer still refers to the inline storage right after it (offset 4), nothing was
     // taken from the heap and nothing is freed.
@@ -459,7 +459,7 @@ internal static void ReleaseCharBuffer(ATL.bd* buffer)
     }
 }
 
-internal static void ReleaseWideBuffer(ATL.be* buffer)
+internal static void ReleaseWideBuffer(ATL.CTempBufferW* buffer)
 {
     // When the pointer still refers to the inline storage right after it (offset 4), nothing was
     // taken from the heap and nothing is freed.
@@ -469,7 +469,7 @@ internal static void ReleaseWideBuffer(ATL.be* buffer)
     }
 }
 
-internal static void AllocateCharHeap(ATL.bd* buffer, uint nBytes)
+internal static void AllocateCharHeap(ATL.CTempBufferA* buffer, uint nBytes)
 {
     sbyte* data = (sbyte*)malloc(nBytes);
     // A failed allocation throws instead of storing null. The pointer is stored as a 32-bit int.
@@ -480,7 +480,7 @@ internal static void AllocateCharHeap(ATL.bd* buffer, uint nBytes)
     *(int*)buffer = (int)data;
 }
 
-internal static void AllocateWideHeap(ATL.be* buffer, uint nBytes)
+internal static void AllocateWideHeap(ATL.CTempBufferW* buffer, uint nBytes)
 {
     // A failed allocation throws instead of storing null. The pointer is stored as a 32-bit int.
     ushort* data = (ushort*)malloc(nBytes);
@@ -491,12 +491,12 @@ internal static void AllocateWideHeap(ATL.be* buffer, uint nBytes)
     *(int*)buffer = (int)data;
 }
 
-internal static void FreeCharHeap(ATL.bd* buffer)
+internal static void FreeCharHeap(ATL.CTempBufferA* buffer)
 {
     free((void*)*(int*)buffer);
 }
 
-internal static void FreeWideHeap(ATL.be* buffer)
+internal static void FreeWideHeap(ATL.CTempBufferW* buffer)
 {
     free((void*)*(int*)buffer);
 }
@@ -535,7 +535,7 @@ internal static extern Vector* VectorConstructor(Vector* vector, double x, doubl
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern int StdioFileReadString(CStdioFile* file, ATL.at* line);
+internal static extern int StdioFileReadString(CStdioFile* file, ATL.CStringT* line);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -565,18 +565,18 @@ internal static extern CStdioFile* StdioFileConstructor(CStdioFile* file);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* StringConstructor(ATL.at* str, ushort* text);
+internal static extern ATL.CStringT* StringConstructor(ATL.CStringT* str, ushort* text);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* FileDialogGetPathName(CFileDialog* dialog, ATL.at* result);
+internal static extern ATL.CStringT* FileDialogGetPathName(CFileDialog* dialog, ATL.CStringT* result);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 [return: MarshalAs(UnmanagedType.U1)]
-internal static extern bool StringIsEmpty(ATL.au* str);
+internal static extern bool StringIsEmpty(ATL.CSimpleStringT* str);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -686,12 +686,12 @@ internal static extern void InstBaseRefresh(SAInstBase* instrument);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern int ProgressSetStatus(GARSALIAProgress* progress, ATL.at* text);
+internal static extern int ProgressSetStatus(GARSALIAProgress* progress, ATL.CStringT* text);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern int ProgressSetTitle(GARSALIAProgress* progress, ATL.at* text);
+internal static extern int ProgressSetTitle(GARSALIAProgress* progress, ATL.CStringT* text);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -701,7 +701,7 @@ internal static extern void ProgressDestructor(GARSALIAProgress* progress);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern GARSALIAProgress* ProgressConstructor(GARSALIAProgress* progress, ATL.at* title, int* cancelled, int* position);
+internal static extern GARSALIAProgress* ProgressConstructor(GARSALIAProgress* progress, ATL.CStringT* title, int* cancelled, int* position);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -727,7 +727,7 @@ internal static extern void PostQuitMessage(int exitCode);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* StringConstructor(ATL.at* str, ATL.at* source);
+internal static extern ATL.CStringT* StringConstructor(ATL.CStringT* str, ATL.CStringT* source);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -737,12 +737,12 @@ internal static extern void CloudDestructor(SAIPCloud* cloud);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern int StringLength(ATL.au* str);
+internal static extern int StringLength(ATL.CSimpleStringT* str);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* AssignString(ATL.at* target, ushort* text);
+internal static extern ATL.CStringT* AssignString(ATL.CStringT* target, ushort* text);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -857,7 +857,7 @@ internal static bool ScannerDeleteScanFiles(Scanner* scanner)
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ushort* StringToPointer(ATL.au* str);
+internal static extern ushort* StringToPointer(ATL.CSimpleStringT* str);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -931,7 +931,7 @@ internal static TestSDK.sdkInterface SdkRootDereference(SdkRoot* root)
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.au* SimpleStringConstructor(ATL.au* str, ATL.IAtlStringMgr* manager);
+internal static extern ATL.CSimpleStringT* SimpleStringConstructor(ATL.CSimpleStringT* str, ATL.IAtlStringMgr* manager);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -941,7 +941,7 @@ internal static extern ATL.IAtlStringMgr* AfxGetStringManager();
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern void SimpleStringDestructor(ATL.au* str);
+internal static extern void SimpleStringDestructor(ATL.CSimpleStringT* str);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -972,7 +972,7 @@ internal static void CopyScanParameterSet(ScanParameterSet* target, ScanParamete
 {
     // Layout is a name string at offset 4 followed by six doubles at offsets 16 through 56,
     // filling the 64-byte object.
-    AssignString((ATL.at*)((nint)target + 4), (ATL.at*)((nint)source + 4));
+    AssignString((ATL.CStringT*)((nint)target + 4), (ATL.CStringT*)((nint)source + 4));
     *(double*)((nint)target + 16) = *(double*)((nint)source + 16);
     *(double*)((nint)target + 24) = *(double*)((nint)source + 24);
     *(double*)((nint)target + 32) = *(double*)((nint)source + 32);
@@ -1079,7 +1079,7 @@ internal static extern void DialogOnOK(CDialog* dialog);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern int BrowseTreeGetSelection(SABrowseTree* tree, ATL.at* name, uint* address, ATL.at* description);
+internal static extern int BrowseTreeGetSelection(SABrowseTree* tree, ATL.CStringT* name, uint* address, ATL.CStringT* description);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -1087,7 +1087,7 @@ internal static extern int BrowseTreeGetSelection(SABrowseTree* tree, ATL.at* na
 internal static extern void TranslateDialog(GARSALIALanguageSupport* languageSupport, CDialog* dialog, int dialogId);
 
 [return: MarshalAs(UnmanagedType.U1)]
-internal static bool NameUsedByOther(ScanParamWrapper* wrapper, ATL.at* name, int index)
+internal static bool NameUsedByOther(ScanParamWrapper* wrapper, ATL.CStringT* name, int index)
 {
     int current = 0;
     // The count at offset 12 drives the loop. The array size at offset 8 bounds each access and
@@ -1109,7 +1109,7 @@ internal static bool NameUsedByOther(ScanParamWrapper* wrapper, ATL.at* name, in
                 // of the wrapper. Each entry's name string is at offset 4.
                 ScanParameterSet** entry = (ScanParameterSet**)(current * 4 + *(int*)((nint)wrapper + 4 + 4));
                 // A nonzero result from StringsEqual is treated as a match.
-                if (StringsEqual(GetStringChars((ATL.au*)name), GetStringChars((ATL.au*)((nint)(*entry) + 4))) != 0)
+                if (StringsEqual(GetStringChars((ATL.CSimpleStringT*)name), GetStringChars((ATL.CSimpleStringT*)((nint)(*entry) + 4))) != 0)
                 {
                     return true;
                 }
@@ -1131,7 +1131,7 @@ internal static bool UseParameterSetAt(ScanParamWrapper* wrapper, int idx)
         {
             ScanParameterSet** entry = (ScanParameterSet**)(idx * 4 + *(int*)((nint)wrapper + 4 + 4));
             // The name of the chosen set is passed on, not the set itself.
-            return wf(wrapper, (ATL.at*)((nint)(*entry) + 4));
+            return wf(wrapper, (ATL.CStringT*)((nint)(*entry) + 4));
         }
         AfxThrowInvalidArgException();
     }
@@ -1139,7 +1139,7 @@ internal static bool UseParameterSetAt(ScanParamWrapper* wrapper, int idx)
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
-internal static bool FindParameterSet(ScanParamWrapper* wrapper, ATL.at* name, int* index)
+internal static bool FindParameterSet(ScanParamWrapper* wrapper, ATL.CStringT* name, int* index)
 {
     int current = 0;
     if (0 < *(int*)((nint)wrapper + 12))
@@ -1155,7 +1155,7 @@ internal static bool FindParameterSet(ScanParamWrapper* wrapper, ATL.at* name, i
             ScanParameterSet** entry = (ScanParameterSet**)(current * 4 + *(int*)((nint)wrapper + 4 + 4));
             // The first match wins. The index output is written only when a match is found and is
             // left untouched otherwise.
-            if (StringsEqual(GetStringChars((ATL.au*)name), GetStringChars((ATL.au*)((nint)(*entry) + 4))) != 0)
+            if (StringsEqual(GetStringChars((ATL.CSimpleStringT*)name), GetStringChars((ATL.CSimpleStringT*)((nint)(*entry) + 4))) != 0)
             {
                 *index = current;
                 return true;
@@ -1246,7 +1246,7 @@ internal static extern void BrowseTreeClear(SABrowseTree* tree);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern void BrowseTreeSetRoot(SABrowseTree* tree, ATL.at* name, ATL.at* description);
+internal static extern void BrowseTreeSetRoot(SABrowseTree* tree, ATL.CStringT* name, ATL.CStringT* description);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -1419,12 +1419,12 @@ internal static extern int DockDialog(DockWrapper* dock, CDialog* dialog, uint d
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern void GetWndText(CWnd* wnd, ATL.at* text);
+internal static extern void GetWndText(CWnd* wnd, ATL.CStringT* text);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern int StringToInteger(ATL.at* text, int defaultValue);
+internal static extern int StringToInteger(ATL.CStringT* text, int defaultValue);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -1463,7 +1463,7 @@ internal static extern int IsIconic(HWND__* hWnd);
 
 internal static void MainDialogDoDataExchange(CTorsaraDlg* dialog, CDataExchange* pDX)
 {
-    DDX_Text(pDX, 1020, (ATL.at*)((nint)dialog + 152));
+    DDX_Text(pDX, 1020, (ATL.CStringT*)((nint)dialog + 152));
     DDX_Control(pDX, 1021, (CWnd*)((nint)dialog + 156));
     DDX_Control(pDX, 1011, (CWnd*)((nint)dialog + 304));
     DDX_Control(pDX, 1023, (CWnd*)((nint)dialog + 420));
@@ -1494,7 +1494,7 @@ internal static extern int WndQuery(CWnd* wnd);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ATL.at* InstBaseGetName(SAInstBase* instrument, ATL.at* result);
+internal static extern ATL.CStringT* InstBaseGetName(SAInstBase* instrument, ATL.CStringT* result);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -1534,7 +1534,7 @@ internal static extern DockWrapper* InstBaseGetDock(SAInstBase* instrument);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern void DDX_Text(CDataExchange* pDX, int controlId, ATL.at* value);
+internal static extern void DDX_Text(CDataExchange* pDX, int controlId, ATL.CStringT* value);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -1554,7 +1554,7 @@ internal static extern CDockingBtnCtrl* DockingButtonConstructor(CDockingBtnCtrl
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern int LoadStringResource(ATL.at* str, uint resourceId);
+internal static extern int LoadStringResource(ATL.CStringT* str, uint resourceId);
 
 [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 [SuppressUnmanagedCodeSecurity]

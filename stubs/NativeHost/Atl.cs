@@ -1,14 +1,14 @@
-// Stand-in for the ATL string classes and buffers under the short names 005_part gives them (at: the string, au: its simple-string base, bd and be: the char and wide temporary buffers): plain declarations.
+// Stand-in for the ATL string classes and buffers that 005_part uses (CStringT: the string, CSimpleStringT: its simple-string base, CTempBufferA and CTempBufferW: the char and wide temporary buffers): plain declarations.
 
 namespace ATL
 {
-    public struct at { }
+    public struct CStringT { }
 
-    public struct au { }
+    public struct CSimpleStringT { }
 
-    public struct bd { }
+    public struct CTempBufferA { }
 
-    public struct be { }
+    public struct CTempBufferW { }
 
     public struct IAtlStringMgr { }
 }
