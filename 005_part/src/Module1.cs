@@ -2047,9 +2047,9 @@ internal static int _initatexit_m()
         // 128 bytes hold 32 four-byte entries, matching the size of 32 set below. The begin and
         // end pointers are equal, so the list starts empty.
         IntPtr intPtr = Marshal.AllocHGlobal(128);
-        sb = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
-        sc = sb;
-        sa = 32u;
+        __onexitbegin_m = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+        __onexitend_m = __onexitbegin_m;
+        __exit_list_size = 32u;
         result = 1;
     }
     return result;

@@ -61,9 +61,9 @@ public unsafe class CppCliRuntime
     public static bool rs;
     public static bool rw;
     public static int rt;
-    public static uint sa;
-    public static delegate*<void>* sb;
-    public static delegate*<void>* sc;
+    public static uint __exit_list_size;
+    public static delegate*<void>* __onexitbegin_m;
+    public static delegate*<void>* __onexitend_m;
     public static uint __native_dllmain_reason = uint.MaxValue;
     public static uint __native_vcclrit_reason = uint.MaxValue;
     public static __enative_startup_state __native_startup_state;
