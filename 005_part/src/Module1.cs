@@ -1855,9 +1855,9 @@ internal static ValueType GetLockHandle()
 [DebuggerStepThrough]
 internal static void SetLockObject(object value)
 {
-    // The old handle value is dropped before acd stores the new object.
+    // The old handle value is dropped before _lock_Set stores the new object.
     lockHandle = null;
-    acd(value);
+    _lock_Set(value);
 }
 
 [DebuggerStepThrough]
@@ -1865,7 +1865,7 @@ internal static void SetLockObject(object value)
 [SecuritySafeCritical]
 internal static bool IsLockInitialized()
 {
-    return ace() != null;
+    return _lock_Get() != null;
 }
 
 /// <summary>
@@ -1888,10 +1888,10 @@ internal static void AddLockReference()
 [DebuggerStepThrough]
 internal static void RemoveLockReference()
 {
-    // acf runs when the last reference is removed.
+    // _lock_Destruct runs when the last reference is removed.
     if (--lockCount == 0)
     {
-        acf();
+        _lock_Destruct();
     }
 }
 
@@ -1899,14 +1899,14 @@ internal static void RemoveLockReference()
 [DebuggerStepThrough]
 internal static void EnterLock()
 {
-    Monitor.Enter(ace());
+    Monitor.Enter(_lock_Get());
 }
 
 [DebuggerStepThrough]
 [SecurityCritical]
 internal static void ExitLock()
 {
-    Monitor.Exit(ace());
+    Monitor.Exit(_lock_Get());
 }
 
 [SecurityCritical]

@@ -81,11 +81,11 @@ public unsafe class CppCliRuntime
     public static void abq() => throw new NotSupportedException();
 
     // The module's lock object: stored, read and dropped.
-    public static void acd(object value) => lockObject = value;
+    public static void _lock_Set(object value) => lockObject = value;
 
-    public static object ace() => lockObject;
+    public static object _lock_Get() => lockObject;
 
-    public static void acf() => lockObject = null;
+    public static void _lock_Destruct() => lockObject = null;
 
     public static int _atexit_m(delegate*<void> func) => throw new NotSupportedException();
 
