@@ -1643,14 +1643,14 @@ internal static int EmptyDomainCallback(void* cookie)
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool NeedsInitialization()
 {
-    return (aav() && !rq) || (aaw() && !rs && __native_startup_state == __enative_startup_state.__uninitialized);
+    return (DefaultDomainHasPerProcess() && !DefaultDomainInitializedPerProcess) || (DefaultDomainHasNative() && !DefaultDomainInitializedNative && __native_startup_state == __enative_startup_state.__uninitialized);
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool NeedsUninitialization()
 {
-    // Reports the rr flag as is.
-    return rr;
+    // Reports the DefaultDomainEntered flag as is.
+    return DefaultDomainEntered;
 }
 
 [SecurityCritical]
@@ -1658,7 +1658,7 @@ internal static void InitializeDefaultDomain(LanguageSupport* support)
 {
     // This message becomes the load error text if the call below throws.
     StringRootAssign((StringRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-    aaz();
+    DefaultDomainInitialize();
 }
 
 [SecurityCritical]
@@ -1683,16 +1683,16 @@ internal static int UninitializeDefaultDomainCallback(void* cookie)
     // Exit callbacks run before the flags are cleared, so they still see the module as
     // initialized.
     _exit_callback();
-    rq = false;
-    // _cexit runs and the native start-up state resets only when rw was set. After that, start-up
-    // can run again.
-    if (rw)
+    DefaultDomainInitializedPerProcess = false;
+    // _cexit runs and the native start-up state resets only when
+    // DefaultDomainInitializedNativeFromCCTOR was set. After that, start-up can run again.
+    if (DefaultDomainInitializedNativeFromCCTOR)
     {
         _cexit();
         __native_startup_state = __enative_startup_state.__uninitialized;
-        rw = false;
+        DefaultDomainInitializedNativeFromCCTOR = false;
     }
-    rs = false;
+    DefaultDomainInitializedNative = false;
     return 0;
 }
 
@@ -1705,13 +1705,13 @@ internal static void DomainUnload(object source, EventArgs arguments)
     // ensures teardown runs once even if the unload event fires again.
     if (Initialized != 0 && Interlocked.Exchange(ref Uninitialized, 1) == 0)
     {
-        // rt counts initialized domains. Only the domain that brings it to zero runs the
-        // process-wide step.
-        bool lastDomain = Interlocked.Decrement(ref rt) == 0;
+        // AllDomainsCount counts initialized domains. Only the domain that brings it to zero runs
+        // the process-wide step.
+        bool lastDomain = Interlocked.Decrement(ref AllDomainsCount) == 0;
         UninitializeAppDomain();
         if (lastDomain)
         {
-            abq();
+            DefaultDomainUninitialize();
         }
     }
 }
@@ -1725,11 +1725,11 @@ internal static void CleanupAfterFailure(LanguageSupport* support, Exception inn
     // it.
     try
     {
-        bool lastDomain = Interlocked.Decrement(ref rt) == 0;
+        bool lastDomain = Interlocked.Decrement(ref AllDomainsCount) == 0;
         UninitializeAppDomain();
         if (lastDomain)
         {
-            abq();
+            DefaultDomainUninitialize();
         }
     }
     catch (Exception nested)
@@ -1774,10 +1774,10 @@ internal static void InitializeLanguageSupport(LanguageSupport* support)
         }
         finally
         {
-            Interlocked.Increment(ref rt);
+            Interlocked.Increment(ref AllDomainsCount);
             counted = true;
         }
-        abn(support);
+        InitializeLanguageSupportCore(support);
     }
     catch (Exception failure)
     {

@@ -56,11 +56,11 @@ public class ModuleUninitializer
 /// </summary>
 public unsafe class CppCliRuntime
 {
-    public static bool rq;
-    public static bool rr;
-    public static bool rs;
-    public static bool rw;
-    public static int rt;
+    public static bool DefaultDomainInitializedPerProcess;
+    public static bool DefaultDomainEntered;
+    public static bool DefaultDomainInitializedNative;
+    public static bool DefaultDomainInitializedNativeFromCCTOR;
+    public static int AllDomainsCount;
     public static uint __exit_list_size;
     public static delegate*<void>* __onexitbegin_m;
     public static delegate*<void>* __onexitend_m;
@@ -70,15 +70,15 @@ public unsafe class CppCliRuntime
     static object lockObject;
 
     // The runtime's native start-up and its exit lists are not here.
-    public static bool aav() => throw new NotSupportedException();
+    public static bool DefaultDomainHasPerProcess() => throw new NotSupportedException();
 
-    public static bool aaw() => throw new NotSupportedException();
+    public static bool DefaultDomainHasNative() => throw new NotSupportedException();
 
-    public static void aaz() => throw new NotSupportedException();
+    public static void DefaultDomainInitialize() => throw new NotSupportedException();
 
-    public static void abn(LanguageSupport* support) => throw new NotSupportedException();
+    public static void InitializeLanguageSupportCore(LanguageSupport* support) => throw new NotSupportedException();
 
-    public static void abq() => throw new NotSupportedException();
+    public static void DefaultDomainUninitialize() => throw new NotSupportedException();
 
     // The module's lock object: stored, read and dropped.
     public static void _lock_Set(object value) => lockObject = value;
