@@ -14,17 +14,17 @@ internal static int* __imp_StopNow;
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern AFX_MSGMAP* tc();
+internal static extern AFX_MSGMAP* ScanParamSetsGetThisMessageMap();
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern AFX_MSGMAP* wz();
+internal static extern AFX_MSGMAP* ConnectionGetThisMessageMap();
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern AFX_MSGMAP* zs();
+internal static extern AFX_MSGMAP* MainDialogGetThisMessageMap();
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]

@@ -251,7 +251,7 @@ internal static extern ATL.CStringT* StringConstructor(ATL.CStringT* str, sbyte*
 
 internal static AFX_MSGMAP* ScanParamSetsGetMessageMap(DScanParamSets* dialog)
 {
-    return tc();
+    return ScanParamSetsGetThisMessageMap();
 }
 
 internal static int ScanParamSetsOnInitDialog(DScanParamSets* dialog)
@@ -1189,7 +1189,7 @@ internal static void ConnectionDoDataExchange(DSAConnection* dialog, CDataExchan
 
 internal static AFX_MSGMAP* ConnectionGetMessageMap(DSAConnection* dialog)
 {
-    return wz();
+    return ConnectionGetThisMessageMap();
 }
 
 internal static void ConnectionOnBrowseOptionChanged(DSAConnection* dialog)
@@ -1477,7 +1477,7 @@ internal static void MainDialogDoDataExchange(CTorsaraDlg* dialog, CDataExchange
 
 internal static AFX_MSGMAP* MainDialogGetMessageMap(CTorsaraDlg* dialog)
 {
-    return zs();
+    return MainDialogGetThisMessageMap();
 }
 
 internal static HICON__* GetDialogIcon(CTorsaraDlg* dialog)
