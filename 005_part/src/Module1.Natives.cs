@@ -34,22 +34,22 @@ internal static extern void te(DScanParamSets* dialog);
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern SATorsara* tl(SATorsara* instrument);
+internal static extern SATorsara* TorsaraConstructor(SATorsara* instrument);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern Scanner* uq(Scanner* scanner);
+internal static extern Scanner* ScannerConstructor(Scanner* scanner);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ScanParameterSet* vl(ScanParameterSet* parameterSet);
+internal static extern ScanParameterSet* ScanParameterSetConstructor(ScanParameterSet* parameterSet);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern ScanParameterSet* vl(ScanParameterSet* parameterSet, ScanParameterSet* source);
+internal static extern ScanParameterSet* ScanParameterSetConstructor(ScanParameterSet* parameterSet, ScanParameterSet* source);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]

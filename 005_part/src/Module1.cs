@@ -333,7 +333,7 @@ internal static CObject* CreateTorsaraObject()
     {
         if (memory != null)
         {
-            result = tl(memory);
+            result = TorsaraConstructor(memory);
             constructed = true;
         }
         else
@@ -790,7 +790,7 @@ internal static CObject* CreateScannerObject()
     {
         if (memory != null)
         {
-            result = uq(memory);
+            result = ScannerConstructor(memory);
             constructed = true;
         }
         else
@@ -993,7 +993,7 @@ internal static ScanParameterSet* CloneScanParameterSet(ScanParameterSet* source
         {
             // If the constructor throws, constructed stays false and the finally block frees the
             // raw memory. A failed allocation returns null instead of throwing here.
-            result = vl(memory, source);
+            result = ScanParameterSetConstructor(memory, source);
             constructed = true;
         }
         else
@@ -1027,7 +1027,7 @@ internal static CObject* CreateScanParameterSetObject()
     {
         if (memory != null)
         {
-            result = vl(memory);
+            result = ScanParameterSetConstructor(memory);
             constructed = true;
         }
         else
