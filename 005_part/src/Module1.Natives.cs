@@ -55,12 +55,12 @@ internal static extern ScanParameterSet* ScanParameterSetConstructor(ScanParamet
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
 [return: MarshalAs(UnmanagedType.U1)]
-internal static extern bool wf(ScanParamWrapper* wrapper, ATL.CStringT* name);
+internal static extern bool UseParameterSet(ScanParamWrapper* wrapper, ATL.CStringT* name);
 
 [DllImport("Torsara.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-internal static extern void yq();
+internal static extern void DestroyApp();
 }
 
 // The C++/CLI runtime's marker of this module: it lives in this assembly, since Module1 resolves

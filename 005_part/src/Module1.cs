@@ -1131,7 +1131,7 @@ internal static bool UseParameterSetAt(ScanParamWrapper* wrapper, int idx)
         {
             ScanParameterSet** entry = (ScanParameterSet**)(idx * 4 + *(int*)((nint)wrapper + 4 + 4));
             // The name of the chosen set is passed on, not the set itself.
-            return wf(wrapper, (ATL.CStringT*)((nint)(*entry) + 4));
+            return UseParameterSet(wrapper, (ATL.CStringT*)((nint)(*entry) + 4));
         }
         AfxThrowInvalidArgException();
     }
@@ -1339,8 +1339,8 @@ internal static extern CWinApp* WinAppConstructor(CWinApp* app, ushort* appName)
 
 internal static void RegisterAppDestructor()
 {
-    // yq is registered to run at module exit.
-    _atexit_m((delegate*<void>)(&yq));
+    // DestroyApp is registered to run at module exit.
+    _atexit_m((delegate*<void>)(&DestroyApp));
 }
 
 internal static SAInstBase* GetInstrument(CTorsaraApp* app)
