@@ -373,8 +373,7 @@ namespace TalraTra
             // list object and the list is cleared right after the callback returns, so a
             // subscriber that keeps the reference will see it empty. It must copy the items during
             // the call.
-            Measurement SsiMeasurements = Measurement.FromObservationContainer(measurement);
-            this.trackingMeasurements.Add(SsiMeasurements);
+            this.trackingMeasurements.Add(Measurement.FromObservationContainer(measurement));
             // With no subscriber the batch is never flushed, and the list keeps growing for as
             // long as tracking runs. Example: with a subscriber, observations 1 to 5 are passed
             // together on the fifth event.
