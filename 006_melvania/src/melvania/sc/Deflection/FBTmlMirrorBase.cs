@@ -146,7 +146,7 @@ namespace melvania.sc.Deflection
 
                 if (!result) // not in position; do fine postioning
                 {
-                    Env.WriteLine("Mirror down info: Z pos ={0} Cur Pos {1}, Moving by {2} deg", (int)AXRTarget, ActualPos, MoveValue);
+                    Env.WriteLine("Mirror down info: Z pos ={0} Cur Pos {1}, Moving by {2} deg", AXRTarget, ActualPos, MoveValue);
 
                     StartMovementRps(MoveValue, 0.8, 0.8);
                     Wait(); //Wait for the movement
@@ -157,7 +157,7 @@ namespace melvania.sc.Deflection
                     result = (MoveValue > 350 || MoveValue < 10);
                 }
 
-                Env.WriteLine("Mirror down info: Z pos ={0} Res pos{1}, Pos acc{2} deg", (int)AXRTarget, ActualPos, MoveValue);
+                Env.WriteLine("Mirror down info: Z pos ={0} Res pos{1}, Pos acc{2} deg", AXRTarget, ActualPos, MoveValue);
             }
             finally
             {

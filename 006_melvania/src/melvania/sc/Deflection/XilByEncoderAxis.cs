@@ -119,7 +119,7 @@ namespace melvania.sc.Deflection
             m_digital.Registers.AROTH[m_channel + chI * 2].CLR.ForcedValue = 0;
 
             SetXilDivider();
-            m_digital.Registers.AROTH[m_channel + chI * 2].Coeff.ForcedValue = (ushort)(XilDivider);
+            m_digital.Registers.AROTH[m_channel + chI * 2].Coeff.ForcedValue = XilDivider;
         }
 
         public void EnableEncoderStreamData(int chI)
@@ -130,7 +130,7 @@ namespace melvania.sc.Deflection
         }
         protected void SetXilDivider()
         {
-            m_digital.Registers.AROTH[m_channel].Coeff.ForcedValue = (ushort)(XilDivider);
+            m_digital.Registers.AROTH[m_channel].Coeff.ForcedValue = XilDivider;
         }
 
         public void SetIDXH(bool x)
@@ -163,7 +163,7 @@ namespace melvania.sc.Deflection
             ushort l8 = (ushort)(l16);
 
             // Joins the AROTL word with the AROTH word shifted by 16.
-            return (uint)(hlow16 | ((uint)l8 << 16));
+            return hlow16 | ((uint)l8 << 16);
         }
 
         public uint ZeroCnt()

@@ -222,7 +222,7 @@ namespace melvania.sc.HWCore
                     ++m_phaseCnt;
 
 
-                uint ph = (uint)(m_LVDSModule.CommonRegisters.dcm_adc.PHCNT.PValue & 0x1ff);
+                uint ph = m_LVDSModule.CommonRegisters.dcm_adc.PHCNT.PValue & 0x1ff;
                 uint dph = (uint)((m_phaseCnt) & 0x1ff);
 
                 // A mismatch is only logged; stepping goes on.

@@ -68,7 +68,7 @@ namespace melvania.sc.HWCore
 				// reload MAINCSR on any reload
 				if (!IsInitialized)
 				{
-					UInt16 _Original = (UInt16)parent.ReadSPI (cMainCSRini);
+					UInt16 _Original = parent.ReadSPI (cMainCSRini);
 					UInt16 _cLock = (UInt16) ((_Original & SPI_ADDR_BASE.RegisterMask) >> SPI_ADDR_BASE.offset);
 					// Only a field value of 7 is expected right after a reload. Any other value is
 					// logged, and the write still proceeds.
@@ -80,7 +80,7 @@ namespace melvania.sc.HWCore
 								_cLock));
 					}
 					
-					parent.SpiWriteNoCheck (cMainCSRini, (UInt16)_spi);
+					parent.SpiWriteNoCheck (cMainCSRini, _spi);
 					IsInitialized = true;
 					// do the second spi check if enabled
 					if (HWDebugging.Trace.CheckSPIOP) 

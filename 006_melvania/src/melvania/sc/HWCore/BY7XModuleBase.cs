@@ -454,11 +454,11 @@ namespace melvania.sc.HWCore {
 					bits = 0x1;
 				else
 					bits = 0x0;
-				Registers.AFILTMSK.ANG0_Enable.ForcedValue = (ushort)bits;
-				Registers.AFILTMSK.ANG1_Enable.ForcedValue = (ushort)bits;
-				Registers.AFILTMSK.ANG2_Enable.ForcedValue = (ushort)bits;
-				Registers.AFILTMSK.ANG3_Enable.ForcedValue = (ushort)bits;
-				Registers.AFILTMSK.ADC_Enable.ForcedValue = (ushort)bits;
+				Registers.AFILTMSK.ANG0_Enable.ForcedValue = bits;
+				Registers.AFILTMSK.ANG1_Enable.ForcedValue = bits;
+				Registers.AFILTMSK.ANG2_Enable.ForcedValue = bits;
+				Registers.AFILTMSK.ANG3_Enable.ForcedValue = bits;
+				Registers.AFILTMSK.ADC_Enable.ForcedValue = bits;
 			}
 		}
 		public override bool LoadAngMap(byte[] mask) {

@@ -109,7 +109,7 @@ namespace melvania.sc.HWCore
         {
             get
             {
-                uint t0 = (uint)ReadEmb(EMB.USBERR); // Number of errors of conmunication with USB device
+                uint t0 = ReadEmb(EMB.USBERR); // Number of errors of conmunication with USB device
                 // Firmware version 16 and older reports the error count in reversed byte order, so
                 // the four bytes are reversed here.
                 if (PGMVERSION <= 16) // PGMVER 
