@@ -841,7 +841,7 @@ namespace melvania.sc.MelraVex
             // A hardware angular mask is built only when onboard filtering is on and areas exist;
             // otherwise null is passed.
             byte[] mask = (!sparm.OnboardFilterAreas || sparm.areas == null) ? null : 
-                EncoderData.GetAngularMask(encd, sparm.areas, (int) 256, (int) 128, (int) 192);
+                EncoderData.GetAngularMask(encd, sparm.areas, 256, 128, 192);
             _Helper.SetAngularMask(mask, encd.EncMirror, encd.EncPan);
             if (bCall)
             {

@@ -356,7 +356,7 @@ namespace melvania.sc.ScanLib
 		public static 	CygnalADC	GetADCI(int i)
 		{
 			check_i();
-			return (CygnalADC) ADCI[i];
+			return ADCI[i];
 		}
 		
 		public static CygnalADC[] GetADCI()
@@ -374,7 +374,7 @@ namespace melvania.sc.ScanLib
 		public static 	CygnalADC	GetADCU(int i)
 		{
 			check_u();
-			return (CygnalADC) ADCU[i];		
+			return ADCU[i];		
 		}
 		
 		public static	double	GetI()

@@ -234,7 +234,7 @@ namespace melvania.sc.ScanLib
             foreach (DictionaryEntry de in sensors)
             {
                 // Parses the role from the key's text back into TSensor.
-                object o = Enum.Parse(typeof(TSensor), (string)de.Key.ToString());
+                object o = Enum.Parse(typeof(TSensor), de.Key.ToString());
                 TSensor lav = (TSensor)o;
 
                 if (!HWDebugging.EmulationMode)

@@ -509,13 +509,13 @@ namespace melvania.sc.ScanLib
 		{
 			// Packs two trim bytes into an 11-bit value (first byte bit-reversed, low 3 bits of
 			// the second above it) plus the 5 remaining bits. ConvCL2TRIM is the inverse.
-			return new int[]{Hwutil.ReverseBits((int)trim[0], 8) | (((int)trim[1] & 0x07) << 8),
-								(((int)trim[1] >> 3) & 0x1f)};
+			return new int[]{Hwutil.ReverseBits(trim[0], 8) | ((trim[1] & 0x07) << 8),
+								((trim[1] >> 3) & 0x1f)};
 		}
 
 		public static int[] ConvCL2TRIM(int[] w)
 		{
-			return new int[]{Hwutil.ReverseBits((int)w[0], 8), (int)(((int)w[0] >> 8) & 7) | (int)((int)(w[1] & 0x1f) << 3)};
+			return new int[]{Hwutil.ReverseBits(w[0], 8), ((w[0] >> 8) & 7) | ((w[1] & 0x1f) << 3)};
 		}
 
 		#endregion
@@ -936,7 +936,7 @@ namespace melvania.sc.ScanLib
 					continue;
 
 				// First RDAT gives the low byte and the second the high byte.
-				int adcres = (int)( (int)(adchi & 0xff) | ((int)(adclo & 0xff) << 8) );
+				int adcres = ( (adchi & 0xff) | ((adclo & 0xff) << 8) );
 
 				// The division by 64 is integer, dropping the low 6 bits; 0.0023828125 volts per
 				// step is 2.44 / 1024. E.g. adcres 21504 → 336 × 0.0023828125 ≈ 0.8006 V → about

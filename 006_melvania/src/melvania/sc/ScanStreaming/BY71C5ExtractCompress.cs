@@ -295,7 +295,7 @@ namespace melvania.sc.ScanStreaming
 				UInt32 h1 = m_RecBuf[0];
 				TestJump((int)h1 & 0xFFFF, ptr);
 
-				UInt32 rt = (UInt32)(h1 >> 16);
+				UInt32 rt = h1 >> 16;
 				// Encoder types 0x834x: low nibble 0 is mirror, 1 is pan, other values are kept
 				// only inside a running section.
 				if ((rt & 0xFFF0) == 0x8340) // encoder
@@ -488,7 +488,7 @@ namespace melvania.sc.ScanStreaming
 					NOutBuf++;
 					// m_swap is called with length 0 to obtain the first empty buffer.
 					if (m_buffer == null) m_buffer = m_swap(m_buffer, 0); // empty round buffer
-					m_Compress.InitBuffer((byte*)m_buffer.GetIntPtrBuf(), (int)m_buffer.SizeBytes);
+					m_Compress.InitBuffer((byte*)m_buffer.GetIntPtrBuf(), m_buffer.SizeBytes);
 					m_Compress.StartSection();
 					qRunSect = true;
 					// Only when a section is opened from a mirror record is the last pan position

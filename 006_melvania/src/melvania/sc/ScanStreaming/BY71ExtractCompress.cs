@@ -367,7 +367,7 @@ namespace melvania.sc.ScanStreaming{
         NOutBuf++;
         if(m_buffer == null) m_buffer = m_swap(m_buffer, 0);
         // The compressor writes directly into the output packet's memory.
-        m_Compress.InitBuffer((byte*)(void*)(IntPtr)m_buffer.GetIntPtrBuf(), m_buffer.SizeBytes);
+        m_Compress.InitBuffer((byte*)(void*)m_buffer.GetIntPtrBuf(), m_buffer.SizeBytes);
         m_Compress.StartSection(m_tag,m_NConv,m_NEnc,m_npMirror,m_npPan,(400));
         m_Compress.SetSectionType(-1); // Scan Data Section
         m_RunSect=true;
@@ -409,7 +409,7 @@ namespace melvania.sc.ScanStreaming{
             int Alfa1=327680000;
             int Alfa2 = 0;
             if(ibase>=0){
-              Alfa1 = ((int* )m_QProc[ibase])[1];
+              Alfa1 = m_QProc[ibase][1];
               Alfa2=((sign & 2)==0) ? *(m_QProc[ibase]):-*(m_QProc[ibase]);
             }
             m_Compress.AddConvolution(i, F1,X1,Alfa1,Alfa2);
@@ -463,7 +463,7 @@ namespace melvania.sc.ScanStreaming{
         // Leave scan area; drop signals
         for(int i=0; i<m_NConv; i++){
           m_qbase=m_Que[i];
-          if(m_qbase.Count==0 || ((int)m_qbase.GetFirstTime()<<1)!=ktime) continue;
+          if(m_qbase.Count==0 || (m_qbase.GetFirstTime()<<1)!=ktime) continue;
           m_qbase.Pop();
         }
         for(int which=0; which<m_NEnc; which++){

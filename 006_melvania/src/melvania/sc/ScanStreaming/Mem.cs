@@ -153,7 +153,7 @@ namespace melvania.sc.ScanStreaming
 		{
 			// The guards exist only in the contiguous layout, 4 bytes below m_mem and right after
 			// the last data byte.
-			byte* pp = (byte*)((byte*)m_mem - 4);
+			byte* pp = (byte*)m_mem - 4;
 			if(*(int*)pp != -1) throw new Exception("Mem before corrupted");
 			if(*(int*)(pp +m_sz+ 4) != -1) throw new Exception("Mem after corrupted");
 		}
