@@ -45,7 +45,7 @@ namespace HardwareTests
         /// </summary>
         protected override bool ProcessSample(PacketSample _pkt)
         {
-            uint count = (uint)_pkt.PayLoadCountQuads;
+            uint count = _pkt.PayLoadCountQuads;
             m_StreamProcessor.ProcessBuffer((IWordMemRW)_pkt, _pkt.PayLoadCountQuads);
             PacketSample dbuf = (PacketSample)m_OutPin.GetDeliveryBuffer();
 

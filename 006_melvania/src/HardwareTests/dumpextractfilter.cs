@@ -40,7 +40,7 @@ namespace HardwareTests
             m_Extractor.StreamFormat = _in.Format;
 
             int c = m_Extractor.Channels;
-            m_Points = ((uint)m_Extractor.PointsPerBuffer);
+            m_Points = m_Extractor.PointsPerBuffer;
             ChartStreamFormatDescriptorV1 fmt = new ChartStreamFormatDescriptorV1(-8192, 8191);
             foreach (BaseOutputPin p in m_OutPins)
             {

@@ -24,7 +24,7 @@ public class Memory
         public MEMORYSTATUSEX()
         {
           // GlobalMemoryStatusEx requires dwLength to hold the structure size before the call.
-          this.dwLength = (int) Marshal.SizeOf(this);
+          this.dwLength = Marshal.SizeOf(this);
         }
         public int dwLength;
         public uint dwMemoryLoad;

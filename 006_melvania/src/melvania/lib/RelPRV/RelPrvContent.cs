@@ -407,7 +407,7 @@ namespace melvania.lib.RelPRV
 		{
 			Hashtable modules = new Hashtable();
 
-			melvania.lib.RelPRVClasses.CommunicationModuleType hwSys = m_content.HardwareConfiguration.Item as melvania.lib.RelPRVClasses.CommunicationModuleType;
+			melvania.lib.RelPRVClasses.CommunicationModuleType hwSys = m_content.HardwareConfiguration.Item;
 			// Only one communication module type is recognised; any other type, or none, adds
 			// nothing. BA83 is added as well when present, and its name must differ from the first
 			// module's name.

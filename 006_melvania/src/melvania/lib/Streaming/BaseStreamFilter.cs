@@ -118,7 +118,7 @@ public abstract class BaseStreamFilter : BaseChainedFilter
 		DeclarePinLink pl = a as DeclarePinLink;
 		if(pl != null) {
 		    if(pl.Link == outpin.Name) {
-			IPin t = new BaseInputQueueLinkedPin(this, pl.Name, outpin as BaseOutputPin, 0);
+			IPin t = new BaseInputQueueLinkedPin(this, pl.Name, outpin, 0);
 			inpins.Add(t);
 		    }
 		}
