@@ -132,8 +132,7 @@ namespace melvania.sc.HWCore {
 		}
 
 		public override bool InitializeHardware() {
-			bool ret = base.InitializeHardware();
-			return ret;
+			return base.InitializeHardware();
 		}
 
 		protected abstract string GetXilMicroCodeName();
@@ -257,8 +256,7 @@ namespace melvania.sc.HWCore {
 
 			Registers.ASTRM[0].Sync();
 			Registers.ASTRM[1].Sync();
-			melvania.lib.HWEnv.TimeStamp ret =  base.PrepareForScan();
-			return ret;
+			return base.PrepareForScan();
 		}
 
 		public override bool DownloadADCMicrocode(byte[] XilCode, LVDSModule ba83) {

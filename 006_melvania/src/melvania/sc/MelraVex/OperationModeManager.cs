@@ -603,8 +603,7 @@ namespace melvania.sc.MelraVex
         public virtual string GetConfigurationX()
         {
 
-            string cfg = m_scfg;
-            return cfg;
+            return m_scfg;
         }	// what is the config name
 		
 		/// <summary>
@@ -631,8 +630,7 @@ namespace melvania.sc.MelraVex
         public virtual int GetFreq()
         {
 
-            int idx = m_freqIDX;
-            return idx;
+            return m_freqIDX;
         }
 		/// <summary>
 		/// returns the number of passes in the scan

@@ -272,8 +272,7 @@ namespace melvania.sc.MelraVex
 
         public virtual ScannerInfo CreateScannerInfo(ScannerIdentification si)
         {
-            ScannerInfo m_scannerinfo = new ScannerInfo(Modules);
-            return m_scannerinfo;
+            return new ScannerInfo(Modules);
         }
 
         public void InitHVSettings()
