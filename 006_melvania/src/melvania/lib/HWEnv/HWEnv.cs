@@ -153,17 +153,17 @@ public class HWEnv
   public static void WriteErrorLine(string fmt, object obj) {
     lock (ErrorLog) {
       // Uses the current culture, not FormatProvider, and prefixes the message with "*****".
-      string xx = string.Format(fmt, obj);
-      xx = string.Format("***** {0}", xx);
-      WriteErrorLine(xx);
+      string msg = string.Format(fmt, obj);
+      msg = string.Format("***** {0}", msg);
+      WriteErrorLine(msg);
       }
     return;
     }
   public static void WriteErrorLine(string fmt, params object[] objs) {
     lock (ErrorLog) {
-      string xx = string.Format(fmt, objs);
-      xx = string.Format("***** {0}", xx);
-      WriteErrorLine(xx);
+      string msg = string.Format(fmt, objs);
+      msg = string.Format("***** {0}", msg);
+      WriteErrorLine(msg);
       }
     return;
     }

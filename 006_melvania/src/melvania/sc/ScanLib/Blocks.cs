@@ -90,8 +90,8 @@ namespace melvania.sc.ScanLib
         /// </summary>
         protected virtual bool ActionDone()
         {
-            int xx = Station.SendCmd(Station.Name, CBUS_CMD.QSTAT, 0, 0);
-            return ((xx & 0x10) != 0);
+            int qstat = Station.SendCmd(Station.Name, CBUS_CMD.QSTAT, 0, 0);
+            return ((qstat & 0x10) != 0);
         }
 
         /// <summary>
