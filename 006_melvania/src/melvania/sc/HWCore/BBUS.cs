@@ -341,7 +341,7 @@ namespace melvania.sc.HWCore
             uint ok_response = 0;//default value
             m_ok = BBUSreadReg(addr, ref ok_response);
             if (m_ok)
-                _readback = (ushort)(ok_response & 0xFFFF);
+                _readback = (ushort)(ok_response & MASK);
             else
                 errorMessage = "communication error: BBUS Write/ReadBack failed";
             return m_ok;
