@@ -368,7 +368,7 @@ namespace melvania.sc.ScanStreaming
 			int nxd = (int)m_RecBuf[1] << 8 >> 8;
 			// Maps the count to 1024 angular bins; e.g. nxd = m_npMirror / 4 gives bin 256, and
 			// the mask wraps negatives into 0..1023.
-			int x = (int)Math.Round ((double)nxd / (double)m_npMirror * 1024.0) & 0x3FF;
+			int x = (int)Math.Round ((double)nxd / (double)m_npMirror * LPBUF) & 0x3FF;
 			xLastMirror = x;
 			TestAngles(true);
 			if (qCurStat)
@@ -389,7 +389,7 @@ namespace melvania.sc.ScanStreaming
 			m_NoEncoder[1] = delta;
 			int nxd = (int)m_RecBuf[1] << 8 >> 8;
 			double panang = (double)nxd / (double)m_npPan;
-			int xd = (int)Math.Round(panang * 1024.0) & 0x3FF;
+			int xd = (int)Math.Round(panang * LPBUF) & 0x3FF;
 			xLastPan = xd;
 			lastPan = nxd;
 			qLastPanWritten = true;

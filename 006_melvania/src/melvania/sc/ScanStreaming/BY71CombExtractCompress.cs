@@ -121,7 +121,7 @@ namespace melvania.sc.ScanStreaming
       m_npPan = _EncoderData.EncPan;
 
       // Scales AXR from a 32768 scale to a 1024 scale; 16384 gives 512.
-      m_axr = (int)Math.Round(_EncoderData.AXR/32768.0*1024.0);
+      m_axr = (int)Math.Round(_EncoderData.AXR/32768.0*LPBUF);
 
       if (areas != null && areas.Length > 0)
       {
