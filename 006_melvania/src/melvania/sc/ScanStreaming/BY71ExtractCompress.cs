@@ -515,7 +515,7 @@ namespace melvania.sc.ScanStreaming{
         if(iv<0) continue;
         m_Sign[iv]=0;
         // Source 128 has no base; every other sensor uses itself as base.
-        m_IndBase[iv] = (id==128)? -1: iv;
+        m_IndBase[iv] = (id==m_BaseConvID)? -1: iv;
       }
     }
 
