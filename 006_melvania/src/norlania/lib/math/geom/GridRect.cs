@@ -83,15 +83,15 @@ namespace norlania.lib.math.geom
         /// </summary>
         public void LoadIn(BinaryReader br)
         {
-            int tmpi = br.ReadInt32();
-            double tmpd = br.ReadDouble();
-            double tmpds = br.ReadDouble();
-            m_xbg = new GridCut(tmpd, tmpds, tmpi);
+            int nv = br.ReadInt32();
+            double v0 = br.ReadDouble();
+            double dv = br.ReadDouble();
+            m_xbg = new GridCut(v0, dv, nv);
 
-            tmpi = br.ReadInt32();
-            tmpd = br.ReadDouble();
-            tmpds = br.ReadDouble();
-            m_ybg = new GridCut(tmpd, tmpds, tmpi);
+            nv = br.ReadInt32();
+            v0 = br.ReadDouble();
+            dv = br.ReadDouble();
+            m_ybg = new GridCut(v0, dv, nv);
         }
         #endregion
 
