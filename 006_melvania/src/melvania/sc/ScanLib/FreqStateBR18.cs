@@ -52,40 +52,40 @@ namespace melvania.sc.ScanLib
             m_NFreq = NFreq;
             m_LFreq = MainFrequency * RateCoeff / LSeq;
             m_freqs = (int[])NPeriods.Clone();
-            int n, tmpvalue;
-            char tmpchar;
-            string tmpbitseq;
-            int i, tmp;
+            int n, nibble;
+            char digit;
+            string hexseq;
+            int i, bit;
             if (GenType == "Sequence")
             {
                 n = 0;
-                tmpbitseq = BitSeq.ToLower();
-                for (i = 0; i < tmpbitseq.Length; i++)
+                hexseq = BitSeq.ToLower();
+                for (i = 0; i < hexseq.Length; i++)
                 {
-                    tmpchar = tmpbitseq[i];
-                    tmpvalue = 0;
+                    digit = hexseq[i];
+                    nibble = 0;
 
-                    if ((tmpchar >= '0') && (tmpchar <= '9'))
+                    if ((digit >= '0') && (digit <= '9'))
                     {
-                        tmpvalue = (tmpchar) - '0';
+                        nibble = (digit) - '0';
                     }
                     else
-                        if ((tmpchar >= 'a') && (tmpchar <= 'f'))
+                        if ((digit >= 'a') && (digit <= 'f'))
                         {
-                            tmpvalue = (tmpchar) - 'a' + 0xa;
+                            nibble = (digit) - 'a' + 0xa;
                         }
                         else
                         {
                             continue;
                         }
-                    for (tmp = 0; tmp < 4; tmp++)
+                    for (bit = 0; bit < 4; bit++)
                     {
-                        if ((tmpvalue & 1) != 0)
+                        if ((nibble & 1) != 0)
                         {
                             m_bitTbl[n >> 3] |= (byte)(1 << ((n) & 7));
                         }
                         n++;
-                        tmpvalue >>= 1;
+                        nibble >>= 1;
                     }
                     if (n >= LSeq) break;
                 }
