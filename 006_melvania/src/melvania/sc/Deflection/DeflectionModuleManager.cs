@@ -25,8 +25,7 @@ namespace melvania.sc.Deflection
 
         public override FunctionalBlock CreateFBLaserSafety(CBUSStation qs)
         {
-            FunctionalBlock r = new FBLaserSafety(qs);
-            return r;
+            return new FBLaserSafety(qs);
         }
     }
 }

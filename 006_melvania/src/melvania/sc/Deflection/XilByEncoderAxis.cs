@@ -168,8 +168,7 @@ namespace melvania.sc.Deflection
 
         public uint ZeroCnt()
         {
-            uint res = m_digital.Registers.AROT[m_channel].HValue24;
-            return res;
+            return m_digital.Registers.AROT[m_channel].HValue24;
         }
 
         public ushort ACNTL()

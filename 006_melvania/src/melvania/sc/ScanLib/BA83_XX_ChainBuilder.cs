@@ -45,21 +45,18 @@ namespace melvania.sc.ScanLib
 			// Each segment factory stores the current encoder data into sparm before building the
 			// segment.
 			sparm._encData = scanner.OperationModeManager.GetEncoderData();
-			FastScanChainSegment fs = new FastScanChainSegment(head, sparm, scanner);
-			return fs;
+			return new FastScanChainSegment(head, sparm, scanner);
 		}
 		
 		public override ChainSegment CompressAndSaveSegment(IFilterChain head, ScanRecordParams sparm, IScanRun scanner)
 		{
 			sparm._encData = scanner.OperationModeManager.GetEncoderData();
-			BY71_ECSSegment seg = new BY71_ECSSegment(head, sparm, scanner);
-			return seg;
+			return new BY71_ECSSegment(head, sparm, scanner);
 		}
 		public override ChainSegment CompressSegment(IFilterChain head, ScanRecordParams sparm, IScanRun scanner, IBY71Processor processor)
 		{
 			sparm._encData = scanner.OperationModeManager.GetEncoderData();
-			BY71_ECSSegmentStat seg = new BY71_ECSSegmentStat(head, sparm, scanner, processor);
-			return seg;
+			return new BY71_ECSSegmentStat(head, sparm, scanner, processor);
 		}
 
 		protected IADC GetADC()

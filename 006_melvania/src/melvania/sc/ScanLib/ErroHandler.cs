@@ -35,8 +35,7 @@ namespace melvania.sc.ScanLib
         {
             // An address of 0 means none and prints as "---".
             string sAddr = (addr == 0) ? "---" : addr.ToString();
-            string sll = string.Format(fmtLine, cnt, lev, loc, sAddr, msg);
-            return sll;
+            return string.Format(fmtLine, cnt, lev, loc, sAddr, msg);
         }
 	}
 	

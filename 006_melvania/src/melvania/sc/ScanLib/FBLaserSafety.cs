@@ -12,8 +12,7 @@ namespace melvania.sc.ScanLib
 		public override int GetSpeed()
 		{
 			Station.SendCmd("",CBUS_CMD.RVAL,0,0);
-			int res=Station.RDAT(0);
-			return res;
+			return Station.RDAT(0);
 		}
 
 

@@ -255,8 +255,7 @@ namespace melvania.sc.ScanLib
 
 		public virtual FunctionalBlock CreateFBLaserSafety(CBUSStation qs)
 		{
-			FunctionalBlock blk = new FBLaserSafetyNoDeflection(qs);
-			return blk;
+			return new FBLaserSafetyNoDeflection(qs);
 		}
 		public void Destroy(){
 			modules = null;

@@ -746,8 +746,7 @@ namespace melvania.sc.ScanLib
 
 		public override int DS_CMD(DallasCMD cmd)
 		{
-			int res = Station.SendCmd("Thermo", CBUS_CMD.DSCMD, number, (int)cmd, 2);
-			return res;
+			return Station.SendCmd("Thermo", CBUS_CMD.DSCMD, number, (int)cmd, 2);
 		}
 
 		public override int DS_WBYTE(int b)

@@ -162,8 +162,7 @@ namespace melvania.sc.ScanStreaming
 					skipped = true;
 				}
 			}
-			var res = _minipool[i].GetIntPtrBuf();
-			return res;
+			return _minipool[i].GetIntPtrBuf();
 		}
 
 
