@@ -652,7 +652,7 @@ namespace melvania.sc.MelraVex
 
                 ScanRecordParams sparm = new ScanRecordParams();
                 sparm.len = (ulong) this.CalibLength;
-                sparm.time = (long)(this.calibTime);
+                sparm.time = this.calibTime;
                 sparm.rFile = this.ScanWriter.recfile;
                 sparm.rType = rType;
                 sparm.CreateFastChain = UseFastScan;
