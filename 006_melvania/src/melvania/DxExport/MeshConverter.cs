@@ -194,10 +194,10 @@ namespace melvania.DxExport {
 			fixed(byte* ptr = bytef) {
 				*((float*)ptr) = x;
 			
-				bytes[0] = ((byte*)ptr)[3];
-				bytes[1] = ((byte*)ptr)[2];
-				bytes[2] = ((byte*)ptr)[1];
-				bytes[3] = ((byte*)ptr)[0];
+				bytes[0] = ptr[3];
+				bytes[1] = ptr[2];
+				bytes[2] = ptr[1];
+				bytes[3] = ptr[0];
 			}
 			f.Write(bytes);
 		
@@ -233,10 +233,10 @@ namespace melvania.DxExport {
 						case 1:*((float*)ptr) = x[num].Y; break;
 						default:*((float*)ptr) = x[num].Z; break;
 					}
-					ptr2[4*i+0] = ((byte*)ptr)[3];
-					ptr2[4*i+1] = ((byte*)ptr)[2];
-					ptr2[4*i+2] = ((byte*)ptr)[1];
-					ptr2[4*i+3] = ((byte*)ptr)[0];
+					ptr2[4*i+0] = ptr[3];
+					ptr2[4*i+1] = ptr[2];
+					ptr2[4*i+2] = ptr[1];
+					ptr2[4*i+3] = ptr[0];
 				}
 			}
 			

@@ -406,7 +406,7 @@ namespace melvania.DxExport {
 					case PtsExportFormat.GPD:
 						tw.Close(); tw=null;
 						bw=new BinaryWriter(new FileStream(sExp,FileMode.Create));
-						bw.Write((int)0x445047); // "GPD\0"
+						bw.Write(0x445047); // "GPD\0"
 						// Header layout: magic, version short, point count, then flag bytes,
 						// padded with zeros to 32 bytes.
 						bw.Write((short)1);bw.Write(PROGMAX);bw.Write((byte)1);

@@ -101,11 +101,11 @@ namespace melvania.DxExport
                 else
                 {
                     byte* pb = (byte*)(ph + 12);
-                    m_lpt = *(byte*)pb;
-                    m_offAmp = *(byte*)(pb + 1);
-                    m_offAdj = *(byte*)(pb + 2);
-                    m_offRGB = *(byte*)(pb + 3);
-                    m_offHDR = *(byte*)(pb + 4);
+                    m_lpt = *pb;
+                    m_offAmp = *(pb + 1);
+                    m_offAdj = *(pb + 2);
+                    m_offRGB = *(pb + 3);
+                    m_offHDR = *(pb + 4);
                 }
                 if (m_offAdj == 0) m_offAdj = m_offAmp;
                 if (m_lpt < 16 || m_offAmp + 2 > m_lpt || m_offAdj + 2 > m_lpt
@@ -216,8 +216,8 @@ namespace melvania.DxExport
                             }
                             else if (m_offRGB != 0)
                             {
-                                m_pts[j, 4] = HDRColorConvertor.RGB2HDR(*(byte*)(pp + ppos + m_offRGB)) + (HDRColorConvertor.RGB2HDR(*(byte*)(pp + ppos + m_offRGB + 1)) << 16);
-                                m_pts[j, 5] = HDRColorConvertor.RGB2HDR(*(byte*)(pp + ppos + m_offRGB + 2));  
+                                m_pts[j, 4] = HDRColorConvertor.RGB2HDR(*(pp + ppos + m_offRGB)) + (HDRColorConvertor.RGB2HDR(*(pp + ppos + m_offRGB + 1)) << 16);
+                                m_pts[j, 5] = HDRColorConvertor.RGB2HDR(*(pp + ppos + m_offRGB + 2));  
                             }
                             else
                             {

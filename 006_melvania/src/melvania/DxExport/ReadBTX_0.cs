@@ -321,7 +321,7 @@ namespace melvania.DxExport {
 				return null;
 			}
 			fs.Seek(pos,SeekOrigin.Begin);
-			int numRecords					=(int)br.ReadInt32();
+			int numRecords					=br.ReadInt32();
 			if(numRecords<=0 || (pos+numRecords)>total) {
 				fs.Close();
 				return null;

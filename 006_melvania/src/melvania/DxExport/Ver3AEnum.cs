@@ -352,9 +352,9 @@ namespace melvania.DxExport
                 {
                     if (ParseLine(line, rr) != 0)
                     {
-                        p.X = (float)rr[0];
-                        p.Y = (float)rr[1];
-                        p.Z = (float)rr[2];
+                        p.X = rr[0];
+                        p.Y = rr[1];
+                        p.Z = rr[2];
                         Trform(ref p);
                         // Intensity is shifted by 2048 and wrapped to 0..4095, then scaled by 5
                         // and clamped to 0..20000 before going into the upper 16 bits; e.g. -2048
@@ -622,9 +622,9 @@ namespace melvania.DxExport
                     {
                         if (r[0] == 0 && r[1] == 0 && r[2] == 0)
                             continue;
-                        iv.X = (float)r[0];
-                        iv.Y = (float)r[1];
-                        iv.Z = (float)r[2];
+                        iv.X = r[0];
+                        iv.Y = r[1];
+                        iv.Z = r[2];
                         if (first)
                             Trform(ref iv);
                         else
@@ -684,8 +684,8 @@ namespace melvania.DxExport
                         // Version 70 stores range and two 24-bit angles packed into the top bytes
                         // of 32-bit ints, converted to Cartesian coordinates.
                         int normLength = buf[0] + (buf[1] << 8) + (buf[2] << 16) + (buf[3] << 24);
-                        int az = (int)((buf[4] << 8) + (buf[5] << 16) + (buf[6] << 24));
-                        int el = (int)((buf[7] << 8) + (buf[8] << 16) + (buf[9] << 24));
+                        int az = (buf[4] << 8) + (buf[5] << 16) + (buf[6] << 24);
+                        int el = (buf[7] << 8) + (buf[8] << 16) + (buf[9] << 24);
                         ei = buf[10] + (buf[11] << 8);
                         double cos = norlania.lib.math.MyMath.Cos32(el);
                         ptx = norlania.lib.math.MyMath.Round(normLength * norlania.lib.math.MyMath.Cos32(az) * cos);
