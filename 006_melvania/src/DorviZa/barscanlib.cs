@@ -255,7 +255,7 @@ namespace DorviZa
         {
             Rectangle rsrc = new Rectangle(0, 0, arr.NX, arr.NY);
             System.Drawing.Imaging.PixelFormat fmt = System.Drawing.Imaging.PixelFormat.Format32bppArgb;
-            Bitmap bmp_ret = new Bitmap((int)rsrc.Width, (int)rsrc.Height, fmt);
+            Bitmap bmp_ret = new Bitmap(rsrc.Width, rsrc.Height, fmt);
 
             Graphics grp = Graphics.FromImage(bmp_ret);
             Brush brs = new SolidBrush(System.Drawing.SystemColors.ControlDark);
@@ -317,7 +317,7 @@ namespace DorviZa
             // stored in B, G, R, A order.
             System.Drawing.Imaging.BitmapData bmd = bm.LockBits(recS, System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             int sd = bmd.Stride;
-            byte* wp = (byte*)(void*)(IntPtr)bmd.Scan0;
+            byte* wp = (byte*)(void*)bmd.Scan0;
             for (int iy = 0; iy < h; iy++)
             {
                 int* wlp = (int*)(wp + iy * sd);
