@@ -274,7 +274,7 @@ namespace melvania.processing.pslib
             PSC3DBuf buf = (PSC3DBuf)_src;
             PSPtsLine pLine = (PSPtsLine)_res;
 
-            SectData pSD = (SectData)buf.SD;
+            SectData pSD = buf.SD;
             int pNF = pSD.NF;
             int ProcNum = 0;
             bool Start = false;

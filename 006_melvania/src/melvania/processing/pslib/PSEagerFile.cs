@@ -113,7 +113,7 @@ namespace melvania.processing.pslib
             Pos2 = npos;
             LBuf2 = n1;
             _ares =
-              FS.BeginRead(Buf2, 0, (int)n1, new AsyncCallback(_Callback), this);
+              FS.BeginRead(Buf2, 0, n1, new AsyncCallback(_Callback), this);
             BufReading = true;
         }
         private void _Callback(IAsyncResult ar) {

@@ -224,8 +224,8 @@ namespace melvania.processing.pslib
             int[] mark = new int[1 + 2 * nf];
             mark[0] = nmpt;
             for(int i=0; i<nf; i++) {
-                mark[1+i*2] = (int)MyMath.IRound(samp[i]/nmpt);
-                mark[2+i*2] = (int)MyMath.IRound(sph[i] / nmpt);
+                mark[1+i*2] = MyMath.IRound(samp[i]/nmpt);
+                mark[2+i*2] = MyMath.IRound(sph[i] / nmpt);
             }
             sm.MarkerInfo = mark;
         }

@@ -29,7 +29,7 @@ namespace melvania.processing.pslib
                 double rfr = (ist - i0) / di;
                 int offs = d0 + (int)((d1 - d0) * rfr); // rounding can cause min diff ~0.25
                 int fi = ist % LSHStat;
-                int nold = (int)SHStat[fi, 2 * id + 1];
+                int nold = SHStat[fi, 2 * id + 1];
                 if(nold == 0) {
                     SHStat[fi, 2 * id] = offs;
                 } else {

@@ -510,7 +510,7 @@ namespace melvania.processing.markers.io{
 				new Matr(matr);
 			var wrt = new BinaryWriter(fs);
 			// Placeholder for the block size, patched after the markers are written.
-			wrt.Write((int)0);
+			wrt.Write(0);
 			int nbts = SaveFileBin(fs, mrks, matr);
 			var endPos = fs.Position;
 

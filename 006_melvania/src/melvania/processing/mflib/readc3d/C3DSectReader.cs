@@ -239,8 +239,8 @@ namespace melvania.processing.mflib.readc3d
 						: (Int16)norlania.lib.math.MyMath.Round((phy << dpb) / AMP_CF);
 					// Word 0 is a running index: the point count times 40.
 					m_pts[pp + 0] = m_ActPt * 40;
-					m_pts[pp + 1] = (int)(a0 << NCFIRSTWORDS);
-					m_pts[pp + 2] = (int)(a1 << NCFIRSTWORDS);
+					m_pts[pp + 1] = a0 << NCFIRSTWORDS;
+					m_pts[pp + 2] = a1 << NCFIRSTWORDS;
 					/// remove fractional parts
 					m_pts[pp + 5] = ax + norlania.lib.math.MyMath.IRound(dax * (double)j / POINTS_PER_SECT);
 					m_pts[pp + 6] = 0;
@@ -293,8 +293,8 @@ namespace melvania.processing.mflib.readc3d
 			int k = 1 + 4 * m_NConv;
 			// Index k + 2 is word 7, the y angle of a record. Start comes from the first record
 			// and end from the last. This needs at least one decoded point.
-			end = (int)m_pts[k + 2 + (m_ActPt - 1) * m_ptlen];
-			return (int)m_pts[k + 2];
+			end = m_pts[k + 2 + (m_ActPt - 1) * m_ptlen];
+			return m_pts[k + 2];
 		}
 	}
 }

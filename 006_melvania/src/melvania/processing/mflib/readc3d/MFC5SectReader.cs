@@ -452,7 +452,7 @@ namespace melvania.processing.mflib.readc3d
 			int *p0; p0 = B++;
 			int c = *p0;
 			int maxbit = 31;
-			while ((int*)B < (int*)End)
+			while (B < End)
 			{
 				for (int i=0;i<m_NCh;i++)
 				{
