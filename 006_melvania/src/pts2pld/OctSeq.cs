@@ -203,7 +203,7 @@ namespace pts2pld
                         int x, y, z;
                         pts[i].Get(out x, out y, out z);
                         ModBBox(BBox, x, y, z);
-                        p.AddPoint(x, y, z, (int)(pts[i].am >> ca));
+                        p.AddPoint(x, y, z, pts[i].am >> ca);
                         pts[i].ar = -1;
                         np = i;
                         np1++;

@@ -37,12 +37,12 @@ namespace pts2pld
 		}
 		private void SaveHeader()
 		{	bw.Write(0x1425450);
-			bw.Write((int)0); // pack
+			bw.Write(0); // pack
 			bw.Write(8);
 			bw.Write(0); // count
 			bw.Write(OutUnit);
 			bw.Write(1);
-			bw.Write((int)0);
+			bw.Write(0);
 		}
 		private void CloseFile()
 		{	SaveBuf();

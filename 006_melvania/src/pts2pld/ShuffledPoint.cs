@@ -33,7 +33,7 @@ namespace pts2pld {
 		public void Get(out int x, out int y, out int z) {
 			unpackbits(p0, out x, out y, out z);
 			int a, b, c;
-			unpackbits((int)p1, out a, out b, out c);
+			unpackbits(p1, out a, out b, out c);
 			x |= a << 10;
 			y |= b << 10;
 			z |= c << 10;
