@@ -851,9 +851,9 @@ namespace melvania.processing.mflib.helper
     public static void RemoveSmallAreas(BitMask bar, GridRect gr, double MinArea)
     {
       LogWin.Default.Log.WriteLine("Before SplitMap");
-      MemI splitMap = bar.SplitMap(out int xoldnx);
+      MemI splitMap = bar.SplitMap(out int nparts);
       LogWin.Default.Log.WriteLine("After SplitMap");
-      double[] areas = new double[xoldnx];
+      double[] areas = new double[nparts];
       // Cell area in square arc minutes: each unit is 10800 / 2^31 arc minutes, because 180
       // degrees is 10800 minutes. The cosine of latitude then shrinks cells towards the poles.
       double cellArea = gr.DX * gr.DY * MyMath.sqr(10800.0 / Math.Pow(2.0, 31.0));
@@ -877,8 +877,8 @@ namespace melvania.processing.mflib.helper
           }
         }
       }
-      bool[] isSmall = new bool[xoldnx];
-      for (int k = 0; k < xoldnx; k++)
+      bool[] isSmall = new bool[nparts];
+      for (int k = 0; k < nparts; k++)
       {
         isSmall[k] = areas[k] < MinArea;
       }
