@@ -126,17 +126,17 @@ namespace melvania.DxExport
 
         public bool StartNewSect()
         {
-            long pewpts;
+            long nextSectPos;
             int n0,n1;
             int[] h;
             do
             {
                 if (m_curArea == m_NAreas) return false;
-                pewpts = m_startPts + ((long)m_npt * m_ncoil) * m_lpt;
+                nextSectPos = m_startPts + ((long)m_npt * m_ncoil) * m_lpt;
                 int nb = 16;
-                if (pewpts + nb * 4 >= m_FileLength) return false;
+                if (nextSectPos + nb * 4 >= m_FileLength) return false;
                 h = new int[nb];
-                m_br.BaseStream.Seek(pewpts, SeekOrigin.Begin);
+                m_br.BaseStream.Seek(nextSectPos, SeekOrigin.Begin);
                 for (int i = 0; i < nb; i++)
                     h[i] = m_br.ReadInt32();
                 m_ncoil = h[6];
