@@ -54,8 +54,8 @@ namespace melvania.DxExport
             m_buf = new byte[m_buflen];
             m_mode = _mode;
 
-            int ptes = m_br.ReadInt32();
-            m_version = (ptes >> 24);
+            int signature = m_br.ReadInt32();
+            m_version = (signature >> 24);
             if (m_version < 2)
                 throw new Exception("BTX v1 not supported");
             StartReadV3();
