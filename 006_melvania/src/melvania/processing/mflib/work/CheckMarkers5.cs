@@ -117,8 +117,8 @@ namespace melvania.processing.mflib.work {
           for(int j = 0; j < NY; j++) {
             if(q[i, j]) {
               amp[i, j] = (short)(arr[i][j].Amp >> 16);
-              double smth = ptc.Dist(ref pts[i, j]);
-              if(smth <= R0) {
+              double dist = ptc.Dist(ref pts[i, j]);
+              if(dist <= R0) {
                 mask.SetBit(i, j);
                 fs.AddPoint(pts[i, j]);
                 sum++;
