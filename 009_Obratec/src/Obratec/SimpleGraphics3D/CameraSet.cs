@@ -79,7 +79,7 @@ namespace Obratec.SimpleGraphics3D
 			Vector3 tarInitial	= new Vector3(_target.X,_target.Y,_target.Z );
 			// The default perspective eye sits above and in front of the target; with eyeDistance
 			// 100 the offset is (0, 70, -70), about 99 units away.
-			Vector3 eye			= _target + new Vector3(0,(float)eyeDistance * 0.7f,(float)-eyeDistance*0.7f);
+			Vector3 eye			= _target + new Vector3(0,eyeDistance * 0.7f,-eyeDistance*0.7f);
 
 			Vector3 upInitial	= new Vector3(0,1,0);
 
@@ -88,7 +88,7 @@ namespace Obratec.SimpleGraphics3D
 			_cameras.Add(ViewType.Default,data);
 
 			//FRONT : RIGHT HAND
-			eye					= _target + new Vector3(0, 0, (int)samp*eyeDistance);
+			eye					= _target + new Vector3(0, 0, samp*eyeDistance);
 			upInitial			= new Vector3(0,1,0);
 
 			data				= new PerspectiveCamera(eye, tarInitial, upInitial);
@@ -96,7 +96,7 @@ namespace Obratec.SimpleGraphics3D
 			_cameras.Add(ViewType.Front, data);
 			
 			//BACK
-			eye					= _target + new Vector3(0,0,(int)-samp*eyeDistance);
+			eye					= _target + new Vector3(0,0,-samp*eyeDistance);
 			upInitial			= new Vector3(0,1,0);
 
 			data				= new PerspectiveCamera(eye, tarInitial, upInitial);
