@@ -216,9 +216,9 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.PropertyOrder
                     {
                         foreach (Attribute curAttr in context.PropertyDescriptor.Attributes)
                         {
-                            if ((Attribute)curAttr is PropertyOrderAttribute)
+                            if (curAttr is PropertyOrderAttribute)
                             {
-                                attribute = (Attribute)curAttr as PropertyOrderAttribute;
+                                attribute = curAttr as PropertyOrderAttribute;
                                 break;
                             }
                         }
@@ -243,9 +243,9 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.PropertyOrder
                     {
                         foreach (Attribute curAttr in context.PropertyDescriptor.Attributes)
                         {
-                            if ((Attribute)curAttr is PropertyHideAttribute)
+                            if (curAttr is PropertyHideAttribute)
                             {
-                                attribute2 = (Attribute)curAttr as PropertyHideAttribute;
+                                attribute2 = curAttr as PropertyHideAttribute;
                                 break;
                             }
                         }
