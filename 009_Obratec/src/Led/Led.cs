@@ -115,7 +115,7 @@ namespace Led
 		{
 			// Exceptions raised by the shared link are passed to CommunicationException
 			// subscribers through connection_CausedException.
-			this.myConnection = (MulticastConnection)connection;
+			this.myConnection = connection;
             ((UdpConnection)myConnection).CausedException += new AsyncExceptionHandler(connection_CausedException);
 			((BindingList)this.MulticastConnections).Add(myConnection);
 		}

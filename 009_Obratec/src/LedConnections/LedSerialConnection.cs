@@ -154,7 +154,7 @@ namespace LedConnections
 
                         // Waits up to transactTimeout ms. On timeout Error is set, so later Reads
                         // return empty until a Send's Open succeeds and clears it.
-                        if (!TransFlag.WaitOne((int)mysettings.transactTimeout, false))
+                        if (!TransFlag.WaitOne(mysettings.transactTimeout, false))
                         {
                             myError = "Serial connection timeout";
                             return new ArrayList();

@@ -121,12 +121,12 @@ namespace LedInternal
 				byte[] txtbytes = encoder.GetBytes(s);
 				for(int i = 0; i <= txtbytes.GetUpperBound(0); i++)
 					b.Add(txtbytes[i]);
-				b.Add((byte) (char) 'F');
-				b.Add((byte) (char) 'F');
+				b.Add((byte) 'F');
+				b.Add((byte) 'F');
 
 				//Add two to include a color code.
-				b.Add((byte) (char) '0'); 
-				b.Add((byte) (char) '0'); 
+				b.Add((byte) '0'); 
+				b.Add((byte) '0'); 
 
 				return b;
 			}
