@@ -66,8 +66,8 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 			// SerialNumber without copying it.
 			modelLaser.GalvoX.SerialNumber = controlLaser.GalvoX.SerialNumber;
 			modelLaser.GalvoY.SerialNumber = controlLaser.GalvoY.SerialNumber;
-			_galvoSyncs.Add(new GalvoSynchronizer(modelLaser.GalvoX, controlLaser.GalvoX as LaserGalvo));
-			_galvoSyncs.Add(new GalvoSynchronizer(modelLaser.GalvoY, controlLaser.GalvoY as LaserGalvo));
+			_galvoSyncs.Add(new GalvoSynchronizer(modelLaser.GalvoX, controlLaser.GalvoX));
+			_galvoSyncs.Add(new GalvoSynchronizer(modelLaser.GalvoY, controlLaser.GalvoY));
 
 			_displayList = ControlLaser.GetDisplayList();
 			_controlMenu = ControlLaser.GetProjectedMenu();

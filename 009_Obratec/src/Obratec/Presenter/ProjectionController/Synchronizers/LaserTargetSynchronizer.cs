@@ -32,7 +32,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 
 			_displayList = displayList;
 			// The handler is kept in a field so Dispose can unsubscribe the same delegate.
-			_locatingEventShim = (EventHandler)EventHandlerShim.Create(new EventHandler(ModelTarget_Locating));
+			_locatingEventShim = EventHandlerShim.Create(new EventHandler(ModelTarget_Locating));
 
 			ModelLaserTarget.Locating += _locatingEventShim;
 

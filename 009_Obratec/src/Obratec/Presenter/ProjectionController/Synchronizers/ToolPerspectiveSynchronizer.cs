@@ -131,7 +131,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 		protected virtual void ToolPerspective_AutoCalibrate(object sender, System.EventArgs e)
 		{
 			// Nominal calibration data is loaded only when the laser is a remoting proxy.
-			bool loadNominal = RemotingServices.IsTransparentProxy(this.Laser3D as ILaser3D);
+			bool loadNominal = RemotingServices.IsTransparentProxy(this.Laser3D);
 			this.Laser3D.AutoCalibrate(loadNominal);
 		}
 
