@@ -159,7 +159,7 @@ namespace Obratec.SimpleGraphics3D
 			{
 				int numPointsN = (int)_numPoints;
 
-				VertexBuffer createValue = new VertexBuffer(typeof(CustomVertex.PositionNormalColored), (int)_numPoints, (Device)device, Usage.None,CustomVertex.PositionNormalColored.Format, Pool.Default);
+				VertexBuffer createValue = new VertexBuffer(typeof(CustomVertex.PositionNormalColored), (int)_numPoints, device, Usage.None,CustomVertex.PositionNormalColored.Format, Pool.Default);
                 CustomVertex.PositionNormalColored[] value = (CustomVertex.PositionNormalColored[])createValue.Lock(0, typeof(CustomVertex.PositionNormalColored), LockFlags.None, numPointsN);
 				
 				for(int j = 0;j < _numPoints;j++)

@@ -198,7 +198,7 @@ namespace Obratec.SimpleGraphics3D
         {
             if (_device != null && _originalObject != null)
             {
-                Create((Device)_device, _originalObject.FileName);
+                Create(_device, _originalObject.FileName);
             }
         }
 
