@@ -217,9 +217,9 @@ namespace Examples
             return string.Concat(sign.Texts.Keys.OrderBy(k => k).Select(k => sign.Shown(k))).TrimEnd();
         }
 
-        public static void WaitFor(Func<bool> done, int millilasts = 5000)
+        public static void WaitFor(Func<bool> done, int timeoutMs = 5000)
         {
-            for (int waited = 0; !done() && waited < millilasts; waited += 50)
+            for (int waited = 0; !done() && waited < timeoutMs; waited += 50)
                 Thread.Sleep(50);
         }
 
