@@ -204,8 +204,7 @@ namespace BsScanGui
             if (l < chs.Length - 1)
             {
                 string s = fname.Substring(l);
-                int num = int.Parse(s);
-                return num;
+                return int.Parse(s);
             }
 
             return 0;
