@@ -160,8 +160,7 @@ namespace LedInternal
             mySyncEvent.WaitOne();
             // The result is read only after the wait, so it is the value stored by the "Scan"
             // case.
-            bool result = (bool)mySyncResult;
-            return result;
+            return (bool)mySyncResult;
         }
 
         /// <summary>

@@ -165,8 +165,7 @@ namespace LedInternal
 			byte[] strbytes = new byte[endpos - startpos];
 			answer.CopyTo(startpos,strbytes,0,(endpos - startpos));
 			ASCIIEncoding encoder = new ASCIIEncoding(); 
-			string s =  encoder.GetString(strbytes);
-			return s;
+			return encoder.GetString(strbytes);
 		}
 
 

@@ -85,8 +85,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.Ports
 
         public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
-            TypeConverter.StandardValuesCollection values = new TypeConverter.StandardValuesCollection(portList);
-            return values;
+            return new TypeConverter.StandardValuesCollection(portList);
         }
 
         public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
