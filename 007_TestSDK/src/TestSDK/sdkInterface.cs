@@ -66,7 +66,7 @@ namespace TestSDK
             // handlers run once per instance ever created.
             ProcessC3D.OnStart += new EVProcStart(ProcessC3D_OnStart);
             ProcessC3D.OnEnd += new EVProcEnd(ProcessC3D_OnEnd);
-            ProcessC3D.OnProgress += new EVProcProgress(m_scan_OnProcProgress);
+            ProcessC3D.OnProgress += new EVProcProgress(ProcessC3D_OnProgress);
         }
 
         public void DisconnectScanner()
@@ -527,7 +527,7 @@ namespace TestSDK
             }
         }
 
-        void m_scan_OnProcProgress(object ob, EventArgs args)
+        void ProcessC3D_OnProgress(object ob, EventArgs args)
         {
             int done = ((EVProcProgressArgs)args).Done;
             // Progress above 100 is capped so that listeners always get 0..100.
