@@ -38,7 +38,6 @@ namespace melvania.processing.pslib
         int m_NY;
         int[,] m_line;       // result of make ev
         double[,] m_xt;
-        int m_xtdf;         // first frequency of the pass for AddXTalk
         SectData sd;
 
         public void ProcSect(int ord, long _pos, int tag, int len, byte[] buf) {
@@ -68,8 +67,7 @@ namespace melvania.processing.pslib
             // update XT
             if(m_MakeMap) {
                 if(it == 3) {
-                    m_xtdf = df;
-                    AddXTalk(sd);
+                    AddXTalk(df, sd);
                 } else if(it == 4) {
                     AddMapItem(rays, df, sd, ord, _pos, tag, len);
                 }
@@ -78,7 +76,7 @@ namespace melvania.processing.pslib
                 MakeEV(rays, df, sd);
         }
         // Xtalk section must never exceed SeValidAmpl/2 !!!
-        private void AddXTalk(SectData sd) {
+        private void AddXTalk(int df, SectData sd) {
             int nf = sd.NF, np = sd.NPts, lpt = sd.LPt, lfr = sd.LFr;
             int ilp1 = np * lpt;
             int iffs = nf * lfr;
@@ -89,10 +87,10 @@ namespace melvania.processing.pslib
                     for(int jj = 0; jj < nf; jj++) {
                         double px = sd.Pts[ip + lfr * jj];
                         double py = sd.Pts[ip + lfr * jj + 1];
-                        m_xt[jj + m_xtdf, 0] += px;
-                        m_xt[jj + m_xtdf, 1] += py;
-                        m_xt[jj + m_xtdf, 2] += px * px + py * py;
-                        m_xt[jj + m_xtdf, 3] += 1; // count points
+                        m_xt[jj + df, 0] += px;
+                        m_xt[jj + df, 1] += py;
+                        m_xt[jj + df, 2] += px * px + py * py;
+                        m_xt[jj + df, 3] += 1; // count points
                     }
                 }
             }
