@@ -18,6 +18,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 		private ArrayList _locationOptionSyncs;
 		private EventHandler _locatingEventShim;
 		private IDisplayList2D _displayList;
+		private object _icon;
 
 		/// <param name="modelTarget">The model target</param>
 		/// <param name="viewTarget">The view target</param>
@@ -31,6 +32,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 			BindProperties("ImageData", "Image", SyncDirection.ViewToModel);
 
 			_displayList = displayList;
+			_icon = ModelLaserTarget.Icon;
 			// The handler is kept in a field so Dispose can unsubscribe the same delegate.
 			_locatingEventShim = EventHandlerShim.Create(new EventHandler(ModelTarget_Locating));
 
@@ -133,14 +135,15 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 			{
 				case "DisplayLocation":
 				case "Icon":
-					// Removing first and adding only when DisplayLocation is set means the display
-					// list holds the icon at most once, and a replaced icon does not leave the old
-					// one behind.
-					_displayList.Remove(ModelLaserTarget.Icon);
+					// Removing the icon added last and adding only when DisplayLocation is set means
+					// the display list holds the icon at most once, and a replaced icon does not
+					// leave the old one behind.
+					_displayList.Remove(_icon);
+					_icon = ModelLaserTarget.Icon;
 
 					if (ModelLaserTarget.DisplayLocation)
 					{
-						_displayList.Add(ModelLaserTarget.Icon);
+						_displayList.Add(_icon);
 					}
 					break;
 				// A change of units re-expresses the last reported error in the new units.
