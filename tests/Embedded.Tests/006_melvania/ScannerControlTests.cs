@@ -219,6 +219,7 @@ namespace Embedded.Tests
             string text = log.ToString();
             Assert.Contains("3. set configuration C1: True, 1 passes", text);
             Assert.Contains("HF0 131.25 True", text);
+            Assert.Equal(131.25, ModuleManager.Instance.GetFrequencyDriver().Freq, 2);
             Assert.Contains("Frequency synthesizer code download for S3DL1", text);
             Assert.Contains("3. CBUS CBUS_P_S3DL1_A = 20: CBUS_P_S3DL1_A holds 20", text);
         }

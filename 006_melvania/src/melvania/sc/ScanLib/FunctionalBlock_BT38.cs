@@ -194,6 +194,10 @@ namespace melvania.sc.ScanLib {
 				throw new ApplicationException(
 					" No frequencies active in SetFrequencies");
 
+			hfreq = fs.GetHFreq();
+			lfreq = fs.GetLFreq();
+			df = fs.DF;
+
 			FBModulation m = manager.GetModulation();
 			// The modulation filter follows the low frequency and is left untouched when no low
 			// frequency is active.
@@ -306,6 +310,10 @@ namespace melvania.sc.ScanLib {
 					Ret.Add(fs.GetConv(i));
 			}
 			IConvParameters[] Res = (IConvParameters[])Ret.ToArray(typeof(IConvParameters));
+
+			hfreq = fs.GetHFreq();
+			lfreq = fs.GetLFreq();
+			df = fs.DF;
 
 			FBModulation m = manager.GetModulation();
 			if(m != null && fs.LFActive)
