@@ -2001,9 +2001,9 @@ internal static int _atexit_helper(delegate*<void> func, uint* __pexit_list_size
                     catch (OutOfMemoryException)
                     {
                         // If the doubling reallocation runs out of memory, retry once with a much
-                        // smaller step. A second out-of-memory falls to the outer catch and
-                        // returns -1.
-                        IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
+                        // smaller step of four slots (16 bytes). A second out-of-memory falls to the
+                        // outer catch and returns -1.
+                        IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 16)));
                         end = (delegate*<void>*)((byte*)grown.ToPointer() + usedBytes);
                         begin = (delegate*<void>*)grown.ToPointer();
                         *__pexit_list_size += 4u;
