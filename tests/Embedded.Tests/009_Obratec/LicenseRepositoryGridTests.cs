@@ -76,6 +76,12 @@ namespace Embedded.Tests
             Assert.Equal(2, old.Version);
             Assert.ThrowsAny<XmlException>(() => Read("<ScanJob><XmlVersion>2</XmlVersion>" + withoutSpeed));
         }
+
+        [Fact]
+        public void AShortValueReadsBackAsAShort()
+        {
+            Assert.Equal((short)-1234, new XmlRepository().StringToValue("-1234", typeof(short)));
+        }
     }
 
     public class ObratecPropertyGridTests

@@ -441,6 +441,10 @@ namespace Obratec.Repository.XmlRepository
 				// ushort.
 				newValue = short.Parse(st, NumberFormat);
 			}
+			else if(desiredType.Equals(typeof(short)))
+			{
+				newValue = short.Parse(st, NumberFormat);
+			}
             else if(desiredType.Equals(typeof(double)) || desiredType.Equals(typeof(float)))
 			{
 				// Float targets also get a double, boxed as double.
