@@ -82,6 +82,13 @@ namespace Embedded.Tests
         {
             Assert.Equal((short)-1234, new XmlRepository().StringToValue("-1234", typeof(short)));
         }
+
+        [Fact]
+        public void UshortAndFloatValuesReadBackAsTheirOwnType()
+        {
+            Assert.Equal((ushort)40000, new XmlRepository().StringToValue("40000", typeof(ushort)));
+            Assert.Equal(1.5f, new XmlRepository().StringToValue("1.5", typeof(float)));
+        }
     }
 
     public class ObratecPropertyGridTests

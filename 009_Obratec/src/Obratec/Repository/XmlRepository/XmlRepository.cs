@@ -437,18 +437,19 @@ namespace Obratec.Repository.XmlRepository
 			}
 			else if(desiredType.Equals(typeof(ushort)))
 			{
-				// Parses into a short, so values above 32767 fail even though the target is
-				// ushort.
-				newValue = short.Parse(st, NumberFormat);
+				newValue = ushort.Parse(st, NumberFormat);
 			}
 			else if(desiredType.Equals(typeof(short)))
 			{
 				newValue = short.Parse(st, NumberFormat);
 			}
-            else if(desiredType.Equals(typeof(double)) || desiredType.Equals(typeof(float)))
+            else if(desiredType.Equals(typeof(double)))
 			{
-				// Float targets also get a double, boxed as double.
 				newValue = double.Parse(st, NumberFormat);
+			}
+			else if(desiredType.Equals(typeof(float)))
+			{
+				newValue = float.Parse(st, NumberFormat);
 			}
 			else if(desiredType.Equals(typeof(bool)))
 			{
