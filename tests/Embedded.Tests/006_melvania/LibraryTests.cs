@@ -258,5 +258,21 @@ namespace Embedded.Tests
             MEDTParams edt = new MEDTParams(new LayerA("h", mem));
             Assert.Equal(new[] { 0.0, 9.0, 9.0 }, new[] { edt.MinValue, edt.MaxValue, edt.DistStep });
         }
+
+        [Fact]
+        public void ALayerRemovedFromTheCompositeCanBeChosenAgain()
+        {
+            using (ucEdtComposite c = new ucEdtComposite())
+            {
+                c.SetContent(new[] { "Edited  AND", "Above 2 m" }, new ArrayList { "Amplitude" });
+                var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                var to = (System.Windows.Forms.ListBox)typeof(ucEdtComposite).GetField("m_listBOXTo", flags).GetValue(c);
+                var from = (System.Windows.Forms.ListBox)typeof(ucEdtComposite).GetField("m_listBOXFrom", flags).GetValue(c);
+                to.SelectedIndex = 1;
+                typeof(ucEdtComposite).GetMethod("m_RemBtn_Click", flags).Invoke(c, new object[] { null, EventArgs.Empty });
+                Assert.Equal(new[] { "Edited" }, to.Items.Cast<string>());
+                Assert.Equal(new[] { "Amplitude", "Above 2 m" }, from.Items.Cast<string>());
+            }
+        }
     }
 }

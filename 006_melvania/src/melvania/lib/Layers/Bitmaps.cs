@@ -549,6 +549,7 @@ namespace melvania.lib.Layers {
             if( ip > 0) {
                 s = s.Substring( 0, ip);
             }
+            m_listBOXFrom.Items.Add( s);
             // Removing the last entry also strips the operation from the new last one, so ["A
             // AND", "B"] becomes ["A"] rather than ending on an operation.
             if( i != 0 && i == m_listBOXTo.Items.Count) {
