@@ -161,6 +161,19 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void RemovedAndClearedObjectsLeaveTheSelection()
+        {
+            var manager = ObratecGraphics3DExample.CreateObjects(Load("box a 10 0 0  2 2 2", "box b 20 0 0  2 2 2"), new Device());
+            IViewObject a = ObratecGraphics3DExample.Find(manager, "a"), b = ObratecGraphics3DExample.Find(manager, "b");
+            manager.SelectObjects(new[] { a, b });
+            manager.Remove(a);
+            manager.Clear();
+            manager.MoveSelectedObjects(new Vector3(0, 1, 0));
+            Near(new Vector3(10, 0, 0), ((ViewableObject)a).CenterInWorld);
+            Near(new Vector3(20, 0, 0), ((ViewableObject)b).CenterInWorld);
+        }
+
+        [Fact]
         public void BoundingSphereOfObjectsAwayFromTheOriginLeavesTheOriginOut()
         {
             var manager = ObratecGraphics3DExample.CreateObjects(Load("box a 10 0 0  2 2 2", "box b 20 0 0  2 2 2"), new Device());

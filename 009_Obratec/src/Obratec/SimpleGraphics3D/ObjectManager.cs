@@ -84,6 +84,7 @@ namespace Obratec.SimpleGraphics3D
 			{
 				((Obratec.DataBinding.BindingSource)obj).PropertyChanged -= new Obratec.DataBinding.ChangedEventHandler(this.object_PropertyChanged);
 				_viewObjects.Remove(obj);
+				_selectedObjects.Remove(obj);
 				// Remove disposes the object, so callers must not use it afterwards.
 				obj.Dispose();
 				obj = null;
@@ -102,6 +103,7 @@ namespace Obratec.SimpleGraphics3D
 					IViewObject vo = (IViewObject)_viewObjects[i-1];
 					((Obratec.DataBinding.BindingSource)vo).PropertyChanged -= new Obratec.DataBinding.ChangedEventHandler(this.object_PropertyChanged);
 					_viewObjects.Remove(vo);
+					_selectedObjects.Remove(vo);
 					vo.Dispose();
 					vo = null;
 				}
