@@ -174,6 +174,17 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void AnObjectSelectedTwiceMovesOnce()
+        {
+            var manager = ObratecGraphics3DExample.CreateObjects(Load("box a 10 0 0  2 2 2"), new Device());
+            IViewObject a = ObratecGraphics3DExample.Find(manager, "a");
+            manager.SelectObjects(new[] { a });
+            manager.SelectObjects(new[] { a });
+            manager.MoveSelectedObjects(new Vector3(0, 1, 0));
+            Near(new Vector3(10, 1, 0), Center(manager, "a"));
+        }
+
+        [Fact]
         public void BoundingSphereOfObjectsAwayFromTheOriginLeavesTheOriginOut()
         {
             var manager = ObratecGraphics3DExample.CreateObjects(Load("box a 10 0 0  2 2 2", "box b 20 0 0  2 2 2"), new Device());

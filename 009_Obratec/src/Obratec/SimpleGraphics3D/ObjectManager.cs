@@ -144,8 +144,9 @@ namespace Obratec.SimpleGraphics3D
 			foreach( IViewObject vo in objs )
 			{
 				vo.Selected = true;
-				// Adding an object that is already selected puts it in the list twice.
-				_selectedObjects.Add(vo);
+				// An object that is already selected is not put in the list twice.
+				if (!_selectedObjects.Contains(vo))
+					_selectedObjects.Add(vo);
 			}
 			RaiseChangedEvent("ObjectManager", EventArgs.Empty);
 		}
