@@ -170,6 +170,25 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void CbusParametersTwelveAndThirteen_AreWrittenWithTheirOwnCommands()
+        {
+            ScannerLibDeflection lib;
+            CBUSStation laser = (CBUSStation)OnBoard(out lib).CBUS_Stations["S3DQ"];
+            HWDebugging.Trace.CBUSTrace = true;
+            try
+            {
+                laser.SetParam("P12", 12, 5);
+                laser.SetParam("P13", 13, 6);
+            }
+            finally
+            {
+                HWDebugging.Trace.CBUSTrace = false;
+            }
+            Assert.Contains(",WPRM12=41]", log.ToString());
+            Assert.Contains(",WPRM13=42]", log.ToString());
+        }
+
+        [Fact]
         public void Recording_TheBoardsStream_DumpsItWithTheAdcBoardInEmulation()
         {
             MelvaniaScannerExample.Woken(paramFile, board, log);

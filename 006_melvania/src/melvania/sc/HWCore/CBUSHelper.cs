@@ -428,13 +428,9 @@ namespace melvania.sc.HWCore
             return r;
         }
 
-        /// <summary>
-        /// Entries 12 and 13 are WD8 and WSTB, not WPRM12 and WPRM13, so indexing this table by
-        /// parameter number gives those commands there.
-        /// </summary>
         public static CBUS_CMD[] wprms =                 //WPRM command codes
             { CBUS_CMD.WPRM0, CBUS_CMD.WPRM1, CBUS_CMD.WPRM2, CBUS_CMD.WPRM3, CBUS_CMD.WPRM4, CBUS_CMD.WPRM5, CBUS_CMD.WPRM6, CBUS_CMD.WPRM7,
-                    CBUS_CMD.WPRM8, CBUS_CMD.WPRM9, CBUS_CMD.WPRM10, CBUS_CMD.WPRM11, CBUS_CMD.WD8, CBUS_CMD.WSTB, CBUS_CMD.WPRM14, CBUS_CMD.WPRM15, 
+                    CBUS_CMD.WPRM8, CBUS_CMD.WPRM9, CBUS_CMD.WPRM10, CBUS_CMD.WPRM11, CBUS_CMD.WPRM12, CBUS_CMD.WPRM13, CBUS_CMD.WPRM14, CBUS_CMD.WPRM15, 
                     CBUS_CMD.WPRM16, CBUS_CMD.WPRM17, CBUS_CMD.WPRM18, CBUS_CMD.WPRM19, CBUS_CMD.WPRM20, CBUS_CMD.WPRM21, CBUS_CMD.WPRM22, CBUS_CMD.WPRM23, 
                     CBUS_CMD.WPRM24, CBUS_CMD.WPRM25, CBUS_CMD.WPRM26, CBUS_CMD.WPRM27, CBUS_CMD.WPRM28, CBUS_CMD.WPRM29, CBUS_CMD.WPRM30, CBUS_CMD.WPRM31 };
     }//CBUSHelper 
