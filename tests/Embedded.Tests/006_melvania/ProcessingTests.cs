@@ -91,6 +91,21 @@ namespace Embedded.Tests
             File.Delete(outFile);
         }
 
+        // GenMrkLayers hands back the cross search's R layer, the symmetry of each cell it tested:
+        // on an even picture every tested cell is perfectly symmetric.
+        [Fact]
+        public void CrossMarkerLayers_HoldTheSymmetryOfTheSearch()
+        {
+            RSPadM pic = new RSPadM(new GridRect(0, 1, 20, 0, 1, 20));
+            MemS a = pic.AddBedS("A");
+            for (int x = 0; x < 20; x++)
+                for (int y = 0; y < 20; y++)
+                    a[x, y] = 1000;
+            RSPadCS layers = new melvania.processing.markers.search.CrossMarkerSearch(new RSPadCS(pic, null)).GenMrkLayers(3, 10);
+            File.Delete("markers.png");
+            Assert.Equal(1e6f, ((MemF)layers.RSP.GetBedArray("R"))[10, 10]);
+        }
+
         static MarkerCorr Corr(string name, double x, double y, double z, double dx, int status)
         {
             MarkerAA b = new MarkerAA(name, x, y, z, MarkerType.Rectangular);

@@ -175,7 +175,6 @@ namespace melvania.processing.markers.search
 
 		public RSPadCS GenMrkLayers( double _R, int _nmarkers )
 		{
-			MarkerInPic[] pxx = FindMarkers( _R, _nmarkers );
 			RSPadM _rsp = new RSPadM( m_RSP.RSP.Grid );
 			_rsp.AddBedB( "bUserMask", m_RSP.RSP.GetBedBitMask( "bUserMask" ) );
 			_rsp.AddBedA( "A", m_RSP.RSP.GetBedArray( "A" ) );
@@ -183,6 +182,7 @@ namespace melvania.processing.markers.search
 			// m_R is set only here, so FindMarkers fills the R bed only when called through this
 			// method; it is reset to null afterwards.
 			m_R = _rsp.AddBedF( "R" );
+			MarkerInPic[] pxx = FindMarkers( _R, _nmarkers );
 			for(int i=0; i<pxx.Length; i++)
 			{
 				MarkerInPic mp = pxx[i];
