@@ -106,6 +106,36 @@ namespace Embedded.Tests
             Assert.Equal(1e6f, ((MemF)layers.RSP.GetBedArray("R"))[10, 10]);
         }
 
+        // Markers detected in a picture are fitted to the candidate sets of as many names; with no
+        // such set, or none whose distances match theirs, nothing is aligned: no transform, as
+        // FindBestTrans gives with no correspondence.
+        [Fact]
+        public void MaintenanceMarkersMatchingNoSet_AreNotAligned()
+        {
+            RelPrvContentS prv = new RelPrvContentS(Example("scanner-control.zendenix"));
+            int step = SphericalAngle.FromDeg(0.1).IUnits, mirror = SphericalAngle.FromDeg(89).IUnits;
+            RSPadM pic = new RSPadM(new GridRect(0, step, 20, mirror, step, 20));
+            MemS a = pic.AddBedS("A");
+            MemI d = pic.AddBedI("D");
+            for (int x = 0; x < 20; x++)
+                for (int y = 0; y < 20; y++)
+                {
+                    a[x, y] = 1000;
+                    d[x, y] = 5500000;
+                }
+            MarkerAA[] bas = { new MarkerAA("A", 0, 5500000, 0, MarkerType.Rectangular), new MarkerAA("B", 1e7, 5500000, 0, MarkerType.Rectangular),
+                new MarkerAA("C", 2e7, 5500000, 0, MarkerType.Rectangular) };
+            int[,] found = { { 5 * step, mirror + 5 * step }, { 10 * step, mirror + 10 * step }, { 15 * step, mirror + 5 * step } };
+            var defl = new RayInfoEx(prv.GetConfiguration(prv.DefaultConfigName)).Deflector;
+            foreach (string[] set in new[] { new[] { "A", "B" }, new[] { "A", "B", "C" } })
+            {
+                Matr trans;
+                double err;
+                AlignMarkersForMaint.AlignToMarkers(new RSPadCS(pic, ScanPicCS.FromGridRect(pic.Grid)), found, null, 0, defl, bas, new[] { set }, out trans, out err);
+                Assert.Null(trans);
+            }
+        }
+
         static MarkerCorr Corr(string name, double x, double y, double z, double dx, int status)
         {
             MarkerAA b = new MarkerAA(name, x, y, z, MarkerType.Rectangular);

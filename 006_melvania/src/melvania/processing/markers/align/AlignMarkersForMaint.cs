@@ -116,6 +116,9 @@ namespace melvania.processing.markers.align {
           bref = bs;
         }
       }
+      // No set was chosen, as when none has one name per detected marker: nothing to align, so
+      // no transform, as FindBestTrans gives when it finds no correspondence.
+      if( bref == null ) { _mtrans = null; _cerr = double.MaxValue; return 0; }
       // With no window length the values are distance errors, not shifts, so no shift is applied.
       if( _WL == 0 ) dshift = 0;
       var pdest = new MarkerAA[M];
@@ -133,7 +136,8 @@ namespace melvania.processing.markers.align {
       Constell3DReport r3r;
       MarkerAA[,] cres;
       _mtrans = Constellations3D.FindBestTrans( morg, pdest, NKMAX, true, out r3r, out cres );
-      _cerr = r3r.SDErr3D;
+      // With no correspondence the transform and the report are null.
+      _cerr = r3r != null ? r3r.SDErr3D : double.MaxValue;
       return norlania.lib.math.MyMath.IRound( dshift );
     }
     
