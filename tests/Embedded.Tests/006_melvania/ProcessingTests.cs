@@ -8,6 +8,7 @@ using melvania.processing.markers.align;
 using melvania.processing.markers.io;
 using melvania.processing.mflib.common;
 using melvania.processing.mflib.resolve;
+using melvania.processing.mflib.work;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using Examples;
@@ -415,6 +416,30 @@ namespace Embedded.Tests
             VD3 s1 = new VD3(22672, 4330068, -2500000);
             Assert.Equal(MarkerType.Spherical, found[2].Type);
             Assert.True(found[2].Point3D.Dist(ref s1) < 8000, found[2].Point3D.ToString());
+        }
+
+        // A marker search as MFMarkers feeds CheckMarkers3: a black-and-white target, its bright
+        // quarters crossing at pan 0.3, mirror 90 degrees, 5.5 m away, is found beside a lone point
+        // among empty cells, where no symmetry can be measured.
+        [Fact]
+        public void RectangularTargetBesideALonePoint_IsFound()
+        {
+            RelPrvContentS prv = new RelPrvContentS(Example("scanner-control.zendenix"));
+            RayInfoEx conf = new RayInfoEx(prv.GetConfiguration(prv.DefaultConfigName));
+            int step = SphericalAngle.FromDeg(0.02).IUnits, pan0 = SphericalAngle.FromDeg(0.3).IUnits - 25 * step, mirror0 = SphericalAngle.FromDeg(90).IUnits - 25 * step;
+            MFMarkers mf = new MFMarkers(conf, new SphericalResolution(step), new SphericalResolution(step), new MFMarkerInfo("R1", (int)MarkerType.Rectangular, 0, 0, 0, 0, 0, null), false);
+            for (int i = 0; i < 50; i++)
+            {
+                MFResolvedPtsLine line = new MFResolvedPtsLine(50, pan0 + i * step, step);
+                for (int j = 0; j < 50; j++)
+                    if (i > 11 || j > 11 || i == 6 && j == 6)
+                        line.Points[j].Set(MFResolvedPoint.FL_ACEPTED, mirror0 + j * step, pan0 + i * step, ((i < 25) == (j < 25) ? 2400 : 900) + (7 * i + 13 * j) % 5, 5500000);
+                mf.Process(line);
+            }
+            mf.EndProcess();
+            VD3 c = conf.Deflector.GetPointByFS(mirror0 + 25 * step - step / 2, pan0 + 25 * step - step / 2, 5500000);
+            Assert.Single(mf.Res);
+            Assert.True(mf.Res[0].Point3D.Dist(ref c) < 5000, mf.Res[0].Point3D + " for " + c);
         }
 
         // Job 5, the optical crosstalk: a three-frequency scan of board-xtalk.txt (stripes of one

@@ -326,13 +326,14 @@ namespace melvania.processing.mflib.work
 				}
 			}
 
-			// Removes the mean so sD2 and sDL become variances; an area of constant amplitude
-			// gives zero here and the method returns 0, the best possible score.
+			// Removes the mean so sD2 and sDL become variances; an area of constant amplitude,
+			// or a lone filled cell, gives zero here and shows no symmetry to score, so the method
+			// returns the worst score and such a location never wins.
 			sD2 -= (skl * skl / rk);
 			sDL -= (D30 * D30 / sk);
 
 			if (sD2 == 0 || sDL == 0) {
-				return 0;
+				return double.MaxValue;
 			}
 
 			// The worse of the two normalized errors decides, so a spot must be both symmetric and
