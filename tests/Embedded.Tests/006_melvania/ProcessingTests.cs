@@ -7,6 +7,7 @@ using melvania.lib.RelPRV;
 using melvania.processing.markers.align;
 using melvania.processing.markers.io;
 using melvania.processing.mflib.common;
+using melvania.processing.mflib.project;
 using melvania.processing.mflib.resolve;
 using melvania.processing.mflib.work;
 using norlania.lib.math;
@@ -440,6 +441,25 @@ namespace Embedded.Tests
             VD3 c = conf.Deflector.GetPointByFS(mirror0 + 25 * step - step / 2, pan0 + 25 * step - step / 2, 5500000);
             Assert.Single(mf.Res);
             Assert.True(mf.Res[0].Point3D.Dist(ref c) < 5000, mf.Res[0].Point3D + " for " + c);
+        }
+
+        // A marker search over an area outside the scan's scene searches nothing: the marker is
+        // not found.
+        [Fact]
+        public void MarkerOutsideTheScene_IsNotFound()
+        {
+            string temp = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(temp);
+            melvania.processing.mflib.helper.MFHelper helper = new melvania.processing.mflib.helper.MFHelper();
+            helper.Init(BoardScan.Value, temp, new MFProjectParams());
+            MFScene sc = helper.Proj.MakeScene();
+            sc.SetAngles(new[] { SphericalAngle.FromDeg(0), SphericalAngle.FromDeg(2), SphericalAngle.FromDeg(80), SphericalAngle.FromDeg(100) }, true);
+            sc.Subscene.SetAngles(new int[,] { { 0, SphericalAngle.FromDeg(2).IUnits, SphericalAngle.FromDeg(120).IUnits, SphericalAngle.FromDeg(130).IUnits } });
+            MarkerAA[] mrk = { new MarkerAA("R1", 33000, 5499901, 0, MarkerType.Rectangular) };
+            System.Collections.Hashtable rsp;
+            sc.Subscene.FindMarkersVV(mrk, false, out rsp, new MFMarkersOptions());
+            Directory.Delete(temp, true);
+            Assert.Equal(MarkerType.Nomarker, mrk[0].Type);
         }
 
         // Job 5, the optical crosstalk: a three-frequency scan of board-xtalk.txt (stripes of one

@@ -359,13 +359,14 @@ namespace melvania.processing.mflib.project
 		{
 			MFMarkers[] chs = new MFMarkers[NAreas];
 			ArrayList heads = new ArrayList();
+			// AreasBackRef2 is null when no requested area overlapped the parent: then no area
+			// belongs to a marker, none is searched, and every marker stays not found below.
+			int nareas = AreasBackRef2 != null ? NAreas : 0;
 			// Set points
 			Project.ClearChain();
 
-			for (int i=0; i<NAreas; i++)
+			for (int i=0; i<nareas; i++)
 			{
-				// AreasBackRef2 is null when no requested area overlapped the parent, so this
-				// method needs the overlapping case.
 				int j = AreasBackRef2[i];
 				MFMarkerInfo mi	= new MFMarkerInfo(mrk[j].Name, (int)mrk[j].Type, Angles[i,0],Angles[i,1],Angles[i,2],Angles[i,3], mrk[j].p1, mopt);
 				chs[i] = new MFMarkers( Project.Conf, Project.Head.GetHRes(), Project.Head.GetVRes(), mi, saveRSP );
@@ -384,7 +385,7 @@ namespace melvania.processing.mflib.project
 			// result stays marked as not found.
 			for (int i=0; i<mrk.Length; i++)
 				mrk[i].Type = MarkerType.Nomarker;
-			for (int i=0; i<NAreas; i++)
+			for (int i=0; i<nareas; i++)
 			{
 				int j = AreasBackRef2[i];
 				mrk[j]	= BestMarker( mrk[j], chs[i].Res );
