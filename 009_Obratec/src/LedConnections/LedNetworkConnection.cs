@@ -142,6 +142,9 @@ namespace LedConnections
                         myTcpClient.NoDelay = true;
                     myNetworkStream = myTcpClient.GetStream();
                     _online = myNetworkStream != null;
+                    // One subscription at a time: the constructor's is replaced, or the one that
+                    // Close removed comes back.
+                    ConnectionChanged -= new LedConnEventHandler(LedNetworkConnection_ConnectionChanged);
                     ConnectionChanged += new LedConnEventHandler(LedNetworkConnection_ConnectionChanged);
                     myError = "";
                 }

@@ -197,6 +197,28 @@ namespace Embedded.Tests
             Disconnect(led, manager, back);
         }
 
+        // Raises "Disconn" as a failed Send or Read does.
+        class LosingConnection : LedNetworkConnection
+        {
+            public LosingConnection(int port) : base("127.0.0.1", port) { }
+            public void Lose() { RaiseConnectionEvent(new LedConnEventArgs("Disconn")); }
+        }
+
+        [Fact]
+        public void AClosedConnectionStartsNoRecovery()
+        {
+            Sign sign = new Sign(1);
+            sign.Start(5413);
+            var connection = new LosingConnection(5413);
+            var reconnected = new ManualResetEvent(false);
+            connection.ConnectionChanged += (s, e) => { if (e.EventType == "Reconn") reconnected.Set(); };
+            Assert.True(connection.Open());
+            connection.Close();
+            connection.Lose();
+            Assert.False(reconnected.WaitOne(2000));
+            sign.Stop();
+        }
+
         [Fact]
         public void SerialSignTakesItsSettingsFromXml()
         {
