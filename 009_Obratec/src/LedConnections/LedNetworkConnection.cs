@@ -191,17 +191,27 @@ namespace LedConnections
                             vtkLog.Error(string.Format("Trying to recover Led connection to IP address:{0}", mySettings.IPAddress));
                         }
 
-                        if (myTcpClient != null)
-                            myTcpClient.Close();
+                        // The client and the stream are replaced under the same mutex as Send
+                        // and Read, so neither uses them halfway through.
+                        _syncMutex.WaitOne();
+                        try
+                        {
+                            if (myTcpClient != null)
+                                myTcpClient.Close();
 
-                        myTcpClient = new TcpClient(mySettings.IPAddress, mySettings.PortNumber);
+                            myTcpClient = new TcpClient(mySettings.IPAddress, mySettings.PortNumber);
 
-                        myTcpClient.ReceiveTimeout = 100;
-                        while (myTcpClient.NoDelay == false)
-                            myTcpClient.NoDelay = true;
-                        Thread.Sleep(1);
+                            myTcpClient.ReceiveTimeout = 100;
+                            while (myTcpClient.NoDelay == false)
+                                myTcpClient.NoDelay = true;
+                            Thread.Sleep(1);
 
-                        myNetworkStream = myTcpClient.GetStream();
+                            myNetworkStream = myTcpClient.GetStream();
+                        }
+                        finally
+                        {
+                            _syncMutex.ReleaseMutex();
+                        }
                         _recovering = false;
                         //to the log recording
                         vtkLog.Info("LED Connection recovered");
