@@ -311,7 +311,7 @@ namespace LedConnections
         /// <summary>
         /// Sends the command, then gathers chunks until one contains EOT (0x04) or ReadingTimeOut
         /// ms have passed since the start. Bytes after EOT in that same chunk are kept. Returns an
-        /// empty list if Error is already set.
+        /// empty list if Open fails.
         /// </summary>
         public ArrayList Read(ArrayList command)
         {
@@ -319,11 +319,11 @@ namespace LedConnections
             try
             {
                 ArrayList returnValue = new ArrayList();
+                // если нет связи с сервером, то выходим
+                Open();
                 // если ошибка, то выходим
                 if (myError != "") 
                     return returnValue; 
-                // если нет связи с сервером, то выходим
-                Open();
 
                 //считаем байт
                 int bytesRead = 0;

@@ -141,9 +141,9 @@ namespace LedConnections
             ScanFlag.WaitOne();
             try
             {
+                Open();
                 if (myError == "")
                 {
-                    Open();
                     if (myError == "")
                     {
                         TransFlag.Reset();
@@ -152,8 +152,8 @@ namespace LedConnections
                             SendImmediate(b);
                         }
 
-                        // Waits up to transactTimeout ms. On timeout Error is set, so later Reads
-                        // return empty until a Send's Open succeeds and clears it.
+                        // Waits up to transactTimeout ms. On timeout Error is set until the next
+                        // Send's or Read's Open succeeds and clears it.
                         if (!TransFlag.WaitOne(mysettings.transactTimeout, false))
                         {
                             myError = "Serial connection timeout";

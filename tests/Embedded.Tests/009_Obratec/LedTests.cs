@@ -135,6 +135,18 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void AScanFindsASignThatComesUpAfterAFailedConnect()
+        {
+            LedManager manager;
+            LedDisplay led = Lease(5414, out manager);
+            Assert.False(Connect(led));
+            Sign sign = new Sign(1);
+            sign.Start(5414);
+            Assert.True(led.Scan());
+            Disconnect(led, manager, sign);
+        }
+
+        [Fact]
         public void AClearedLineTakesNewText()
         {
             LedManager manager;
