@@ -52,8 +52,9 @@ namespace LedInternal
 		}
 
 		/// <summary>
-		/// Fields sit one place after their control items: control item n maps to field n+1. Only
-		/// LedString items create a field, but a deletion always removes n+1.
+		/// Only LedString items create a field. Fields follow the blank filler at index 0 in the
+		/// order of their control items, so the field of item n comes after the fields of the
+		/// LedString items before n.
 		/// </summary>
 		public virtual void LineControl_ListChanged(Obratec.DataBinding.IBindingSource sender, string path, EventArgs args)
 		{
@@ -65,13 +66,16 @@ namespace LedInternal
 				if(t.ToString() == "LedControls.LedString")
 				{
 					f = CreateStringField((LedControls.LedString)((BindingList) sender)[e.NewIndex],ref this.myConnection);
-					this.Insert(e.NewIndex + 1,f);
+					this.Insert(1 + StringsBefore((BindingList) sender, e.NewIndex),f);
 				}
 			}
 
 			if( e.ListChangedType == BindingListChangedType.ItemDeleted)
 			{
-				this.RemoveAt(e.NewIndex + 1);
+				// The deleted item had a field only if the frame now holds more fields than the
+				// line holds LedString items.
+				if(this.Count - 1 > StringsBefore((BindingList) sender, ((BindingList) sender).Count))
+					this.RemoveAt(1 + StringsBefore((BindingList) sender, e.NewIndex));
 			}
 
 			//Clear Content
@@ -86,6 +90,18 @@ namespace LedInternal
 				this.RemoveAt(1);
 			}
 
+		}
+
+		/// <summary>
+		/// The number of LedString items before index in the line control.
+		/// </summary>
+		private static int StringsBefore(BindingList linecontrol, int index)
+		{
+			int strings = 0;
+			for(int i = 0; i < index; i++)
+				if(linecontrol[i].GetType() == typeof(LedControls.LedString))
+					strings++;
+			return strings;
 		}
 
 		/// <summary>

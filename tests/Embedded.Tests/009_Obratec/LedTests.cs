@@ -164,6 +164,22 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void ATimeFieldAddedAndRemovedLeavesTheStringsOfTheLine()
+        {
+            LedManager manager;
+            Sign sign;
+            LedDisplay led = Connected(5415, out manager, out sign);
+            LedLine line = led.GetLine(1);
+            LedTime time = new LedTime();
+            line.Add(time);
+            line.Add(new LedString("hello"));
+            line.Remove(time);
+            line.Add(new LedString(" world"));
+            Shows(sign, "hello world");
+            Disconnect(led, manager, sign);
+        }
+
+        [Fact]
         public void AnAddressAboveNineIsReadBack()
         {
             LedManager manager;
