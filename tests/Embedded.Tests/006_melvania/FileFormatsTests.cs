@@ -157,6 +157,21 @@ namespace Embedded.Tests
             Assert.Equal(new[] { "0.000000 2.000000 0.000000 0", "1.000000 0.000000 0.000000 65532" }, lines.Skip(1));
         }
 
+        // BTXFile.ExportBTX to the V3 HDR layout keeps each point's amplitude at byte 16, where its header puts it.
+        [Fact]
+        public void BtxExportedAsHdrKeepsTheAmplitude()
+        {
+            string btx = WriteBtx(new[] { new[] { new[] { 1000000, 0, 0, 800 }, new[] { 0, 2000000, 0, 100 } } });
+            string hdr = Temp(".btx");
+            BTXFile f = new BTXFile(btx);
+            Assert.True(f.ExportBTX(hdr, BTXFormat.V3_HDR, new ColorFromAmp(), 1, null));
+            ReadBTX r = new ReadBTX(hdr, ReadBTX.READBTX_AMP);
+            Assert.True(r.StartNewSect());
+            int[,] coil = r.ReadCoil();
+            r.Close();
+            Assert.Equal(new[] { (int)(800 * 800 / 0.8192 + 0.5), (int)(100 * 100 / 0.8192 + 0.5) }, new[] { coil[0, 4], coil[1, 4] });
+        }
+
         [Fact]
         public void MeshConvertsToObj()
         {

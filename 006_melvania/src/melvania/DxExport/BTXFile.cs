@@ -233,6 +233,7 @@ namespace melvania.DxExport
                                                 cvt.GetHDRColor(X, Y, Z, m_or, adj, ref amh, ref ama, ref amr);
                                                 if (_fmt == BTXFormat.V3_HDR)
                                                 {
+                                                    *(Int16*)((byte*)(plp + nplw) + 16) = (Int16)amp;
                                                     *(Int16*)((byte*)(plp + nplw) + 18) = (Int16)amr;
                                                     *(Int16*)((byte*)(plp + nplw) + 20) = (Int16)ama;
                                                     *(Int16*)((byte*)(plp + nplw) + 22) = (Int16)amh;
