@@ -8,6 +8,7 @@ using melvania.processing.markers.align;
 using melvania.processing.markers.io;
 using melvania.processing.mflib.common;
 using melvania.processing.mflib.project;
+using melvania.processing.mflib.readc3d;
 using melvania.processing.mflib.resolve;
 using melvania.processing.mflib.work;
 using norlania.lib.math;
@@ -314,6 +315,48 @@ namespace Embedded.Tests
             f.PrintSectInfo(map);
             f.Close();
             return map.ToString();
+        }
+
+        // A format-8 after-crosstalk section, which MFC3DFile hands on when it looks ahead from the
+        // first work section of its pass: C3DSectReader spreads each route point over 14 records,
+        // and word 0 (the flag MFSinglePass's crosstalk tests) counts the records, 40 apiece.
+        [Fact]
+        public void Format8SectionRecordsCarryTheirOwnIndex()
+        {
+            // Two route points, 16-bit angles and phases, no base phase or motor fields, the new layout; a body of zeros.
+            int[] sect = new int[16 + 32];
+            sect[0] = 2; sect[8] = 16; sect[9] = 16; sect[15] = 0x12345678;
+            string c3d = Path.GetTempFileName();
+            using (BinaryWriter bw = new BinaryWriter(File.Create(c3d)))
+            {
+                bw.Write(1204); bw.Write(8); bw.Write(0L);
+                bw.Write(805); bw.Write(sect.Length * 4);
+                foreach (int v in sect) bw.Write(v);
+            }
+            SectionGrab grab = new SectionGrab();
+            MFC3DFile file = new MFC3DFile(c3d);
+            file.SetProcessor(grab);
+            file.Process();
+            File.Delete(c3d);
+            Assert.Equal(Enumerable.Range(0, 28).Select(i => i * 40), Enumerable.Range(0, 28).Select(i => grab.Pts[i * grab.Wpt]));
+        }
+
+        // Reads the after-crosstalk section as MFSinglePass does for format 8, and ends at the work section.
+        class SectionGrab : MFProcSection
+        {
+            public int[] Pts;
+            public int Wpt;
+            public override void ProcessSection(int tag, int len, MFC3DFile src, out bool WorkSect, out int lastPan)
+            {
+                WorkSect = false;
+                lastPan = 0;
+                if (tag % 10 != 5) { EndProcess(); return; }
+                C3DSectReader r = new C3DSectReader(src, len, new DynamicIntArray(1024));
+                r.ReadInfo();
+                r.ReadAllPoints(out Pts, out Wpt, false, null);
+            }
+            public override void DoClose() { }
+            public override void Abort() { }
         }
 
         // Job 1 to .ptx, through the gridded file: a column a pan step, a row a mirror step; the

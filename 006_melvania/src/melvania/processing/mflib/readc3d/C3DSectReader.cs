@@ -237,8 +237,8 @@ namespace melvania.processing.mflib.readc3d
 					a1 = dpb == 0
 						? (Int16)phy 
 						: (Int16)norlania.lib.math.MyMath.Round((phy << dpb) / AMP_CF);
-					// Word 0 is a running index: the point count times 40.
-					m_pts[pp + 0] = m_ActPt * 40;
+					// Word 0 is a running index: the record's number in the section times 40.
+					m_pts[pp + 0] = (m_ActPt + j) * 40;
 					m_pts[pp + 1] = a0 << NCFIRSTWORDS;
 					m_pts[pp + 2] = a1 << NCFIRSTWORDS;
 					/// remove fractional parts
