@@ -283,7 +283,8 @@ namespace melvania.processing.pslib
             // Realloc.
             pLine.Realloc(pNF, 5000, m_DV);
             PSPtsLineItem item = new PSPtsLineItem();
-            for (int i = 0; i < pSD.LMap; i++)
+            // is0 is the index of record i's first point; each record holds Map[6 * i + 1] points.
+            for (int i = 0; i < pSD.LMap; is0 += pSD.Map[6 * i + 1], i++)
             {
                 int aI0 = pSD.Map[6 * i + 2];
                 // This reads the entry of the next map record (6 * (i + 1) + 2), so LMap must
@@ -348,6 +349,13 @@ namespace melvania.processing.pslib
                     ax0 = aI0 - (int)((uint)aI0 % m_DV);
                     Start = true;
                 }
+            }
+            // A segment still open at the end of the map is stored too.
+            if (Start)
+            {
+                item.NPts = is0 - item.Ind0;
+                item.X1 = ax;
+                pLine.Segs[ProcNum] = item;
             }
             return true;
         }
