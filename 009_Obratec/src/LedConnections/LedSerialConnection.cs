@@ -144,25 +144,20 @@ namespace LedConnections
                 Open();
                 if (myError == "")
                 {
-                    if (myError == "")
+                    TransFlag.Reset();
+                    foreach (byte b in command)
                     {
-                        TransFlag.Reset();
-                        foreach (byte b in command)
-                        {
-                            SendImmediate(b);
-                        }
-
-                        // Waits up to transactTimeout ms. On timeout Error is set until the next
-                        // Send's or Read's Open succeeds and clears it.
-                        if (!TransFlag.WaitOne(mysettings.transactTimeout, false))
-                        {
-                            myError = "Serial connection timeout";
-                            return new ArrayList();
-                        }
-                        else lock (RxLine) { return new ArrayList(RxLine); }
+                        SendImmediate(b);
                     }
-                    else
-                    { return new ArrayList(); }
+
+                    // Waits up to transactTimeout ms. On timeout Error is set until the next
+                    // Send's or Read's Open succeeds and clears it.
+                    if (!TransFlag.WaitOne(mysettings.transactTimeout, false))
+                    {
+                        myError = "Serial connection timeout";
+                        return new ArrayList();
+                    }
+                    else lock (RxLine) { return new ArrayList(RxLine); }
                 }
                 else
                 {
