@@ -210,8 +210,9 @@ namespace LedInternal
 
 			public void OnScanned(IntScanEventArgs arg)
 			{
-				// Calls the handler directly, so at least one subscriber must be attached.
-				scannedHandler(this,arg);
+				// With no subscriber the result is dropped; the queue thread must not fail on it.
+				if(scannedHandler != null)
+					scannedHandler(this,arg);
 			}
 
 			/// <summary>
