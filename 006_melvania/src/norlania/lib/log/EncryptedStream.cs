@@ -170,6 +170,14 @@ namespace norlania.lib.log
 			{
 				for (int k = 0; k < count; ++k)
 				{
+					// A flush that failed left the buffer full; it is tried again, and while it
+					// still fails the rest is dropped without using up the key stream.
+					if (m_ptr == LBUF)
+					{
+						Flush();
+						if (m_ptr == LBUF)
+							return;
+					}
 					m_buf[m_ptr++] = (byte)(buffer[offset + k] ^ NextRand());
 					if (m_ptr == LBUF)
 					{
