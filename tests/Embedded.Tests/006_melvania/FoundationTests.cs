@@ -111,6 +111,11 @@ namespace Embedded.Tests
             using (var s = new EncryptedStream(two, false)) s.Write(new byte[] { 66 }, 0, 1);
             Assert.Equal(File.ReadAllBytes(one), File.ReadAllBytes(two));
             Assert.NotEqual(65, File.ReadAllBytes(one)[8]);
+
+            // A file left empty (created, never flushed) gets a fresh seed header on reopening.
+            string empty = Path.GetTempFileName();
+            using (var s = new EncryptedStream(empty, false)) s.Write(new byte[] { 66 }, 0, 1);
+            Assert.Equal(9, new FileInfo(empty).Length);
         }
 
         [Fact]

@@ -37,7 +37,9 @@ namespace norlania.lib.log
 			try
 			{
 				m_buf = new byte[LBUF];
-				if (!create && !File.Exists(fn))
+				// A file without its whole 8-byte seed header (e.g. created but never flushed)
+				// holds nothing decodable, so it is started again.
+				if (!create && (!File.Exists(fn) || new FileInfo(fn).Length < 8))
 				    create = true;
 
                 if (!create)
