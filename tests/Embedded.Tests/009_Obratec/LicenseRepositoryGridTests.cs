@@ -89,6 +89,24 @@ namespace Embedded.Tests
             Assert.Equal((ushort)40000, new XmlRepository().StringToValue("40000", typeof(ushort)));
             Assert.Equal(1.5f, new XmlRepository().StringToValue("1.5", typeof(float)));
         }
+
+        // A list item that writes itself and is a list, but no element table.
+        public class TagList : ArrayList, System.Xml.Serialization.IXmlSerializable
+        {
+            public System.Xml.Schema.XmlSchema GetSchema() { return null; }
+            public void ReadXml(XmlReader r) { while (r.IsStartElement("Tag")) Add(r.ReadElementString()); }
+            public void WriteXml(XmlWriter w) { foreach (string t in this) w.WriteElementString("Tag", t); }
+        }
+
+        [Fact]
+        public void AListItemThatWritesItselfAsAListReadsBack()
+        {
+            var ms = new MemoryStream();
+            new XmlRepository().CommonWriteXml(ms, "Lists", new ArrayList { new TagList { "a", "b" } });
+            object read = new ArrayList();
+            new XmlRepository().CommonReadXml(new MemoryStream(ms.ToArray()), "Lists", ref read, new ArrayList { typeof(TagList) });
+            Assert.Equal(new[] { "a", "b" }, ((TagList)((ArrayList)read)[0]).Cast<string>());
+        }
     }
 
     public class ObratecPropertyGridTests

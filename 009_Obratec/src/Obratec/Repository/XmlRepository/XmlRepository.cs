@@ -613,10 +613,12 @@ namespace Obratec.Repository.XmlRepository
                     {
                         IXmlSerializable isp = elem as IXmlSerializable;
 						bool flagStarted = false;
-						if(elem is IPersistentElements)
+						// Wrapped as the reader expects a list item: a list, or elements with a
+						// complex child.
+						if(elem is IPersistentElements || elem is IList)
 						{
 							IPersistentElements pe = elem as IPersistentElements;
-							if(ContainsComplex(pe) || elem is IList)
+							if(elem is IList || ContainsComplex(pe))
 							{
                                 w.WriteStartElement(elem.GetType().Name);
 								flagStarted = true;
