@@ -346,6 +346,9 @@ namespace LedConnections
                     {
                         // первый поток данных
                         bytesRead = myNetworkStream.Read(myBuffer, 0, myBufferSize);
+                        // Nothing read means the remote side closed the connection.
+                        if (bytesRead == 0)
+                            throw new System.IO.IOException();
                     }
                     catch
                     {

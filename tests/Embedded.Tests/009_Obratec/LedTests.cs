@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Examples;
@@ -245,6 +248,27 @@ namespace Embedded.Tests
             connection.Lose();
             Assert.False(reconnected.WaitOne(2000));
             sign.Stop();
+        }
+
+        // A sign on the port that takes one command and then does what the action says.
+        static TcpListener Answering(int port, Action<TcpListener, NetworkStream> action)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            new Thread(() => { using (var c = listener.AcceptTcpClient()) { c.GetStream().Read(new byte[16], 0, 16); action(listener, c.GetStream()); } }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void ASignThatHangsUpIsLost()
+        {
+            Answering(5416, (l, s) => l.Stop());
+            var connection = new LedNetworkConnection("127.0.0.1", 5416);
+            var lost = new ManualResetEvent(false);
+            connection.ConnectionChanged += (s, e) => { if (e.EventType == "Disconn") lost.Set(); };
+            Assert.Empty(connection.Read(new ArrayList { (byte)1 }));
+            Assert.True(lost.WaitOne(0));
+            connection.Close();
         }
 
         [Fact]
