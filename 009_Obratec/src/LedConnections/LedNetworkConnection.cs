@@ -133,8 +133,8 @@ namespace LedConnections
                 try
                 {
                     myTcpClient = new TcpClient(mySettings.IPAddress, mySettings.PortNumber);
-                    // Each stream Read blocks at most 100 ms. Read treats the resulting exception
-                    // like any other read failure and raises "Disconn".
+                    // Each stream Read blocks at most 100 ms. Read waits again after such a
+                    // timeout, until its ReadingTimeOut has passed.
                     myTcpClient.ReceiveTimeout = 100;
                     // Disables Nagle batching so short command packets go out at once. The loop
                     // repeats until the setting reads back true.
@@ -349,6 +349,13 @@ namespace LedConnections
                         // Nothing read means the remote side closed the connection.
                         if (bytesRead == 0)
                             throw new System.IO.IOException();
+                    }
+                    // A receive timeout is no lost connection: the wait goes on until ReadingTimeOut.
+                    catch (System.IO.IOException exc) when (exc.InnerException is SocketException se
+                        && (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock))
+                    {
+                        lastPacketTime = Environment.TickCount;
+                        continue;
                     }
                     catch
                     {

@@ -260,6 +260,16 @@ namespace Embedded.Tests
         }
 
         [Fact]
+        public void AReplyLaterThanTheReceiveTimeoutIsRead()
+        {
+            TcpListener listener = Answering(5417, (l, s) => { Thread.Sleep(300); s.Write(new byte[] { 65, 4 }, 0, 2); Thread.Sleep(300); });
+            var connection = new LedNetworkConnection("127.0.0.1", 5417);
+            Assert.Equal(new object[] { (byte)65, (byte)4 }, connection.Read(new ArrayList { (byte)1 }).ToArray());
+            connection.Close();
+            listener.Stop();
+        }
+
+        [Fact]
         public void ASignThatHangsUpIsLost()
         {
             Answering(5416, (l, s) => l.Stop());
