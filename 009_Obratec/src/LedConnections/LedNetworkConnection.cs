@@ -172,8 +172,8 @@ namespace LedConnections
         /// <summary>
         /// Runs on the recovery thread. It pings until the device answers, then replaces the client
         /// and the stream, clears _recovering and raises "Reconn". The only pause between pings is
-        /// the 120 ms ping timeout. Any exception also ends the loop, and "Reconn" is raised in
-        /// that case too.
+        /// the 120 ms ping timeout. A failed reconnect starts over with the pings; the abort from
+        /// Close ends the loop, and "Reconn" is raised in that case too.
         /// </summary>
         protected void Recovery()
         {
@@ -219,6 +219,13 @@ namespace LedConnections
                     }
                     catch (Exception exc)
                     {
+                        // A failed reconnect (the port refuses after the ping answered) is tried
+                        // again; only Close's abort ends the recovery here.
+                        if (!(exc is ThreadAbortException))
+                        {
+                            vtkLog.Error("Exception Caught: ", exc);
+                            continue;
+                        }
                         _recovering = false;
                         RaiseConnectionEvent(new LedConnEventArgs("Reconn"));
                         if (exc is ThreadAbortException)

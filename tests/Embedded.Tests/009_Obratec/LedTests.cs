@@ -270,15 +270,22 @@ namespace Embedded.Tests
         }
 
         [Fact]
-        public void ASignThatHangsUpIsLost()
+        public void ASignThatHangsUpIsLostAndFoundOnlyWhenItListensAgain()
         {
             Answering(5416, (l, s) => l.Stop());
             var connection = new LedNetworkConnection("127.0.0.1", 5416);
-            var lost = new ManualResetEvent(false);
-            connection.ConnectionChanged += (s, e) => { if (e.EventType == "Disconn") lost.Set(); };
+            ManualResetEvent lost = new ManualResetEvent(false), back = new ManualResetEvent(false);
+            connection.ConnectionChanged += (s, e) => { if (e.EventType == "Disconn") lost.Set(); else back.Set(); };
             Assert.Empty(connection.Read(new ArrayList { (byte)1 }));
             Assert.True(lost.WaitOne(0));
+            // The port refuses: recovery goes on and reports nothing.
+            Assert.False(back.WaitOne(1000));
+            Assert.True(connection.Recovering);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 5416);
+            listener.Start();
+            Assert.True(back.WaitOne(5000));
             connection.Close();
+            listener.Stop();
         }
 
         [Fact]
