@@ -75,6 +75,10 @@ namespace Embedded.Tests
             Assert.Equal("Old", old.Name);
             Assert.Equal(2, old.Version);
             Assert.ThrowsAny<XmlException>(() => Read("<ScanJob><XmlVersion>2</XmlVersion>" + withoutSpeed));
+            // A job of version 0 reads a file without a version as version 1.
+            object zero = new ScanJob { Version = 0 };
+            new XmlRepository().CommonReadXml(new MemoryStream(Encoding.ASCII.GetBytes("<ScanJob>" + withoutSpeed)), "ScanJob", ref zero, null);
+            Assert.Equal("Old", ((ScanJob)zero).Name);
         }
 
         [Fact]

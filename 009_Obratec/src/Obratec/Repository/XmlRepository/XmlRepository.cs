@@ -179,9 +179,10 @@ namespace Obratec.Repository.XmlRepository
 					// and the XML exception propagates.
 					while(!ht.Contains(r.Name))
 					{
+						// Version 0 counts as 1, as the writer saves it.
 						if(objToFill is IPersistentVersion)
 						{
-							processedRevision = (objToFill as IPersistentVersion).Version;
+							processedRevision = Math.Max(1, (objToFill as IPersistentVersion).Version);
 						}
 
 						// Re-read each pass because the XmlVersion binding may have just changed
@@ -240,7 +241,7 @@ namespace Obratec.Repository.XmlRepository
 				// object keeps the version it had before the read.
 				if(objToFill is IPersistentVersion)
 				{
-					processedRevision = (objToFill as IPersistentVersion).Version;
+					processedRevision = Math.Max(1, (objToFill as IPersistentVersion).Version);
 					(objToFill as IPersistentVersion).Version = objectRevision; //we are just filling data, we must not upgrade on read, the object on save					
 				}
 				
