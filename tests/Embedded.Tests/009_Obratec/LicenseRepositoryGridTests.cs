@@ -49,7 +49,7 @@ namespace Embedded.Tests
         [Fact]
         public void WrittenJobReadsBack()
         {
-            ScanJob job = new ScanJob { Name = "Wing", Passes = 3, Speed = 1.25, Mode = ScanMode.Fine };
+            ScanJob job = new ScanJob { Name = "Flügel", Passes = 3, Speed = 1.25, Mode = ScanMode.Fine };
             job.Tags.Add("left");
             job.Origin.X = 10.5;
             string file = Path.GetTempFileName();

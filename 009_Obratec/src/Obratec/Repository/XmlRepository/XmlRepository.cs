@@ -469,8 +469,8 @@ namespace Obratec.Repository.XmlRepository
 		public void CommonWriteXml(Stream s, string inName, object o)
         {
             XmlWriter w = null;
-            // ASCII encoding; characters outside ASCII become '?' in the file.
-            w = new XmlTextWriter(s, new ASCIIEncoding());
+            // UTF-8 without a byte order mark, so text outside ASCII is kept; ASCII files read the same.
+            w = new XmlTextWriter(s, new UTF8Encoding(false));
             CommonWriteXml(w, inName, o);
             w.Close();
         }
@@ -478,7 +478,7 @@ namespace Obratec.Repository.XmlRepository
 		public void CommonWriteXml(string filename, string inName, object o)
         {
             XmlWriter w = null;
-            w = new XmlTextWriter(filename, new ASCIIEncoding());
+            w = new XmlTextWriter(filename, new UTF8Encoding(false));
             CommonWriteXml(w, inName, o);
             w.Close();
         }
