@@ -218,6 +218,10 @@ namespace Embedded.Tests
             Assert.Equal(30, deflection.PanAxis.GetControllerPosition(), 2);
             Assert.True(deflection.MovePanTo(10));
             Assert.Equal(10, deflection.PanAxis.GetControllerPosition(), 2);
+            // A negative int parameter reads back negative.
+            TmlSupport tml = ((FBTmlMotor)deflection.PanAxis).Tml;
+            tml.REFTST = -5;
+            Assert.Equal(-5, tml.REFTST);
             deflection.PowerDown(info);
             Assert.Contains("AxisOff for: FBPanMotor", log.ToString());
         }

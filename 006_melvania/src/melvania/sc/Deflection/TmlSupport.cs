@@ -420,7 +420,8 @@ namespace melvania.sc.Deflection
 			lock (this)
 			{
 				GetValue(nm, 0xB0, 4, p, 10);
-				if (!EmulationMode) res = MkInt(rb[9], rb[10]);
+				// A TML int is a signed 16-bit value, as SetInt sends it.
+				if (!EmulationMode) res = (short)MkInt(rb[9], rb[10]);
 			}
 			if (fDetailedLog) Env.WriteLine("=> {0}", res);
 			return res;
