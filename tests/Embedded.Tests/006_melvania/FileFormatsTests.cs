@@ -118,6 +118,10 @@ namespace Embedded.Tests
             Assert.Equal(PtsExportFormat.BTXV2, PtbExporter.FormatFromFileName("scan.btxV2"));
             Assert.Equal(PtsExportFormat.UNKNOWN, PtbExporter.FormatFromFileName("scan.foo"));
             Assert.False(PtbExporter.Export(WriteText(".pts", "1", "1 2 3 0"), Temp(".foo")));
+            // A format that is only read makes no file.
+            string btx = Temp(".btx");
+            Assert.False(PtbExporter.Export(WriteText(".pts", "1", "1 2 3 0"), btx));
+            Assert.False(File.Exists(btx));
             Assert.False(PtbExporter.Export(Temp(".pts"), Temp(".xyz")));
         }
 

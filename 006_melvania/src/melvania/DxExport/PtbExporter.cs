@@ -344,6 +344,8 @@ namespace melvania.DxExport {
 			if(oF==PtsExportFormat.UNKNOWN) return false;
 			// PTX output writes nothing here and still reports success.
 			if(oF==PtsExportFormat.PTX) return true;
+			// BTX, BTXV2 and PIF are read, but no writer here makes them.
+			if(oF==PtsExportFormat.BTX || oF==PtsExportFormat.BTXV2 || oF==PtsExportFormat.PIF) return false;
 			if(oF==PtsExportFormat.PLD) {
 				double minscale=2;
 				double mindist=1e6;
