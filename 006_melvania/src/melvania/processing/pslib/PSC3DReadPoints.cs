@@ -322,10 +322,9 @@ namespace melvania.processing.pslib
                 if (Start)
                 {
                     int nn = (aI1 - aI0) / pSD.Map[6 * i + 1];
-                    // An implausible span is replaced by step * m_DV, which is about one vertical
-                    // period.
+                    // A record whose span is implausible ends one m_DV a point after its start.
                     if (nn < m_DV / 2 || nn > 2 * m_DV)
-                        aI1 = pSD.Map[6 * i + 1] * m_DV;
+                        aI1 = aI0 + pSD.Map[6 * i + 1] * m_DV;
                     nn = aI0 - ax0;
                     // A jump of more than one period back or four forward from the segment's
                     // period start closes the segment, and a new one is opened below.
@@ -349,6 +348,8 @@ namespace melvania.processing.pslib
                     ax0 = aI0 - (int)((uint)aI0 % m_DV);
                     Start = true;
                 }
+                // The segment now ends where this record ends.
+                ax = aI1;
             }
             // A segment still open at the end of the map is stored too.
             if (Start)
