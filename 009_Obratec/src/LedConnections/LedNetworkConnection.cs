@@ -217,23 +217,19 @@ namespace LedConnections
                         vtkLog.Info("LED Connection recovered");
                         RaiseConnectionEvent(new LedConnEventArgs("Reconn"));
                     }
+                    catch (ThreadAbortException)
+                    {
+                        _recovering = false;
+                        RaiseConnectionEvent(new LedConnEventArgs("Reconn"));
+                        // Cancels the abort issued by Close. _recovering is already false, so
+                        // the loop then exits normally.
+                        Thread.ResetAbort();
+                    }
                     catch (Exception exc)
                     {
                         // A failed reconnect (the port refuses after the ping answered) is tried
-                        // again; only Close's abort ends the recovery here.
-                        if (!(exc is ThreadAbortException))
-                        {
-                            vtkLog.Error("Exception Caught: ", exc);
-                            continue;
-                        }
-                        _recovering = false;
-                        RaiseConnectionEvent(new LedConnEventArgs("Reconn"));
-                        if (exc is ThreadAbortException)
-                        {
-                            // Cancels the abort issued by Close. _recovering is already false, so
-                            // the loop then exits normally.
-                            Thread.ResetAbort();
-                        }
+                        // again; only Close's abort ends the recovery.
+                        vtkLog.Error("Exception Caught: ", exc);
                     }
                 }
             }
